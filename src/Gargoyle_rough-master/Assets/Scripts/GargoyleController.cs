@@ -1,0 +1,174 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class GargoyleController : NetworkBehaviour {
+
+	public ParticleSystem locGuideParticleSystem;
+	public float rayLength;
+	public float targetTouchRadius;
+	public float preSkillWithinRadius;
+	public float preSkillHoldInterval;
+	public float preSkillDragLength;
+	public float manualCureInterval;
+	public float diveAttackInterval;
+	public float evolveInterval;
+
+	private Animator animator;
+	private PlayerMotion playerMotion;
+	private PlayerSkill playerSkill;
+	private PlayerEffect playerEffect;
+	private GargoyleAttack gargoyleAttack;
+	private GargoyleCure gargoyleCure;
+	private GargoyleDiveAttack gargoyleDiveAttack;
+	private GargoyleEvolve gargoyleEvolve;
+	private float idleCureTimer;
+	private float skillTimer;
+	private float holdTimer;
+	private float holdTargetTouchTime;
+	private int groundMask;
+	private bool isPreSkill;
+	private bool isTargetTouch;
+
+	public override void PreStartClient() {
+		animator = GetComponent<Animator> ();
+		playerMotion = GetComponent<PlayerMotion> ();
+		playerSkill = GetComponent<PlayerSkill> ();
+		playerEffect = GetComponent<PlayerEffect> ();
+		gargoyleAttack = GetComponent<GargoyleAttack> ();
+		gargoyleCure = GetComponent<GargoyleCure> ();
+		gargoyleDiveAttack = GetComponent<GargoyleDiveAttack> ();
+		gargoyleEvolve = GetComponent<GargoyleEvolve> ();
+		skillTimer = manualCureInterval;
+		groundMask = LayerMask.GetMask ("Ground");
+	}
+
+	void Update() {
+		if (isLocalPlayer) {
+			CheckInput ();
+		}
+	}
+
+	void CheckInput() {
+		Vector3 motion = Vector3.zero;
+		Vector3 touchTarget = Vector3.zero;
+		bool run = false;
+		bool attack = false;
+		bool drag = false;
+		int slot = playerSkill.GetSkillSlot ();
+		skillTimer += Time.deltaTime;
+		playerSkill.SetSkillCoolDownEffect (skillTimer, (slot == 0) ? manualCureInterval : ((slot == 1) ? diveAttackInterval : evolveInterval));
+		if (playerEffect.CheckStun () || playerEffect.CheckDead ()) {
+			isPreSkill = false;
+			isTargetTouch = false;
+			if (locGuideParticleSystem.isPlaying) {
+				locGuideParticleSystem.Stop ();
+				locGuideParticleSystem.Clear ();
+			}
+			return;
+		}
+		if (Input.GetMouseButtonDown (0)) {
+			Vector3 hitPoint = GetTouchPosition ();
+			isTargetTouch = GetPlayerToTouchTarget (hitPoint) != Vector3.zero;
+			isPreSkill = ((slot == 0 && skillTimer >= manualCureInterval) || (slot == 1 && skillTimer >= diveAttackInterval) || (slot == 2 && skillTimer >= evolveInterval)) && GetPlayerToTouch (hitPoint).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
+			holdTimer = 0f;
+			holdTargetTouchTime = 0f;
+		} else if (Input.GetMouseButton (0)) {
+			Vector3 playerToTouch = GetPlayerToTouch (GetTouchPosition ());
+			motion = (!CheckCurrentAnimatorState ("Idle") && !CheckCurrentAnimatorState ("Move")) ? motion : playerToTouch;
+			holdTargetTouchTime = (!isTargetTouch ? 0f : holdTargetTouchTime + Time.deltaTime);
+			run = (playerToTouch.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius && !isPreSkill && (holdTargetTouchTime == 0f || holdTargetTouchTime > 0.3f) && (CheckCurrentAnimatorState ("Idle") || CheckCurrentAnimatorState ("Move")));
+			holdTimer = ((slot != 0 && slot != 2 || !isPreSkill) ? 0f : (holdTimer + Time.deltaTime));
+			skillTimer = ((slot != 0 || playerEffect.CheckTremble () || !(holdTimer >= preSkillHoldInterval) || !gargoyleCure.CheckManualCureBegin () || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
+			skillTimer = ((slot != 2 || playerEffect.CheckTremble () || !(holdTimer >= preSkillHoldInterval) || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
+			isPreSkill = ((slot != 0 && slot != 2 || skillTimer != 0f) ? isPreSkill : false);
+			run = ((slot != 0 || !(skillTimer < 0.3f)) ? run : false);
+			drag = (slot == 1 && !playerEffect.CheckTremble () && isPreSkill && playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState ("Idle"));
+		} else if (Input.GetMouseButtonUp (0)) {
+			Vector3 hitPoint2 = GetTouchPosition ();
+			bool flag = gargoyleAttack.CheckTargetAttack ();
+			motion = ((isPreSkill || !flag) ? motion : GetPlayerToTouchTarget (hitPoint2));
+			attack = (!isPreSkill && flag && (CheckCurrentAnimatorState ("Idle") || CheckCurrentAnimatorState ("Move")));
+			touchTarget = ((slot != 1 || playerEffect.CheckTremble () || !isPreSkill) ? touchTarget : GetTouchTarget (hitPoint2));
+			skillTimer = ((!(GetPlayerToTouch (hitPoint2).sqrMagnitude >= preSkillDragLength * preSkillDragLength) || !(touchTarget != Vector3.zero) || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
+			holdTimer = 0f;
+			isPreSkill = false;
+			isTargetTouch = false;
+		} else {
+			holdTimer = 0f;
+		}
+		playerMotion.SetMotion (run, motion);
+		gargoyleAttack.SetAttack (attack);
+		idleCureTimer = (!CheckCurrentAnimatorState ("Idle") || !gargoyleCure.CheckCureBegin ()) ? 0f : (idleCureTimer + Time.deltaTime);
+		if (slot == 0) {
+			idleCureTimer = ((skillTimer != 0f) ? idleCureTimer : manualCureInterval);
+		} else if (slot == 1) {
+			gargoyleDiveAttack.SetDiveAttack (skillTimer, touchTarget);
+		} else if (slot == 2) {
+			gargoyleEvolve.SetEvolve (skillTimer);
+		}
+		gargoyleCure.SetCure (idleCureTimer);
+		if (drag) {
+			if (locGuideParticleSystem.isStopped) {
+				locGuideParticleSystem.Play ();
+			}
+			Vector3 position = GetTouchPosition ();
+			position.y = 0.6f;
+			position.x -= 0.1f;
+			locGuideParticleSystem.transform.position = position;
+		} else if (locGuideParticleSystem.isPlaying) {
+			locGuideParticleSystem.Stop ();
+			locGuideParticleSystem.Clear ();
+		}
+	}
+
+	bool CheckCurrentAnimatorState(string name) {
+		return animator.GetCurrentAnimatorStateInfo (0).IsName (name);
+	}
+
+	Vector3 GetTouchPosition() {
+		Ray ray = Camera.main.ScreenPointToRay (Input.mousePosition);
+		RaycastHit raycastHit;
+		Vector3 result = Vector3.zero;
+		if (Physics.Raycast (ray, out raycastHit, rayLength, groundMask)) {
+			result = raycastHit.point;
+			result.y = 0f;
+		}
+		return result;
+	}
+
+	Vector3 GetPlayerToTouch(Vector3 hitPoint) {
+		Vector3 result = hitPoint - transform.position;
+		result.y = 0f;
+		return result;
+	}
+
+	Vector3 GetPlayerToTouchTarget(Vector3 hitPoint) {
+		Collider[] array = Physics.OverlapSphere (hitPoint, targetTouchRadius);
+		Vector3 result = Vector3.zero;
+		for (int i = 0; i < array.Length; i++) {
+			if (array [i].gameObject != base.gameObject && (array [i].CompareTag ("Player") || array [i].CompareTag ("Monster"))) {
+				Vector3 vector = array [i].transform.position - transform.position;
+				vector.y = 0f;
+				float attackRadius = gargoyleAttack.GetAttackRadius ();
+				if (vector.sqrMagnitude < attackRadius * attackRadius) {
+					result = vector;
+					break;
+				}
+			}
+		}
+		return result;
+	}
+
+	Vector3 GetTouchTarget(Vector3 hitPoint) {
+		Collider[] array = Physics.OverlapSphere (hitPoint, targetTouchRadius);
+		Vector3 zero = Vector3.zero;
+		for (int i = 0; i < array.Length; i++) {
+			if (array [i].gameObject != base.gameObject && (array [i].CompareTag ("Player") || array [i].CompareTag ("Monster"))) {
+				zero = array [i].transform.position;
+				zero.y = 0f;
+				break;
+			}
+		}
+		return zero;
+	}
+}

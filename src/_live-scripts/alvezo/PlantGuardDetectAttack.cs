@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class PlantGuardDetectAttack : NetworkBehaviour
+{
+	PlantGuard plantGuard;
+
+	// Use this for initialization
+	void Start ()
+	{
+		plantGuard = GetComponentInParent<PlantGuard> ();
+	}
+
+	[ServerCallback]
+	void OnTriggerStay (Collider other)
+	{
+		if (NetworkServer.active == false)
+			return;
+		if (other.isTrigger == true)
+			return;
+		if (other.CompareTag ("Player") == true) {
+			plantGuard.SetAttack (other.gameObject);
+		}
+	}			
+}
