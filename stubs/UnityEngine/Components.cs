@@ -1,0 +1,273 @@
+// Stand-in for Unity's NavMeshAgent, audio, particles, renderers, camera and input. Not Unity's code.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class NavMeshAgent : Behaviour
+    {
+        Vector3 target;
+        bool hasPath;
+        bool stopped;
+
+        public float speed { get; set; } = 3.5f;
+        public float angularSpeed { get; set; } = 360;
+        public float acceleration { get; set; } = 8;
+        public float stoppingDistance { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public Vector3 velocity { get; set; }
+        public bool updateRotation { get; set; } = true;
+        public bool isStopped { get { return stopped; } set { stopped = value; } }
+        public bool hasPathToDestination { get { return hasPath; } }
+
+        public Vector3 destination { get { return target; } set { SetDestination(value); } }
+
+        public float remainingDistance
+        {
+            get
+            {
+                if (!hasPath)
+                {
+                    return 0;
+                }
+                Vector3 d = target - transform.position;
+                d.y = 0;
+                return d.magnitude;
+            }
+        }
+
+        public bool SetDestination(Vector3 target)
+        {
+            this.target = target;
+            hasPath = true;
+            return true;
+        }
+
+        public void Stop() { stopped = true; velocity = Vector3.zero; }
+        public void Resume() { stopped = false; }
+        public void ResetPath() { hasPath = false; }
+
+        public bool Warp(Vector3 p)
+        {
+            transform.position = p;
+            return true;
+        }
+
+        // walks straight to the destination, turning toward it
+        internal void Move()
+        {
+            if (!enabled || stopped || !hasPath)
+            {
+                velocity = Vector3.zero;
+                return;
+            }
+            Vector3 d = target - transform.position;
+            d.y = 0;
+            if (d.magnitude <= Math.Max(stoppingDistance, 0.05f))
+            {
+                velocity = Vector3.zero;
+                return;
+            }
+            float step = Math.Min(speed * Time.deltaTime, d.magnitude - stoppingDistance);
+            velocity = d.normalized * speed;
+            transform.position += d.normalized * Math.Max(0, step);
+            if (updateRotation)
+            {
+                transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(d), angularSpeed * Time.deltaTime);
+            }
+        }
+    }
+
+    public class AudioClip : Object
+    {
+        public AudioClip() { }
+        public AudioClip(string name) { this.name = name; }
+        public float length { get; set; } = 1;
+    }
+
+    public class AudioSource : Behaviour
+    {
+        float stopAt = -1;
+        public AudioClip clip { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; } = 1;
+        public bool playOnAwake { get; set; }
+        public bool isPlaying { get { return stopAt >= 0 && (loop || Time.time < stopAt); } }
+
+        // notifies the host of each sound (for the match's log)
+        public static Action<AudioSource, AudioClip> played;
+
+        public void Play()
+        {
+            stopAt = Time.time + (clip != null ? clip.length : 0);
+            if (played != null)
+            {
+                played(this, clip);
+            }
+        }
+
+        public void PlayOneShot(AudioClip c)
+        {
+            if (played != null)
+            {
+                played(this, c);
+            }
+        }
+
+        public void Stop() { stopAt = -1; }
+        public void Pause() { stopAt = -1; }
+    }
+
+    public class ParticleSystem : Component
+    {
+        public struct Particle
+        {
+            public Vector3 position { get; set; }
+            public Vector3 velocity { get; set; }
+            public float lifetime { get; set; }
+        }
+
+        float startedAt = -1;
+        bool stopped = true;
+
+        public float duration { get; set; } = 1;
+        public bool loop { get; set; }
+        public float startDelay { get; set; }
+        public float startLifetime { get; set; } = 1;
+        public float startSize { get; set; } = 1;
+        public float startSpeed { get; set; } = 5;
+        public bool playOnAwake { get; set; }
+        public Particle[] particles = new Particle[0];
+
+        public bool isPlaying { get { return !stopped && (loop || Time.time < startedAt + startDelay + duration + startLifetime); } }
+        public bool isStopped { get { return !isPlaying; } }
+        public bool isEmitting { get { return !stopped; } }
+        public int particleCount { get { return isPlaying ? Math.Max(1, particles.Length) : 0; } }
+
+        public void Play() { Play(true); }
+
+        public void Play(bool withChildren)
+        {
+            startedAt = Time.time;
+            stopped = false;
+            if (particles.Length == 0)
+            {
+                particles = new[] { new Particle { position = transform.position, velocity = transform.forward * startSpeed, lifetime = startLifetime } };
+            }
+        }
+
+        public void Stop() { Stop(true); }
+        public void Stop(bool withChildren) { stopped = true; }
+        public void Clear() { Clear(true); }
+        public void Clear(bool withChildren) { particles = new Particle[0]; }
+        public void Pause() { stopped = true; }
+        public void Simulate(float t) { }
+        public void Emit(int count) { Play(); }
+
+        public int GetParticles(Particle[] buffer)
+        {
+            int n = Math.Min(buffer.Length, particleCount == 0 ? 0 : particles.Length);
+            Array.Copy(particles, buffer, n);
+            return n;
+        }
+
+        public void SetParticles(Particle[] buffer, int size)
+        {
+            particles = buffer.Take(size).ToArray();
+        }
+    }
+
+    public class Material : Object
+    {
+        public Material(string name) { this.name = name; }
+        public Material(Material source) { name = source.name; color = source.color; }
+        public Color color { get; set; } = Color.white;
+        public void Lerp(Material start, Material end, float t) { color = Color.Lerp(start.color, end.color, t); }
+        public void SetColor(string property, Color c) { color = c; }
+    }
+
+    public class Renderer : Component
+    {
+        Material shared = new Material("Default");
+        public bool enabled { get; set; } = true;
+        public Material material { get { return shared; } set { shared = value; } }
+        public Material sharedMaterial { get { return shared; } set { shared = value; } }
+        public Material[] materials { get { return new[] { shared }; } set { shared = value.FirstOrDefault(); } }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class SkinnedMeshRenderer : Renderer { }
+
+    public class LineRenderer : Renderer
+    {
+        public Vector3[] points = new Vector3[2];
+        public void SetPosition(int i, Vector3 p) { if (i < points.Length) { points[i] = p; } }
+        public void SetVertexCount(int n) { Array.Resize(ref points, n); }
+    }
+
+    public class Light : Behaviour
+    {
+        public float intensity { get; set; } = 1;
+    }
+
+    public class Camera : Behaviour
+    {
+        // the camera looks straight down onto the ground: screen point (x, y) is ground point (x, 0, y)
+        public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
+        public float height { get; set; } = 50;
+        public Ray ScreenPointToRay(Vector3 position) { return new Ray(new Vector3(position.x, height, position.y), Vector3.down); }
+        public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x, p.z, height - p.y); }
+    }
+
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public static class Input
+    {
+        static bool held, down, up;
+
+        public static Vector3 mousePosition { get; private set; }
+        public static int touchCount { get { return 0; } }
+        public static Touch GetTouch(int i) { return new Touch(); }
+        public static bool GetMouseButton(int button) { return button == 0 && held; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && down; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && up; }
+        public static bool GetKey(string key) { return false; }
+        public static bool GetKeyDown(string key) { return false; }
+        public static float GetAxis(string axis) { return 0; }
+
+        // what the host feeds: the pointer at a screen point, pressed or not
+        public static void Press(Vector3 screenPoint)
+        {
+            mousePosition = screenPoint;
+            down = !held;
+            held = true;
+        }
+
+        public static void Move(Vector3 screenPoint) { mousePosition = screenPoint; }
+
+        public static void Release(Vector3 screenPoint)
+        {
+            mousePosition = screenPoint;
+            up = held;
+            held = false;
+        }
+
+        internal static void EndFrame() { down = up = false; }
+        internal static void Reset() { held = down = up = false; mousePosition = Vector3.zero; }
+    }
+
+    public static class Screen
+    {
+        public static int width { get; set; } = 100;
+        public static int height { get; set; } = 100;
+    }
+}

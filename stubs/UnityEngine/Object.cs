@@ -1,0 +1,394 @@
+// Stand-in for Unity's object model (Object, GameObject, Component, Transform, Behaviour, MonoBehaviour); not Unity's code.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public class SerializeField : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class HideInInspector : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
+
+    public class Object
+    {
+        string objectName = "";
+        internal bool destroyed;
+
+        public virtual string name { get { return objectName; } set { objectName = value; } }
+
+        static bool Dead(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
+        public static bool operator ==(Object a, Object b) { return Dead(a) && Dead(b) || ReferenceEquals(a, b) && !Dead(a); }
+        public static bool operator !=(Object a, Object b) { return !(a == b); }
+        public static implicit operator bool(Object o) { return !Dead(o); }
+        public override bool Equals(object o) { return o is Object && this == (Object)o || o == null && Dead(this); }
+        public override int GetHashCode() { return base.GetHashCode(); }
+        public override string ToString() { return name + " (" + GetType().Name + ")"; }
+
+        public static void Destroy(Object obj) { Destroy(obj, 0); }
+        public static void Destroy(Object obj, float t) { if (!Dead(obj)) { Engine.ScheduleDestroy(obj, t); } }
+        public static void DestroyImmediate(Object obj) { if (!Dead(obj)) { Engine.DestroyNow(obj); } }
+        public static void DontDestroyOnLoad(Object obj)
+        {
+            GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
+            if (go != null)
+            {
+                go.transform.root.gameObject.keepOnLoad = true;
+            }
+        }
+
+        public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, Vector3.zero, Quaternion.identity, false); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return Instantiate(original, position, rotation, true); }
+
+        static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, bool place) where T : Object
+        {
+            GameObject src = original as GameObject ?? (original as Component).gameObject;
+            Dictionary<object, object> map = new Dictionary<object, object>();
+            GameObject clone = Engine.CloneTree(src, map);
+            clone.name = src.name + "(Clone)";
+            if (place)
+            {
+                clone.transform.position = position;
+                clone.transform.rotation = rotation;
+            }
+            else
+            {
+                clone.transform.position = src.transform.position;
+                clone.transform.rotation = src.transform.rotation;
+            }
+            Engine.Awaken(clone);
+            return (T)map[original];
+        }
+
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            foreach (GameObject go in Engine.Live())
+            {
+                T c = go.GetComponent<T>();
+                if (c != null)
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            return Engine.Live().SelectMany(g => g.GetComponents<T>()).ToArray();
+        }
+    }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool isPrefab;
+        internal bool keepOnLoad;
+        internal bool awakened;
+        bool active = true;
+
+        public string tag { get; set; } = "Untagged";
+        public int layer { get; set; }
+        public Transform transform { get; private set; }
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name, params Type[] types)
+        {
+            this.name = name;
+            transform = types.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform();
+            transform.gameObject = this;
+            components.Add(transform);
+            Engine.Register(this);
+            foreach (Type t in types.Where(t => t != typeof(RectTransform) && t != typeof(Transform)))
+            {
+                AddComponent(t);
+            }
+        }
+
+        public GameObject gameObject { get { return this; } }
+        public bool activeSelf { get { return active; } }
+        public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+        public bool IsPrefab { get { return transform.root.gameObject.isPrefab; } }
+
+        public void SetActive(bool value)
+        {
+            active = value;
+            if (value && !IsPrefab)
+            {
+                Engine.Awaken(this);
+            }
+        }
+
+        public bool CompareTag(string t) { return tag == t; }
+
+        public Component AddComponent(Type t)
+        {
+            if (t == typeof(RectTransform) || t == typeof(Transform))
+            {
+                if (t == typeof(RectTransform) && !(transform is RectTransform))
+                {
+                    Transform old = transform;
+                    transform = new RectTransform();
+                    transform.gameObject = this;
+                    transform.CopyFrom(old);
+                    components[components.IndexOf(old)] = transform;
+                }
+                return transform;
+            }
+            Component c = (Component)Activator.CreateInstance(t, true);
+            c.gameObject = this;
+            components.Add(c);
+            if (awakened && activeInHierarchy)
+            {
+                Engine.AwakeComponent(c);
+            }
+            return c;
+        }
+
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+        public T GetComponent<T>() { return (T)(object)components.FirstOrDefault(c => c is T && !c.destroyed); }
+        public Component GetComponent(Type t) { return components.FirstOrDefault(c => t.IsInstanceOfType(c) && !c.destroyed); }
+        public T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
+
+        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy)
+            {
+                return default(T);
+            }
+            T c = GetComponent<T>();
+            if (c != null)
+            {
+                return c;
+            }
+            foreach (Transform child in transform.children)
+            {
+                c = child.gameObject.GetComponentInChildren<T>(includeInactive);
+                if (c != null)
+                {
+                    return c;
+                }
+            }
+            return default(T);
+        }
+
+        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            List<T> list = new List<T>();
+            if (includeInactive || activeInHierarchy)
+            {
+                list.AddRange(GetComponents<T>());
+                foreach (Transform child in transform.children)
+                {
+                    list.AddRange(child.gameObject.GetComponentsInChildren<T>(includeInactive));
+                }
+            }
+            return list.ToArray();
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                T c = t.gameObject.GetComponent<T>();
+                if (c != null)
+                {
+                    return c;
+                }
+            }
+            return default(T);
+        }
+
+        public static GameObject Find(string name)
+        {
+            if (name.StartsWith("/"))
+            {
+                name = name.Substring(1);
+            }
+            return Engine.Live().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        }
+
+        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
+        public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.Live().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
+
+        public void SendMessage(string method) { Engine.Send(this, method, null); }
+    }
+
+    public class Component : Object
+    {
+        public GameObject gameObject { get; internal set; }
+        public Transform transform { get { return gameObject.transform; } }
+        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
+        public override string name { get { return gameObject == null ? base.name : gameObject.name; } set { gameObject.name = value; } }
+
+        public bool CompareTag(string t) { return gameObject.CompareTag(t); }
+        public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
+        public Component GetComponent(Type t) { return gameObject.GetComponent(t); }
+        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
+        public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return gameObject.GetComponentInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
+        public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
+        public void SendMessage(string method) { gameObject.SendMessage(method); }
+    }
+
+    public class Transform : Component, System.Collections.IEnumerable
+    {
+        internal readonly List<Transform> children = new List<Transform>();
+        Transform parentTransform;
+
+        public Vector3 localPosition { get; set; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        public Vector3 localScale { get; set; } = Vector3.one;
+
+        internal void CopyFrom(Transform o)
+        {
+            localPosition = o.localPosition;
+            localRotation = o.localRotation;
+            localScale = o.localScale;
+            parentTransform = o.parentTransform;
+            children.AddRange(o.children);
+            foreach (Transform c in children)
+            {
+                c.parentTransform = this;
+            }
+            if (parentTransform != null)
+            {
+                parentTransform.children[parentTransform.children.IndexOf(o)] = this;
+            }
+        }
+
+        public Transform parent { get { return parentTransform; } set { SetParent(value); } }
+        public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
+        public int childCount { get { return children.Count(c => !c.destroyed); } }
+        public Transform GetChild(int i) { return children.Where(c => !c.destroyed).ElementAt(i); }
+        public System.Collections.IEnumerator GetEnumerator() { return children.Where(c => !c.destroyed).ToList().GetEnumerator(); }
+
+        public Transform Find(string n)
+        {
+            foreach (Transform c in children)
+            {
+                if (c.name == n)
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        public void SetParent(Transform p) { SetParent(p, true); }
+
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            Vector3 pos = position;
+            Quaternion rot = rotation;
+            if (parentTransform != null)
+            {
+                parentTransform.children.Remove(this);
+            }
+            parentTransform = p;
+            if (p != null)
+            {
+                p.children.Add(this);
+            }
+            if (worldPositionStays)
+            {
+                position = pos;
+                rotation = rot;
+            }
+        }
+
+        public Vector3 position
+        {
+            get { return parentTransform == null ? localPosition : parentTransform.position + parentTransform.rotation * localPosition; }
+            set { localPosition = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * (value - parentTransform.position); }
+        }
+
+        public Quaternion rotation
+        {
+            get { return parentTransform == null ? localRotation : parentTransform.rotation * localRotation; }
+            set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
+        }
+
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
+        public Vector3 lossyScale { get { return localScale; } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
+
+        public void Rotate(Vector3 eulerAngles) { localRotation = localRotation * Quaternion.Euler(eulerAngles); }
+        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+        public void Translate(Vector3 v) { position += rotation * v; }
+        public void LookAt(Transform target) { LookAt(target.position); }
+        public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
+        public Vector3 TransformPoint(Vector3 p) { return position + rotation * p; }
+        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Vector3 InverseTransformPoint(Vector3 p) { return Quaternion.Inverse(rotation) * (p - position); }
+        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+    }
+
+    public class RectTransform : Transform
+    {
+        public Vector2 anchoredPosition { get; set; }
+        public Vector2 sizeDelta { get; set; }
+    }
+
+    public class Behaviour : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1); }
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
+        public void CancelInvoke() { Engine.CancelInvoke(this, null); }
+        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
+        public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
+        public bool IsInvoking() { return Engine.IsInvoking(this, null); }
+        public static void print(object message) { Debug.Log(message); }
+    }
+
+    public static class Time
+    {
+        public static float time { get; internal set; }
+        public static float deltaTime { get; internal set; } = 0.02f;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float timeScale { get; set; } = 1;
+        public static int frameCount { get; internal set; }
+    }
+
+    public static class Debug
+    {
+        // where the host writes the game's log lines
+        public static Action<string> logger = Console.WriteLine;
+        public static void Log(object message) { logger(message == null ? "Null" : message.ToString()); }
+        public static void LogWarning(object message) { Log(message); }
+        public static void LogError(object message) { Engine.errors.Add(message == null ? "Null" : message.ToString()); Log(message); }
+        public static void DrawRay(Vector3 a, Vector3 b) { }
+        public static void DrawRay(Vector3 a, Vector3 b, Color c) { }
+        public static void DrawLine(Vector3 a, Vector3 b) { }
+        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
+    }
+}
