@@ -418,7 +418,7 @@ namespace UnityEngine.Networking
         // a client of a host at the address: in this process it joins the host that runs here
         public virtual NetworkClient StartClient()
         {
-            if (NetworkServer.active && (networkAddress == "localhost" || networkAddress == "127.0.0.1" || NetworkDiscovery.IsHostAddress(networkAddress)))
+            if (NetworkServer.active && singleton != null && networkAddress == singleton.networkAddress)
             {
                 NetworkClient.active = true;
                 NetworkConnection conn = new NetworkConnection { connectionId = NetworkServer.connections.Count, address = networkAddress };
@@ -554,11 +554,6 @@ namespace UnityEngine.Networking
         public bool isClient { get; private set; }
         public bool running { get { return isServer || isClient; } }
 
-        // the address other machines reach this host at (a setting of the host)
-        public static string hostAddress = "localhost";
-
-        internal static bool IsHostAddress(string address) { return address == hostAddress; }
-
         public bool Initialize() { return true; }
 
         public bool StartAsServer()
@@ -586,9 +581,9 @@ namespace UnityEngine.Networking
             {
                 return;
             }
-            foreach (NetworkDiscovery s in servers.Where(s => s != this && s.isServer && heard.Add(s)).ToList())
+            foreach (NetworkDiscovery s in servers.Where(s => s.isServer && heard.Add(s)).ToList())
             {
-                OnReceivedBroadcast(hostAddress, s.broadcastData);
+                OnReceivedBroadcast(NetworkManager.singleton.networkAddress, s.broadcastData);
             }
         }
 

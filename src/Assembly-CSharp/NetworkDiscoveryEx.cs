@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+
+public class NetworkDiscoveryEx : NetworkDiscovery
+{
+  public GameObject joinButton;
+
+  public Transform joinButtonTransform;
+
+  public override void OnReceivedBroadcast(string fromAddress, string data)
+  {
+    GameObject obj = (GameObject)Instantiate(joinButton, joinButtonTransform.position, Quaternion.identity);
+    obj.transform.SetParent(GameObject.Find("Canvas").transform);
+    obj.transform.localScale = Vector3.one;
+    obj.GetComponentInChildren<Text>().text = "Join the game at " + fromAddress;
+
+    JoinButton button = obj.GetComponent<JoinButton>();
+    button.onClick.RemoveAllListeners();
+    button.onClick.AddListener(button.JoinClick);
+  }
+
+  public void Join(string serverIP)
+  {
+    StopBroadcast();
+
+    NetworkManager.singleton.networkAddress = serverIP;
+    NetworkManager.singleton.StartClient();
+  }
+}
