@@ -245,7 +245,7 @@ public class AIWinterAttack : NetworkBehaviour
 		else if (aiHealth != null && aiHealth.TakeDamage(reduceDamage))
 			GetComponent<AIScore>().AddKill();
 
-		CallRpcWinterHit(takeDamagePlayer.name);
+		RpcWinterHit(takeDamagePlayer.name);
 	}
 
 	[ClientRpc]

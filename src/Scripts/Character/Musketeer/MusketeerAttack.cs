@@ -49,7 +49,7 @@ public class MusketeerAttack : NetworkBehaviour
 
 		musketeerReload.ConsumeAmmo();
 
-		CallCmdGunShoot();	
+		CmdGunShoot();	
 	}
 
 	[Command]
@@ -157,7 +157,7 @@ public class MusketeerAttack : NetworkBehaviour
                 hitObject.GetComponent<IceSpike>().SetExpired();
             }
 
-			CallRpcGunShoot(hit.point);
+			RpcGunShoot(hit.point);
 		}
 	}
 

@@ -58,7 +58,7 @@ public class MusketeerBurst : NetworkBehaviour
 			return;
 		}
 
-		CallCmdBurst();
+		CmdBurst();
 
 		currentBurst++;
 
@@ -179,7 +179,7 @@ public class MusketeerBurst : NetworkBehaviour
 				hitObject.GetComponent<IceSpike>().SetExpired();
 			}
 
-			CallRpcBurst(hit.point);
+			RpcBurst(hit.point);
 		}
 	}
 
