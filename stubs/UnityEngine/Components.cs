@@ -64,14 +64,14 @@ namespace UnityEngine
             }
             Vector3 d = target - transform.position;
             d.y = 0;
-            if (d.magnitude <= Math.Max(stoppingDistance, 0.05f))
+            if (d.magnitude <= stoppingDistance || d.magnitude < 1e-4f)
             {
                 velocity = Vector3.zero;
                 return;
             }
             float step = Math.Min(speed * Time.deltaTime, d.magnitude - stoppingDistance);
             velocity = d.normalized * speed;
-            transform.position += d.normalized * Math.Max(0, step);
+            transform.position += d.normalized * step;
             if (updateRotation)
             {
                 transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(d), angularSpeed * Time.deltaTime);
