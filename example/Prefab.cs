@@ -160,6 +160,10 @@ public static class Prefab
             {
                 f.SetValue(c, new[] { Child(c.gameObject, f.Name, Vector3.up).AddComponent<ParticleSystem>() });
             }
+            else if (t == typeof(UnityEngine.UI.Image))
+            {
+                f.SetValue(c, Child(c.gameObject, f.Name, Vector3.up * 2.5f).AddComponent<UnityEngine.UI.Image>());
+            }
             else if (t == typeof(Transform))
             {
                 f.SetValue(c, Child(c.gameObject, f.Name, new Vector3(0, 1, 0.8f)).transform);
@@ -192,13 +196,52 @@ public static class Prefab
         return go;
     }
 
-    // an animator table with Idle, Move (bool IsMoving) and the given states
+    // an animator table with Idle, Move (bool IsMoving) and Die (trigger IsDying, from any state)
     public static RuntimeAnimatorController Animator(string name)
     {
         RuntimeAnimatorController c = new RuntimeAnimatorController(name);
         c.AddState("Move", 0);
         c.AddBool("IsMoving", "Move", "Idle");
+        c.AddState("Die", 0);
+        c.AddTrigger("IsDying", "Die", "Any");
         return c;
+    }
+
+    // the coin a character drops when it dies
+    public static GameObject Coin()
+    {
+        GameObject coin = Networked("Coin", "Untagged");
+        Sphere(coin, 0.5f, true).enabled = false;
+        Add(coin, "Coin", null);
+        return coin;
+    }
+
+    // a player's character: the parts every player prefab has, then the character's own scripts
+    public static GameObject Player(string name, RuntimeAnimatorController controller)
+    {
+        GameObject go = Character(name, controller);
+        Add(go, "PlayerEffect", new { regularColor = Color.green, trembleColor = Color.yellow, venomousColor = new Color(0.5f, 0, 0.5f), frozenColor = Color.cyan, crampColor = Color.magenta, curseColor = Color.black, bleedingColor = Color.red });
+        Add(go, "PlayerMotion", new { moveSpeed = 5f });
+        Add(go, "PlayerSkill", new { arcane = Child(go, "Arcane", Vector3.up * 2.5f) });
+        Add(go, "PlayerHealth", new { maxHealth = 100, coinPrefab = Coin(), coinGold = 10 });
+        Add(go, "PlayerScore", null);
+        return go;
+    }
+
+    // a robot: the parts every robot prefab has, then the character's own scripts and trigger spheres
+    public static GameObject Robot(string name, RuntimeAnimatorController controller)
+    {
+        GameObject go = Character(name, controller);
+        NavMeshAgent agent = go.AddComponent<NavMeshAgent>();
+        agent.speed = 4;
+        agent.stoppingDistance = 1;
+        Add(go, "AIMotion", null);
+        Add(go, "AIEffect", null);
+        Add(go, "AIHealth", new { maxHealth = 100, coinPrefab = Coin(), coinGold = 10 });
+        Add(go, "AIScore", null);
+        Add(go, "AISkill", new { arcane = Child(go, "Arcane", Vector3.up * 2.5f) });
+        Add(go, "AISetup", new { colorRenderer = Child(go, "Ring", Vector3.zero).AddComponent<MeshRenderer>() });
+        return go;
     }
 
     // a state entered by a trigger from Idle or Move, lasting `length` seconds, with its animation events

@@ -119,6 +119,7 @@ namespace UnityEngine
         public void Pause() { stopAt = -1; }
     }
 
+    // particles move in the system's local space along its forward at startSpeed, one burst per play
     public class ParticleSystem : Component
     {
         public struct Particle
@@ -130,6 +131,8 @@ namespace UnityEngine
 
         float startedAt = -1;
         bool stopped = true;
+        bool emitted;
+        readonly List<Particle> alive = new List<Particle>();
 
         public float duration { get; set; } = 1;
         public bool loop { get; set; }
@@ -137,13 +140,21 @@ namespace UnityEngine
         public float startLifetime { get; set; } = 1;
         public float startSize { get; set; } = 1;
         public float startSpeed { get; set; } = 5;
+        public int burst { get; set; } = 1;
         public bool playOnAwake { get; set; }
-        public Particle[] particles = new Particle[0];
 
         public bool isPlaying { get { return !stopped && (loop || Time.time < startedAt + startDelay + duration + startLifetime); } }
-        public bool isStopped { get { return !isPlaying; } }
+        public bool isStopped { get { return !isPlaying && alive.Count == 0; } }
         public bool isEmitting { get { return !stopped; } }
-        public int particleCount { get { return isPlaying ? Math.Max(1, particles.Length) : 0; } }
+        public int particleCount { get { return alive.Count; } }
+
+        void Awake()
+        {
+            if (playOnAwake)
+            {
+                Play();
+            }
+        }
 
         public void Play() { Play(true); }
 
@@ -151,30 +162,59 @@ namespace UnityEngine
         {
             startedAt = Time.time;
             stopped = false;
-            if (particles.Length == 0)
-            {
-                particles = new[] { new Particle { position = transform.position, velocity = transform.forward * startSpeed, lifetime = startLifetime } };
-            }
+            emitted = false;
         }
 
         public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { stopped = true; }
         public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { particles = new Particle[0]; }
+        public void Clear(bool withChildren) { alive.Clear(); }
         public void Pause() { stopped = true; }
         public void Simulate(float t) { }
         public void Emit(int count) { Play(); }
 
+        // one frame: the burst once the delay is over, then the particles move and age
+        internal void Advance(float dt)
+        {
+            if (!stopped && !emitted && Time.time >= startedAt + startDelay)
+            {
+                emitted = true;
+                for (int i = 0; i < burst; ++i)
+                {
+                    alive.Add(new Particle { position = Vector3.zero, velocity = Vector3.forward * startSpeed, lifetime = startLifetime });
+                }
+            }
+            for (int i = alive.Count - 1; i >= 0; --i)
+            {
+                Particle p = alive[i];
+                p.position += p.velocity * dt;
+                p.lifetime -= dt;
+                if (p.lifetime <= 0)
+                {
+                    alive.RemoveAt(i);
+                }
+                else
+                {
+                    alive[i] = p;
+                }
+            }
+            if (loop && !stopped && alive.Count == 0 && Time.time >= startedAt + startDelay + duration)
+            {
+                Play();
+            }
+        }
+
         public int GetParticles(Particle[] buffer)
         {
-            int n = Math.Min(buffer.Length, particleCount == 0 ? 0 : particles.Length);
-            Array.Copy(particles, buffer, n);
+            int n = Math.Min(buffer.Length, alive.Count);
+            alive.CopyTo(0, buffer, 0, n);
             return n;
         }
 
         public void SetParticles(Particle[] buffer, int size)
         {
-            particles = buffer.Take(size).ToArray();
+            alive.Clear();
+            alive.AddRange(buffer.Take(size));
         }
     }
 

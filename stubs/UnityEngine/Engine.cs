@@ -117,6 +117,10 @@ namespace UnityEngine
 
         internal static void AwakeComponent(Component c)
         {
+            if (c is ParticleSystem)
+            {
+                Call(c, "Awake", null);
+            }
             if (c is MonoBehaviour)
             {
                 Call(c, "Awake", null);
@@ -346,6 +350,10 @@ namespace UnityEngine
             foreach (MonoBehaviour b in Behaviours(live))
             {
                 Call(b, "FixedUpdate", null);
+            }
+            foreach (ParticleSystem p in live.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<ParticleSystem>()).ToList())
+            {
+                p.Advance(Time.deltaTime);
             }
             Physics.Step(live);
             RunTimers();
