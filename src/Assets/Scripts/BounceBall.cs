@@ -7,6 +7,10 @@ public class BounceBall : NetworkBehaviour
     public int hitDamage;
     // 弹跳球射出的速度
     public float bounceForce;
+    // 弹跳球落地后向上弹起的速度
+    public float bounceSpeed;
+    // 检测地面的距离，约为弹跳球的半径
+    public float groundCheckDistance;
     // 弹跳球存在的时间
     public float lifeTime;
 
@@ -30,10 +34,22 @@ public class BounceBall : NetworkBehaviour
         Destroy(gameObject, lifeTime);
     }
 
-    // 记录每个物理帧的速度
+    // 弹跳球落到地面时向上弹起，并记录每个物理帧的速度，只在服务器端执行
     void FixedUpdate()
     {
-        lastVelocity = rigbody.velocity;
+        if (!isServer)
+            return;
+
+        Vector3 velocity = rigbody.velocity;
+        RaycastHit hitInfo;
+
+        if (velocity.y <= 0.0f && Physics.Raycast(new Ray(transform.position, Vector3.down), out hitInfo, groundCheckDistance, LayerMask.GetMask("Ground")))
+        {
+            velocity.y = bounceSpeed;
+            rigbody.velocity = velocity;
+        }
+
+        lastVelocity = velocity;
     }
 
     // 弹跳球碰撞判定，只在服务器端执行
@@ -127,21 +143,12 @@ public class BounceBall : NetworkBehaviour
             collision.collider.GetComponent<BearGuard>().SetExpired(2);
             Destroy(gameObject);
         }
-        else
+        else if (((1 << collision.collider.gameObject.layer) & LayerMask.GetMask("Ground")) == 0)
         {
-            // 撞到地面或墙壁时反弹
-            Vector3 normal;
-
-            if (((1 << collision.collider.gameObject.layer) & LayerMask.GetMask("Ground")) != 0)
-            {
-                normal = Vector3.up;
-            }
-            else
-            {
-                normal = transform.position - collision.transform.position;
-                normal.y = 0.0f;
-                normal = normal.normalized;
-            }
+            // 撞到墙壁等障碍物时水平反弹，地面的反弹在FixedUpdate中处理
+            Vector3 normal = transform.position - collision.transform.position;
+            normal.y = 0.0f;
+            normal = normal.normalized;
 
             rigbody.velocity = lastVelocity - 2.0f * Vector3.Dot(lastVelocity, normal) * normal;
         }
