@@ -5,6 +5,7 @@ using UnityEngine.Networking;
 
 public class WolfGuard : NetworkBehaviour
 {
+    public enum WeaponType { ARCHER = 1 }
     public AudioClip wolfGuardAttackSound;
     public AudioClip wolfGuardDieSound;
 

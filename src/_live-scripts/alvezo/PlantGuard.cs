@@ -4,6 +4,7 @@ using UnityEngine.Networking;
 
 public class PlantGuard : NetworkBehaviour
 {
+	public enum WeaponType { ARCHER = 1 }
 	public AudioClip plantGuardAttackSound;
 	public AudioClip plantGuardDieSound;
 	public float lifeTime = 0;
