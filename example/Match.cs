@@ -14,7 +14,6 @@ public class Match
     readonly Dictionary<GameObject, string> last = new Dictionary<GameObject, string>();
     readonly HashSet<GameObject> seen = new HashSet<GameObject>();
     Vector3 pointer;
-    bool pressed;
 
     public Match(Action<string> print)
     {
@@ -44,6 +43,7 @@ public class Match
             print("Added a robot: " + robot);
         }
         Animator.stateEntered = OnState;
+        seen.UnionWith(Engine.Live());
         Scenes.Ready();
         Player = NetworkManager.singleton.client.connection.playerControllers.Last();
         print("The match begins in the game scene");
@@ -180,7 +180,6 @@ public class Match
     public void Press(Vector3 point)
     {
         pointer = point;
-        pressed = true;
         Input.Press(new Vector3(point.x, point.z, 0));
         Step();
     }
@@ -198,7 +197,6 @@ public class Match
 
     public void Release()
     {
-        pressed = false;
         Input.Release(new Vector3(pointer.x, pointer.z, 0));
         Step();
     }

@@ -5,7 +5,7 @@ public class AIScore : NetworkBehaviour
 {
     // 机器人的击杀数
     [SyncVar]
-    int kill;
+    int kills;
     // 机器人拥有的金币
     [SyncVar]
     int gold;
@@ -13,7 +13,7 @@ public class AIScore : NetworkBehaviour
     // 增加一次击杀
     public void AddKill()
     {
-        kill++;
+        kills++;
     }
 
     // 增加拾取的金币
