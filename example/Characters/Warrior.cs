@@ -13,7 +13,7 @@ public static class WarriorPrefabs
         c.AddState("Charge", 0);
         c.AddBool("IsCharging", "Charge", "Idle", "Move", "Block");
         Prefab.Action(c, "IsRoaring", "Roar", 1f, 0.4f, "Roar");
-        Prefab.Action(c, "IsCountering", "Counter", 0.8f, 0.1f, "Counter");
+        Prefab.Action(c, "IsCountering", "Counter", 1f, 0.1f, "Counter");
         foreach (RuntimeAnimatorController.Transition t in c.transitions)
         {
             if (t.trigger != null && t.to != "Die")
@@ -29,7 +29,7 @@ public static class WarriorPrefabs
         GameObject go = Prefab.Player("Warrior", Animator());
         Prefab.Add(go, "WarriorAttack", new { attackDamage = 20, attackRadius = 2.5f, attackAngle = 120f });
         Prefab.Add(go, "WarriorBlock", new { blockAngle = 120f });
-        Prefab.Add(go, "WarriorCharge", new { maxChargeSpeed = 14f, chargeSmoothTime = 0.1f, stunDuration = 2f, chargeDuration = 0.6f });
+        Prefab.Add(go, "WarriorCharge", new { maxChargeSpeed = 14f, chargeSmoothTime = 0.05f, stunDuration = 2f, chargeDuration = 0.6f });
         Prefab.Add(go, "WarriorRoar", new { roarRadius = 6f, trembleDuration = 3f });
         Prefab.Add(go, "WarriorCounter", new { counterAngle = 120f });
         Prefab.Add(go, "WarriorController", new { rayLength = 100f, targetTouchRadius = 1f, preSkillWithinRadius = 1.5f, preSkillHoldInterval = 0.5f, preSkillDragLength = 2f, chargeInterval = 5f, roarInterval = 8f, counterInterval = 6f });
@@ -42,11 +42,11 @@ public static class WarriorPrefabs
         Prefab.Add(go, "AIWarriorAttack", new { attackDamage = 20, attackRadius = 2.5f, attackAngle = 120f, lockCheckInterval = 0.2f, monsterSpotProbability = 3 });
         Prefab.Add(go, "AIWarriorCharge", new { maxChargeSpeed = 14f, stunDuration = 2f, chargeDuration = 0.6f, checkSkillInterval = 1f, chargeCheckOffset = 1f, chargeCheckRange = 8f, chargeInterval = 5f, castSkillProbability = 5 });
         Prefab.Add(go, "AIWarriorRoar", new { roarRadius = 6f, trembleDuration = 3f, checkSkillInterval = 1f, roarInterval = 8f, castSkillProbability = 5 });
-        Prefab.Add(go, "AIWarriorCounter", new { counterAngle = 120f, counterCheckRange = 10f, counterMinDistance = 2f, counterInterval = 6f });
+        Prefab.Add(go, "AIWarriorCounter", new { counterAngle = 120f, counterCheckRange = 15f, counterMinDistance = 2f, counterInterval = 6f });
         Prefab.Trigger(go, "AIWarriorSpot", 12);
         Prefab.Trigger(go, "AIWarriorDetectAttack", 2.5f);
         Prefab.Trigger(go, "AIWarriorDetectCharge", 1f);
-        Prefab.Trigger(go, "AIWarriorDetectCounter", 10f);
+        Prefab.Trigger(go, "AIWarriorDetectCounter", 8f);
         return go;
     }
 }

@@ -124,10 +124,16 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            bool again = value && !active && awakened;
             active = value;
             if (value && !IsPrefab)
             {
                 Engine.Awaken(this);
+            }
+            // as in Unity, a particle system that plays on awake plays again each time its object is enabled
+            foreach (ParticleSystem p in again ? GetComponentsInChildren<ParticleSystem>().Where(p => p.playOnAwake) : new ParticleSystem[0])
+            {
+                p.Play();
             }
         }
 

@@ -458,7 +458,11 @@ namespace UnityEngine
             {
                 return;
             }
-            Vector3 d = Body(x).transform.position - Body(y).transform.position;
+            Vector3 px = Body(x).transform.position, py = Body(y).transform.position;
+            // out of a box along its nearest face, not toward its centre (a long wall)
+            py = y is BoxCollider ? ((BoxCollider)y).Closest(px) : py;
+            px = x is BoxCollider ? ((BoxCollider)x).Closest(py) : px;
+            Vector3 d = px - py;
             d.y = 0;
             if (d.sqrMagnitude < 1e-8f)
             {
