@@ -11,7 +11,7 @@ public static class WarriorPrefabs
         c.AddCondition(a => a.GetFloat("IdleTime") > 1, "Block", "Idle");
         c.AddCondition(a => a.GetBool("IsMoving"), "Move", "Block");
         c.AddState("Charge", 0);
-        c.AddBool("IsCharging", "Charge", "Idle", "Move", "Block");
+        c.AddBool("IsCharging", "Charge", "Idle", "Move", "Block", "Attack");
         Prefab.Action(c, "IsRoaring", "Roar", 1f, 0.4f, "Roar");
         Prefab.Action(c, "IsCountering", "Counter", 1f, 0.1f, "Counter");
         foreach (RuntimeAnimatorController.Transition t in c.transitions)

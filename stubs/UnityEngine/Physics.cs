@@ -383,9 +383,11 @@ namespace UnityEngine
                 Vector3 m = o - s;
                 float sb = Vector3.Dot(m, d), sc = m.sqrMagnitude - r * r;
                 float disc = sb * sb - sc;
-                if (disc >= 0)
+                // a ray that grazes the round end within a centimetre touches it (a ray along the ground from one
+                // character's feet meets another's)
+                if (disc >= -1e-4f)
                 {
-                    float t = -sb - (float)Math.Sqrt(disc);
+                    float t = -sb - (float)Math.Sqrt(Math.Max(0, disc));
                     if (t >= 0 && (best < 0 || t < best))
                     {
                         best = t;

@@ -1,0 +1,361 @@
+// The Warrior's and the Werewolf's jobs (JOBS.md §1 and §2), run through the start's lobby and scenes, then the
+// rules they rest on: the attack cone, the block and counter angles, what stops a charge, the howl's pull.
+using System;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+public class WarriorWerewolfTests
+{
+    // a match after its first frames, the player at the centre facing +z
+    static Arena Begin(string player, params string[] robots)
+    {
+        Arena a = new Arena(player, robots);
+        a.Run(0.2f);
+        Arena.Place(a.Player, 0, 0, 0, 1);
+        return a;
+    }
+
+    static GameObject Robot(int n)
+    {
+        return Arena.Find("Robot" + n);
+    }
+
+    // a robot that neither walks nor spots anyone, placed facing the centre
+    static GameObject Still(int n, float x, float z)
+    {
+        GameObject robot = Robot(n);
+        robot.GetComponent<NavMeshAgent>().enabled = false;
+        foreach (Transform t in robot.transform)
+        {
+            if (t.name.EndsWith("Spot"))
+            {
+                t.gameObject.SetActive(false);
+            }
+        }
+        Arena.Place(robot, x, z, 0, 0);
+        return robot;
+    }
+
+    // a robot left to its own AI loop with the given skill slot, placed facing the centre
+    static GameObject Free(int n, int slot, float x, float z)
+    {
+        GameObject robot = Robot(n);
+        robot.GetComponent<AISkill>().skillSlot = slot;
+        Arena.Place(robot, x, z, 0, 0);
+        return robot;
+    }
+
+    // a robot's skill checker that casts whenever its gate lets it (no dice)
+    static void Sure(Component skill)
+    {
+        Arena.Set(skill, "castSkillProbability", 10);
+    }
+
+    static int Health(GameObject go)
+    {
+        PlayerHealth p = go.GetComponent<PlayerHealth>();
+        return p != null ? p.GetHealth() : (int)Math.Round(go.GetComponent<AIHealth>().GetHealthScale() * 100);
+    }
+
+    static bool Stunned(GameObject go)
+    {
+        return go.GetComponent<PlayerEffect>() != null ? go.GetComponent<PlayerEffect>().CheckStun() : go.GetComponent<AIEffect>().CheckStun();
+    }
+
+    static bool Trembling(GameObject go)
+    {
+        return go.GetComponent<PlayerEffect>() != null ? go.GetComponent<PlayerEffect>().CheckTremble() : go.GetComponent<AIEffect>().CheckTremble();
+    }
+
+    static bool In(GameObject go, string state)
+    {
+        return go.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(state);
+    }
+
+    // runs frames until the condition holds (true) or the time is up (false)
+    static bool Until(Arena a, Func<bool> condition, float seconds)
+    {
+        for (float t = 0; t < seconds; t += Time.fixedDeltaTime)
+        {
+            a.Match.Step();
+            if (condition())
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    // typed input: press at a point, drag to another, release (a drag skill of the chosen slot)
+    static void Swipe(Arena a, int slot, float toX, float toZ)
+    {
+        a.Match.Slot(slot);
+        a.Match.Press(a.Player.transform.position);
+        a.Match.Drag(new Vector3(toX, 0, toZ));
+        a.Match.Release();
+    }
+
+    // typed input: press on the player and hold (a hold skill of the chosen slot)
+    static void Hold(Arena a, int slot, float seconds)
+    {
+        a.Match.Slot(slot);
+        a.Match.Press(a.Player.transform.position);
+        a.Run(seconds);
+        a.Match.Release();
+    }
+
+    // a FireBolt as the Mage's CmdCastSpell makes it (the Mage's prefab is not in the start yet): the particle
+    // carries the trigger sphere; the bolt is on Ignore Raycast so that its sphere does not stop the counter's ray
+    static GameObject Bolt(GameObject from, GameObject at)
+    {
+        GameObject prefab = Prefab.Networked("FireBolt", "Untagged");
+        prefab.layer = LayerMask.NameToLayer("Ignore Raycast");
+        prefab.AddComponent<AudioSource>();
+        ParticleSystem particle = prefab.AddComponent<ParticleSystem>();
+        particle.playOnAwake = true;
+        particle.startSpeed = 10;
+        particle.startLifetime = 2;
+        Prefab.Sphere(prefab, 0.3f, true);
+        Prefab.Add(prefab, "FireBolt", new { hitDamage = 15, hitForce = 100f, collideOffset = 0.5f, destroyDelay = 0.5f });
+        Vector3 d = at.transform.position - from.transform.position;
+        GameObject bolt = (GameObject)UnityEngine.Object.Instantiate(prefab, from.transform.position + Vector3.up, Quaternion.LookRotation(d));
+        bolt.GetComponent<FireBolt>().SetOwner(from.name);
+        NetworkServer.Spawn(bolt);
+        return bolt;
+    }
+
+    // a Gargoyle's cure on a robot, in its Cure state
+    static void Curing(GameObject robot)
+    {
+        robot.AddComponent<AIGargoyleCure>().PreStartClient();
+        robot.GetComponent<Animator>().Play("Cure");
+    }
+
+    [Fact]
+    public void WA_1_player_normal_attack_hits_the_robot_in_the_cone()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Still(2, 0, 2);
+        a.Match.Touch(new Vector3(0, 0, 1.8f));
+        a.Run(0.5f);
+        Assert.True(a.Logged("Player1: Attack"));
+        Assert.Equal(80, Health(robot));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WA_2_player_blocks_a_bolt_from_the_front_after_standing_still()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Still(2, 0, 8);
+        a.Run(1.2f);
+        Assert.True(In(a.Player, "Block"));
+        Bolt(robot, a.Player);
+        a.Run(1);
+        Assert.Equal(100, Health(a.Player));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WA_3_player_charge_stuns_the_robot_it_runs_into()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Still(2, 0, 5);
+        Swipe(a, 0, 0, 3);
+        Assert.True(Until(a, () => Stunned(robot), 1));
+        Assert.True(a.Logged("Player1: Charge"));
+        Assert.False(Stunned(a.Player));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WA_4_player_roar_makes_the_robots_in_range_tremble()
+    {
+        Arena a = Begin("Warrior", "Warrior", "Warrior", "Warrior");
+        GameObject near = Still(2, 0, 4), side = Still(3, -5, 0), far = Still(4, 0, 9);
+        a.Run(3);
+        Hold(a, 1, 0.6f);
+        a.Run(0.5f);
+        Assert.True(Trembling(near));
+        Assert.True(Trembling(side));
+        Assert.False(Trembling(far));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WA_5_player_counter_sends_a_bolt_back_at_its_shooter()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Still(2, 0, 8);
+        a.Run(1);
+        Swipe(a, 2, 0, 3);
+        Assert.True(In(a.Player, "Counter"));
+        Bolt(robot, a.Player);
+        a.Run(2);
+        Assert.Equal(100, Health(a.Player));
+        Assert.Equal(85, Health(robot));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WA_6_robot_spots_the_player_and_chases_it()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Free(2, 2, 0, 11);
+        a.Run(1);
+        Assert.Equal(AIBehavior.Attack, robot.GetComponent<AIMotion>().GetAIBehavior());
+        Assert.True(robot.transform.position.z < 8);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WA_7_robot_melee_hits_the_player_and_scores_the_kill()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Free(2, 2, 0, 2);
+        a.Player.GetComponent<PlayerHealth>().TakeDamage(80);
+        Assert.True(Until(a, () => a.Player.GetComponent<PlayerEffect>().CheckDead(), 2));
+        Assert.True(a.Logged("Robot2: Attack"));
+        Assert.Equal(1, Arena.Field<int>(robot.GetComponent<AIScore>(), "kills"));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WA_8_robot_charge_stuns_the_player()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        Sure(Free(2, 0, 0, 11).GetComponent<AIWarriorCharge>());
+        Assert.True(Until(a, () => Stunned(a.Player), 3));
+        Assert.True(a.Logged("Robot2: Charge"));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WA_9_robot_roar_makes_the_player_and_robots_near_it_tremble()
+    {
+        Arena a = Begin("Warrior", "Warrior", "Warrior");
+        GameObject robot = Free(2, 1, 0, 4), other = Still(3, 3, 3);
+        Assert.True(Until(a, () => Trembling(a.Player), 4));
+        Assert.True(a.Logged("Robot2: Roar"));
+        Assert.True(Trembling(other));
+        Assert.False(Trembling(robot));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WA_10_robot_counters_a_bolt_and_sends_it_back()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Free(2, 2, 0, 9);
+        Arena.Place(a.Player, 0, 0, 0, -1);
+        a.Run(0.3f);
+        Bolt(a.Player, robot);
+        Assert.True(Until(a, () => In(robot, "Counter"), 1));
+        a.Run(2);
+        Assert.Equal(100, Health(robot));
+        Assert.Equal(85, Health(a.Player));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WW_1_player_claw_hits_the_robot_in_the_cone()
+    {
+        Arena a = Begin("Werewolf", "Warrior");
+        GameObject robot = Still(2, 0, 2);
+        a.Match.Touch(new Vector3(0, 0, 1.8f));
+        a.Run(0.5f);
+        Assert.True(a.Logged("Player1: Attack"));
+        Assert.Equal(80, Health(robot));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WW_2_player_forward_attack_hits_the_robot_it_runs_into()
+    {
+        Arena a = Begin("Werewolf", "Warrior");
+        GameObject robot = Still(2, 0, 4);
+        Swipe(a, 0, 0, 3);
+        a.Run(1);
+        Assert.True(a.Logged("Player1: ForwardAttack"));
+        Assert.Equal(75, Health(robot));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WW_3_player_dodge_attack_jumps_back_then_hits_the_robot()
+    {
+        Arena a = Begin("Werewolf", "Warrior");
+        GameObject robot = Still(2, 0, 2);
+        a.Run(1);
+        Swipe(a, 1, 0, 3);
+        Assert.True(Until(a, () => In(a.Player, "DodgeAttack"), 1));
+        Assert.True(a.Player.transform.position.z < -0.5f);
+        a.Run(1);
+        Assert.Equal(75, Health(robot));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WW_4_player_howl_pulls_the_robots_in_range()
+    {
+        Arena a = Begin("Werewolf", "Warrior", "Warrior", "Warrior");
+        GameObject near = Still(2, 0, 5), side = Still(3, -6, 0), far = Still(4, 0, 10);
+        a.Run(3);
+        Hold(a, 2, 0.6f);
+        a.Run(1);
+        Assert.True(a.Logged("Player1: Howl"));
+        Assert.True(near.transform.position.z < 3);
+        Assert.True(side.transform.position.x > -4);
+        Assert.Equal(10, far.transform.position.z, 2);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WW_5_robot_spots_chases_and_claws_the_player()
+    {
+        Arena a = Begin("Warrior", "Werewolf");
+        GameObject robot = Free(2, 1, 0, 10);
+        Assert.True(Until(a, () => Health(a.Player) < 100, 5));
+        Assert.Equal(AIBehavior.Attack, robot.GetComponent<AIMotion>().GetAIBehavior());
+        Assert.True(a.Logged("Robot2: Attack"));
+        Assert.Equal(80, Health(a.Player));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WW_6_robot_forward_attack_hits_the_player()
+    {
+        Arena a = Begin("Warrior", "Werewolf");
+        GameObject robot = Free(2, 0, 0, 7);
+        Assert.True(Until(a, () => In(robot, "ForwardAttack"), 5));
+        int before = Health(a.Player);
+        a.Run(0.8f);
+        Assert.Equal(before - 25, Health(a.Player));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WW_7_robot_dodge_attack_hits_a_melee_player()
+    {
+        Arena a = Begin("Warrior", "Werewolf");
+        GameObject robot = Free(2, 1, 0, 2);
+        Assert.True(Until(a, () => In(robot, "DodgeAttack"), 5));
+        int before = Health(a.Player);
+        a.Run(0.8f);
+        Assert.Equal(Math.Max(0, before - 25), Health(a.Player));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void WW_8_robot_howl_pulls_the_player()
+    {
+        Arena a = Begin("Warrior", "Werewolf");
+        GameObject robot = Free(2, 2, 0, 7);
+        Assert.True(Until(a, () => a.Logged("Robot2: Howl"), 4));
+        float z = a.Player.transform.position.z;
+        a.Run(1);
+        Assert.True(a.Player.transform.position.z > z + 1);
+        a.NoErrors();
+    }
+}
