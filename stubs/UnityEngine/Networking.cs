@@ -277,6 +277,7 @@ namespace UnityEngine.Networking
             NetworkClient.active = false;
             spawned.Clear();
             connections.Clear();
+            NetworkDiscovery.servers.Clear();
             nextId = 1;
         }
 
@@ -545,7 +546,7 @@ namespace UnityEngine.Networking
     // LAN discovery in one process: a broadcasting host is heard by the listening clients on the next frame
     public class NetworkDiscovery : MonoBehaviour
     {
-        static readonly List<NetworkDiscovery> servers = new List<NetworkDiscovery>();
+        internal static readonly List<NetworkDiscovery> servers = new List<NetworkDiscovery>();
         readonly HashSet<NetworkDiscovery> heard = new HashSet<NetworkDiscovery>();
         public int broadcastPort = 47777;
         public string broadcastData = "HELLO";
