@@ -53,6 +53,7 @@ public class Match
             last[go] = State(go);
             print(string.Format("  {0} ({1}) at {2}", go.name, Kind(go), Ground(go.transform.position)));
         }
+        Step();
         return null;
     }
 

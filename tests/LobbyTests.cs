@@ -57,16 +57,22 @@ public class LobbyTests
         Assert.True(manager.NetworkisAISlot1);
     }
 
+    // the respawn point a character stands at (it has moved one frame since)
+    static int Nearest(GameObject go)
+    {
+        Vector3 p = go.transform.position;
+        int best = Enumerable.Range(0, Scenes.RespawnPoints.Length).OrderBy(i => (Scenes.RespawnPoints[i] - p).magnitude).First();
+        Assert.InRange((Scenes.RespawnPoints[best] - p).magnitude, 0, 0.5f);
+        return best;
+    }
+
     [Fact]
     public void NW_4_robots_spawn_at_free_respawn_points_with_their_names_and_colours()
     {
         Arena arena = new Arena("Warrior", "Warrior", "Warrior");
         GameObject robot2 = Arena.Find("Robot2"), robot3 = Arena.Find("Robot3");
-        Vector3[] points = Scenes.RespawnPoints;
-        Assert.Contains(robot2.transform.position, points);
-        Assert.Contains(robot3.transform.position, points);
-        Assert.NotEqual(arena.Player.transform.position, robot2.transform.position);
-        Assert.NotEqual(robot2.transform.position, robot3.transform.position);
+        int[] points = new[] { arena.Player, robot2, robot3 }.Select(Nearest).ToArray();
+        Assert.Equal(3, points.Distinct().Count());
         Color color = robot3.GetComponent<AISetup>().GetAIColor();
         Assert.Equal(Scenes.Colors[2], new Color(color.r, color.g, color.b));
         Assert.True(arena.Logged("Robot3 (Warrior robot)"));
