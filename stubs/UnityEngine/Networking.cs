@@ -110,7 +110,7 @@ namespace UnityEngine.Networking
 
         static readonly Dictionary<int, KeyValuePair<Type, CmdDelegate>> delegates = new Dictionary<int, KeyValuePair<Type, CmdDelegate>>();
 
-        NetworkIdentity identity { get { return GetComponent<NetworkIdentity>(); } }
+        NetworkIdentity identity { get { return GetComponentInParent<NetworkIdentity>(); } }
         public bool isServer { get { return identity != null && identity.isServer; } }
         public bool isClient { get { return identity != null && identity.isClient; } }
         public bool isLocalPlayer { get { return identity != null && identity.isLocalPlayer; } }
