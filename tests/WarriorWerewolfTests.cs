@@ -358,4 +358,152 @@ public class WarriorWerewolfTests
         Assert.True(a.Player.transform.position.z > z + 1);
         a.NoErrors();
     }
+
+    [Fact]
+    public void Attack_cone_hits_only_what_is_in_front_and_within_reach()
+    {
+        Arena a = Begin("Warrior", "Warrior", "Warrior", "Warrior", "Warrior");
+        GameObject front = Still(2, 0, 2), behind = Still(3, 0, -2), side = Still(4, 2.5f, 0), far = Still(5, 0, 4);
+        a.Match.Touch(new Vector3(0, 0, 1.8f));
+        a.Run(0.5f);
+        Assert.Equal(80, Health(front));
+        Assert.Equal(100, Health(behind));
+        Assert.Equal(100, Health(side));
+        Assert.Equal(100, Health(far));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Block_stops_only_bolts_from_the_front_in_the_block_stance_and_not_when_stunned()
+    {
+        // the player's health after a bolt from a robot at (0, z), once `ready` has run
+        Func<float, Action<Arena>, int> shot = (z, ready) =>
+        {
+            Arena a = Begin("Warrior", "Warrior");
+            GameObject robot = Still(2, 0, z);
+            ready(a);
+            Bolt(robot, a.Player);
+            a.Run(1);
+            return Health(a.Player);
+        };
+        Assert.Equal(100, shot(8, a => a.Run(1.2f)));
+        Assert.Equal(85, shot(-8, a => a.Run(1.2f)));
+        Assert.Equal(85, shot(3, a => { }));
+        Assert.Equal(85, shot(8, a => { a.Run(1.2f); a.Player.GetComponent<PlayerEffect>().SetStun(2); }));
+    }
+
+    [Fact]
+    public void Counter_sends_back_only_bolts_from_the_front()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Still(2, 0, -8);
+        a.Run(1);
+        Swipe(a, 2, 0, 3);
+        Bolt(robot, a.Player);
+        a.Run(1.5f);
+        Assert.Equal(85, Health(a.Player));
+        Assert.Equal(100, Health(robot));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Robot_counters_only_bolts_from_ahead_fired_from_afar_and_only_in_its_counter_slot()
+    {
+        // whether the Warrior robot at (0, 9) chasing the player counters a bolt from `shooter` at `at`
+        Func<int, int, Vector3, bool> counters = (slot, shooter, at) =>
+        {
+            Arena a = Begin("Warrior", "Warrior", "Warrior");
+            GameObject robot = Free(2, slot, 0, 9);
+            GameObject from = shooter == 1 ? a.Player : Still(shooter, at.x, at.z);
+            a.Run(0.3f);
+            Arena.Place(from, at.x, at.z, 0, 0);
+            Bolt(from, robot);
+            return Until(a, () => In(robot, "Counter"), 1);
+        };
+        Assert.True(counters(2, 1, Vector3.zero));
+        Assert.False(counters(2, 3, new Vector3(0, 0, 16)));
+        Assert.False(counters(1, 1, Vector3.zero));
+        Assert.False(counters(2, 1, new Vector3(0, 0, 6.3f)));
+    }
+
+    [Fact]
+    public void Charge_into_a_wall_stuns_the_warrior_itself()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        Still(2, 10, -10);
+        Arena.Place(a.Player, 0, 16, 0, 20);
+        Swipe(a, 0, 0, 19);
+        Assert.True(Until(a, () => Stunned(a.Player), 1));
+        Assert.True(a.Player.transform.position.z < 19.6f);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Charge_into_a_curing_target_stuns_the_warrior_instead_player_and_robot()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Still(2, 0, 5);
+        Curing(robot);
+        Swipe(a, 0, 0, 3);
+        Assert.True(Until(a, () => Stunned(a.Player), 1));
+        Assert.False(Stunned(robot));
+
+        a = Begin("Warrior", "Warrior", "Warrior");
+        GameObject charger = Free(3, 0, -15, 14), target = Still(2, -15, 6);
+        Sure(charger.GetComponent<AIWarriorCharge>());
+        Curing(target);
+        Assert.True(Until(a, () => Stunned(charger), 3));
+        Assert.False(Stunned(target));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Tremble_keeps_the_player_and_the_robot_from_casting()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Still(2, 0, 5);
+        a.Player.GetComponent<PlayerEffect>().SetTremble(3);
+        Swipe(a, 0, 0, 3);
+        a.Run(1);
+        Assert.False(a.Logged("Player1: Charge"));
+        Assert.False(Stunned(robot));
+
+        a = Begin("Warrior", "Werewolf");
+        robot = Free(2, 2, 0, 6);
+        Sure(robot.GetComponent<AIWerewolfHowl>());
+        robot.GetComponent<AIEffect>().SetTremble(3);
+        a.Run(2.5f);
+        Assert.False(a.Logged("Robot2: Howl"));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Robot_howl_pulls_every_character_in_range_toward_itself()
+    {
+        Arena a = Begin("Warrior", "Werewolf", "Warrior", "Warrior");
+        GameObject robot = Free(2, 2, 0, 6), side = Still(3, 6, 6), far = Still(4, 0, -10);
+        Sure(robot.GetComponent<AIWerewolfHowl>());
+        Assert.True(Until(a, () => a.Logged("Robot2: Howl"), 2));
+        Vector3 player = a.Player.transform.position;
+        a.Run(1);
+        Assert.True(a.Player.transform.position.z > player.z + 1);
+        Assert.True(side.transform.position.x < 5);
+        Assert.Equal(-10, far.transform.position.z, 2);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Robot_gives_up_a_dead_target_and_does_not_take_one()
+    {
+        Arena a = Begin("Warrior", "Warrior");
+        GameObject robot = Free(2, 2, 0, 8);
+        a.Run(0.5f);
+        Assert.Equal(AIBehavior.Attack, robot.GetComponent<AIMotion>().GetAIBehavior());
+        a.Player.GetComponent<PlayerHealth>().TakeDamage(100);
+        a.Run(0.5f);
+        Assert.Equal(AIBehavior.Patrol, robot.GetComponent<AIMotion>().GetAIBehavior());
+        a.Run(1);
+        Assert.Equal(AIBehavior.Patrol, robot.GetComponent<AIMotion>().GetAIBehavior());
+        a.NoErrors();
+    }
 }
