@@ -361,6 +361,11 @@ namespace UnityEngine
             {
                 if (!b.destroyed && b.enabled)
                 {
+                    // a script made during this frame starts before its first Update
+                    if (started.Add(b))
+                    {
+                        Call(b, "Start", null);
+                    }
                     Call(b, "Update", null);
                 }
             }

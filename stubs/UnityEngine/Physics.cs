@@ -109,12 +109,13 @@ namespace UnityEngine
         public void MovePosition(Vector3 p) { transform.position = p; }
         public void MoveRotation(Quaternion q) { transform.rotation = q; }
 
-        internal void Integrate(float dt)
+        // moves the body; true when it falls onto the ground in this step
+        internal bool Integrate(float dt)
         {
             if (isKinematic)
             {
                 force = Vector3.zero;
-                return;
+                return false;
             }
             Vector3 v = velocity + force * dt;
             force = Vector3.zero;
@@ -125,6 +126,7 @@ namespace UnityEngine
             v = v * (1f / (1f + drag * dt));
             Vector3 p = transform.position + v * dt;
             float floor = Physics.GroundHeight(this);
+            bool landed = p.y < floor && transform.position.y > floor + 1e-4f;
             if (p.y < floor)
             {
                 p.y = floor;
@@ -136,6 +138,7 @@ namespace UnityEngine
             }
             velocity = v;
             transform.position = p;
+            return landed;
         }
     }
 
@@ -406,7 +409,10 @@ namespace UnityEngine
         {
             foreach (Rigidbody rb in live.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Rigidbody>()).ToList())
             {
-                rb.Integrate(Time.fixedDeltaTime);
+                if (rb.Integrate(Time.fixedDeltaTime))
+                {
+                    Landed(rb);
+                }
             }
             List<Collider> all = All(Engine.Live()).Where(c => c.gameObject.layer != ground).ToList();
             HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
@@ -450,6 +456,17 @@ namespace UnityEngine
             touching.UnionWith(now);
         }
 
+        // a body that falls onto the ground touches it once (the ground's pairs are not followed otherwise)
+        static void Landed(Rigidbody rb)
+        {
+            Vector3 p = rb.transform.position;
+            BoxCollider g = All().OfType<BoxCollider>().FirstOrDefault(b => b.gameObject.layer == ground && p.x >= b.Min.x && p.x <= b.Max.x && p.z >= b.Min.z && p.z <= b.Max.z);
+            foreach (Collider c in rb.GetComponents<Collider>().Where(c => c.Live && g != null).ToList())
+            {
+                Message((c, g), "Enter");
+            }
+        }
+
         // pushes a moving body out of a solid one, sideways
         static void Separate(Collider x, Rigidbody rx, Collider y, Rigidbody ry, float depth)
         {
@@ -458,7 +475,9 @@ namespace UnityEngine
             {
                 return;
             }
-            Vector3 d = Body(x).transform.position - Body(y).transform.position;
+            // from a box, away from its nearest point (a wall's transform need not be at its centre)
+            Vector3 px = Body(x).transform.position, py = Body(y).transform.position;
+            Vector3 d = (x is BoxCollider ? ((BoxCollider)x).Closest(py) : px) - (y is BoxCollider ? ((BoxCollider)y).Closest(px) : py);
             d.y = 0;
             if (d.sqrMagnitude < 1e-8f)
             {
