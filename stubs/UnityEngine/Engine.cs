@@ -342,10 +342,7 @@ namespace UnityEngine
             List<GameObject> live = Live().ToList();
             foreach (MonoBehaviour b in Behaviours(live))
             {
-                if (started.Add(b))
-                {
-                    Call(b, "Start", null);
-                }
+                Begin(b);
             }
             foreach (MonoBehaviour b in Behaviours(live))
             {
@@ -361,11 +358,7 @@ namespace UnityEngine
             {
                 if (!b.destroyed && b.enabled)
                 {
-                    // a script made during this frame starts before its first Update
-                    if (started.Add(b))
-                    {
-                        Call(b, "Start", null);
-                    }
+                    Begin(b);
                     Call(b, "Update", null);
                 }
             }
@@ -393,6 +386,15 @@ namespace UnityEngine
                 }
             }
             Input.EndFrame();
+        }
+
+        // Start comes once before a script's first update
+        static void Begin(MonoBehaviour b)
+        {
+            if (started.Add(b))
+            {
+                Call(b, "Start", null);
+            }
         }
 
         // runs frames for a span of game time
