@@ -11,6 +11,7 @@ public class AssassinAlchemistCultistTests
     {
         GameObject r = Arena.Find(name);
         r.GetComponent<AIMotion>().enabled = false;
+        r.GetComponent<NavMeshAgent>().enabled = false;
         foreach (Collider c in r.GetComponentsInChildren<Collider>().Where(c => c.isTrigger))
         {
             c.gameObject.SetActive(false);
