@@ -461,7 +461,11 @@ namespace UnityEngine
         {
             Vector3 p = rb.transform.position;
             BoxCollider g = All().OfType<BoxCollider>().FirstOrDefault(b => b.gameObject.layer == ground && p.x >= b.Min.x && p.x <= b.Max.x && p.z >= b.Min.z && p.z <= b.Max.z);
-            foreach (Collider c in rb.GetComponents<Collider>().Where(c => c.Live && g != null).ToList())
+            if (g == null)
+            {
+                return;
+            }
+            foreach (Collider c in rb.GetComponents<Collider>().Where(c => c.Live).ToList())
             {
                 Message((c, g), "Enter");
             }
