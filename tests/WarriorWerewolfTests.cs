@@ -105,24 +105,14 @@ public class WarriorWerewolfTests
         a.Match.Release();
     }
 
-    // a FireBolt as the Mage's CmdCastSpell makes it (the Mage's prefab is not in the start yet): the particle
-    // carries the trigger sphere; the bolt is on Ignore Raycast so that its sphere does not stop the counter's ray
-    static GameObject Bolt(GameObject from, GameObject at)
+    // the Cultist's fire totem spell (one of the projectiles a Warrior blocks and counters), cast at a target as
+    // the fire totem casts it
+    static void Spell(GameObject from, GameObject at)
     {
-        GameObject prefab = Prefab.Networked("FireBolt", "Untagged");
-        prefab.layer = LayerMask.NameToLayer("Ignore Raycast");
-        prefab.AddComponent<AudioSource>();
-        ParticleSystem particle = prefab.AddComponent<ParticleSystem>();
-        particle.playOnAwake = true;
-        particle.startSpeed = 10;
-        particle.startLifetime = 2;
-        Prefab.Sphere(prefab, 0.3f, true);
-        Prefab.Add(prefab, "FireBolt", new { hitDamage = 15, hitForce = 100f, collideOffset = 0.5f, destroyDelay = 0.5f });
         Vector3 d = at.transform.position - from.transform.position;
-        GameObject bolt = (GameObject)UnityEngine.Object.Instantiate(prefab, from.transform.position + Vector3.up, Quaternion.LookRotation(d));
-        bolt.GetComponent<FireBolt>().SetOwner(from.name);
-        NetworkServer.Spawn(bolt);
-        return bolt;
+        GameObject spell = (GameObject)UnityEngine.Object.Instantiate(CultistPrefabs.FireTotemSpell(), from.transform.position + Vector3.up, Quaternion.LookRotation(d));
+        spell.GetComponent<FireTotemSpell>().SetOwner(from.name);
+        NetworkServer.Spawn(spell);
     }
 
     // a Gargoyle's cure on a robot, in its Cure state
@@ -145,13 +135,13 @@ public class WarriorWerewolfTests
     }
 
     [Fact]
-    public void WA_2_player_blocks_a_bolt_from_the_front_after_standing_still()
+    public void WA_2_player_blocks_a_spell_from_the_front_after_standing_still()
     {
         Arena a = Begin("Warrior", "Warrior");
         GameObject robot = Still(2, 0, 8);
         a.Run(1.2f);
         Assert.True(In(a.Player, "Block"));
-        Bolt(robot, a.Player);
+        Spell(robot, a.Player);
         a.Run(1);
         Assert.Equal(100, Health(a.Player));
         a.NoErrors();
@@ -184,17 +174,17 @@ public class WarriorWerewolfTests
     }
 
     [Fact]
-    public void WA_5_player_counter_sends_a_bolt_back_at_its_shooter()
+    public void WA_5_player_counter_sends_a_spell_back_at_its_shooter()
     {
         Arena a = Begin("Warrior", "Warrior");
         GameObject robot = Still(2, 0, 8);
         a.Run(1);
         Swipe(a, 2, 0, 3);
         Assert.True(In(a.Player, "Counter"));
-        Bolt(robot, a.Player);
+        Spell(robot, a.Player);
         a.Run(2);
         Assert.Equal(100, Health(a.Player));
-        Assert.Equal(85, Health(robot));
+        Assert.Equal(90, Health(robot));
         a.NoErrors();
     }
 
@@ -244,17 +234,17 @@ public class WarriorWerewolfTests
     }
 
     [Fact]
-    public void WA_10_robot_counters_a_bolt_and_sends_it_back()
+    public void WA_10_robot_counters_a_spell_and_sends_it_back()
     {
         Arena a = Begin("Warrior", "Warrior");
         GameObject robot = Free(2, 2, 0, 9);
         Arena.Place(a.Player, 0, 0, 0, -1);
         a.Run(0.3f);
-        Bolt(a.Player, robot);
+        Spell(a.Player, robot);
         Assert.True(Until(a, () => In(robot, "Counter"), 1));
         a.Run(2);
         Assert.Equal(100, Health(robot));
-        Assert.Equal(85, Health(a.Player));
+        Assert.Equal(90, Health(a.Player));
         a.NoErrors();
     }
 
@@ -374,42 +364,42 @@ public class WarriorWerewolfTests
     }
 
     [Fact]
-    public void Block_stops_only_bolts_from_the_front_in_the_block_stance_and_not_when_stunned()
+    public void Block_stops_only_spells_from_the_front_in_the_block_stance_and_not_when_stunned()
     {
-        // the player's health after a bolt from a robot at (0, z), once `ready` has run
+        // the player's health after a spell from a robot at (0, z), once `ready` has run
         Func<float, Action<Arena>, int> shot = (z, ready) =>
         {
             Arena a = Begin("Warrior", "Warrior");
             GameObject robot = Still(2, 0, z);
             ready(a);
-            Bolt(robot, a.Player);
+            Spell(robot, a.Player);
             a.Run(1);
             return Health(a.Player);
         };
         Assert.Equal(100, shot(8, a => a.Run(1.2f)));
-        Assert.Equal(85, shot(-8, a => a.Run(1.2f)));
-        Assert.Equal(85, shot(3, a => { }));
-        Assert.Equal(85, shot(8, a => { a.Run(1.2f); a.Player.GetComponent<PlayerEffect>().SetStun(2); }));
+        Assert.Equal(90, shot(-8, a => a.Run(1.2f)));
+        Assert.Equal(90, shot(3, a => { }));
+        Assert.Equal(90, shot(8, a => { a.Run(1.2f); a.Player.GetComponent<PlayerEffect>().SetStun(2); }));
     }
 
     [Fact]
-    public void Counter_sends_back_only_bolts_from_the_front()
+    public void Counter_sends_back_only_spells_from_the_front()
     {
         Arena a = Begin("Warrior", "Warrior");
         GameObject robot = Still(2, 0, -8);
         a.Run(1);
         Swipe(a, 2, 0, 3);
-        Bolt(robot, a.Player);
+        Spell(robot, a.Player);
         a.Run(1.5f);
-        Assert.Equal(85, Health(a.Player));
+        Assert.Equal(90, Health(a.Player));
         Assert.Equal(100, Health(robot));
         a.NoErrors();
     }
 
     [Fact]
-    public void Robot_counters_only_bolts_from_ahead_fired_from_afar_and_only_in_its_counter_slot()
+    public void Robot_counters_only_spells_from_ahead_fired_from_afar_and_only_in_its_counter_slot()
     {
-        // whether the Warrior robot at (0, 9) chasing the player counters a bolt from `shooter` at `at`
+        // whether the Warrior robot at (0, 9) chasing the player counters a spell from `shooter` at `at`
         Func<int, int, Vector3, bool> counters = (slot, shooter, at) =>
         {
             Arena a = Begin("Warrior", "Warrior", "Warrior");
@@ -417,7 +407,7 @@ public class WarriorWerewolfTests
             GameObject from = shooter == 1 ? a.Player : Still(shooter, at.x, at.z);
             a.Run(0.3f);
             Arena.Place(from, at.x, at.z, 0, 0);
-            Bolt(from, robot);
+            Spell(from, robot);
             return Until(a, () => In(robot, "Counter"), 1);
         };
         Assert.True(counters(2, 1, Vector3.zero));

@@ -13,7 +13,7 @@ public static class WarriorPrefabs
         c.AddState("Charge", 0);
         c.AddBool("IsCharging", "Charge", "Idle", "Move", "Block", "Attack");
         Prefab.Action(c, "IsRoaring", "Roar", 1f, 0.4f, "Roar");
-        Prefab.Action(c, "IsCountering", "Counter", 1f, 0.1f, "Counter");
+        Prefab.Action(c, "IsCountering", "Counter", 1.5f, 0.1f, "Counter");
         foreach (RuntimeAnimatorController.Transition t in c.transitions)
         {
             if (t.trigger != null && t.to != "Die")
@@ -46,7 +46,7 @@ public static class WarriorPrefabs
         Prefab.Trigger(go, "AIWarriorSpot", 12);
         Prefab.Trigger(go, "AIWarriorDetectAttack", 2.5f);
         Prefab.Trigger(go, "AIWarriorDetectCharge", 1f);
-        Prefab.Trigger(go, "AIWarriorDetectCounter", 8f);
+        Prefab.Trigger(go, "AIWarriorDetectCounter", 10f);
         return go;
     }
 }
