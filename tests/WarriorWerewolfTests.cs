@@ -115,6 +115,16 @@ public class WarriorWerewolfTests
         NetworkServer.Spawn(spell);
     }
 
+    // a Cultist's quake totem (a summon) raised for a robot at a point, as the Cultist raises it
+    static QuakeTotem Totem(GameObject owner, float x, float z)
+    {
+        GameObject totem = (GameObject)UnityEngine.Object.Instantiate(CultistPrefabs.QuakeTotem(), new Vector3(x, 0, z), Quaternion.identity);
+        totem.GetComponent<QuakeTotem>().SetOwner(owner.name);
+        NetworkServer.Spawn(totem);
+        totem.GetComponent<QuakeTotem>().SetUniqueName(owner.name + "QuakeTotem0");
+        return totem.GetComponent<QuakeTotem>();
+    }
+
     // a Gargoyle's cure on a robot, in its Cure state
     static void Curing(GameObject robot)
     {
@@ -361,6 +371,25 @@ public class WarriorWerewolfTests
         Assert.Equal(100, Health(side));
         Assert.Equal(100, Health(far));
         a.NoErrors();
+    }
+
+    [Fact]
+    public void Swing_and_claw_expire_a_summon_and_a_charge_into_one_expires_it_and_stuns_the_warrior()
+    {
+        foreach (string character in new[] { "Warrior", "Werewolf" })
+        {
+            Arena a = Begin(character, "Warrior");
+            QuakeTotem totem = Totem(Still(2, 10, 10), 0, 2);
+            a.Match.Touch(new Vector3(0, 0, 1.8f));
+            a.Run(0.5f);
+            Assert.True(totem.GetExpired());
+        }
+        Arena b = Begin("Warrior", "Warrior");
+        QuakeTotem charged = Totem(Still(2, 10, 10), 0, 4);
+        Swipe(b, 0, 0, 3);
+        Assert.True(Until(b, () => charged.GetExpired(), 1));
+        Assert.True(Stunned(b.Player));
+        b.NoErrors();
     }
 
     [Fact]
