@@ -156,6 +156,19 @@ namespace UnityEngine
             }
         }
 
+        internal void Activate(bool active)
+        {
+            if (!active)
+            {
+                Stop();
+                Clear();
+            }
+            else if (playOnAwake)
+            {
+                Play();
+            }
+        }
+
         public void Play() { Play(true); }
 
         public void Play(bool withChildren)

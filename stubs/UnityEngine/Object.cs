@@ -124,10 +124,16 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            bool again = awakened && active != value;
             active = value;
             if (value && !IsPrefab)
             {
                 Engine.Awaken(this);
+            }
+            // as in Unity, its particle systems lose their particles when it goes, and play anew on awake when it comes back
+            foreach (ParticleSystem p in again ? GetComponents<ParticleSystem>() : new ParticleSystem[0])
+            {
+                p.Activate(value);
             }
         }
 
