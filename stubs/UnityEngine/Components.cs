@@ -69,7 +69,8 @@ namespace UnityEngine
                 velocity = Vector3.zero;
                 return;
             }
-            float step = Math.Min(speed * Time.deltaTime, d.magnitude - stoppingDistance);
+            // it arrives just inside the stopping distance, so that remainingDistance <= stoppingDistance holds there
+            float step = Math.Min(speed * Time.deltaTime, d.magnitude - stoppingDistance + 1e-3f);
             velocity = d.normalized * speed;
             transform.position += d.normalized * step;
             if (updateRotation)
