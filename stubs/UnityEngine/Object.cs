@@ -124,16 +124,16 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            bool again = value && !active && awakened;
+            bool again = awakened && active != value;
             active = value;
             if (value && !IsPrefab)
             {
                 Engine.Awaken(this);
             }
-            // as in Unity, a particle system that plays on awake plays again each time its object is enabled
-            foreach (ParticleSystem p in again ? GetComponentsInChildren<ParticleSystem>().Where(p => p.playOnAwake) : new ParticleSystem[0])
+            // as in Unity, its particle systems lose their particles when it goes, and play anew on awake when it comes back
+            foreach (ParticleSystem p in again ? GetComponents<ParticleSystem>() : new ParticleSystem[0])
             {
-                p.Play();
+                p.Activate(value);
             }
         }
 
