@@ -512,6 +512,19 @@ public class WarriorWerewolfTests
     }
 
     [Fact]
+    public void Robot_dodge_attacks_only_a_melee_target()
+    {
+        foreach (string target in new[] { "Musketeer", "Warrior" })
+        {
+            Arena a = Begin(target, "Werewolf");
+            GameObject robot = Free(2, 1, 0, 2);
+            Sure(robot.GetComponent<AIWerewolfDodgeAttack>());
+            Assert.Equal(target == "Warrior", Until(a, () => In(robot, "Dodge"), 2.5f));
+            Assert.False(a.Player.GetComponent<PlayerEffect>().CheckDead());
+        }
+    }
+
+    [Fact]
     public void Robot_gives_up_a_dead_target_and_does_not_take_one()
     {
         Arena a = Begin("Warrior", "Warrior");
