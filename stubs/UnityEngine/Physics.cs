@@ -459,6 +459,11 @@ namespace UnityEngine
                 return;
             }
             Vector3 d = Body(x).transform.position - Body(y).transform.position;
+            // out of a box (a wall) along its face's normal, not toward its centre
+            if (x is BoxCollider || y is BoxCollider)
+            {
+                d = x is BoxCollider ? ((BoxCollider)x).Closest(Body(y).transform.position) - Body(y).transform.position : Body(x).transform.position - ((BoxCollider)y).Closest(Body(x).transform.position);
+            }
             d.y = 0;
             if (d.sqrMagnitude < 1e-8f)
             {
