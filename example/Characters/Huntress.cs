@@ -54,7 +54,7 @@ public static class HuntressPrefabs
 
     public static GameObject WolfGuard()
     {
-        GameObject go = Guard("WolfGuard", 0.4f, 1f, 6f, 0.3f);
+        GameObject go = Guard("WolfGuard", 0.4f, 1.2f, 6f, 0.3f);
         Prefab.Add(go, "WolfGuard", new { lifeTime = 15f, destroyDelay = 2f, lockCheckInterval = 0.2f, attackCheckInterval = 0.5f, attackMaxDistance = 10f, attackRadius = 2f, attackAngle = 120f, attackDamage = 10 });
         Prefab.Trigger(go, "WolfGuardSpot", 10f);
         Prefab.Trigger(go, "WolfGuardDetectAttack", 2f);
