@@ -453,7 +453,7 @@ public class HuntressArcherTests
     }
 
     [Fact]
-    public void A_bear_lives_longer_than_a_wolf_and_its_life_out_takes_both_its_hits()
+    public void A_bear_dies_when_its_life_runs_out_though_it_takes_two_hits()
     {
         Arena a = new Arena("Huntress", "Warrior");
         Dummy("Robot2", 12, 12);
