@@ -129,9 +129,21 @@ namespace UnityEngine
             public float lifetime { get; set; }
         }
 
+        // the collision module: with both flags on, a particle that reaches the ground or a solid collider ends
+        // there and sends OnParticleCollision(the collider's GameObject) to the system's GameObject scripts
+        public struct CollisionModule
+        {
+            readonly ParticleSystem system;
+            internal CollisionModule(ParticleSystem system) { this.system = system; }
+            public bool enabled { get { return system.collides; } set { system.collides = value; } }
+            public bool sendCollisionMessages { get { return system.sendsCollisions; } set { system.sendsCollisions = value; } }
+        }
+
         float startedAt = -1;
         bool stopped = true;
         bool emitted;
+        bool collides;
+        bool sendsCollisions;
         readonly List<Particle> alive = new List<Particle>();
 
         public float duration { get; set; } = 1;
@@ -142,6 +154,8 @@ namespace UnityEngine
         public float startSpeed { get; set; } = 5;
         public int burst { get; set; } = 1;
         public bool playOnAwake { get; set; }
+        public float gravityModifier { get; set; }
+        public CollisionModule collision { get { return new CollisionModule(this); } }
 
         public bool isPlaying { get { return !stopped && (loop || Time.time < startedAt + startDelay + duration + startLifetime); } }
         public bool isStopped { get { return !isPlaying && alive.Count == 0; } }
@@ -187,11 +201,17 @@ namespace UnityEngine
             for (int i = alive.Count - 1; i >= 0; --i)
             {
                 Particle p = alive[i];
+                p.velocity += Physics.gravity * gravityModifier * dt;
                 p.position += p.velocity * dt;
                 p.lifetime -= dt;
-                if (p.lifetime <= 0)
+                Collider hit = collides && sendsCollisions ? Physics.SolidAt(transform.TransformPoint(p.position)) : null;
+                if (p.lifetime <= 0 || hit != null)
                 {
                     alive.RemoveAt(i);
+                    if (hit != null)
+                    {
+                        Engine.Send(gameObject, "OnParticleCollision", hit.gameObject);
+                    }
                 }
                 else
                 {

@@ -262,6 +262,12 @@ namespace UnityEngine
             return SegmentDistance(a, b, p, p) < r;
         }
 
+        // the first solid collider (the ground too) that holds the point
+        internal static Collider SolidAt(Vector3 p)
+        {
+            return All().FirstOrDefault(c => !c.isTrigger && Contains(c, p));
+        }
+
         public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, AllLayers); }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)

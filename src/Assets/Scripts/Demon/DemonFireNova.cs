@@ -57,7 +57,7 @@ public class DemonFireNova : NetworkBehaviour {
 					enemyDamage = aiGargoyleEvolve.CheckGetEvolveDamage(false, fireNovaDamage);
 				}
 				if (playerHealth != null) {
-					RpcAddExplosionForce(name);
+					RpcAddExplosionForce(hitColliderObject.name);
 					WarriorBlock warriorBlock = hitColliderObject.GetComponent<WarriorBlock>();
 					if (warriorBlock == null || (warriorBlock != null && !warriorBlock.CheckBlocking(transform.position))) {
 						if (playerHealth.TakeDamage(enemyDamage)) {
@@ -66,7 +66,7 @@ public class DemonFireNova : NetworkBehaviour {
 						}
 					}
 				} else if (aiHealth != null) {
-					RpcAddExplosionForce(name);
+					RpcAddExplosionForce(hitColliderObject.name);
 					WarriorBlock warriorBlock = hitColliderObject.GetComponent<WarriorBlock>();
 					if (warriorBlock == null || (warriorBlock != null && !warriorBlock.CheckBlocking(transform.position))) {
 						if (aiHealth.TakeDamage(enemyDamage)) {
