@@ -388,10 +388,11 @@ namespace UnityEngine
             {
                 Vector3 m = o - s;
                 float sb = Vector3.Dot(m, d), sc = m.sqrMagnitude - r * r;
+                // a ray that grazes the end (a ray at the feet toward a character standing on the ground) hits it
                 float disc = sb * sb - sc;
-                if (disc >= 0)
+                if (disc >= -1e-3f)
                 {
-                    float t = -sb - (float)Math.Sqrt(disc);
+                    float t = -sb - (float)Math.Sqrt(Math.Max(0, disc));
                     if (t >= 0 && (best < 0 || t < best))
                     {
                         best = t;
