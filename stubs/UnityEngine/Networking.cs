@@ -110,7 +110,7 @@ namespace UnityEngine.Networking
 
         static readonly Dictionary<int, KeyValuePair<Type, CmdDelegate>> delegates = new Dictionary<int, KeyValuePair<Type, CmdDelegate>>();
 
-        NetworkIdentity identity { get { return GetComponent<NetworkIdentity>(); } }
+        NetworkIdentity identity { get { return GetComponentInParent<NetworkIdentity>(); } }
         public bool isServer { get { return identity != null && identity.isServer; } }
         public bool isClient { get { return identity != null && identity.isClient; } }
         public bool isLocalPlayer { get { return identity != null && identity.isLocalPlayer; } }
@@ -277,6 +277,7 @@ namespace UnityEngine.Networking
             NetworkClient.active = false;
             spawned.Clear();
             connections.Clear();
+            NetworkDiscovery.servers.Clear();
             nextId = 1;
         }
 
@@ -545,7 +546,7 @@ namespace UnityEngine.Networking
     // LAN discovery in one process: a broadcasting host is heard by the listening clients on the next frame
     public class NetworkDiscovery : MonoBehaviour
     {
-        static readonly List<NetworkDiscovery> servers = new List<NetworkDiscovery>();
+        internal static readonly List<NetworkDiscovery> servers = new List<NetworkDiscovery>();
         readonly HashSet<NetworkDiscovery> heard = new HashSet<NetworkDiscovery>();
         public int broadcastPort = 47777;
         public string broadcastData = "HELLO";
