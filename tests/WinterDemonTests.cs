@@ -21,6 +21,7 @@ public class WinterDemonTests
     {
         GameObject robot = Arena.Find(name);
         robot.GetComponent<AIMotion>().enabled = false;
+        robot.GetComponent<NavMeshAgent>().enabled = false;
         Off(robot, "Spot");
         Arena.Place(robot, x, z, 0, 0);
         return robot;
