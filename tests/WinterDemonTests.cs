@@ -9,11 +9,10 @@ public class WinterDemonTests
     Arena arena;
 
     // a match with the player's character and the robots, the player at the origin facing +z
-    GameObject Start(string character, params string[] robots)
+    void Start(string character, params string[] robots)
     {
         arena = new Arena(character, robots);
         Arena.Place(arena.Player, 0, 0, 0, 1);
-        return arena.Player;
     }
 
     // a robot that stands still and spots no one
@@ -129,6 +128,22 @@ public class WinterDemonTests
     }
 
     [Fact]
+    public void WI_3_ice_spike_kills_once_and_credits_its_owner()
+    {
+        Start("Winter", "Demon");
+        GameObject target = Still("Robot2", 0, 8);
+        target.GetComponent<AIHealth>().TakeDamage(90);
+        Ready(0);
+        DragSkill(0, 4);
+        arena.Run(1.5f);
+        Assert.True(target.GetComponent<AIEffect>().CheckDead());
+        Assert.False(Frozen(target));
+        Assert.Equal(1, Arena.Field<int>(arena.Player.GetComponent<PlayerScore>(), "kills"));
+        Assert.Null(Clone("IceSpike"));
+        arena.NoErrors();
+    }
+
+    [Fact]
     public void WI_4_player_ice_barrier_rises_at_the_dragged_point()
     {
         Start("Winter", "Demon");
@@ -139,6 +154,7 @@ public class WinterDemonTests
         GameObject barrier = Clone("IceBarrier");
         Assert.NotNull(barrier);
         Assert.Equal(new Vector3(0, 0, 4), barrier.transform.position);
+        Assert.Equal(arena.Player.transform.rotation, barrier.transform.rotation);
         arena.NoErrors();
     }
 
@@ -153,22 +169,6 @@ public class WinterDemonTests
         Assert.Equal(85, Health(near));
         Assert.True(Frozen(near));
         Assert.Equal(100, Health(far));
-        arena.NoErrors();
-    }
-
-    [Fact]
-    public void WI_3_ice_spike_kills_once_and_credits_its_owner()
-    {
-        Start("Winter", "Demon");
-        GameObject target = Still("Robot2", 0, 8);
-        target.GetComponent<AIHealth>().TakeDamage(90);
-        Ready(0);
-        DragSkill(0, 4);
-        arena.Run(1.5f);
-        Assert.True(target.GetComponent<AIEffect>().CheckDead());
-        Assert.False(Frozen(target));
-        Assert.Equal(1, Arena.Field<int>(arena.Player.GetComponent<PlayerScore>(), "kills"));
-        Assert.Null(Clone("IceSpike"));
         arena.NoErrors();
     }
 
@@ -364,7 +364,7 @@ public class WinterDemonTests
         Ready(0);
         DragSkill(0, 3);
         arena.Run(1.5f);
-        Assert.True(Clone("IceSpike") == null || Clone("IceSpike").GetComponent<Rigidbody>().useGravity);
+        Assert.True(Clone("IceSpike").GetComponent<Rigidbody>().useGravity);
         Assert.Equal(100, Health(behind));
         arena.NoErrors();
     }
@@ -412,6 +412,44 @@ public class WinterDemonTests
         spike.GetComponent<IceSpike>().SetOwner(owner.name);
         NetworkServer.Spawn(spike);
         return spike;
+    }
+
+    [Fact]
+    public void Ice_spike_puts_out_a_totem_and_falls()
+    {
+        Start("Winter", "Demon");
+        Still("Robot2", 10, 10);
+        GameObject totem = Totem(0, 8);
+        Ready(0);
+        DragSkill(0, 4);
+        arena.Run(1.5f);
+        Assert.True(totem.GetComponent<QuakeTotem>().GetExpired());
+        Assert.True(Clone("IceSpike").GetComponent<Rigidbody>().useGravity);
+        arena.NoErrors();
+    }
+
+    [Fact]
+    public void Fire_nova_puts_out_totems_and_drops_ice_spikes_in_its_radius()
+    {
+        Start("Demon", "Winter");
+        GameObject robot = Still("Robot2", 10, 10);
+        GameObject near = Totem(3, 3), far = Totem(-6, 0), spike = Spike(robot, 2);
+        Ready(0);
+        HoldSkill(0.6f);
+        arena.Run(0.5f);
+        Assert.True(near.GetComponent<QuakeTotem>().GetExpired());
+        Assert.False(far.GetComponent<QuakeTotem>().GetExpired());
+        Assert.True(spike.GetComponent<Rigidbody>().useGravity);
+        arena.NoErrors();
+    }
+
+    // a Cultist's quake totem of someone else standing at a point
+    static GameObject Totem(float x, float z)
+    {
+        GameObject totem = Object.Instantiate(CultistPrefabs.QuakeTotem(), new Vector3(x, 0, z), Quaternion.identity);
+        totem.GetComponent<QuakeTotem>().SetOwner("Nobody");
+        NetworkServer.Spawn(totem);
+        return totem;
     }
 
     [Fact]

@@ -120,7 +120,8 @@ namespace UnityEngine
         public void Pause() { stopAt = -1; }
     }
 
-    // particles move in the system's local space along its forward at startSpeed, one burst per play
+    // particles move in the system's local space along its forward at startSpeed (and fall by gravityModifier),
+    // one burst per play
     public class ParticleSystem : Component
     {
         public struct Particle
