@@ -33,8 +33,7 @@ namespace UnityEngine
                 }
                 Vector3 d = target - transform.position;
                 d.y = 0;
-                // an agent that walked up to its stopping distance has arrived (not a rounding error short of it)
-                return Math.Max(0, d.magnitude - 1e-3f);
+                return d.magnitude;
             }
         }
 
