@@ -230,10 +230,12 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material shared = new Material("Default");
+        // the renderer's own copy, made at the first use of `material` (it never changes a shared material)
+        [NonSerialized] Material instance;
         public bool enabled { get; set; } = true;
-        public Material material { get { return shared; } set { shared = value; } }
+        public Material material { get { if (instance != shared) { instance = shared = new Material(shared); } return shared; } set { shared = value; } }
         public Material sharedMaterial { get { return shared; } set { shared = value; } }
-        public Material[] materials { get { return new[] { shared }; } set { shared = value.FirstOrDefault(); } }
+        public Material[] materials { get { return new[] { material }; } set { shared = value.FirstOrDefault(); } }
     }
 
     public class MeshRenderer : Renderer { }

@@ -383,7 +383,7 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
             GetComponent<AIScore>().AddKill();
         }
 
-        RpcDiveAttack(name);
+        RpcDiveAttack(takeDamagePlayer.name);
     }
 
     /// <summary>
