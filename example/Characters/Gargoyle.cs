@@ -28,7 +28,7 @@ public static class GargoylePrefabs
         GameObject go = Prefab.Player("Gargoyle", Animator());
         Prefab.Add(go, "GargoyleAttack", new { attackDamage = 20, attackRadius = 2.5f, attackAngle = 120f });
         Prefab.Add(go, "GargoyleCure", null);
-        Prefab.Add(go, "GargoyleDiveAttack", new { flyHeight = 3f, attackRadius = 3f, attackAngle = 120f, diveStartDistance = 1.5f, smoothRate = 10f, flySpeed = 10f, diveAttackDamage = 30 });
+        Prefab.Add(go, "GargoyleDiveAttack", new { flyHeight = 3f, attackRadius = 3f, attackAngle = 120f, diveStartDistance = 1.5f, smoothRate = 3f, flySpeed = 10f, diveAttackDamage = 30 });
         Prefab.Add(go, "GargoyleEvolve", new { evolveDuration = 8f, evolveLerpTime = 2f, evolveResetMaterialDelay = 1f });
         Prefab.Add(go, "GargoyleController", new { rayLength = 100f, targetTouchRadius = 1f, preSkillWithinRadius = 1.5f, preSkillHoldInterval = 0.5f, preSkillDragLength = 2f, manualCureInterval = 6f, diveAttackInterval = 6f, evolveInterval = 12f });
         return go;
@@ -39,7 +39,7 @@ public static class GargoylePrefabs
         GameObject go = Prefab.Robot("Gargoyle", Animator());
         Prefab.Add(go, "AIGargoyleAttack", new { attackDamage = 20, attackRadius = 2.5f, attackAngle = 120f, lockCheckInterval = 0.2f, monsterSpotProbability = 3 });
         Prefab.Add(go, "AIGargoyleCure", new { checkSkillInterval = 1f, cureInterval = 6f, castSkillProbability = 5 });
-        Prefab.Add(go, "AIGargoyleDiveAttack", new { flyHeight = 3f, attackRadius = 3f, attackAngle = 120f, diveStartDistance = 1.5f, smoothRate = 10f, flySpeed = 10f, diveAttackDamage = 30, checkSkillInterval = 1f, diveAttackMinDistance = 5f, diveAttackInterval = 8f, castSkillProbability = 5 });
+        Prefab.Add(go, "AIGargoyleDiveAttack", new { flyHeight = 3f, attackRadius = 3f, attackAngle = 120f, diveStartDistance = 1.5f, smoothRate = 3f, flySpeed = 10f, diveAttackDamage = 30, checkSkillInterval = 1f, diveAttackMinDistance = 5f, diveAttackInterval = 8f, castSkillProbability = 5 });
         Prefab.Add(go, "AIGargoyleEvolve", new { evolveDuration = 8f, evolveLerpTime = 2f, evolveResetMaterialDelay = 1f, checkSkillInterval = 1f, evolveInterval = 12f, castSkillProbability = 5 });
         Prefab.Trigger(go, "AIGargoyleSpot", 12f);
         Prefab.Trigger(go, "AIGargoyleDetectAttack", 2.5f);

@@ -1,0 +1,363 @@
+// The Gargoyle (player and robot), the Joker and the Orge (robots): one test per job of JOBS.md §16-18, then the
+// rules these jobs rest on.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+public class GargoyleJokerOrgeTests
+{
+    readonly List<string> sounds = new List<string>();
+
+    public GargoyleJokerOrgeTests()
+    {
+        AudioSource.played = (s, c) => sounds.Add(s.gameObject.name + ":" + (c == null ? "" : c.name));
+    }
+
+    static GameObject Robot(int i)
+    {
+        return Arena.Find("Robot" + i);
+    }
+
+    static int Health(GameObject go)
+    {
+        PlayerHealth p = go.GetComponent<PlayerHealth>();
+        return p != null ? p.GetHealth() : (int)Math.Round(go.GetComponent<AIHealth>().GetHealthScale() * 100);
+    }
+
+    static bool In(GameObject go, string state)
+    {
+        return go.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(state);
+    }
+
+    static AIBehavior Behavior(GameObject robot)
+    {
+        return robot.GetComponent<AIMotion>().GetAIBehavior();
+    }
+
+    // a robot that stands still and notices nobody
+    static void Still(GameObject robot)
+    {
+        robot.GetComponent<AIMotion>().enabled = false;
+        foreach (Transform t in robot.transform)
+        {
+            if (t.GetComponent<SphereCollider>() != null && t.GetComponent<SphereCollider>().isTrigger)
+            {
+                t.gameObject.SetActive(false);
+            }
+        }
+    }
+
+    // the robot's skill slot, and the skill cast at every check (or never)
+    static void Slot<T>(GameObject robot, int slot, int probability) where T : Component
+    {
+        robot.GetComponent<AISkill>().skillSlot = slot;
+        Arena.Set(robot.GetComponent<T>(), "castSkillProbability", probability);
+    }
+
+    // runs frame by frame until the condition holds (at most `seconds`)
+    static bool Until(Arena a, float seconds, Func<bool> done)
+    {
+        for (int i = 0; i < seconds / Time.fixedDeltaTime && !done(); ++i)
+        {
+            a.Match.Step();
+        }
+        return done();
+    }
+
+    static GameObject Clone(Vector3 at, string owner)
+    {
+        GameObject clone = UnityEngine.Object.Instantiate(JokerPrefabs.JokerDuplication(), at, Quaternion.identity);
+        clone.GetComponent<JokerDuplication>().SetOwner(owner);
+        NetworkServer.Spawn(clone);
+        return clone;
+    }
+
+    // the player's skill on itself: press on the character and hold
+    static void Hold(Arena a, int slot, float seconds)
+    {
+        a.Match.Slot(slot);
+        a.Match.Press(a.Player.transform.position);
+        a.Run(seconds);
+        a.Match.Release();
+    }
+
+    // an arena with the player at the centre facing +z and a robot `distance` ahead facing it
+    static Arena Facing(string player, string robot, float distance, bool still)
+    {
+        Arena a = new Arena(player, robot);
+        if (still)
+        {
+            Still(Robot(2));
+        }
+        Arena.Place(a.Player, 0, 0, 0, 5);
+        Arena.Place(Robot(2), 0, distance, 0, 0);
+        return a;
+    }
+
+    // ---- Gargoyle, player (GA-1 to GA-4)
+
+    [Fact]
+    public void GA_1_player_claw_hurts_the_robot_and_expires_the_clone_in_front()
+    {
+        Arena a = Facing("Gargoyle", "Joker", 2, true);
+        GameObject clone = Clone(new Vector3(1.2f, 0, 1.2f), "Robot2");
+        a.Match.Touch(new Vector3(0, 0, 2));
+        a.Run(1);
+        Assert.True(a.Logged("Player1: Attack"));
+        Assert.Equal(80, Health(Robot(2)));
+        Assert.Contains("Robot2:hitSound", sounds);
+        Assert.True(clone.GetComponent<JokerDuplication>().GetExpired());
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void GA_2_player_turns_to_stone_when_idle_and_hurt_and_shrugs_off_hits()
+    {
+        Arena a = Facing("Gargoyle", "Orge", 2, true);
+        a.Player.GetComponent<PlayerHealth>().TakeDamage(30);
+        Assert.False(Until(a, 2.5f, () => In(a.Player, "Cure")));
+        Assert.True(Until(a, 1.5f, () => In(a.Player, "Cure")));
+        Robot(2).GetComponent<Animator>().SetTrigger("IsAttacking");
+        a.Run(1);
+        Assert.Equal(70, Health(a.Player));
+        Assert.Contains("Player1:cureHitSound", sounds);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void GA_2_player_manual_cure_at_once_and_stands_up_when_healed()
+    {
+        Arena a = Facing("Gargoyle", "Orge", 8, true);
+        a.Player.GetComponent<PlayerHealth>().TakeDamage(30);
+        Hold(a, 0, 0.6f);
+        a.Run(0.1f);
+        Assert.True(In(a.Player, "Cure"));
+        a.Player.GetComponent<PlayerHealth>().AddHealth(30);
+        a.Run(0.1f);
+        Assert.True(In(a.Player, "Idle"));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void GA_3_player_dives_onto_the_dragged_target()
+    {
+        Arena a = Facing("Gargoyle", "Orge", 8, true);
+        a.Match.Slot(1);
+        a.Match.Press(Vector3.zero);
+        a.Match.Drag(new Vector3(0, 0, 8));
+        a.Match.Release();
+        Assert.True(Until(a, 1, () => In(a.Player, "Fly")));
+        a.Run(0.3f);
+        Assert.True(a.Player.transform.position.y > 1);
+        Assert.True(Until(a, 3, () => Health(Robot(2)) < 100));
+        Assert.True(a.Logged("Player1: DiveAttack"));
+        Assert.Equal(70, Health(Robot(2)));
+        Assert.Contains("Robot2:hitSound", sounds);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void GA_4_player_evolves_for_a_while()
+    {
+        Arena a = Facing("Gargoyle", "Orge", 2, true);
+        GargoyleEvolve evolve = a.Player.GetComponent<GargoyleEvolve>();
+        a.Run(6);
+        Hold(a, 2, 0.6f);
+        a.Run(0.1f);
+        Assert.True(evolve.CheckEvolve());
+        Assert.Contains("Player1:gargoyleEvolveSound", sounds);
+        int type = Arena.Field<int>(evolve, "evolveType");
+        Robot(2).GetComponent<Animator>().SetTrigger("IsAttacking");
+        a.Run(1);
+        Assert.Equal(type == 1 ? 90 : 60, Health(a.Player));
+        a.Run(8);
+        Assert.False(evolve.CheckEvolve());
+        a.NoErrors();
+    }
+
+    // ---- Gargoyle, robot (GA-5)
+
+    [Fact]
+    public void GA_5_robot_spots_chases_and_claws_the_player()
+    {
+        Arena a = Facing("Warrior", "Gargoyle", 10, false);
+        Slot<AIGargoyleCure>(Robot(2), 0, 0);
+        Assert.True(Until(a, 4, () => Health(a.Player) < 100));
+        Assert.Equal(AIBehavior.Attack, Behavior(Robot(2)));
+        Assert.True(a.Logged("Robot2: Attack"));
+        Assert.Equal(80, Health(a.Player));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void GA_5_robot_cures_when_hurt_and_stands_up_when_full()
+    {
+        Arena a = Facing("Warrior", "Gargoyle", 10, false);
+        GameObject g = Robot(2);
+        Slot<AIGargoyleCure>(g, 0, 10);
+        g.GetComponent<AIHealth>().TakeDamage(30);
+        Assert.True(Until(a, 3, () => In(g, "Cure")));
+        Assert.Equal(AIBehavior.Cast, Behavior(g));
+        Assert.True(g.GetComponent<AIGargoyleCure>().CheckCure());
+        g.GetComponent<AIHealth>().AddHealth(30);
+        Assert.True(Until(a, 1.5f, () => !In(g, "Cure")));
+        Assert.NotEqual(AIBehavior.Cast, Behavior(g));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void GA_5_robot_dives_onto_a_distant_target_and_the_victim_sounds_hit()
+    {
+        Arena a = Facing("Warrior", "Gargoyle", 11.5f, false);
+        Slot<AIGargoyleDiveAttack>(Robot(2), 1, 10);
+        Assert.True(Until(a, 2, () => In(Robot(2), "Fly")));
+        a.Match.Step();
+        Assert.False(Robot(2).GetComponent<NavMeshAgent>().enabled);
+        Assert.True(Until(a, 3, () => Health(a.Player) < 100));
+        Assert.Equal(70, Health(a.Player));
+        Assert.Contains("Player1:hitSound", sounds);
+        Assert.DoesNotContain("Robot2:hitSound", sounds);
+        Assert.Equal(AIBehavior.Attack, Behavior(Robot(2)));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void GA_5_robot_evolves_and_flees_a_magic_class_in_physical_armour()
+    {
+        Arena a = new Arena("Warrior", "Gargoyle", "Joker");
+        GameObject g = Robot(2);
+        Slot<AIGargoyleEvolve>(g, 2, 10);
+        Slot<AIJokerTeleport>(Robot(3), 1, 0);
+        Arena.Place(a.Player, -18, -18, 0, 0);
+        Arena.Place(g, 0, 0, 0, 10);
+        Arena.Place(Robot(3), 0, 8, 0, 0);
+        Assert.True(Until(a, 2, () => g.GetComponent<AIGargoyleEvolve>().CheckEvolve()));
+        Assert.Equal(1, Arena.Field<int>(g.GetComponent<AIGargoyleEvolve>(), "evolveType"));
+        Assert.True(Until(a, 0.5f, () => Behavior(g) == AIBehavior.Flee));
+        Assert.True(Until(a, 9, () => Behavior(g) == AIBehavior.Attack));
+        Assert.False(g.GetComponent<AIGargoyleEvolve>().CheckEvolve());
+        a.NoErrors();
+    }
+
+    // ---- Joker (JO-1 to JO-4)
+
+    [Fact]
+    public void JO_1_joker_shoots_bounce_balls_at_its_target_and_flees_when_it_comes_close()
+    {
+        Arena a = Facing("Gargoyle", "Joker", 6, false);
+        Slot<AIJokerDuplicate>(Robot(2), 0, 0);
+        Assert.True(Until(a, 2, () => Health(a.Player) < 100));
+        Assert.True(a.Logged("BounceBall(Clone) appears"));
+        Assert.Equal(85, Health(a.Player));
+        Arena.Place(a.Player, Robot(2).transform.position.x, Robot(2).transform.position.z - 2, 0, 0);
+        Assert.True(Until(a, 0.5f, () => Behavior(Robot(2)) == AIBehavior.Flee));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void JO_2_joker_leaves_a_clone_of_its_colour_that_throws_with_it_then_fades()
+    {
+        Arena a = Facing("Gargoyle", "Joker", 6, false);
+        Slot<AIJokerDuplicate>(Robot(2), 0, 10);
+        Assert.True(Until(a, 3, () => Arena.Find("Robot2JokerDuplication0") != null));
+        JokerDuplication clone = Arena.Find("Robot2JokerDuplication0").GetComponent<JokerDuplication>();
+        Assert.Equal("Robot2", clone.GetOwner());
+        Assert.Equal(Robot(2).GetComponent<AISetup>().GetAIColor(), clone.bodyMeshRenderer.material.color);
+        Assert.True(Until(a, 2, () => a.Logged("Robot2JokerDuplication0: Attack")));
+        Assert.True(Until(a, 10, () => clone.GetExpired()));
+        a.Run(1.1f);
+        Assert.Null(Arena.Find("Robot2JokerDuplication0"));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void JO_3_joker_teleports_away_from_its_target()
+    {
+        Arena a = Facing("Gargoyle", "Joker", 6, false);
+        Slot<AIJokerTeleport>(Robot(2), 1, 10);
+        float jump = 0;
+        Vector3 last = Robot(2).transform.position;
+        Until(a, 3, () =>
+        {
+            jump = Mathf.Max(jump, (Robot(2).transform.position - last).magnitude);
+            last = Robot(2).transform.position;
+            return jump > 1;
+        });
+        Assert.True(a.Logged("Robot2: Teleport"));
+        Assert.InRange(jump, 4, 7);
+        Assert.Equal(AIBehavior.Attack, Behavior(Robot(2)));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void JO_4_joker_drops_a_bomb_on_its_target()
+    {
+        Arena a = Facing("Gargoyle", "Joker", 9, false);
+        Robot(2).transform.Find("AIJokerDetectAttack").gameObject.SetActive(false);
+        Slot<AIJokerBombing>(Robot(2), 2, 10);
+        Assert.True(Until(a, 2, () => a.Logged("BallBombing(Clone) appears")));
+        Assert.True(Until(a, 2, () => Health(a.Player) < 100));
+        Assert.Equal(75, Health(a.Player));
+        a.NoErrors();
+    }
+
+    // ---- Orge (OR-1 to OR-4)
+
+    [Fact]
+    public void OR_1_orge_spots_and_chases_into_reach()
+    {
+        Arena a = Facing("Warrior", "Orge", 11, false);
+        Slot<AIOrgeAvatar>(Robot(2), 0, 0);
+        Assert.True(Until(a, 4, () => Arena.Field<bool>(Robot(2).GetComponent<AIOrgeAttack>(), "isTargetLocked")));
+        Assert.Equal(AIBehavior.Attack, Behavior(Robot(2)));
+        a.NoErrors();
+    }
+
+    [Theory]
+    [InlineData(1, 0, "Attack", 20)]
+    [InlineData(0, 10, "Clobber", 35)]
+    [InlineData(2, 10, "Hit", 10)]
+    public void OR_2_orge_strikes_by_its_mode(int slot, int probability, string state, int damage)
+    {
+        Arena a = Facing("Warrior", "Orge", 4, false);
+        Slot<AIOrgeSlinger>(Robot(2), slot, 0);
+        Arena.Set(Robot(2).GetComponent<AIOrgeAvatar>(), "castSkillProbability", probability);
+        Arena.Set(Robot(2).GetComponent<AIOrgeMidget>(), "castSkillProbability", probability);
+        Assert.True(Until(a, 4, () => a.Logged("Robot2: " + state)));
+        int health = Health(a.Player);
+        Assert.True(Until(a, 0.5f, () => Health(a.Player) < health));
+        Assert.Equal(health - damage, Health(a.Player));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void OR_3_orge_slinger_throws_stones_from_afar()
+    {
+        Arena a = Facing("Warrior", "Orge", 7, false);
+        Slot<AIOrgeSlinger>(Robot(2), 1, 10);
+        Assert.True(Until(a, 4, () => a.Log.Any(l => l.EndsWith("Robot2: Sling"))));
+        int health = Health(a.Player);
+        Assert.True(Until(a, 1, () => Health(a.Player) < health));
+        Assert.True(a.Logged("Sling(Clone) appears"));
+        Assert.Equal(health - 15, Health(a.Player));
+        Assert.Contains("Robot2:orgeSlingSound", sounds);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void OR_4_orge_casts_a_mode_that_wears_off()
+    {
+        Arena a = Facing("Warrior", "Orge", 4, false);
+        AIOrgeMidget midget = Robot(2).GetComponent<AIOrgeMidget>();
+        Slot<AIOrgeMidget>(Robot(2), 2, 10);
+        Assert.True(Until(a, 3, () => midget.CheckMidgeting()));
+        Assert.Equal(0.6f, Robot(2).transform.localScale.x, 3);
+        Assert.True(Robot(2).GetComponent<Animator>().GetBool("IsMidget"));
+        Assert.True(Until(a, 8.1f, () => !midget.CheckMidgeting()));
+        Assert.Equal(Vector3.one, Robot(2).transform.localScale);
+        a.NoErrors();
+    }
+}
