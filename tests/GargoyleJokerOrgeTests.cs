@@ -360,4 +360,166 @@ public class GargoyleJokerOrgeTests
         Assert.Equal(Vector3.one, Robot(2).transform.localScale);
         a.NoErrors();
     }
+
+    // ---- the rules these jobs rest on
+
+    [Fact]
+    public void Cure_guards_only_an_unstunned_stone_and_a_roar_breaks_it()
+    {
+        Arena a = Facing("Gargoyle", "Gargoyle", 8, true);
+        GargoyleCure cure = a.Player.GetComponent<GargoyleCure>();
+        a.Player.GetComponent<PlayerHealth>().TakeDamage(30);
+        Hold(a, 0, 0.6f);
+        a.Run(0.1f);
+        Assert.True(cure.CheckCure());
+        a.Player.GetComponent<PlayerEffect>().SetStun(1);
+        Assert.False(cure.CheckCure());
+        a.Run(1.1f);
+        cure.LoseCureServer();
+        a.Run(0.1f);
+        Assert.True(In(a.Player, "Idle"));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Robot_cure_ends_on_a_roar_and_the_robot_patrols()
+    {
+        Arena a = Facing("Warrior", "Gargoyle", 10, false);
+        GameObject g = Robot(2);
+        Slot<AIGargoyleCure>(g, 0, 10);
+        g.GetComponent<AIHealth>().TakeDamage(30);
+        Assert.True(Until(a, 3, () => In(g, "Cure")));
+        g.GetComponent<AIGargoyleCure>().LoseCure();
+        Assert.Equal(AIBehavior.Patrol, Behavior(g));
+        a.Run(0.1f);
+        Assert.False(In(g, "Cure"));
+        a.NoErrors();
+    }
+
+    [Theory]
+    [InlineData(0, true, 20)]
+    [InlineData(1, true, 10)]
+    [InlineData(1, false, 40)]
+    [InlineData(2, true, 40)]
+    [InlineData(2, false, 10)]
+    public void Evolve_halves_the_kind_its_armour_resists_and_doubles_the_other(int type, bool physical, int damage)
+    {
+        Arena a = new Arena("Gargoyle", "Gargoyle");
+        Arena.Set(a.Player.GetComponent<GargoyleEvolve>(), "evolveType", type);
+        Arena.Set(Robot(2).GetComponent<AIGargoyleEvolve>(), "evolveType", type);
+        Assert.Equal(damage, a.Player.GetComponent<GargoyleEvolve>().CheckGetEvolveDamage(physical, 20));
+        Assert.Equal(damage, Robot(2).GetComponent<AIGargoyleEvolve>().CheckGetEvolveDamage(physical, 20));
+    }
+
+    [Theory]
+    [InlineData(1, "Joker", true)]
+    [InlineData(1, "Orge", false)]
+    [InlineData(2, "Joker", false)]
+    [InlineData(2, "Orge", true)]
+    [InlineData(0, "Joker", false)]
+    public void Evolved_robot_flees_the_kind_its_armour_does_not_resist(int type, string target, bool flee)
+    {
+        Arena a = new Arena("Warrior", "Gargoyle", target);
+        AIGargoyleEvolve evolve = Robot(2).GetComponent<AIGargoyleEvolve>();
+        Arena.Set(evolve, "targetSpot", Robot(3));
+        Arena.Set(evolve, "evolveType", type);
+        Assert.Equal(flee, evolve.CheckEvolveFlee());
+    }
+
+    [Fact]
+    public void Player_dive_without_anyone_below_lands_and_stands_up()
+    {
+        Arena a = Facing("Gargoyle", "Orge", 8, true);
+        a.Match.Slot(1);
+        a.Match.Press(Vector3.zero);
+        a.Match.Drag(new Vector3(0, 0, 8));
+        a.Match.Release();
+        Assert.True(Until(a, 1, () => In(a.Player, "Fly")));
+        Arena.Place(Robot(2), 15, 15, 0, 0);
+        Assert.True(Until(a, 3, () => a.Logged("Player1: Land")));
+        a.Run(1);
+        Assert.False(a.Logged("Player1: DiveAttack"));
+        Assert.True(In(a.Player, "Idle"));
+        Assert.False(a.Player.GetComponent<CapsuleCollider>().isTrigger);
+        Assert.True(a.Player.transform.position.y < 0.1f);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Robot_dive_without_anyone_below_lands_and_goes_back_to_the_attack()
+    {
+        Arena a = Facing("Warrior", "Gargoyle", 11.5f, false);
+        Slot<AIGargoyleDiveAttack>(Robot(2), 1, 10);
+        Assert.True(Until(a, 2, () => In(Robot(2), "Fly")));
+        Arena.Place(a.Player, -15, -15, 0, 0);
+        Assert.True(Until(a, 3, () => a.Logged("Robot2: Land")));
+        Assert.Equal(AIBehavior.Cast, Behavior(Robot(2)));
+        a.Run(0.6f);
+        Assert.False(a.Logged("Robot2: DiveAttack"));
+        Assert.Equal(AIBehavior.Attack, Behavior(Robot(2)));
+        Assert.True(Robot(2).GetComponent<NavMeshAgent>().enabled);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Clones_take_their_own_jokers_colour_and_only_a_near_clone_copies()
+    {
+        Arena a = new Arena("Gargoyle", "Joker", "Joker");
+        Arena.Place(a.Player, 0, 0, 0, 5);
+        Arena.Place(Robot(2), -3, 6, 0, 0);
+        Arena.Place(Robot(3), 3, 6, 0, 0);
+        Slot<AIJokerDuplicate>(Robot(2), 0, 10);
+        Slot<AIJokerDuplicate>(Robot(3), 0, 10);
+        Assert.True(Until(a, 3, () => Arena.Find("Robot3JokerDuplication0") != null && Arena.Find("Robot2JokerDuplication0") != null));
+        foreach (int i in new[] { 2, 3 })
+        {
+            Assert.Equal(Robot(i).GetComponent<AISetup>().GetAIColor(), Arena.Find("Robot" + i + "JokerDuplication0").GetComponent<JokerDuplication>().bodyMeshRenderer.material.color);
+        }
+        Arena.Place(Arena.Find("Robot3JokerDuplication0"), 15, 15, 0, 0);
+        a.Run(1.5f);
+        Assert.True(a.Logged("Robot2JokerDuplication0: Attack"));
+        Assert.False(a.Logged("Robot3JokerDuplication0: Attack"));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void A_joker_ignores_its_own_clone_but_another_joker_attacks_it()
+    {
+        Arena a = new Arena("Gargoyle", "Joker", "Joker");
+        Still(Robot(2));
+        Still(Robot(3));
+        GameObject clone = Clone(new Vector3(5, 0, 5), "Robot2");
+        foreach (int i in new[] { 2, 3 })
+        {
+            Arena.Set(Robot(i).GetComponent<AIJokerAttack>(), "monsterSpotProbability", 10);
+            Robot(i).GetComponent<AIJokerAttack>().SetSpot(clone);
+        }
+        Assert.Equal(AIBehavior.Patrol, Behavior(Robot(2)));
+        Assert.Equal(AIBehavior.Attack, Behavior(Robot(3)));
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void Orge_giant_locks_on_from_farther_and_the_slinger_leaves_melee_alone()
+    {
+        Arena a = Facing("Warrior", "Orge", 3, true);
+        GameObject o = Robot(2);
+        AIOrgeAttack attack = o.GetComponent<AIOrgeAttack>();
+        Slot<AIOrgeAvatar>(o, 0, 0);
+        attack.SetSpot(a.Player);
+        attack.SetAttack(a.Player);
+        a.Run(0.1f);
+        Assert.False(Arena.Field<bool>(attack, "isTargetLocked"));
+        Engine.Send(o, "OrgeAvatar", null);
+        attack.SetAttack(a.Player);
+        a.Run(0.1f);
+        Assert.True(Arena.Field<bool>(attack, "isTargetLocked"));
+        Engine.Send(o, "AvatarOver", null);
+        Engine.Send(o, "OrgeSlinger", null);
+        a.Run(1);
+        attack.SetAttack(a.Player);
+        a.Run(0.1f);
+        Assert.True(In(o, "Idle"));
+        a.NoErrors();
+    }
 }
