@@ -41,6 +41,8 @@ public class GargoyleJokerOrgeTests
     static void Still(GameObject robot)
     {
         robot.GetComponent<AIMotion>().enabled = false;
+        robot.GetComponent<NavMeshAgent>().enabled = false;
+        robot.GetComponent<Animator>().SetBool("IsMoving", false);
         foreach (Transform t in robot.transform)
         {
             if (t.GetComponent<SphereCollider>() != null && t.GetComponent<SphereCollider>().isTrigger)
