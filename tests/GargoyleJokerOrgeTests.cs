@@ -338,7 +338,8 @@ public class GargoyleJokerOrgeTests
     [Fact]
     public void OR_3_orge_slinger_throws_stones_from_afar()
     {
-        Arena a = Facing("Warrior", "Orge", 7, false);
+        Arena a = Facing("Huntress", "Orge", 7, false);
+        Robot(2).GetComponent<NavMeshAgent>().enabled = false;
         Slot<AIOrgeSlinger>(Robot(2), 1, 10);
         Assert.True(Until(a, 4, () => a.Log.Any(l => l.EndsWith("Robot2: Sling"))));
         int health = Health(a.Player);

@@ -377,7 +377,7 @@ namespace UnityEngine
             {
                 float qb = 2 * (px * d.x + pz * d.z), qc = px * px + pz * pz - r * r;
                 float disc = qb * qb - 4 * qa * qc;
-                if (disc >= 0)
+                if (disc >= -1e-4f)
                 {
                     float t = (-qb - (float)Math.Sqrt(disc)) / (2 * qa);
                     float y = o.y + d.y * t;
