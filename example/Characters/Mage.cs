@@ -6,13 +6,14 @@ public static class MagePrefabs
 {
     static RuntimeAnimatorController Animator()
     {
+        // the skills come before the normal attack, whose trigger the robot sets again on every frame it aims
         RuntimeAnimatorController c = Prefab.Animator("Mage");
-        Prefab.Action(c, "IsAttacking", "Attack", 0.6f, 0.3f, "CastSpell");
-        Prefab.Action(c, "IsFiring", "FireBall", 0.9f, 0.4f, "CastFireBall");
         c.AddState("Lightning", 0);
         c.AddBool("IsLightning", "Lightning", "Idle", "Move");
         c.AddState("Frosting", 0);
         c.AddBool("IsFrosting", "Frosting", "Idle", "Move");
+        Prefab.Action(c, "IsFiring", "FireBall", 0.9f, 0.4f, "CastFireBall");
+        Prefab.Action(c, "IsAttacking", "Attack", 0.6f, 0.3f, "CastSpell");
         return c;
     }
 
@@ -51,7 +52,7 @@ public static class MagePrefabs
     public static GameObject FireBolt()
     {
         GameObject go = Projectile("FireBolt", 0.3f, 14f, 1f);
-        Prefab.Add(go, "FireBolt", new { hitDamage = 12, hitForce = 300f, collideOffset = 0.3f, destroyDelay = 0.5f });
+        Prefab.Add(go, "FireBolt", new { hitDamage = 12, hitForce = 100f, collideOffset = 0.3f, destroyDelay = 0.5f });
         return go;
     }
 

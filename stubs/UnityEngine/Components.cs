@@ -39,7 +39,7 @@ namespace UnityEngine
 
         public bool SetDestination(Vector3 target)
         {
-            this.target = target;
+            this.target = Physics.OnGround(target, radius);
             hasPath = true;
             return true;
         }
@@ -69,7 +69,7 @@ namespace UnityEngine
                 velocity = Vector3.zero;
                 return;
             }
-            float step = Math.Min(speed * Time.deltaTime, d.magnitude - stoppingDistance);
+            float step = Math.Min(speed * Time.deltaTime, d.magnitude - stoppingDistance + 1e-4f);
             velocity = d.normalized * speed;
             transform.position += d.normalized * step;
             if (updateRotation)

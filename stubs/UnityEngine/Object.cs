@@ -124,10 +124,16 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            bool again = value && !active && awakened;
             active = value;
             if (value && !IsPrefab)
             {
                 Engine.Awaken(this);
+            }
+            // a particle system that plays on awake starts again when its object is switched on again
+            foreach (ParticleSystem p in again ? GetComponentsInChildren<ParticleSystem>() : new ParticleSystem[0])
+            {
+                Engine.AwakeComponent(p);
             }
         }
 

@@ -197,6 +197,17 @@ namespace UnityEngine
             return top - bottom;
         }
 
+        // the nearest point of the ground (the NavMesh) to p, `margin` inside its edges, as a path to a point off it ends
+        internal static Vector3 OnGround(Vector3 p, float margin)
+        {
+            foreach (BoxCollider g in All().OfType<BoxCollider>().Where(g => g.gameObject.layer == ground))
+            {
+                Vector3 min = g.Min, max = g.Max;
+                return new Vector3(Mathf.Clamp(p.x, min.x + margin, max.x - margin), p.y, Mathf.Clamp(p.z, min.z + margin, max.z - margin));
+            }
+            return p;
+        }
+
         // distance between two shapes (negative when they overlap by more than touching)
         static float Gap(Collider x, Collider y)
         {

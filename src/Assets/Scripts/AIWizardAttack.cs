@@ -188,7 +188,7 @@ public class AIWizardAttack : NetworkBehaviour
         audioSource.clip = wizardAttackSound;
         audioSource.Play();
 
-        if (!isServer)
+        if (!isServer || !aiWizardBalls.ConsumeAmmo(false))
             return;
 
         GameObject goWizBall = Instantiate(wizBall, shootPoint.position, shootPoint.rotation) as GameObject;
@@ -196,7 +196,6 @@ public class AIWizardAttack : NetworkBehaviour
 
         wbWizBall.SetOwner(transform.name);
         NetworkServer.Spawn(goWizBall);
-        aiWizardBalls.ConsumeAmmo(false);
 
         // AI wants to evade after his ammo is small
         if (aiWizardBalls.GetAmmo() <= ammoRemainNum)
