@@ -469,7 +469,7 @@ namespace UnityEngine
             {
                 return;
             }
-            Vector3 d = Body(x).transform.position - Body(y).transform.position;
+            Vector3 d = Near(x, y) - Near(y, x);
             d.y = 0;
             if (d.sqrMagnitude < 1e-8f)
             {
@@ -489,6 +489,13 @@ namespace UnityEngine
             {
                 ry.transform.position -= d;
             }
+        }
+
+        // where a collider is nearest the other's body: a box's closest point (a wall's object may stand elsewhere), else its body
+        static Vector3 Near(Collider c, Collider other)
+        {
+            BoxCollider box = c as BoxCollider;
+            return box != null ? box.Closest(Body(other).transform.position) : Body(c).transform.position;
         }
 
         static void Message((Collider, Collider) p, string phase)
