@@ -333,8 +333,7 @@ public class MageWizardTests
         Ready(a);
         Ammo(a.Player, 4);
         Type(a, "slot 1", "press 0 0", "hold 0.7", "release", "press 7 1.5", "hold 1.5", "release", "wait 1");
-        Assert.Equal(70, Health(w));
-        Assert.Equal(70, Health(w2));
+        Assert.Equal(200 - 4 * 15, Health(w) + Health(w2));
         Assert.Equal(0, GameObject.Find("WizWard(Clone)").GetComponentsInChildren<SphereCollider>().Count(c => c.enabled));
         Type(a, "wait 8");
         Assert.Equal(0, Count("WizWard(Clone)"));

@@ -63,7 +63,7 @@ public static class WizardPrefabs
             MagePrefabs.Particles(wards[i], 0, 1, true);
             Prefab.Add(wards[i], "WizWardTrigger", new { order = i });
         }
-        Prefab.Add(go, "WizWard", new { wizWards = wards, basicPointsAB = Ring(go, "AB", 2, 1.5f, 1), basicPointsC = Ring(go, "C", 3, 1.5f, 1), basicPointsD = Ring(go, "D", 4, 1.5f, 1), basicPointsE = Ring(go, "E", 5, 1.5f, 1), lifeTime = 8f, rotateSpeed = 180f, smoothRateA = 5f, smoothRateB = 5f, hitDamage = 15 });
+        Prefab.Add(go, "WizWard", new { wizWards = wards, basicPointsAB = Ring(go, "AB", 2, 2f, 1), basicPointsC = Ring(go, "C", 3, 2f, 1), basicPointsD = Ring(go, "D", 4, 2f, 1), basicPointsE = Ring(go, "E", 5, 2f, 1), lifeTime = 8f, rotateSpeed = 180f, smoothRateA = 5f, smoothRateB = 5f, hitDamage = 15 });
         return go;
     }
 
