@@ -69,7 +69,8 @@ namespace UnityEngine
                 velocity = Vector3.zero;
                 return;
             }
-            float step = Math.Min(speed * Time.deltaTime, d.magnitude - stoppingDistance + 1e-4f);
+            // it arrives just inside the stopping distance, so that remainingDistance <= stoppingDistance holds there
+            float step = Math.Min(speed * Time.deltaTime, d.magnitude - stoppingDistance + 1e-3f);
             velocity = d.normalized * speed;
             transform.position += d.normalized * step;
             if (updateRotation)
@@ -119,7 +120,8 @@ namespace UnityEngine
         public void Pause() { stopAt = -1; }
     }
 
-    // particles move in the system's local space along its forward at startSpeed, one burst per play
+    // particles move in the system's local space along its forward at startSpeed (and fall by gravityModifier),
+    // one burst per play
     public class ParticleSystem : Component
     {
         public struct Particle
@@ -129,9 +131,21 @@ namespace UnityEngine
             public float lifetime { get; set; }
         }
 
+        // the collision module: with both flags on, a particle that reaches the ground or a solid collider ends
+        // there and sends OnParticleCollision(the collider's GameObject) to the system's GameObject scripts
+        public struct CollisionModule
+        {
+            readonly ParticleSystem system;
+            internal CollisionModule(ParticleSystem system) { this.system = system; }
+            public bool enabled { get { return system.collides; } set { system.collides = value; } }
+            public bool sendCollisionMessages { get { return system.sendsCollisions; } set { system.sendsCollisions = value; } }
+        }
+
         float startedAt = -1;
         bool stopped = true;
         bool emitted;
+        bool collides;
+        bool sendsCollisions;
         readonly List<Particle> alive = new List<Particle>();
 
         public float duration { get; set; } = 1;
@@ -142,6 +156,8 @@ namespace UnityEngine
         public float startSpeed { get; set; } = 5;
         public int burst { get; set; } = 1;
         public bool playOnAwake { get; set; }
+        public float gravityModifier { get; set; }
+        public CollisionModule collision { get { return new CollisionModule(this); } }
 
         public bool isPlaying { get { return !stopped && (loop || Time.time < startedAt + startDelay + duration + startLifetime); } }
         public bool isStopped { get { return !isPlaying && alive.Count == 0; } }
@@ -151,6 +167,19 @@ namespace UnityEngine
         void Awake()
         {
             if (playOnAwake)
+            {
+                Play();
+            }
+        }
+
+        internal void Activate(bool active)
+        {
+            if (!active)
+            {
+                Stop();
+                Clear();
+            }
+            else if (playOnAwake)
             {
                 Play();
             }
@@ -187,11 +216,17 @@ namespace UnityEngine
             for (int i = alive.Count - 1; i >= 0; --i)
             {
                 Particle p = alive[i];
+                p.velocity += Physics.gravity * gravityModifier * dt;
                 p.position += p.velocity * dt;
                 p.lifetime -= dt;
-                if (p.lifetime <= 0)
+                Collider hit = collides && sendsCollisions ? Physics.SolidAt(transform.TransformPoint(p.position)) : null;
+                if (p.lifetime <= 0 || hit != null)
                 {
                     alive.RemoveAt(i);
+                    if (hit != null)
+                    {
+                        Engine.Send(gameObject, "OnParticleCollision", hit.gameObject);
+                    }
                 }
                 else
                 {
@@ -230,10 +265,12 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material shared = new Material("Default");
+        // the renderer's own copy, made at the first use of `material` (it never changes a shared material)
+        [NonSerialized] Material instance;
         public bool enabled { get; set; } = true;
-        public Material material { get { return shared; } set { shared = value; } }
+        public Material material { get { if (instance != shared) { instance = shared = new Material(shared); } return shared; } set { shared = value; } }
         public Material sharedMaterial { get { return shared; } set { shared = value; } }
-        public Material[] materials { get { return new[] { shared }; } set { shared = value.FirstOrDefault(); } }
+        public Material[] materials { get { return new[] { material }; } set { shared = value.FirstOrDefault(); } }
     }
 
     public class MeshRenderer : Renderer { }

@@ -124,16 +124,16 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            bool again = value && !active && awakened;
+            bool again = awakened && active != value;
             active = value;
             if (value && !IsPrefab)
             {
                 Engine.Awaken(this);
             }
-            // a particle system that plays on awake starts again when its object is switched on again
-            foreach (ParticleSystem p in again ? GetComponentsInChildren<ParticleSystem>() : new ParticleSystem[0])
+            // as in Unity, its particle systems lose their particles when it goes, and play anew on awake when it comes back
+            foreach (ParticleSystem p in again ? GetComponents<ParticleSystem>() : new ParticleSystem[0])
             {
-                Engine.AwakeComponent(p);
+                p.Activate(value);
             }
         }
 
