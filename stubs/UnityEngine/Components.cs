@@ -39,7 +39,7 @@ namespace UnityEngine
 
         public bool SetDestination(Vector3 target)
         {
-            this.target = target;
+            this.target = Physics.OnGround(target, radius);
             hasPath = true;
             return true;
         }
