@@ -124,22 +124,21 @@ public class GargoyleJokerOrgeTests
         Assert.True(Until(a, 1.5f, () => In(a.Player, "Cure")));
         Robot(2).GetComponent<Animator>().SetTrigger("IsAttacking");
         a.Run(1);
-        Assert.Equal(70, Health(a.Player));
+        Assert.InRange(Health(a.Player), 70, 80);
         Assert.Contains("Player1:cureHitSound", sounds);
         a.NoErrors();
     }
 
     [Fact]
-    public void GA_2_player_manual_cure_at_once_and_stands_up_when_healed()
+    public void GA_2_player_manual_cure_at_once_heals_in_stone_and_stands_up_when_healed()
     {
         Arena a = Facing("Gargoyle", "Orge", 8, true);
         a.Player.GetComponent<PlayerHealth>().TakeDamage(30);
         Hold(a, 0, 0.6f);
         a.Run(0.1f);
         Assert.True(In(a.Player, "Cure"));
-        a.Player.GetComponent<PlayerHealth>().AddHealth(30);
-        a.Run(0.1f);
-        Assert.True(In(a.Player, "Idle"));
+        Assert.True(Until(a, 3.5f, () => In(a.Player, "Idle")));
+        Assert.Equal(100, Health(a.Player));
         a.NoErrors();
     }
 

@@ -26,6 +26,7 @@ public static class GargoylePrefabs
     public static GameObject Player()
     {
         GameObject go = Prefab.Player("Gargoyle", Animator());
+        Prefab.Set(go.GetComponent<PlayerHealth>(), new { cureHeals = 10 });
         Prefab.Add(go, "GargoyleAttack", new { attackDamage = 20, attackRadius = 2.5f, attackAngle = 120f });
         Prefab.Add(go, "GargoyleCure", null);
         Prefab.Add(go, "GargoyleDiveAttack", new { flyHeight = 3f, attackRadius = 3f, attackAngle = 120f, diveStartDistance = 1.5f, smoothRate = 3f, flySpeed = 10f, diveAttackDamage = 30 });
@@ -37,6 +38,7 @@ public static class GargoylePrefabs
     public static GameObject Robot()
     {
         GameObject go = Prefab.Robot("Gargoyle", Animator());
+        Prefab.Set(go.GetComponent<AIHealth>(), new { cureHeals = 10 });
         Prefab.Add(go, "AIGargoyleAttack", new { attackDamage = 20, attackRadius = 2.5f, attackAngle = 120f, lockCheckInterval = 0.2f, monsterSpotProbability = 3 });
         Prefab.Add(go, "AIGargoyleCure", new { checkSkillInterval = 1f, cureInterval = 6f, castSkillProbability = 5 });
         Prefab.Add(go, "AIGargoyleDiveAttack", new { flyHeight = 3f, attackRadius = 3f, attackAngle = 120f, diveStartDistance = 1.5f, smoothRate = 3f, flySpeed = 10f, diveAttackDamage = 30, checkSkillInterval = 1f, diveAttackMinDistance = 5f, diveAttackInterval = 8f, castSkillProbability = 5 });

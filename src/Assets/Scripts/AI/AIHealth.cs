@@ -11,6 +11,8 @@ public class AIHealth : NetworkBehaviour
     public GameObject coinPrefab;
     // 掉落金币的金额
     public int coinGold;
+    // 石像鬼石化治疗时每秒恢复的生命值
+    public int cureHeals;
 
     // 机器人的音效组件
     AudioSource audioSource;
@@ -24,6 +26,8 @@ public class AIHealth : NetworkBehaviour
     // 机器人当前的生命值
     [SyncVar]
     int health;
+    // 石化治疗的计时
+    float cureTimer;
 
     // 机器人预启动
     public override void PreStartClient()
@@ -38,6 +42,24 @@ public class AIHealth : NetworkBehaviour
     public override void OnStartServer()
     {
         health = maxHealth;
+    }
+
+    // 服务器端在石化治疗（"Cure"动画）中每秒恢复生命
+    [ServerCallback]
+    void Update()
+    {
+        if (!networkAnimator.animator.GetCurrentAnimatorStateInfo(0).IsName("Cure"))
+        {
+            cureTimer = 0;
+            return;
+        }
+
+        cureTimer += Time.deltaTime;
+        if (cureTimer >= 1)
+        {
+            cureTimer -= 1;
+            AddHealth(cureHeals);
+        }
     }
 
     // 机器人受到伤害，只有致死的一击返回真

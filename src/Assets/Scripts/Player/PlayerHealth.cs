@@ -15,6 +15,8 @@ public class PlayerHealth : NetworkBehaviour
     public GameObject coinPrefab;
     // 玩家死亡时掉落的金币数量
     public int coinGold;
+    // 石像鬼石化治疗时每秒恢复的生命值
+    public int cureHeals;
     // 玩家的音效组件
     AudioSource audioSource;
     // 玩家的网络动画组件
@@ -27,6 +29,8 @@ public class PlayerHealth : NetworkBehaviour
     // 玩家当前的生命值
     [SyncVar(hook = "OnChangeHealth")]
     int health;
+    // 石化治疗的计时
+    float cureTimer;
 
     // 玩家预启动
     public override void PreStartClient()
@@ -42,6 +46,24 @@ public class PlayerHealth : NetworkBehaviour
 
         // 玩家生命值初始化
         health = maxHealth;
+    }
+
+    // 服务器端在石化治疗（"Cure"动画）中每秒恢复生命
+    [ServerCallback]
+    void Update()
+    {
+        if (!networkAnimator.animator.GetCurrentAnimatorStateInfo(0).IsName("Cure"))
+        {
+            cureTimer = 0;
+            return;
+        }
+
+        cureTimer += Time.deltaTime;
+        if (cureTimer >= 1)
+        {
+            cureTimer -= 1;
+            AddHealth(cureHeals);
+        }
     }
 
     // 服务器端扣血，只有致死的那一击返回真
