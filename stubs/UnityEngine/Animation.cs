@@ -69,11 +69,7 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string state;
-        internal float time;
-        internal float length;
         public bool IsName(string name) { return state == name || state != null && name.EndsWith("." + state); }
-        public float normalizedTime { get { return length > 0 ? time / length : time; } }
-        public float length_ { get { return length; } }
     }
 
     public class Animator : Behaviour
@@ -85,15 +81,13 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1;
-        public bool applyRootMotion { get; set; }
 
         // notifies the host of each state that begins (for the match's log)
         public static Action<Animator, string> stateEntered;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            float length = runtimeAnimatorController != null && runtimeAnimatorController.states.ContainsKey(state) ? runtimeAnimatorController.states[state].length : 0;
-            return new AnimatorStateInfo { state = state, time = stateTime, length = length };
+            return new AnimatorStateInfo { state = state };
         }
 
         public void SetTrigger(string name) { triggers.Add(name); }

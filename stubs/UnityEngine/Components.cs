@@ -13,13 +13,9 @@ namespace UnityEngine
 
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 360;
-        public float acceleration { get; set; } = 8;
         public float stoppingDistance { get; set; }
         public float radius { get; set; } = 0.5f;
-        public Vector3 velocity { get; set; }
         public bool updateRotation { get; set; } = true;
-        public bool isStopped { get { return stopped; } set { stopped = value; } }
-        public bool hasPathToDestination { get { return hasPath; } }
 
         public Vector3 destination { get { return target; } set { SetDestination(value); } }
 
@@ -44,34 +40,24 @@ namespace UnityEngine
             return true;
         }
 
-        public void Stop() { stopped = true; velocity = Vector3.zero; }
+        public void Stop() { stopped = true; }
         public void Resume() { stopped = false; }
-        public void ResetPath() { hasPath = false; }
-
-        public bool Warp(Vector3 p)
-        {
-            transform.position = p;
-            return true;
-        }
 
         // walks straight to the destination, turning toward it
         internal void Move()
         {
             if (!enabled || stopped || !hasPath)
             {
-                velocity = Vector3.zero;
                 return;
             }
             Vector3 d = target - transform.position;
             d.y = 0;
             if (d.magnitude <= stoppingDistance || d.magnitude < 1e-4f)
             {
-                velocity = Vector3.zero;
                 return;
             }
             // it arrives just inside the stopping distance, so that remainingDistance <= stoppingDistance holds there
             float step = Math.Min(speed * Time.deltaTime, d.magnitude - stoppingDistance + 1e-3f);
-            velocity = d.normalized * speed;
             transform.position += d.normalized * step;
             if (updateRotation)
             {
@@ -82,7 +68,6 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public AudioClip() { }
         public AudioClip(string name) { this.name = name; }
         public float length { get; set; } = 1;
     }
@@ -92,8 +77,6 @@ namespace UnityEngine
         float stopAt = -1;
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
-        public float volume { get; set; } = 1;
-        public bool playOnAwake { get; set; }
         public bool isPlaying { get { return stopAt >= 0 && (loop || Time.time < stopAt); } }
 
         // notifies the host of each sound (for the match's log)
@@ -108,16 +91,7 @@ namespace UnityEngine
             }
         }
 
-        public void PlayOneShot(AudioClip c)
-        {
-            if (played != null)
-            {
-                played(this, c);
-            }
-        }
-
         public void Stop() { stopAt = -1; }
-        public void Pause() { stopAt = -1; }
     }
 
     // particles move in the system's local space along its forward at startSpeed (and fall by gravityModifier),
@@ -161,7 +135,6 @@ namespace UnityEngine
 
         public bool isPlaying { get { return !stopped && (loop || Time.time < startedAt + startDelay + duration + startLifetime); } }
         public bool isStopped { get { return !isPlaying && alive.Count == 0; } }
-        public bool isEmitting { get { return !stopped; } }
         public int particleCount { get { return alive.Count; } }
 
         void Awake()
@@ -198,9 +171,6 @@ namespace UnityEngine
         public void Stop(bool withChildren) { stopped = true; }
         public void Clear() { Clear(true); }
         public void Clear(bool withChildren) { alive.Clear(); }
-        public void Pause() { stopped = true; }
-        public void Simulate(float t) { }
-        public void Emit(int count) { Play(); }
 
         // one frame: the burst once the delay is over, then the particles move and age
         internal void Advance(float dt)
@@ -259,7 +229,6 @@ namespace UnityEngine
         public Material(Material source) { name = source.name; color = source.color; }
         public Color color { get; set; } = Color.white;
         public void Lerp(Material start, Material end, float t) { color = Color.Lerp(start.color, end.color, t); }
-        public void SetColor(string property, Color c) { color = c; }
     }
 
     public class Renderer : Component
@@ -269,25 +238,11 @@ namespace UnityEngine
         [NonSerialized] Material instance;
         public bool enabled { get; set; } = true;
         public Material material { get { if (instance != shared) { instance = shared = new Material(shared); } return shared; } set { shared = value; } }
-        public Material sharedMaterial { get { return shared; } set { shared = value; } }
-        public Material[] materials { get { return new[] { material }; } set { shared = value.FirstOrDefault(); } }
     }
 
     public class MeshRenderer : Renderer { }
 
     public class SkinnedMeshRenderer : Renderer { }
-
-    public class LineRenderer : Renderer
-    {
-        public Vector3[] points = new Vector3[2];
-        public void SetPosition(int i, Vector3 p) { if (i < points.Length) { points[i] = p; } }
-        public void SetVertexCount(int n) { Array.Resize(ref points, n); }
-    }
-
-    public class Light : Behaviour
-    {
-        public float intensity { get; set; } = 1;
-    }
 
     public class Camera : Behaviour
     {
@@ -295,16 +250,6 @@ namespace UnityEngine
         public static Camera main { get { return Object.FindObjectOfType<Camera>(); } }
         public float height { get; set; } = 50;
         public Ray ScreenPointToRay(Vector3 position) { return new Ray(new Vector3(position.x, height, position.y), Vector3.down); }
-        public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x, p.z, height - p.y); }
-    }
-
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
-    public struct Touch
-    {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     public static class Input
@@ -312,14 +257,9 @@ namespace UnityEngine
         static bool held, down, up;
 
         public static Vector3 mousePosition { get; private set; }
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int i) { return new Touch(); }
         public static bool GetMouseButton(int button) { return button == 0 && held; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && down; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && up; }
-        public static bool GetKey(string key) { return false; }
-        public static bool GetKeyDown(string key) { return false; }
-        public static float GetAxis(string axis) { return 0; }
 
         // what the host feeds: the pointer at a screen point, pressed or not
         public static void Press(Vector3 screenPoint)
@@ -340,11 +280,5 @@ namespace UnityEngine
 
         internal static void EndFrame() { down = up = false; }
         internal static void Reset() { held = down = up = false; mousePosition = Vector3.zero; }
-    }
-
-    public static class Screen
-    {
-        public static int width { get; set; } = 100;
-        public static int height { get; set; } = 100;
     }
 }

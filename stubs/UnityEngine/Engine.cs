@@ -33,7 +33,6 @@ namespace UnityEngine
 
         // what builds a scene by name (the scenes' content is made in code by the host program)
         public static Action<string> sceneBuilder;
-        public static string sceneName { get; private set; } = "";
 
         // clears everything: a new run of the host
         public static void Reset()
@@ -47,8 +46,6 @@ namespace UnityEngine
             NetworkServer.Reset();
             Input.Reset();
             Time.time = 0;
-            Time.frameCount = 0;
-            sceneName = "";
         }
 
         // a prefab: a GameObject that is not in the scene and is only cloned by Instantiate
@@ -84,7 +81,6 @@ namespace UnityEngine
             {
                 DestroyNow(go);
             }
-            sceneName = name;
             if (sceneBuilder != null)
             {
                 sceneBuilder(name);
@@ -338,7 +334,6 @@ namespace UnityEngine
         {
             Time.deltaTime = Time.fixedDeltaTime;
             Time.time += Time.deltaTime;
-            Time.frameCount++;
             List<GameObject> live = Live().ToList();
             foreach (MonoBehaviour b in Behaviours(live))
             {

@@ -3,26 +3,16 @@ using System;
 
 namespace UnityEngine
 {
-    public struct Vector2
-    {
-        public float x, y;
-        public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
-        public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-    }
-
     public struct Vector3
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
 
         public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
         public static Vector3 one { get { return new Vector3(1, 1, 1); } }
         public static Vector3 up { get { return new Vector3(0, 1, 0); } }
         public static Vector3 down { get { return new Vector3(0, -1, 0); } }
         public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
-        public static Vector3 back { get { return new Vector3(0, 0, -1); } }
         public static Vector3 right { get { return new Vector3(1, 0, 0); } }
         public static Vector3 left { get { return new Vector3(-1, 0, 0); } }
 
@@ -36,19 +26,12 @@ namespace UnityEngine
                 return m > 1e-5f ? this / m : zero;
             }
         }
-        public void Normalize() { this = normalized; }
 
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
         public static float SqrMagnitude(Vector3 a) { return a.sqrMagnitude; }
-        public static float Magnitude(Vector3 a) { return a.magnitude; }
-        public static Vector3 Normalize(Vector3 a) { return a.normalized; }
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
         public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
-        public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-        public static Vector3 Project(Vector3 v, Vector3 n) { float d = Dot(n, n); return d < 1e-8f ? zero : n * (Dot(v, n) / d); }
-        public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n) { return v - Project(v, n); }
-        public static Vector3 ClampMagnitude(Vector3 v, float max) { return v.magnitude > max ? v.normalized * max : v; }
 
         public static float Angle(Vector3 from, Vector3 to)
         {
@@ -58,13 +41,6 @@ namespace UnityEngine
                 return 0;
             }
             return (float)(Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1, 1)) * 180.0 / Math.PI);
-        }
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta)
-        {
-            Vector3 d = target - current;
-            float m = d.magnitude;
-            return m <= maxDelta || m < 1e-6f ? target : current + d / m * maxDelta;
         }
 
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
@@ -165,17 +141,6 @@ namespace UnityEngine
             return Euler(pitch, yaw, 0);
         }
 
-        public static Quaternion FromToRotation(Vector3 from, Vector3 to)
-        {
-            Vector3 axis = Vector3.Cross(from, to);
-            float angle = Vector3.Angle(from, to);
-            if (axis.sqrMagnitude < 1e-10f)
-            {
-                return angle < 90 ? identity : AngleAxis(180, Math.Abs(from.x) < 0.9f ? Vector3.Cross(from, Vector3.right) : Vector3.Cross(from, Vector3.up));
-            }
-            return AngleAxis(angle, axis);
-        }
-
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
         public static float Angle(Quaternion a, Quaternion b)
@@ -223,32 +188,16 @@ namespace UnityEngine
     public struct Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
-        public const float Epsilon = float.Epsilon;
 
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-        public static float Abs(float f) { return Math.Abs(f); }
-        public static int Abs(int f) { return Math.Abs(f); }
         public static float Max(float a, float b) { return Math.Max(a, b); }
-        public static int Max(int a, int b) { return Math.Max(a, b); }
-        public static float Min(float a, float b) { return Math.Min(a, b); }
         public static int Min(int a, int b) { return Math.Min(a, b); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-        public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-        public static float Sign(float f) { return f >= 0 ? 1 : -1; }
         public static int RoundToInt(float f) { return (int)Math.Round(f); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
         public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
-        public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
         public static float Clamp01(float v) { return Clamp(v, 0, 1); }
-        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float Repeat(float t, float length) { return t - (float)Math.Floor(t / length) * length; }
-        public static bool Approximately(float a, float b) { return Math.Abs(a - b) < 1e-5f; }
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
@@ -278,15 +227,11 @@ namespace UnityEngine
 
         public static Color red { get { return new Color(1, 0, 0); } }
         public static Color green { get { return new Color(0, 1, 0); } }
-        public static Color blue { get { return new Color(0, 0, 1); } }
         public static Color white { get { return new Color(1, 1, 1); } }
         public static Color black { get { return new Color(0, 0, 0); } }
         public static Color yellow { get { return new Color(1, 0.92f, 0.016f); } }
         public static Color cyan { get { return new Color(0, 1, 1); } }
         public static Color magenta { get { return new Color(1, 0, 1); } }
-        public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f); } }
-        public static Color gray { get { return grey; } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
 
         public static Color Lerp(Color x, Color y, float t)
         {
@@ -314,10 +259,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public float distance { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
     }
 
     public static class Random
@@ -328,38 +269,12 @@ namespace UnityEngine
         public static void InitState(int seed) { rng = new System.Random(seed); }
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
-        public static float value { get { return (float)rng.NextDouble(); } }
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 v;
-                do
-                {
-                    v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                }
-                while (v.sqrMagnitude > 1);
-                return v;
-            }
-        }
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                Vector3 v = insideUnitSphere;
-                return new Vector2(v.x, v.z);
-            }
-        }
     }
 
     public struct LayerMask
     {
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Ground" };
-        public int value;
-        public static implicit operator int(LayerMask m) { return m.value; }
-        public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
         public static int NameToLayer(string name) { return Array.IndexOf(names, name); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
 
         public static int GetMask(params string[] layerNames)
         {

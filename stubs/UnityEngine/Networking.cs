@@ -10,14 +10,10 @@ using System.Text;
 
 namespace UnityEngine.Networking
 {
-    [AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { public int channel; }
-    [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { public int channel; }
-    [AttributeUsage(AttributeTargets.Method)] public class TargetRpcAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class ServerAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public class ClientAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class ServerCallbackAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class ClientCallbackAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class NetworkSettingsAttribute : Attribute { public int channel; public float sendInterval; }
 
     [AttributeUsage(AttributeTargets.Field)]
     public class SyncVarAttribute : Attribute
@@ -35,8 +31,6 @@ namespace UnityEngine.Networking
     {
         public uint Value;
         public NetworkInstanceId(uint value) { Value = value; }
-        public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.Value == b.Value; }
-        public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) { return a.Value != b.Value; }
         public override bool Equals(object o) { return o is NetworkInstanceId && ((NetworkInstanceId)o).Value == Value; }
         public override int GetHashCode() { return (int)Value; }
         public override string ToString() { return Value.ToString(); }
@@ -48,12 +42,8 @@ namespace UnityEngine.Networking
         readonly BinaryWriter w;
         public NetworkWriter() { w = new BinaryWriter(stream); }
         public void Write(short v) { w.Write(v); }
-        public void Write(int v) { w.Write(v); }
-        public void Write(uint v) { w.Write(v); }
         public void Write(bool v) { w.Write(v); }
-        public void Write(float v) { w.Write(v); }
         public void Write(string v) { w.Write(v ?? ""); }
-        public void Write(Vector3 v) { w.Write(v.x); w.Write(v.y); w.Write(v.z); }
         public void Write(NetworkInstanceId v) { w.Write(v.Value); }
         public void WritePackedUInt32(uint v) { w.Write(v); }
         public byte[] ToArray() { w.Flush(); return stream.ToArray(); }
@@ -64,12 +54,8 @@ namespace UnityEngine.Networking
         readonly BinaryReader r;
         public NetworkReader(byte[] data) { r = new BinaryReader(new MemoryStream(data)); }
         public short ReadInt16() { return r.ReadInt16(); }
-        public int ReadInt32() { return r.ReadInt32(); }
-        public uint ReadUInt32() { return r.ReadUInt32(); }
         public bool ReadBoolean() { return r.ReadBoolean(); }
-        public float ReadSingle() { return r.ReadSingle(); }
         public string ReadString() { return r.ReadString(); }
-        public Vector3 ReadVector3() { return new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle()); }
         public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(r.ReadUInt32()); }
         public uint ReadPackedUInt32() { return r.ReadUInt32(); }
     }
@@ -83,7 +69,6 @@ namespace UnityEngine.Networking
     public class NetworkConnection
     {
         public int connectionId;
-        public string address;
         public readonly List<GameObject> playerControllers = new List<GameObject>();
     }
 
@@ -93,14 +78,10 @@ namespace UnityEngine.Networking
         [NonSerialized] internal bool localPlayer;
         [NonSerialized] internal NetworkInstanceId id;
         [NonSerialized] internal NetworkConnection owner;
-        public bool serverOnly;
-        public bool localPlayerAuthority;
 
         public NetworkInstanceId netId { get { return id; } }
         public bool isServer { get { return spawned && NetworkServer.active; } }
-        public bool isClient { get { return spawned && NetworkClient.active; } }
         public bool isLocalPlayer { get { return localPlayer; } }
-        public bool hasAuthority { get { return localPlayer || isServer && !localPlayerAuthority; } }
         public NetworkConnection connectionToClient { get { return owner; } }
     }
 
@@ -112,11 +93,7 @@ namespace UnityEngine.Networking
 
         NetworkIdentity identity { get { return GetComponentInParent<NetworkIdentity>(); } }
         public bool isServer { get { return identity != null && identity.isServer; } }
-        public bool isClient { get { return identity != null && identity.isClient; } }
         public bool isLocalPlayer { get { return identity != null && identity.isLocalPlayer; } }
-        public bool hasAuthority { get { return identity != null && identity.hasAuthority; } }
-        public bool localPlayerAuthority { get { return identity != null && identity.localPlayerAuthority; } }
-        public NetworkInstanceId netId { get { return identity == null ? new NetworkInstanceId() : identity.netId; } }
         public NetworkConnection connectionToClient { get { return identity == null ? null : identity.connectionToClient; } }
 
         [NonSerialized] uint dirtyBits;
@@ -127,13 +104,8 @@ namespace UnityEngine.Networking
         public virtual void OnStartClient() { }
         public virtual void PreStartClient() { }
         public virtual void OnStartLocalPlayer() { }
-        public virtual void OnStartAuthority() { }
-        public virtual void OnNetworkDestroy() { }
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState) { return false; }
         public virtual void OnDeserialize(NetworkReader reader, bool initialState) { }
-
-        public void SetDirtyBit(uint bit) { dirtyBits |= bit; }
-        public void ClearAllDirtyBits() { dirtyBits = 0; }
 
         protected void SetSyncVar<T>(T value, ref T fieldValue, uint dirtyBit)
         {
@@ -268,7 +240,6 @@ namespace UnityEngine.Networking
 
         public static bool active { get; internal set; }
         public static bool localClientActive { get; internal set; }
-        public static List<NetworkConnection> localConnections { get { return connections; } }
 
         internal static void Reset()
         {
@@ -285,12 +256,6 @@ namespace UnityEngine.Networking
         {
             NetworkIdentity i;
             return spawned.TryGetValue(id.Value, out i) && i != null ? i : null;
-        }
-
-        public static GameObject FindLocalObject(NetworkInstanceId id)
-        {
-            NetworkIdentity i = Find(id);
-            return i == null ? null : i.gameObject;
         }
 
         // spawns the scene's own networked objects once the server runs
@@ -332,9 +297,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        public static void Destroy(GameObject obj) { Object.Destroy(obj); }
-        public static void UnSpawn(GameObject obj) { }
-
         // the connection's player object; the local client's player becomes the local player
         public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
         {
@@ -365,7 +327,6 @@ namespace UnityEngine.Networking
     {
         public static bool active { get; internal set; }
         public NetworkConnection connection { get; internal set; }
-        public bool isConnected { get { return connection != null; } }
     }
 
     public class NetworkAnimator : NetworkBehaviour
@@ -373,25 +334,14 @@ namespace UnityEngine.Networking
         Animator cached;
         public Animator animator { get { return cached ?? (cached = GetComponent<Animator>()); } set { cached = value; } }
         public void SetTrigger(string triggerName) { animator.SetTrigger(triggerName); }
-        public void ResetTrigger(string triggerName) { animator.ResetTrigger(triggerName); }
-        public void SetParameterAutoSend(int index, bool value) { }
     }
-
-    public class NetworkTransform : NetworkBehaviour { }
-
-    public class NetworkStartPosition : MonoBehaviour { }
 
     public class NetworkManager : MonoBehaviour
     {
         public static NetworkManager singleton;
         public string networkAddress = "localhost";
-        public int networkPort = 7777;
         public GameObject playerPrefab;
-        public List<GameObject> spawnPrefabs = new List<GameObject>();
-        public string onlineScene = "";
-        public string offlineScene = "";
         public NetworkClient client;
-        public static string networkSceneName = "";
 
         public virtual void Awake()
         {
@@ -408,7 +358,7 @@ namespace UnityEngine.Networking
             NetworkClient.active = true;
             OnStartHost();
             NetworkServer.SpawnSceneObjects();
-            NetworkConnection conn = new NetworkConnection { connectionId = 0, address = "localClient" };
+            NetworkConnection conn = new NetworkConnection { connectionId = 0 };
             NetworkServer.connections.Add(conn);
             client = new NetworkClient { connection = conn };
             OnServerConnect(conn);
@@ -422,7 +372,7 @@ namespace UnityEngine.Networking
             if (NetworkServer.active && singleton != null && networkAddress == singleton.networkAddress)
             {
                 NetworkClient.active = true;
-                NetworkConnection conn = new NetworkConnection { connectionId = NetworkServer.connections.Count, address = networkAddress };
+                NetworkConnection conn = new NetworkConnection { connectionId = NetworkServer.connections.Count };
                 NetworkServer.connections.Add(conn);
                 client = new NetworkClient { connection = conn };
                 OnServerConnect(conn);
@@ -431,16 +381,8 @@ namespace UnityEngine.Networking
             return client;
         }
 
-        public void StopHost()
-        {
-            NetworkServer.active = false;
-            NetworkClient.active = false;
-            NetworkServer.localClientActive = false;
-        }
-
         public virtual void ServerChangeScene(string newSceneName)
         {
-            networkSceneName = newSceneName;
             Engine.LoadScene(newSceneName);
             OnServerSceneChanged(newSceneName);
             foreach (NetworkConnection c in NetworkServer.connections.ToList())
@@ -532,14 +474,7 @@ namespace UnityEngine.Networking
             ((NetworkLobbyManager)NetworkManager.singleton).CheckReadyToBegin();
         }
 
-        public void SendNotReadyToBeginMessage()
-        {
-            readyToBegin = false;
-            OnClientReady(false);
-        }
-
         public virtual void OnClientEnterLobby() { }
-        public virtual void OnClientExitLobby() { }
         public virtual void OnClientReady(bool readyState) { }
     }
 
@@ -548,12 +483,9 @@ namespace UnityEngine.Networking
     {
         internal static readonly List<NetworkDiscovery> servers = new List<NetworkDiscovery>();
         readonly HashSet<NetworkDiscovery> heard = new HashSet<NetworkDiscovery>();
-        public int broadcastPort = 47777;
         public string broadcastData = "HELLO";
-        public bool showGUI;
         public bool isServer { get; private set; }
         public bool isClient { get; private set; }
-        public bool running { get { return isServer || isClient; } }
 
         public bool Initialize() { return true; }
 

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration, Impulse }
 
     public class Collider : Component
     {
@@ -32,7 +32,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2;
-        public int direction { get; set; } = 1;
 
         internal override void Shape(out Vector3 a, out Vector3 b, out float r)
         {
@@ -66,7 +65,6 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1;
         public float drag { get; set; }
-        public float angularDrag { get; set; }
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public bool detectCollisions { get; set; } = true;
@@ -90,14 +88,9 @@ namespace UnityEngine
             {
                 velocity += f / mass;
             }
-            else
-            {
-                velocity += f;
-            }
         }
 
         public void AddTorque(Vector3 torque) { angularVelocity += torque / mass; }
-        public void AddRelativeForce(Vector3 f) { AddForce(transform.TransformDirection(f)); }
 
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)
         {
@@ -148,14 +141,6 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
         public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider.gameObject; } }
         public Transform transform { get { return gameObject.transform; } }
-        public Vector3 relativeVelocity { get; internal set; }
-        public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
-    }
-
-    public struct ContactPoint
-    {
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
     }
 
     public static class Physics
@@ -310,10 +295,7 @@ namespace UnityEngine
             return hits.ToArray();
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, DefaultRaycastLayers); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { RaycastHit h; return Raycast(new Ray(origin, direction), out h, maxDistance, DefaultRaycastLayers); }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
@@ -331,24 +313,10 @@ namespace UnityEngine
                 {
                     best = t;
                     found = true;
-                    hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(t), distance = t, normal = -ray.direction };
+                    hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(t) };
                 }
             }
             return found;
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance)
-        {
-            List<RaycastHit> hits = new List<RaycastHit>();
-            foreach (Collider c in All().Where(c => !Contains(c, ray.origin) && c.gameObject.layer != 2))
-            {
-                float t = Hit(c, ray);
-                if (t >= 0 && t <= maxDistance)
-                {
-                    hits.Add(new RaycastHit { collider = c, point = ray.GetPoint(t), distance = t, normal = -ray.direction });
-                }
-            }
-            return hits.OrderBy(h => h.distance).ToArray();
         }
 
         // the distance along the ray to the shape, or -1
@@ -531,8 +499,8 @@ namespace UnityEngine
                 Engine.Send(y.gameObject, "OnTrigger" + phase, x);
                 return;
             }
-            Engine.Send(Body(x), "OnCollision" + phase, new Collision { collider = y, contacts = new[] { new ContactPoint { point = y.transform.position } } });
-            Engine.Send(Body(y), "OnCollision" + phase, new Collision { collider = x, contacts = new[] { new ContactPoint { point = x.transform.position } } });
+            Engine.Send(Body(x), "OnCollision" + phase, new Collision { collider = y });
+            Engine.Send(Body(y), "OnCollision" + phase, new Collision { collider = x });
         }
     }
 }

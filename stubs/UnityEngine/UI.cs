@@ -13,21 +13,18 @@ namespace UnityEngine.Events
     {
         protected readonly List<Delegate> calls = new List<Delegate>();
         public void RemoveAllListeners() { calls.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
         public int ListenerCount { get { return calls.Count; } }
     }
 
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
         public void Invoke() { foreach (UnityAction c in calls.ToArray()) { c(); } }
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
         public void Invoke(T0 arg) { foreach (UnityAction<T0> c in calls.ToArray()) { c(arg); } }
     }
 }
@@ -102,13 +99,5 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public virtual string text { get; set; } = "";
-    }
-
-    public class Slider : Selectable
-    {
-        public float value { get; set; }
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1;
-        public RectTransform fillRect { get; set; }
     }
 }
