@@ -34,24 +34,14 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return Instantiate(original, position, rotation, true); }
-
-        static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, bool place) where T : Object
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             GameObject src = original as GameObject ?? (original as Component).gameObject;
             Dictionary<object, object> map = new Dictionary<object, object>();
             GameObject clone = Engine.CloneTree(src, map);
             clone.name = src.name + "(Clone)";
-            if (place)
-            {
-                clone.transform.position = position;
-                clone.transform.rotation = rotation;
-            }
-            else
-            {
-                clone.transform.position = src.transform.position;
-                clone.transform.rotation = src.transform.rotation;
-            }
+            clone.transform.position = position;
+            clone.transform.rotation = rotation;
             Engine.Awaken(clone);
             return (T)map[original];
         }
