@@ -120,10 +120,6 @@ namespace UnityEngine
             if (c is MonoBehaviour)
             {
                 Call(c, "Awake", null);
-                if (((MonoBehaviour)c).enabled)
-                {
-                    Call(c, "OnEnable", null);
-                }
             }
         }
 
@@ -324,9 +320,15 @@ namespace UnityEngine
             }
         }
 
+        // the components of a kind on the active objects
+        static List<T> Active<T>(IEnumerable<GameObject> live)
+        {
+            return live.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToList();
+        }
+
         static IEnumerable<MonoBehaviour> Behaviours(IEnumerable<GameObject> live)
         {
-            return live.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.enabled && !b.destroyed).ToList();
+            return Active<MonoBehaviour>(live).Where(b => b.enabled).ToList();
         }
 
         // one frame of the game
@@ -343,7 +345,7 @@ namespace UnityEngine
             {
                 Call(b, "FixedUpdate", null);
             }
-            foreach (ParticleSystem p in live.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<ParticleSystem>()).ToList())
+            foreach (ParticleSystem p in Active<ParticleSystem>(live))
             {
                 p.Advance(Time.deltaTime);
             }
@@ -357,17 +359,13 @@ namespace UnityEngine
                     Call(b, "Update", null);
                 }
             }
-            foreach (NavMeshAgent a in Live().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<NavMeshAgent>()).ToList())
+            foreach (NavMeshAgent a in Active<NavMeshAgent>(Live()))
             {
                 a.Move();
             }
-            foreach (Animator a in Live().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Animator>()).ToList())
+            foreach (Animator a in Active<Animator>(Live()))
             {
                 a.Advance(Time.deltaTime);
-            }
-            foreach (MonoBehaviour b in Behaviours(Live()))
-            {
-                Call(b, "LateUpdate", null);
             }
             SyncVars.Poll(Live());
             foreach (KeyValuePair<Object, float> d in doomed.Where(d => d.Value <= Time.time).ToList())
