@@ -87,7 +87,8 @@ public class Match
         return f == null ? null : f.GetValue(c);
     }
 
-    static int Health(GameObject go)
+    // a character's health, as its health bar shows it
+    public static int Health(GameObject go)
     {
         PlayerHealth p = go.GetComponent<PlayerHealth>();
         if (p != null)

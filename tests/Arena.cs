@@ -44,6 +44,21 @@ public class Arena
         c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(c, value);
     }
 
+    // whether a character's animator is in a state
+    public static bool In(GameObject go, string state)
+    {
+        return go.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(state);
+    }
+
+    // a hold skill: the slot, then a press on the player held for some seconds
+    public void Hold(int slot, float seconds)
+    {
+        Match.Slot(slot);
+        Match.Press(Player.transform.position);
+        Run(seconds);
+        Match.Release();
+    }
+
     public void Run(float seconds)
     {
         Match.Run(seconds);

@@ -20,24 +20,9 @@ public class AssassinAlchemistCultistTests
         return r;
     }
 
-    static int Health(GameObject go)
-    {
-        AIHealth ai = go.GetComponent<AIHealth>();
-        return ai != null ? Mathf.RoundToInt(ai.GetHealthScale() * ai.maxHealth) : go.GetComponent<PlayerHealth>().GetHealth();
-    }
-
     static GameObject Spawned(string name)
     {
         return Engine.Live().FirstOrDefault(g => g.name == name);
-    }
-
-    // a hold skill: press on the player and keep pressing
-    static void Hold(Arena a, int slot)
-    {
-        a.Match.Slot(slot);
-        a.Match.Press(a.Player.transform.position);
-        a.Run(0.6f);
-        a.Match.Release();
     }
 
     // a drag skill: press on the player, drag to the point, release
@@ -77,8 +62,8 @@ public class AssassinAlchemistCultistTests
         a.Match.Touch(new Vector3(-12, 0, -10.2f));
         a.Run(1);
         Assert.True(a.Logged("Player1: Attack"));
-        Assert.Equal(80, Health(r2));
-        Assert.Equal(80, Health(r3));
+        Assert.Equal(80, Match.Health(r2));
+        Assert.Equal(80, Match.Health(r3));
         a.NoErrors();
     }
 
@@ -87,7 +72,7 @@ public class AssassinAlchemistCultistTests
     {
         Arena a = new Arena("Assassin", "Warrior");
         Still("Robot2", 10, 10, 0, 0);
-        Hold(a, 0);
+        a.Hold(0, 0.6f);
         AssassinCloak cloak = a.Player.GetComponent<AssassinCloak>();
         Assert.True(cloak.CheckCloaking());
         a.Run(4);
@@ -101,7 +86,7 @@ public class AssassinAlchemistCultistTests
     {
         Arena a = new Arena("Assassin", "Warrior", "Alchemist");
         GameObject r2 = Still("Robot2", 10, 10, 0, 0), r3 = Still("Robot3", -12, -2, 0, 0);
-        Hold(a, 1);
+        a.Hold(1, 0.6f);
         a.Run(0.5f);
         Assert.NotNull(Spawned("StunTrap(Clone)"));
         Arena.Place(a.Player, -12, -8, -12, 0);
@@ -112,7 +97,7 @@ public class AssassinAlchemistCultistTests
         Drag(a, 2, -12, -5);
         a.Run(1);
         Assert.True(a.Logged("Dart(Clone) appears"));
-        Assert.Equal(85, Health(r3));
+        Assert.Equal(85, Match.Health(r3));
         a.NoErrors();
     }
 
@@ -124,7 +109,7 @@ public class AssassinAlchemistCultistTests
         Arena.Place(a.Player, -6, -6, -12, -12);
         a.Run(2);
         Assert.True(a.Logged("Robot2: BackAttack"));
-        Assert.Equal(60, Health(a.Player));
+        Assert.Equal(60, Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -136,7 +121,7 @@ public class AssassinAlchemistCultistTests
         a.Match.Touch(new Vector3(-12, 0, -10.2f));
         a.Run(1);
         Assert.True(a.Logged("Player1: BackAttack"));
-        Assert.Equal(60, Health(r2));
+        Assert.Equal(60, Match.Health(r2));
         Assert.True(a.Player.transform.position.z > -11);
     }
 
@@ -148,7 +133,7 @@ public class AssassinAlchemistCultistTests
         GameObject r3 = Still("Robot3", 10, 10, 0, 0);
         a.Run(0.1f);
         Assert.Equal(AIBehavior.Attack, Behavior(r2));
-        Hold(a, 0);
+        a.Hold(0, 0.6f);
         a.Run(0.1f);
         Assert.Equal(AIBehavior.Patrol, Behavior(r2));
         Arena.Place(r3, -12, -10.8f, 0, 0);
@@ -164,7 +149,7 @@ public class AssassinAlchemistCultistTests
         for (int i = 0; i < 4; ++i)
         {
             Arena.Place(a.Player, -12 + 3 * i, -16, 0, 0);
-            Hold(a, 1);
+            a.Hold(1, 0.6f);
             a.Run(6);
         }
         Assert.False(a.Player.GetComponent<PlayerEffect>().CheckStun());
@@ -182,7 +167,7 @@ public class AssassinAlchemistCultistTests
         a.Run(1.5f);
         Assert.True(a.Logged("Robot2: StunTrap"));
         Assert.NotNull(Spawned("StunTrap(Clone)"));
-        Assert.Equal(100, Health(a.Player));
+        Assert.Equal(100, Match.Health(a.Player));
     }
 
     [Fact]
@@ -194,7 +179,7 @@ public class AssassinAlchemistCultistTests
         Arena.Place(a.Player, -6, -6, 6, -6);
         a.Run(2);
         Assert.True(a.Logged("Robot2: Dart"));
-        Assert.True(Health(a.Player) <= 85);
+        Assert.True(Match.Health(a.Player) <= 85);
         Assert.Equal(AIBehavior.Flee, Behavior(r3));
         Assert.True(r3.GetComponent<AIAssassinCloak>().CheckCloaking());
     }
@@ -211,7 +196,7 @@ public class AssassinAlchemistCultistTests
         Assert.True(a.Logged("Robot2: 85 health, bleeding"));
         Assert.True(a.Logged("Robot3: 85 health, bleeding"));
         a.Run(3);
-        Assert.Equal(79, Health(r2));
+        Assert.Equal(79, Match.Health(r2));
         Assert.False(Arena.Field<bool>(r2.GetComponent<AIEffect>(), "isBleeding"));
     }
 
@@ -233,9 +218,9 @@ public class AssassinAlchemistCultistTests
         GameObject r2 = Still("Robot2", -12, -6.5f, 0, 0), r3 = Still("Robot3", -10.5f, -6, 0, 0);
         Drag(a, 0, -12, -8);
         a.Run(1.5f);
-        Assert.Equal(70, Health(r2));
-        Assert.Equal(70, Health(r3));
-        Assert.Equal(100, Health(a.Player));
+        Assert.Equal(70, Match.Health(r2));
+        Assert.Equal(70, Match.Health(r3));
+        Assert.Equal(100, Match.Health(a.Player));
     }
 
     [Fact]
@@ -257,11 +242,11 @@ public class AssassinAlchemistCultistTests
         GameObject r2 = Still("Robot2", -13.5f, -6, 0, 0), r3 = Still("Robot3", -10.5f, -6, 0, 0);
         Drag(a, 1, -12, -6);
         a.Run(4);
-        Assert.True(Health(r2) < 100 && Health(r3) < 100);
+        Assert.True(Match.Health(r2) < 100 && Match.Health(r3) < 100);
         a.Run(4);
-        int burnt = Health(r2);
+        int burnt = Match.Health(r2);
         a.Run(3);
-        Assert.Equal(burnt, Health(r2));
+        Assert.Equal(burnt, Match.Health(r2));
         Assert.Null(Spawned("Molotov(Clone)"));
     }
 
@@ -286,7 +271,7 @@ public class AssassinAlchemistCultistTests
         a.Run(2.5f);
         Arena.Place(r2, -12, -5, 0, 0);
         a.Run(0.5f);
-        Assert.Equal(80, Health(r2));
+        Assert.Equal(80, Match.Health(r2));
         a.Run(1);
         Assert.Null(Spawned("Potion(Clone)"));
     }
@@ -301,7 +286,7 @@ public class AssassinAlchemistCultistTests
         a.Run(4.5f);
         Arena.Place(r2, -12, -5, 0, 0);
         a.Run(0.5f);
-        Assert.Equal(70, Health(r2));
+        Assert.Equal(70, Match.Health(r2));
     }
 
     [Fact]
@@ -313,14 +298,14 @@ public class AssassinAlchemistCultistTests
         a.Run(0.6f);
         Arena.Place(a.Player, -12, -9, 0, 0);
         a.Run(2.5f);
-        Assert.Equal(85, Health(a.Player));
+        Assert.Equal(85, Match.Health(a.Player));
         Arena.Place(a.Player, -12, -12, 0, 0);
         a.Run(3);
         Drag(a, 1, -12, -6);
         a.Run(2.5f);
         Arena.Place(a.Player, -12, -6, 0, 0);
         a.Run(1);
-        Assert.Equal(83, Health(a.Player));
+        Assert.Equal(83, Match.Health(a.Player));
     }
 
     [Fact]
@@ -332,7 +317,7 @@ public class AssassinAlchemistCultistTests
         a.Run(4);
         Assert.True(a.Logged("Robot2: Molotov"));
         Assert.True(a.Logged("Robot2: Attack"));
-        Assert.True(Health(a.Player) < 85);
+        Assert.True(Match.Health(a.Player) < 85);
         Assert.True(a.Player.GetComponent<PlayerEffect>().CheckBleeding());
         a.NoErrors();
     }
@@ -346,7 +331,7 @@ public class AssassinAlchemistCultistTests
         Still("Robot3", 10, 10, 0, 0);
         a.Run(3);
         Assert.True(a.Logged("Robot2: Potion"));
-        Assert.True(Health(Arena.Find("Robot3")) < 100);
+        Assert.True(Match.Health(Arena.Find("Robot3")) < 100);
     }
 
     // Cultist
@@ -369,15 +354,15 @@ public class AssassinAlchemistCultistTests
     {
         Arena a = new Arena("Cultist", "Warrior", "Alchemist");
         GameObject r2 = Still("Robot2", -12, -8, 0, 0), r3 = Still("Robot3", -12, -19, 0, 0);
-        Hold(a, 1);
+        a.Hold(1, 0.6f);
         a.Run(0.5f);
         FireTotem totem = Spawned("Player1FireTotem0").GetComponent<FireTotem>();
         Assert.Equal("Player1", totem.GetOwner());
         a.Run(2.5f);
         Assert.True(a.Logged("FireTotemSpell(Clone) appears"));
-        Assert.Equal(90, Health(r2));
-        Assert.Equal(100, Health(r3));
-        Assert.Equal(100, Health(a.Player));
+        Assert.Equal(90, Match.Health(r2));
+        Assert.Equal(100, Match.Health(r3));
+        Assert.Equal(100, Match.Health(a.Player));
     }
 
     [Fact]
@@ -385,12 +370,12 @@ public class AssassinAlchemistCultistTests
     {
         Arena a = new Arena("Cultist", "Warrior", "Alchemist");
         GameObject r2 = Still("Robot2", -12, -8, 0, 0), r3 = Still("Robot3", -16, -12, 0, 0);
-        Hold(a, 0);
+        a.Hold(0, 0.6f);
         a.Run(2.5f);
         Assert.NotNull(Spawned("Player1QuakeTotem0"));
         Assert.True(a.Logged("Robot2: 95 health, trembling") && a.Logged("Robot3: 95 health, trembling"));
         a.Run(6);
-        Hold(a, 2);
+        a.Hold(2, 0.6f);
         a.Run(2.5f);
         Assert.NotNull(Spawned("Player1ShockTotem0"));
         Assert.True(r2.GetComponent<AIEffect>().CheckCramp() && r3.GetComponent<AIEffect>().CheckCramp());
@@ -431,12 +416,12 @@ public class AssassinAlchemistCultistTests
     {
         Arena a = new Arena("Cultist", "Warrior");
         GameObject r2 = Still("Robot2", -12, -8, 0, 0);
-        Hold(a, 0);
+        a.Hold(0, 0.6f);
         a.Run(11);
-        int health = Health(r2);
+        int health = Match.Health(r2);
         Assert.True(Spawned("Player1QuakeTotem0").GetComponent<QuakeTotem>().GetExpired());
         a.Run(3);
-        Assert.Equal(health, Health(r2));
+        Assert.Equal(health, Match.Health(r2));
         Assert.Null(Spawned("Player1QuakeTotem0"));
     }
 
@@ -445,7 +430,7 @@ public class AssassinAlchemistCultistTests
     {
         Arena a = new Arena("Cultist", "Cultist");
         Robot("Robot2", 1, -12, -8, -12, -12);
-        Hold(a, 1);
+        a.Hold(1, 0.6f);
         a.Run(1.5f);
         FireTotem own = Spawned("Player1FireTotem0").GetComponent<FireTotem>(), enemy = Spawned("Robot2FireTotem0").GetComponent<FireTotem>();
         Still("Robot2", 10, 10, 0, 0);

@@ -21,17 +21,6 @@ public class GargoyleJokerOrgeTests
         return Arena.Find("Robot" + i);
     }
 
-    static int Health(GameObject go)
-    {
-        PlayerHealth p = go.GetComponent<PlayerHealth>();
-        return p != null ? p.GetHealth() : (int)Math.Round(go.GetComponent<AIHealth>().GetHealthScale() * 100);
-    }
-
-    static bool In(GameObject go, string state)
-    {
-        return go.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(state);
-    }
-
     static AIBehavior Behavior(GameObject robot)
     {
         return robot.GetComponent<AIMotion>().GetAIBehavior();
@@ -77,15 +66,6 @@ public class GargoyleJokerOrgeTests
         return clone;
     }
 
-    // the player's skill on itself: press on the character and hold
-    static void Hold(Arena a, int slot, float seconds)
-    {
-        a.Match.Slot(slot);
-        a.Match.Press(a.Player.transform.position);
-        a.Run(seconds);
-        a.Match.Release();
-    }
-
     // an arena with the player at the centre facing +z and a robot `distance` ahead facing it
     static Arena Facing(string player, string robot, float distance, bool still)
     {
@@ -109,7 +89,7 @@ public class GargoyleJokerOrgeTests
         a.Match.Touch(new Vector3(0, 0, 2));
         a.Run(1);
         Assert.True(a.Logged("Player1: Attack"));
-        Assert.Equal(80, Health(Robot(2)));
+        Assert.Equal(80, Match.Health(Robot(2)));
         Assert.Contains("Robot2:hitSound", sounds);
         Assert.True(clone.GetComponent<JokerDuplication>().GetExpired());
         a.NoErrors();
@@ -120,11 +100,11 @@ public class GargoyleJokerOrgeTests
     {
         Arena a = Facing("Gargoyle", "Orge", 2, true);
         a.Player.GetComponent<PlayerHealth>().TakeDamage(30);
-        Assert.False(Until(a, 2.5f, () => In(a.Player, "Cure")));
-        Assert.True(Until(a, 1.5f, () => In(a.Player, "Cure")));
+        Assert.False(Until(a, 2.5f, () => Arena.In(a.Player, "Cure")));
+        Assert.True(Until(a, 1.5f, () => Arena.In(a.Player, "Cure")));
         Robot(2).GetComponent<Animator>().SetTrigger("IsAttacking");
         a.Run(1);
-        Assert.InRange(Health(a.Player), 70, 80);
+        Assert.InRange(Match.Health(a.Player), 70, 80);
         Assert.Contains("Player1:cureHitSound", sounds);
         a.NoErrors();
     }
@@ -134,11 +114,11 @@ public class GargoyleJokerOrgeTests
     {
         Arena a = Facing("Gargoyle", "Orge", 8, true);
         a.Player.GetComponent<PlayerHealth>().TakeDamage(30);
-        Hold(a, 0, 0.6f);
+        a.Hold(0, 0.6f);
         a.Run(0.1f);
-        Assert.True(In(a.Player, "Cure"));
-        Assert.True(Until(a, 3.5f, () => In(a.Player, "Idle")));
-        Assert.Equal(100, Health(a.Player));
+        Assert.True(Arena.In(a.Player, "Cure"));
+        Assert.True(Until(a, 3.5f, () => Arena.In(a.Player, "Idle")));
+        Assert.Equal(100, Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -150,12 +130,12 @@ public class GargoyleJokerOrgeTests
         a.Match.Press(Vector3.zero);
         a.Match.Drag(new Vector3(0, 0, 8));
         a.Match.Release();
-        Assert.True(Until(a, 1, () => In(a.Player, "Fly")));
+        Assert.True(Until(a, 1, () => Arena.In(a.Player, "Fly")));
         a.Run(0.3f);
         Assert.True(a.Player.transform.position.y > 1);
-        Assert.True(Until(a, 3, () => Health(Robot(2)) < 100));
+        Assert.True(Until(a, 3, () => Match.Health(Robot(2)) < 100));
         Assert.True(a.Logged("Player1: DiveAttack"));
-        Assert.Equal(70, Health(Robot(2)));
+        Assert.Equal(70, Match.Health(Robot(2)));
         Assert.Contains("Robot2:hitSound", sounds);
         a.NoErrors();
     }
@@ -166,14 +146,14 @@ public class GargoyleJokerOrgeTests
         Arena a = Facing("Gargoyle", "Orge", 2, true);
         GargoyleEvolve evolve = a.Player.GetComponent<GargoyleEvolve>();
         a.Run(6);
-        Hold(a, 2, 0.6f);
+        a.Hold(2, 0.6f);
         a.Run(0.1f);
         Assert.True(evolve.CheckEvolve());
         Assert.Contains("Player1:gargoyleEvolveSound", sounds);
         int type = Arena.Field<int>(evolve, "evolveType");
         Robot(2).GetComponent<Animator>().SetTrigger("IsAttacking");
         a.Run(1);
-        Assert.Equal(type == 1 ? 90 : 60, Health(a.Player));
+        Assert.Equal(type == 1 ? 90 : 60, Match.Health(a.Player));
         a.Run(8);
         Assert.False(evolve.CheckEvolve());
         a.NoErrors();
@@ -186,10 +166,10 @@ public class GargoyleJokerOrgeTests
     {
         Arena a = Facing("Warrior", "Gargoyle", 10, false);
         Slot<AIGargoyleCure>(Robot(2), 0, 0);
-        Assert.True(Until(a, 4, () => Health(a.Player) < 100));
+        Assert.True(Until(a, 4, () => Match.Health(a.Player) < 100));
         Assert.Equal(AIBehavior.Attack, Behavior(Robot(2)));
         Assert.True(a.Logged("Robot2: Attack"));
-        Assert.Equal(80, Health(a.Player));
+        Assert.Equal(80, Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -200,11 +180,11 @@ public class GargoyleJokerOrgeTests
         GameObject g = Robot(2);
         Slot<AIGargoyleCure>(g, 0, 10);
         g.GetComponent<AIHealth>().TakeDamage(30);
-        Assert.True(Until(a, 3, () => In(g, "Cure")));
+        Assert.True(Until(a, 3, () => Arena.In(g, "Cure")));
         Assert.Equal(AIBehavior.Cast, Behavior(g));
         Assert.True(g.GetComponent<AIGargoyleCure>().CheckCure());
         g.GetComponent<AIHealth>().AddHealth(30);
-        Assert.True(Until(a, 1.5f, () => !In(g, "Cure")));
+        Assert.True(Until(a, 1.5f, () => !Arena.In(g, "Cure")));
         Assert.NotEqual(AIBehavior.Cast, Behavior(g));
         a.NoErrors();
     }
@@ -214,11 +194,11 @@ public class GargoyleJokerOrgeTests
     {
         Arena a = Facing("Warrior", "Gargoyle", 11.5f, false);
         Slot<AIGargoyleDiveAttack>(Robot(2), 1, 10);
-        Assert.True(Until(a, 2, () => In(Robot(2), "Fly")));
+        Assert.True(Until(a, 2, () => Arena.In(Robot(2), "Fly")));
         a.Match.Step();
         Assert.False(Robot(2).GetComponent<NavMeshAgent>().enabled);
-        Assert.True(Until(a, 3, () => Health(a.Player) < 100));
-        Assert.Equal(70, Health(a.Player));
+        Assert.True(Until(a, 3, () => Match.Health(a.Player) < 100));
+        Assert.Equal(70, Match.Health(a.Player));
         Assert.Contains("Player1:hitSound", sounds);
         Assert.DoesNotContain("Robot2:hitSound", sounds);
         Assert.Equal(AIBehavior.Attack, Behavior(Robot(2)));
@@ -250,9 +230,9 @@ public class GargoyleJokerOrgeTests
     {
         Arena a = Facing("Gargoyle", "Joker", 6, false);
         Slot<AIJokerDuplicate>(Robot(2), 0, 0);
-        Assert.True(Until(a, 2, () => Health(a.Player) < 100));
+        Assert.True(Until(a, 2, () => Match.Health(a.Player) < 100));
         Assert.True(a.Logged("BounceBall(Clone) appears"));
-        Assert.Equal(85, Health(a.Player));
+        Assert.Equal(85, Match.Health(a.Player));
         Arena.Place(a.Player, Robot(2).transform.position.x, Robot(2).transform.position.z - 2, 0, 0);
         Assert.True(Until(a, 0.5f, () => Behavior(Robot(2)) == AIBehavior.Flee));
         a.NoErrors();
@@ -300,8 +280,8 @@ public class GargoyleJokerOrgeTests
         Robot(2).transform.Find("AIJokerDetectAttack").gameObject.SetActive(false);
         Slot<AIJokerBombing>(Robot(2), 2, 10);
         Assert.True(Until(a, 2, () => a.Logged("BallBombing(Clone) appears")));
-        Assert.True(Until(a, 2, () => Health(a.Player) < 100));
-        Assert.Equal(75, Health(a.Player));
+        Assert.True(Until(a, 2, () => Match.Health(a.Player) < 100));
+        Assert.Equal(75, Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -328,9 +308,9 @@ public class GargoyleJokerOrgeTests
         Arena.Set(Robot(2).GetComponent<AIOrgeAvatar>(), "castSkillProbability", probability);
         Arena.Set(Robot(2).GetComponent<AIOrgeMidget>(), "castSkillProbability", probability);
         Assert.True(Until(a, 4, () => a.Logged("Robot2: " + state)));
-        int health = Health(a.Player);
-        Assert.True(Until(a, 0.5f, () => Health(a.Player) < health));
-        Assert.Equal(health - damage, Health(a.Player));
+        int health = Match.Health(a.Player);
+        Assert.True(Until(a, 0.5f, () => Match.Health(a.Player) < health));
+        Assert.Equal(health - damage, Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -341,10 +321,10 @@ public class GargoyleJokerOrgeTests
         Robot(2).GetComponent<NavMeshAgent>().enabled = false;
         Slot<AIOrgeSlinger>(Robot(2), 1, 10);
         Assert.True(Until(a, 4, () => a.Log.Any(l => l.EndsWith("Robot2: Sling"))));
-        int health = Health(a.Player);
-        Assert.True(Until(a, 1, () => Health(a.Player) < health));
+        int health = Match.Health(a.Player);
+        Assert.True(Until(a, 1, () => Match.Health(a.Player) < health));
         Assert.True(a.Logged("Sling(Clone) appears"));
-        Assert.Equal(health - 15, Health(a.Player));
+        Assert.Equal(health - 15, Match.Health(a.Player));
         Assert.Contains("Robot2:orgeSlingSound", sounds);
         a.NoErrors();
     }
@@ -371,7 +351,7 @@ public class GargoyleJokerOrgeTests
         Arena a = Facing("Gargoyle", "Gargoyle", 8, true);
         GargoyleCure cure = a.Player.GetComponent<GargoyleCure>();
         a.Player.GetComponent<PlayerHealth>().TakeDamage(30);
-        Hold(a, 0, 0.6f);
+        a.Hold(0, 0.6f);
         a.Run(0.1f);
         Assert.True(cure.CheckCure());
         a.Player.GetComponent<PlayerEffect>().SetStun(1);
@@ -379,7 +359,7 @@ public class GargoyleJokerOrgeTests
         a.Run(1.1f);
         cure.LoseCureServer();
         a.Run(0.1f);
-        Assert.True(In(a.Player, "Idle"));
+        Assert.True(Arena.In(a.Player, "Idle"));
         a.NoErrors();
     }
 
@@ -390,11 +370,11 @@ public class GargoyleJokerOrgeTests
         GameObject g = Robot(2);
         Slot<AIGargoyleCure>(g, 0, 10);
         g.GetComponent<AIHealth>().TakeDamage(30);
-        Assert.True(Until(a, 3, () => In(g, "Cure")));
+        Assert.True(Until(a, 3, () => Arena.In(g, "Cure")));
         g.GetComponent<AIGargoyleCure>().LoseCure();
         Assert.Equal(AIBehavior.Patrol, Behavior(g));
         a.Run(0.1f);
-        Assert.False(In(g, "Cure"));
+        Assert.False(Arena.In(g, "Cure"));
         a.NoErrors();
     }
 
@@ -436,12 +416,12 @@ public class GargoyleJokerOrgeTests
         a.Match.Press(Vector3.zero);
         a.Match.Drag(new Vector3(0, 0, 8));
         a.Match.Release();
-        Assert.True(Until(a, 1, () => In(a.Player, "Fly")));
+        Assert.True(Until(a, 1, () => Arena.In(a.Player, "Fly")));
         Arena.Place(Robot(2), 15, 15, 0, 0);
         Assert.True(Until(a, 3, () => a.Logged("Player1: Land")));
         a.Run(1);
         Assert.False(a.Logged("Player1: DiveAttack"));
-        Assert.True(In(a.Player, "Idle"));
+        Assert.True(Arena.In(a.Player, "Idle"));
         Assert.False(a.Player.GetComponent<CapsuleCollider>().isTrigger);
         Assert.True(a.Player.transform.position.y < 0.1f);
         a.NoErrors();
@@ -452,7 +432,7 @@ public class GargoyleJokerOrgeTests
     {
         Arena a = Facing("Warrior", "Gargoyle", 11.5f, false);
         Slot<AIGargoyleDiveAttack>(Robot(2), 1, 10);
-        Assert.True(Until(a, 2, () => In(Robot(2), "Fly")));
+        Assert.True(Until(a, 2, () => Arena.In(Robot(2), "Fly")));
         Arena.Place(a.Player, -15, -15, 0, 0);
         Assert.True(Until(a, 3, () => a.Logged("Robot2: Land")));
         Assert.Equal(AIBehavior.Cast, Behavior(Robot(2)));
@@ -521,7 +501,7 @@ public class GargoyleJokerOrgeTests
         a.Run(1);
         attack.SetAttack(a.Player);
         a.Run(0.1f);
-        Assert.True(In(o, "Idle"));
+        Assert.True(Arena.In(o, "Idle"));
         a.NoErrors();
     }
 }

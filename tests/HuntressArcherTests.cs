@@ -42,12 +42,6 @@ public class HuntressArcherTests
         return guard;
     }
 
-    static int Health(GameObject go)
-    {
-        PlayerHealth p = go.GetComponent<PlayerHealth>();
-        return p != null ? p.GetHealth() : Mathf.RoundToInt(go.GetComponent<AIHealth>().GetHealthScale() * 100);
-    }
-
     static string Owner(GameObject guard)
     {
         return guard.GetComponent<PlantGuard>()?.GetOwner() ?? guard.GetComponent<WolfGuard>()?.GetOwner() ?? guard.GetComponent<BearGuard>().GetOwner();
@@ -217,8 +211,8 @@ public class HuntressArcherTests
         Summon(a, 0, "PlantGuard");
         a.Run(0.5f);
         Assert.True(a.Logged("Player1PlantGuard0: Attack"));
-        Assert.Equal(90, Health(robot));
-        Assert.Equal(100, Health(a.Player));
+        Assert.Equal(90, Match.Health(robot));
+        Assert.Equal(100, Match.Health(a.Player));
     }
 
     [Fact]
@@ -238,7 +232,7 @@ public class HuntressArcherTests
         a.Run(1);
         Assert.True(a.Logged("Player1: Attack"));
         Assert.True(a.Logged("Arrow(Clone) appears"));
-        Assert.Equal(85, Health(robot));
+        Assert.Equal(85, Match.Health(robot));
         a.NoErrors();
     }
 
@@ -268,7 +262,7 @@ public class HuntressArcherTests
         a.Run(2);
         Assert.InRange(Vector3.Distance(robot.transform.position, a.Player.transform.position), 0, 10.5f);
         Assert.True(a.Logged("Robot2: Attack"));
-        Assert.InRange(Health(a.Player), 0, 85);
+        Assert.InRange(Match.Health(a.Player), 0, 85);
         a.NoErrors();
     }
 
@@ -312,7 +306,7 @@ public class HuntressArcherTests
         Shot(a, 0, -6, -12);
         Assert.True(a.Logged("Player1: MultiAttack"));
         Assert.Equal(3, a.Log.Count(l => l.Contains("Arrow(Clone) appears")));
-        Assert.Equal(85, Health(robot));
+        Assert.Equal(85, Match.Health(robot));
         a.NoErrors();
     }
 
@@ -334,8 +328,8 @@ public class HuntressArcherTests
         GameObject near = Dummy("Robot2", -6, -12), far = Dummy("Robot3", 0, -12);
         Shot(a, 1, -6, -12);
         Assert.True(a.Logged("Player1: DeadAim"));
-        Assert.Equal(60, Health(near));
-        Assert.Equal(100, Health(far));
+        Assert.Equal(60, Match.Health(near));
+        Assert.Equal(100, Match.Health(far));
         a.NoErrors();
     }
 
@@ -349,7 +343,7 @@ public class HuntressArcherTests
         GameObject guard = Fire(ArrowPrefab(a), new Vector3(3, 1, -4), Vector3.left, true);
         GameObject wall = Fire(ArrowPrefab(a), new Vector3(17, 1, 0), Vector3.right, true);
         a.Run(0.5f);
-        Assert.Equal(85, Health(robot));
+        Assert.Equal(85, Match.Health(robot));
         Assert.True(hit == null && guard == null);
         Assert.True(wolf.GetComponent<WolfGuard>().GetExpired());
         Assert.True(wall.GetComponent<Rigidbody>().useGravity);
@@ -365,7 +359,7 @@ public class HuntressArcherTests
         a.Run(0.5f);
         Assert.True(arrow == null);
         Assert.True(Arena.Field<bool>(robot.GetComponent<AIEffect>(), "isVenomous"));
-        Assert.Equal(100, Health(robot));
+        Assert.Equal(100, Match.Health(robot));
     }
 
     [Fact]
@@ -379,7 +373,7 @@ public class HuntressArcherTests
         a.Run(2);
         Assert.InRange(Vector3.Distance(robot.transform.position, a.Player.transform.position), 0, 10.5f);
         Assert.True(a.Logged("Robot2: Attack"));
-        Assert.InRange(Health(a.Player), 0, 85);
+        Assert.InRange(Match.Health(a.Player), 0, 85);
         a.NoErrors();
     }
 
@@ -393,7 +387,7 @@ public class HuntressArcherTests
         Robot("Robot2", slot, -4, -6);
         a.Run(5);
         Assert.True(a.Logged("Robot2: " + skill));
-        Assert.InRange(Health(a.Player), 0, 70);
+        Assert.InRange(Match.Health(a.Player), 0, 70);
         a.NoErrors();
     }
 
@@ -476,8 +470,8 @@ public class HuntressArcherTests
         wolf.GetComponent<WolfGuard>().SetAttack(a.Player);
         Assert.False(wolf.GetComponent<WolfGuard>().IsInvoking("CheckLock"));
         wolf.SendMessage("WolfGuardHit");
-        Assert.Equal(90, Health(robot));
-        Assert.Equal(100, Health(a.Player));
+        Assert.Equal(90, Match.Health(robot));
+        Assert.Equal(100, Match.Health(a.Player));
     }
 
     [Fact]
@@ -502,7 +496,7 @@ public class HuntressArcherTests
         WolfGuard wolf = Summon(a, 1, "WolfGuard").GetComponent<WolfGuard>();
         a.Run(1);
         Assert.Same(a.Player, Arena.Field<GameObject>(wolf, "playerSpot"));
-        Assert.Equal(100, Health(robot));
+        Assert.Equal(100, Match.Health(robot));
     }
 
     [Fact]
@@ -552,8 +546,8 @@ public class HuntressArcherTests
         Fire(ArrowPrefab(a), new Vector3(-5, 1, -12), Vector3.right, false);
         GameObject late = Fire(ArrowPrefab(a), new Vector3(-8, 1, -4), Vector3.right, false);
         a.Run(0.5f);
-        Assert.Equal(85, Health(close));
-        Assert.Equal(100, Health(far));
+        Assert.Equal(85, Match.Health(close));
+        Assert.Equal(100, Match.Health(far));
         Assert.True(late.GetComponent<Rigidbody>().useGravity);
     }
 
@@ -570,13 +564,13 @@ public class HuntressArcherTests
         Assert.True(a.Logged("Player1: 100 health, venomous"));
         Arena.Place(robot, -4.6f, -4, 0, 0);
         a.Run(0.1f);
-        Assert.Equal(100, Health(robot));
+        Assert.Equal(100, Match.Health(robot));
         Arena.Place(robot, -5.2f, -4, 0, 0);
         a.Run(0.1f);
-        Assert.Equal(97, Health(robot));
+        Assert.Equal(97, Match.Health(robot));
         a.Match.Press(new Vector3(-12, 0, 0));
         a.Run(0.5f);
         a.Match.Release();
-        Assert.Equal(94, Health(a.Player));
+        Assert.Equal(94, Match.Health(a.Player));
     }
 }

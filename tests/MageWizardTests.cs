@@ -60,11 +60,6 @@ public class MageWizardTests
         Arena.Set((Component)a.Player.GetComponent<MageController>() ?? a.Player.GetComponent<WizardController>(), "skillTimer", 100f);
     }
 
-    static int Health(GameObject go)
-    {
-        return go.GetComponent<PlayerHealth>() != null ? go.GetComponent<PlayerHealth>().GetHealth() : Arena.Field<int>(go.GetComponent<AIHealth>(), "health");
-    }
-
     static int Kills(GameObject go)
     {
         return go.GetComponent<PlayerScore>() != null ? Arena.Field<int>(go.GetComponent<PlayerScore>(), "kills") : Arena.Field<int>(go.GetComponent<AIScore>(), "kills");
@@ -94,8 +89,8 @@ public class MageWizardTests
         GameObject w = Still("Robot2", 6, 0), m = Still("Robot3", 0, 6);
         Type(a, "touch 6 0", "wait 1", "touch 0 6", "wait 1");
         Assert.True(a.Logged("Player1: Attack") && a.Logged("FireBolt(Clone) appears"));
-        Assert.Equal(88, Health(w));
-        Assert.Equal(88, Health(m));
+        Assert.Equal(88, Match.Health(w));
+        Assert.Equal(88, Match.Health(m));
         a.NoErrors();
     }
 
@@ -106,8 +101,8 @@ public class MageWizardTests
         GameObject w = Still("Robot2", 6, 0), behind = Still("Robot3", 7.5f, 0);
         w.GetComponent<Rigidbody>().isKinematic = false;
         Type(a, "touch 6 0", "wait 0.8");
-        Assert.Equal(88, Health(w));
-        Assert.Equal(100, Health(behind));
+        Assert.Equal(88, Match.Health(w));
+        Assert.Equal(100, Match.Health(behind));
         Assert.True(w.transform.position.x > 6.1f);
         Type(a, "wait 1");
         Assert.Equal(0, Count("FireBolt(Clone)"));
@@ -120,7 +115,7 @@ public class MageWizardTests
         GameObject w = Still("Robot2", 0, 8);
         Type(a, "slot 0", "press 0 0", "drag 0 3", "release", "wait 1.5");
         Assert.True(a.Logged("Player1: FireBall") && a.Logged("FireBall(Clone) appears"));
-        Assert.Equal(75, Health(w));
+        Assert.Equal(75, Match.Health(w));
     }
 
     [Fact]
@@ -130,9 +125,9 @@ public class MageWizardTests
         GameObject w = Still("Robot2", 8, 0), near = Still("Robot3", 9, 1.5f), far = Still("Robot4", 9, 5);
         Arena.Set(near.GetComponent<AIHealth>(), "health", 20);
         Type(a, "slot 0", "press 0 0", "drag 3 0", "release", "wait 1.5");
-        Assert.Equal(75, Health(w));
+        Assert.Equal(75, Match.Health(w));
         Assert.True(near.GetComponent<AIEffect>().CheckDead());
-        Assert.Equal(100, Health(far));
+        Assert.Equal(100, Match.Health(far));
         Assert.Equal(1, Kills(a.Player));
     }
 
@@ -144,13 +139,13 @@ public class MageWizardTests
         Ready(a);
         Type(a, "slot 1", "press 0 0", "hold 2.5");
         Assert.True(a.Logged("Player1: Lightning"));
-        int hurt = 100 - Health(first);
+        int hurt = 100 - Match.Health(first);
         Assert.True(hurt >= 12);
-        Assert.Equal(hurt, 100 - Health(second));
+        Assert.Equal(hurt, 100 - Match.Health(second));
         Type(a, "release", "wait 0.1");
-        int now = Health(first);
+        int now = Match.Health(first);
         Type(a, "wait 1");
-        Assert.Equal(now, Health(first));
+        Assert.Equal(now, Match.Health(first));
         Assert.False(a.Player.GetComponent<Animator>().GetBool("IsLightning"));
     }
 
@@ -163,7 +158,7 @@ public class MageWizardTests
         Type(a, "slot 2", "press 0 0", "drag 0 2.5", "hold 1");
         Assert.True(a.Logged("Player1: Frosting"));
         Assert.True(w.GetComponent<AIEffect>().CheckFrozen() && w2.GetComponent<AIEffect>().CheckFrozen());
-        Assert.True(Health(w) < 100 && Health(w2) < 100);
+        Assert.True(Match.Health(w) < 100 && Match.Health(w2) < 100);
         Type(a, "release", "wait 0.1");
         Assert.False(a.Player.GetComponent<MageFrost>().frostEffect.isPlaying);
     }
@@ -179,7 +174,7 @@ public class MageWizardTests
         Arena.Set(m.GetComponent<AIMageFireBall>(), "castSkillProbability", 0);
         a.Run(2.5f);
         Assert.True(m.transform.position.x < 10);
-        Assert.True(Health(a.Player) < 100);
+        Assert.True(Match.Health(a.Player) < 100);
         Assert.True(a.Logged("Robot2: Attack"));
         Arena.Place(m, 2.5f, 0, 0, 0);
         a.Run(0.5f);
@@ -196,7 +191,7 @@ public class MageWizardTests
         GameObject m = Robot("Robot2", 0, 0, 0), w = Still("Robot3", 6, 0);
         Arena.Set(m.GetComponent<AIMageFireBall>(), "castSkillProbability", 0);
         a.Run(2);
-        Assert.True(Health(w) <= 76);
+        Assert.True(Match.Health(w) <= 76);
     }
 
     [Fact]
@@ -207,7 +202,7 @@ public class MageWizardTests
         a.Run(3);
         Assert.True(a.Logged("Robot2: FireBall") && a.Logged("FireBall(Clone) appears"));
         Assert.Equal(AIBehavior.Attack, m.GetComponent<AIMotion>().GetAIBehavior());
-        Assert.True(Health(a.Player) <= 75);
+        Assert.True(Match.Health(a.Player) <= 75);
     }
 
     [Fact]
@@ -220,9 +215,9 @@ public class MageWizardTests
         Assert.True(a.Logged("Robot2: Lightning"));
         Assert.Equal(AIBehavior.Cast, m.GetComponent<AIMotion>().GetAIBehavior());
         Assert.Same(a.Player, Arena.Field<GameObject>(m.GetComponent<AIMageLightning>(), "lightningPrimaryTargetServer"));
-        int health = Health(a.Player);
+        int health = Match.Health(a.Player);
         a.Run(1);
-        Assert.Equal(health - 8, Health(a.Player));
+        Assert.Equal(health - 8, Match.Health(a.Player));
         Arena.Place(a.Player, -5, 0, 1, 0);
         a.Run(0.1f);
         Assert.Equal(AIBehavior.Attack, m.GetComponent<AIMotion>().GetAIBehavior());
@@ -241,7 +236,7 @@ public class MageWizardTests
         a.Run(3);
         Assert.Equal(AIBehavior.Attack, m.GetComponent<AIMotion>().GetAIBehavior());
         Assert.False(m.GetComponent<Animator>().GetBool("IsFrosting"));
-        Assert.True(Health(a.Player) <= 85);
+        Assert.True(Match.Health(a.Player) <= 85);
     }
 
     // ---- Wizard: the player's jobs ----
@@ -273,8 +268,8 @@ public class MageWizardTests
         GameObject w = Still("Robot2", 6, 0), z = Still("Robot3", 0, -6);
         Ammo(a.Player, 3);
         Type(a, "touch 6 0", "wait 1", "touch 0 -6", "wait 1");
-        Assert.Equal(90, Health(w));
-        Assert.Equal(90, Health(z));
+        Assert.Equal(90, Match.Health(w));
+        Assert.Equal(90, Match.Health(z));
         Assert.Equal(1, Ammo(a.Player));
     }
 
@@ -287,7 +282,7 @@ public class MageWizardTests
         Ammo(a.Player, 1);
         Type(a, "touch 6 0", "wait 1");
         Assert.True(w.GetComponent<AIEffect>().CheckDead());
-        Assert.Equal(100, Health(behind));
+        Assert.Equal(100, Match.Health(behind));
         Assert.Equal(1, Kills(a.Player));
     }
 
@@ -302,8 +297,8 @@ public class MageWizardTests
         Assert.Equal(4, Count("WizBall(Clone)"));
         Assert.Equal(0, Ammo(a.Player));
         Type(a, "wait 1");
-        Assert.Equal(90, Health(w));
-        Assert.Equal(90, Health(w2));
+        Assert.Equal(90, Match.Health(w));
+        Assert.Equal(90, Match.Health(w2));
     }
 
     [Fact]
@@ -333,7 +328,7 @@ public class MageWizardTests
         Ready(a);
         Ammo(a.Player, 4);
         Type(a, "slot 1", "press 0 0", "hold 0.7", "release", "press 7 1.5", "hold 1.5", "release", "wait 1");
-        Assert.Equal(200 - 4 * 15, Health(w) + Health(w2));
+        Assert.Equal(200 - 4 * 15, Match.Health(w) + Match.Health(w2));
         Assert.Equal(0, GameObject.Find("WizWard(Clone)").GetComponentsInChildren<SphereCollider>().Count(c => c.enabled));
         Type(a, "wait 8");
         Assert.Equal(0, Count("WizWard(Clone)"));
@@ -351,8 +346,8 @@ public class MageWizardTests
         Arena.Place(w, 0.5f, 1, 0, 0);
         a.Run(0.1f);
         Assert.Equal(4, Count("WizBall(Clone)"));
-        Assert.True(Health(w) < 100);
-        Assert.Equal(100, Health(a.Player));
+        Assert.True(Match.Health(w) < 100);
+        Assert.Equal(100, Match.Health(a.Player));
         a.Run(1);
         Assert.Equal(0, Count("WizTrap(Clone)"));
     }
@@ -369,7 +364,7 @@ public class MageWizardTests
         Arena.Set(z.GetComponent<AIWizardAttack>(), "ammoRemainNum", 0);
         Ammo(z, 1);
         a.Run(1.3f);
-        Assert.True(a.Logged("Robot2: Attack") && Health(a.Player) == 90);
+        Assert.True(a.Logged("Robot2: Attack") && Match.Health(a.Player) == 90);
         Assert.Equal(AIBehavior.Flee, z.GetComponent<AIMotion>().GetAIBehavior());
         Assert.True(z.transform.position.x > 10);
         a.Run(0.3f);
@@ -386,7 +381,7 @@ public class MageWizardTests
         Ammo(z, 5);
         a.Run(1.5f);
         Assert.True(a.Logged("Robot2: ScatterAttack"));
-        Assert.True(Health(w) <= 80);
+        Assert.True(Match.Health(w) <= 80);
     }
 
     [Fact]
@@ -425,7 +420,7 @@ public class MageWizardTests
         a.Player.GetComponent<MageFrost>().CallCmdFrostTargets(new[] { "Robot2", "Robot3", "Robot4" }, true);
         Assert.True(front.GetComponent<AIEffect>().CheckFrozen());
         Assert.False(behind.GetComponent<AIEffect>().CheckFrozen() || far.GetComponent<AIEffect>().CheckFrozen());
-        Assert.Equal(100, Health(behind));
+        Assert.Equal(100, Match.Health(behind));
         Assert.True(a.Player.GetComponent<MageFrost>().frostEffect.isPlaying);
     }
 
@@ -454,11 +449,11 @@ public class MageWizardTests
         Type(a, "release", "wait 0.5");
         Arena.Place(near, 7, 0, 0, 0);
         Arena.Place(chained, 0, 7, 0, 0);
-        int health = Health(near);
+        int health = Match.Health(near);
         Ready(a);
         Type(a, "press 0 0", "hold 1.5");
         Assert.Null(Arena.Field<GameObject>(l, "lightningPrimaryTargetClient"));
-        Assert.Equal(health, Health(near));
+        Assert.Equal(health, Match.Health(near));
     }
 
     [Fact]
@@ -469,7 +464,7 @@ public class MageWizardTests
         Type(a, "touch 6 0", "wait 0.5");
         Assert.True(a.Logged("Player1: Attack"));
         Assert.Equal(0, Count("WizBall(Clone)"));
-        Assert.Equal(100, Health(w));
+        Assert.Equal(100, Match.Health(w));
     }
 
     [Fact]
@@ -497,7 +492,7 @@ public class MageWizardTests
         WizWard ward = GameObject.Find("WizWard(Clone)").GetComponent<WizWard>();
         ward.SetTriggerEnter(a.Player.GetComponent<Collider>(), Vector3.zero, 0);
         ward.SetTriggerEnter(GameObject.Find("Wall").GetComponent<Collider>(), Vector3.zero, 1);
-        Assert.Equal(100, Health(a.Player));
+        Assert.Equal(100, Match.Health(a.Player));
         Assert.Equal(2, ward.GetComponentsInChildren<SphereCollider>().Count(c => c.enabled));
     }
 
@@ -524,8 +519,8 @@ public class MageWizardTests
         a.Run(0.2f);
         Type(a, "touch " + w.transform.position.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " 0", "wait 1.5");
         Assert.True(a.Logged("Robot2: Counter"));
-        Assert.Equal(100, Health(w));
-        Assert.Equal(88, Health(a.Player));
+        Assert.Equal(100, Match.Health(w));
+        Assert.Equal(88, Match.Health(a.Player));
     }
 
     [Fact]

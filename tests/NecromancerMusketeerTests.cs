@@ -23,12 +23,6 @@ public class NecromancerMusketeerTests
         return go;
     }
 
-    static int Health(GameObject go)
-    {
-        PlayerHealth p = go.GetComponent<PlayerHealth>();
-        return p != null ? p.GetHealth() : Mathf.RoundToInt(go.GetComponent<AIHealth>().GetHealthScale() * 100);
-    }
-
     static GameObject[] Clones(string name)
     {
         return Engine.Live().Where(g => g.name == name + "(Clone)").ToArray();
@@ -84,7 +78,7 @@ public class NecromancerMusketeerTests
         a.Run(0.5f);
         Assert.Equal("Player1", Clones("DarkBall").Single().GetComponent<DarkBall>().GetOwner());
         a.Run(1f);
-        Assert.True(Health(robot) == 90, Log(a));
+        Assert.True(Match.Health(robot) == 90, Log(a));
         Assert.Empty(Clones("DarkBall"));
         a.NoErrors();
     }
@@ -100,7 +94,7 @@ public class NecromancerMusketeerTests
         a.Run(0.5f);
         DragSkill(a, 0, 8, 8);
         a.Run(2f);
-        Assert.True(a.Logged("Player1: Dispatch") && Health(first) == 90 && Health(second) == 90, Log(a));
+        Assert.True(a.Logged("Player1: Dispatch") && Match.Health(first) == 90 && Match.Health(second) == 90, Log(a));
         a.NoErrors();
     }
 
@@ -114,7 +108,7 @@ public class NecromancerMusketeerTests
         DragSkill(a, 1, 5, 5);
         a.Run(1.5f);
         Assert.Equal(new Vector3(5, 0.1f, 5), Clones("DarkTrap").Single().transform.position);
-        Assert.True(robot.GetComponent<AIEffect>().CheckCurse() && Health(robot) == 90, Log(a));
+        Assert.True(robot.GetComponent<AIEffect>().CheckCurse() && Match.Health(robot) == 90, Log(a));
         a.NoErrors();
     }
 
@@ -128,7 +122,7 @@ public class NecromancerMusketeerTests
         a.Run(8f);
         DragSkill(a, 2, 0, 4);
         a.Run(2.5f);
-        Assert.True(Health(near) == 70 && Health(far) == 70, Log(a));
+        Assert.True(Match.Health(near) == 70 && Match.Health(far) == 70, Log(a));
         a.NoErrors();
     }
 
@@ -159,7 +153,7 @@ public class NecromancerMusketeerTests
         Assert.Equal(AIBehavior.Attack, Robot(2).GetComponent<AIMotion>().GetAIBehavior());
         Assert.True(Robot(2).transform.position.z < 11, Log(a));
         a.Run(1.5f);
-        Assert.True(Health(a.Player) < 100 && Clones("DarkBall").All(b => b.GetComponent<DarkBall>().GetOwner() == "Robot2"), Log(a));
+        Assert.True(Match.Health(a.Player) < 100 && Clones("DarkBall").All(b => b.GetComponent<DarkBall>().GetOwner() == "Robot2"), Log(a));
         a.NoErrors();
     }
 
@@ -200,7 +194,7 @@ public class NecromancerMusketeerTests
         Assert.Equal(AIBehavior.Flee, Robot(2).GetComponent<AIMotion>().GetAIBehavior());
         a.Run(2f);
         Assert.True(Robot(2).transform.position.magnitude > 4.5f, Log(a));
-        Assert.True(Health(a.Player) < 100, Log(a));
+        Assert.True(Match.Health(a.Player) < 100, Log(a));
     }
 
     [Fact]
@@ -211,7 +205,7 @@ public class NecromancerMusketeerTests
         Arena.Place(Robot(2), 0, 8, 0, 0);
         Arena.Place(Robot(3), 0, 0, 0, 8);
         a.Run(3f);
-        Assert.True(Health(Robot(2)) < 100 && Health(Robot(3)) < 100, Log(a));
+        Assert.True(Match.Health(Robot(2)) < 100 && Match.Health(Robot(3)) < 100, Log(a));
         a.NoErrors();
     }
 
@@ -225,7 +219,7 @@ public class NecromancerMusketeerTests
         Arena.Place(a.Player, 0, 0, 0, 8);
         a.Match.Touch(robot.transform.position);
         a.Run(0.5f);
-        Assert.True(Health(robot) == 85, Log(a));
+        Assert.True(Match.Health(robot) == 85, Log(a));
         Assert.Equal(5, Ammo(a.Player));
         Assert.Single(Clones("GunFireImpact"));
         a.NoErrors();
@@ -281,7 +275,7 @@ public class NecromancerMusketeerTests
         a.Match.Drag(new Vector3(0, 0, 4));
         a.Run(2f);
         a.Match.Release();
-        Assert.True(Health(robot) == 60 && Clones("GunFireImpact").Length == 0, Log(a));
+        Assert.True(Match.Health(robot) == 60 && Clones("GunFireImpact").Length == 0, Log(a));
         a.NoErrors();
     }
 
@@ -294,7 +288,7 @@ public class NecromancerMusketeerTests
         a.Run(1.5f);
         Assert.True(Robot(2).transform.position.z < 11, Log(a));
         a.Run(1f);
-        Assert.True(Health(a.Player) <= 85 && Ammo(Robot(2)) < 6, Log(a));
+        Assert.True(Match.Health(a.Player) <= 85 && Ammo(Robot(2)) < 6, Log(a));
         a.NoErrors();
     }
 
@@ -336,7 +330,7 @@ public class NecromancerMusketeerTests
         Arena a = Duel("Necromancer", "Musketeer", 2, 9);
         a.Run(3f);
         Assert.Equal(5, a.Log.Count(l => l.Contains("Robot2: Burst")));
-        Assert.True(Health(a.Player) < 70, Log(a));
+        Assert.True(Match.Health(a.Player) < 70, Log(a));
         a.NoErrors();
     }
 
@@ -384,7 +378,7 @@ public class NecromancerMusketeerTests
         Arena.Place(a.Player, 0, 0, 0, 1);
         Ball(a, "Player1", 0, -3);
         a.Run(1.5f);
-        Assert.True(Health(a.Player) == 100 && near.GetComponent<AIHealth>().CheckDead() && Health(far) == 100, Log(a));
+        Assert.True(Match.Health(a.Player) == 100 && near.GetComponent<AIHealth>().CheckDead() && Match.Health(far) == 100, Log(a));
         Assert.Equal(1, Arena.Field<int>(a.Player.GetComponent<PlayerScore>(), "kills"));
     }
 
@@ -398,13 +392,13 @@ public class NecromancerMusketeerTests
         a.Run(2f);
         DragSkill(a, 1, 0, 2.5f);
         a.Run(1.2f);
-        Assert.True(Health(left) == 95 && left.GetComponent<AIEffect>().CheckCurse(), Log(a));
+        Assert.True(Match.Health(left) == 95 && left.GetComponent<AIEffect>().CheckCurse(), Log(a));
         Assert.True(right.GetComponent<AIHealth>().CheckDead() && !right.GetComponent<AIEffect>().CheckCurse(), Log(a));
-        Assert.True(Health(outside) == 100 && Health(a.Player) == 100 && !a.Player.GetComponent<PlayerEffect>().CheckCurse(), Log(a));
+        Assert.True(Match.Health(outside) == 100 && Match.Health(a.Player) == 100 && !a.Player.GetComponent<PlayerEffect>().CheckCurse(), Log(a));
         Assert.Equal(1, Arena.Field<int>(a.Player.GetComponent<PlayerScore>(), "kills"));
         a.Run(5f);
         Assert.Empty(Clones("DarkTrap"));
-        Assert.Equal(50, Health(left));
+        Assert.Equal(50, Match.Health(left));
     }
 
     [Fact]
@@ -417,7 +411,7 @@ public class NecromancerMusketeerTests
         a.Match.Slot(1);
         a.Match.Touch(robot.transform.position);
         a.Run(3f);
-        Assert.True(!a.Logged("Player1: Attack") && a.Logged("Player1: Reload") && Health(robot) == 100, Log(a));
+        Assert.True(!a.Logged("Player1: Attack") && a.Logged("Player1: Reload") && Match.Health(robot) == 100, Log(a));
         Assert.Equal(9, Ammo(a.Player));
     }
 
@@ -431,7 +425,7 @@ public class NecromancerMusketeerTests
         DragSkill(a, 2, 0, 4);
         a.Run(3f);
         Assert.Equal(5, a.Log.Count(l => l.Contains("Player1: Burst")));
-        Assert.True(Health(robot) == 60 && Ammo(a.Player) == 6, Log(a));
+        Assert.True(Match.Health(robot) == 60 && Ammo(a.Player) == 6, Log(a));
     }
 
     [Fact]

@@ -52,12 +52,6 @@ public class WarriorWerewolfTests
         Arena.Set(skill, "castSkillProbability", 10);
     }
 
-    static int Health(GameObject go)
-    {
-        PlayerHealth p = go.GetComponent<PlayerHealth>();
-        return p != null ? p.GetHealth() : (int)Math.Round(go.GetComponent<AIHealth>().GetHealthScale() * 100);
-    }
-
     static bool Stunned(GameObject go)
     {
         return go.GetComponent<PlayerEffect>() != null ? go.GetComponent<PlayerEffect>().CheckStun() : go.GetComponent<AIEffect>().CheckStun();
@@ -66,11 +60,6 @@ public class WarriorWerewolfTests
     static bool Trembling(GameObject go)
     {
         return go.GetComponent<PlayerEffect>() != null ? go.GetComponent<PlayerEffect>().CheckTremble() : go.GetComponent<AIEffect>().CheckTremble();
-    }
-
-    static bool In(GameObject go, string state)
-    {
-        return go.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(state);
     }
 
     // runs frames until the condition holds (true) or the time is up (false)
@@ -93,15 +82,6 @@ public class WarriorWerewolfTests
         a.Match.Slot(slot);
         a.Match.Press(a.Player.transform.position);
         a.Match.Drag(new Vector3(toX, 0, toZ));
-        a.Match.Release();
-    }
-
-    // typed input: press on the player and hold (a hold skill of the chosen slot)
-    static void Hold(Arena a, int slot, float seconds)
-    {
-        a.Match.Slot(slot);
-        a.Match.Press(a.Player.transform.position);
-        a.Run(seconds);
         a.Match.Release();
     }
 
@@ -140,7 +120,7 @@ public class WarriorWerewolfTests
         a.Match.Touch(new Vector3(0, 0, 1.8f));
         a.Run(0.5f);
         Assert.True(a.Logged("Player1: Attack"));
-        Assert.Equal(80, Health(robot));
+        Assert.Equal(80, Match.Health(robot));
         a.NoErrors();
     }
 
@@ -150,10 +130,10 @@ public class WarriorWerewolfTests
         Arena a = Begin("Warrior", "Warrior");
         GameObject robot = Still(2, 0, 8);
         a.Run(1.2f);
-        Assert.True(In(a.Player, "Block"));
+        Assert.True(Arena.In(a.Player, "Block"));
         Spell(robot, a.Player);
         a.Run(1);
-        Assert.Equal(100, Health(a.Player));
+        Assert.Equal(100, Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -175,7 +155,7 @@ public class WarriorWerewolfTests
         Arena a = Begin("Warrior", "Warrior", "Warrior", "Warrior");
         GameObject near = Still(2, 0, 4), side = Still(3, -5, 0), far = Still(4, 0, 9);
         a.Run(3);
-        Hold(a, 1, 0.6f);
+        a.Hold(1, 0.6f);
         a.Run(0.5f);
         Assert.True(Trembling(near));
         Assert.True(Trembling(side));
@@ -190,11 +170,11 @@ public class WarriorWerewolfTests
         GameObject robot = Still(2, 0, 8);
         a.Run(1);
         Swipe(a, 2, 0, 3);
-        Assert.True(In(a.Player, "Counter"));
+        Assert.True(Arena.In(a.Player, "Counter"));
         Spell(robot, a.Player);
         a.Run(2);
-        Assert.Equal(100, Health(a.Player));
-        Assert.Equal(90, Health(robot));
+        Assert.Equal(100, Match.Health(a.Player));
+        Assert.Equal(90, Match.Health(robot));
         a.NoErrors();
     }
 
@@ -251,10 +231,10 @@ public class WarriorWerewolfTests
         Arena.Place(a.Player, 0, 0, 0, -1);
         a.Run(0.3f);
         Spell(a.Player, robot);
-        Assert.True(Until(a, () => In(robot, "Counter"), 1));
+        Assert.True(Until(a, () => Arena.In(robot, "Counter"), 1));
         a.Run(2);
-        Assert.Equal(100, Health(robot));
-        Assert.Equal(90, Health(a.Player));
+        Assert.Equal(100, Match.Health(robot));
+        Assert.Equal(90, Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -266,7 +246,7 @@ public class WarriorWerewolfTests
         a.Match.Touch(new Vector3(0, 0, 1.8f));
         a.Run(0.5f);
         Assert.True(a.Logged("Player1: Attack"));
-        Assert.Equal(80, Health(robot));
+        Assert.Equal(80, Match.Health(robot));
         a.NoErrors();
     }
 
@@ -278,7 +258,7 @@ public class WarriorWerewolfTests
         Swipe(a, 0, 0, 3);
         a.Run(1);
         Assert.True(a.Logged("Player1: ForwardAttack"));
-        Assert.Equal(75, Health(robot));
+        Assert.Equal(75, Match.Health(robot));
         a.NoErrors();
     }
 
@@ -289,10 +269,10 @@ public class WarriorWerewolfTests
         GameObject robot = Still(2, 0, 2);
         a.Run(1);
         Swipe(a, 1, 0, 3);
-        Assert.True(Until(a, () => In(a.Player, "DodgeAttack"), 1));
+        Assert.True(Until(a, () => Arena.In(a.Player, "DodgeAttack"), 1));
         Assert.True(a.Player.transform.position.z < -0.5f);
         a.Run(1);
-        Assert.Equal(75, Health(robot));
+        Assert.Equal(75, Match.Health(robot));
         a.NoErrors();
     }
 
@@ -302,7 +282,7 @@ public class WarriorWerewolfTests
         Arena a = Begin("Werewolf", "Warrior", "Warrior", "Warrior");
         GameObject near = Still(2, 0, 5), side = Still(3, -6, 0), far = Still(4, 0, 10);
         a.Run(3);
-        Hold(a, 2, 0.6f);
+        a.Hold(2, 0.6f);
         a.Run(1);
         Assert.True(a.Logged("Player1: Howl"));
         Assert.True(near.transform.position.z < 3);
@@ -316,10 +296,10 @@ public class WarriorWerewolfTests
     {
         Arena a = Begin("Warrior", "Werewolf");
         GameObject robot = Free(2, 1, 0, 10);
-        Assert.True(Until(a, () => Health(a.Player) < 100, 5));
+        Assert.True(Until(a, () => Match.Health(a.Player) < 100, 5));
         Assert.Equal(AIBehavior.Attack, robot.GetComponent<AIMotion>().GetAIBehavior());
         Assert.True(a.Logged("Robot2: Attack"));
-        Assert.Equal(80, Health(a.Player));
+        Assert.Equal(80, Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -328,10 +308,10 @@ public class WarriorWerewolfTests
     {
         Arena a = Begin("Warrior", "Werewolf");
         GameObject robot = Free(2, 0, 0, 7);
-        Assert.True(Until(a, () => In(robot, "ForwardAttack"), 5));
-        int before = Health(a.Player);
+        Assert.True(Until(a, () => Arena.In(robot, "ForwardAttack"), 5));
+        int before = Match.Health(a.Player);
         a.Run(0.8f);
-        Assert.Equal(before - 25, Health(a.Player));
+        Assert.Equal(before - 25, Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -340,10 +320,10 @@ public class WarriorWerewolfTests
     {
         Arena a = Begin("Warrior", "Werewolf");
         GameObject robot = Free(2, 1, 0, 2);
-        Assert.True(Until(a, () => In(robot, "DodgeAttack"), 5));
-        int before = Health(a.Player);
+        Assert.True(Until(a, () => Arena.In(robot, "DodgeAttack"), 5));
+        int before = Match.Health(a.Player);
         a.Run(0.8f);
-        Assert.Equal(Math.Max(0, before - 25), Health(a.Player));
+        Assert.Equal(Math.Max(0, before - 25), Match.Health(a.Player));
         a.NoErrors();
     }
 
@@ -366,10 +346,10 @@ public class WarriorWerewolfTests
         GameObject front = Still(2, 0, 2), behind = Still(3, 0, -2), side = Still(4, 2.5f, 0), far = Still(5, 0, 4);
         a.Match.Touch(new Vector3(0, 0, 1.8f));
         a.Run(0.5f);
-        Assert.Equal(80, Health(front));
-        Assert.Equal(100, Health(behind));
-        Assert.Equal(100, Health(side));
-        Assert.Equal(100, Health(far));
+        Assert.Equal(80, Match.Health(front));
+        Assert.Equal(100, Match.Health(behind));
+        Assert.Equal(100, Match.Health(side));
+        Assert.Equal(100, Match.Health(far));
         a.NoErrors();
     }
 
@@ -403,7 +383,7 @@ public class WarriorWerewolfTests
             ready(a);
             Spell(robot, a.Player);
             a.Run(1);
-            return Health(a.Player);
+            return Match.Health(a.Player);
         };
         Assert.Equal(100, shot(8, a => a.Run(1.2f)));
         Assert.Equal(90, shot(-8, a => a.Run(1.2f)));
@@ -420,8 +400,8 @@ public class WarriorWerewolfTests
         Swipe(a, 2, 0, 3);
         Spell(robot, a.Player);
         a.Run(1.5f);
-        Assert.Equal(90, Health(a.Player));
-        Assert.Equal(100, Health(robot));
+        Assert.Equal(90, Match.Health(a.Player));
+        Assert.Equal(100, Match.Health(robot));
         a.NoErrors();
     }
 
@@ -437,7 +417,7 @@ public class WarriorWerewolfTests
             a.Run(0.3f);
             Arena.Place(from, at.x, at.z, 0, 0);
             Spell(from, robot);
-            return Until(a, () => In(robot, "Counter"), 1);
+            return Until(a, () => Arena.In(robot, "Counter"), 1);
         };
         Assert.True(counters(2, 1, Vector3.zero));
         Assert.False(counters(2, 3, new Vector3(0, 0, 16)));
@@ -519,7 +499,7 @@ public class WarriorWerewolfTests
             Arena a = Begin(target, "Werewolf");
             GameObject robot = Free(2, 1, 0, 2);
             Sure(robot.GetComponent<AIWerewolfDodgeAttack>());
-            Assert.Equal(target == "Warrior", Until(a, () => In(robot, "Dodge"), 2.5f));
+            Assert.Equal(target == "Warrior", Until(a, () => Arena.In(robot, "Dodge"), 2.5f));
             Assert.False(a.Player.GetComponent<PlayerEffect>().CheckDead());
         }
     }

@@ -52,12 +52,6 @@ public class WinterDemonTests
         return robot;
     }
 
-    static int Health(GameObject go)
-    {
-        PlayerHealth p = go.GetComponent<PlayerHealth>();
-        return p != null ? p.GetHealth() : (int)System.Math.Round(go.GetComponent<AIHealth>().GetHealthScale() * 100);
-    }
-
     static bool Frozen(GameObject go)
     {
         PlayerEffect p = go.GetComponent<PlayerEffect>();
@@ -108,8 +102,8 @@ public class WinterDemonTests
         GameObject front = Still("Robot2", 0, 2), side = Still("Robot3", 2, -1);
         arena.Match.Touch(front.transform.position);
         arena.Run(1);
-        Assert.Equal(85, Health(front));
-        Assert.Equal(100, Health(side));
+        Assert.Equal(85, Match.Health(front));
+        Assert.Equal(100, Match.Health(side));
         arena.NoErrors();
     }
 
@@ -122,7 +116,7 @@ public class WinterDemonTests
         DragSkill(0, 4);
         arena.Run(1.5f);
         Assert.True(arena.Logged("IceSpike(Clone) appears"));
-        Assert.Equal(80, Health(target));
+        Assert.Equal(80, Match.Health(target));
         Assert.True(Frozen(target));
         arena.NoErrors();
     }
@@ -166,9 +160,9 @@ public class WinterDemonTests
         Ready(2);
         HoldSkill(0.6f);
         arena.Run(1);
-        Assert.Equal(85, Health(near));
+        Assert.Equal(85, Match.Health(near));
         Assert.True(Frozen(near));
-        Assert.Equal(100, Health(far));
+        Assert.Equal(100, Match.Health(far));
         arena.NoErrors();
     }
 
@@ -180,7 +174,7 @@ public class WinterDemonTests
         arena.Run(3);
         Assert.True(Vector3.Distance(robot.transform.position, Vector3.zero) < 2.5f);
         Assert.True(arena.Logged("Robot2: Attack"));
-        Assert.True(Health(arena.Player) <= 85);
+        Assert.True(Match.Health(arena.Player) <= 85);
         arena.NoErrors();
     }
 
@@ -192,8 +186,8 @@ public class WinterDemonTests
         GameObject target = Still("Robot3", 4, 4);
         Melee("Robot2", 10, 4);
         arena.Run(3);
-        Assert.True(Health(target) <= 85);
-        Assert.Equal(100, Health(arena.Player));
+        Assert.True(Match.Health(target) <= 85);
+        Assert.Equal(100, Match.Health(arena.Player));
         arena.NoErrors();
     }
 
@@ -240,7 +234,7 @@ public class WinterDemonTests
         GameObject front = Still("Robot2", 0, 2);
         arena.Match.Touch(front.transform.position);
         arena.Run(1);
-        Assert.Equal(80, Health(front));
+        Assert.Equal(80, Match.Health(front));
         arena.NoErrors();
     }
 
@@ -252,8 +246,8 @@ public class WinterDemonTests
         Ready(0);
         HoldSkill(0.6f);
         arena.Run(0.5f);
-        Assert.Equal(85, Health(east));
-        Assert.Equal(85, Health(west));
+        Assert.Equal(85, Match.Health(east));
+        Assert.Equal(85, Match.Health(west));
         Assert.True(east.transform.position.x > 3.1f, "east " + east.transform.position);
         Assert.True(west.transform.position.x < -3.1f, "west " + west.transform.position);
         Assert.Equal(new Vector3(0, 0, 0), arena.Player.transform.position);
@@ -271,8 +265,8 @@ public class WinterDemonTests
         Assert.Equal(new Vector3(0, 0.1f, 0), path.transform.position);
         Assert.True(path.CompareTag("FirePath"));
         arena.Run(2);
-        Assert.True(Health(target) <= 85);
-        Assert.Equal(100, Health(arena.Player));
+        Assert.True(Match.Health(target) <= 85);
+        Assert.Equal(100, Match.Health(arena.Player));
         arena.NoErrors();
     }
 
@@ -296,10 +290,10 @@ public class WinterDemonTests
         Ready(2);
         DragSkill(0, 6);
         arena.Run(1);
-        Assert.Equal(100, Health(inside));
+        Assert.Equal(100, Match.Health(inside));
         arena.Run(1);
-        Assert.Equal(70, Health(inside));
-        Assert.Equal(100, Health(outside));
+        Assert.Equal(70, Match.Health(inside));
+        Assert.Equal(100, Match.Health(outside));
         arena.NoErrors();
     }
 
@@ -310,7 +304,7 @@ public class WinterDemonTests
         GameObject robot = Melee("Robot2", 8, 0);
         arena.Run(3);
         Assert.True(Vector3.Distance(robot.transform.position, Vector3.zero) < 2.5f);
-        Assert.True(Health(arena.Player) <= 80);
+        Assert.True(Match.Health(arena.Player) <= 80);
         arena.NoErrors();
     }
 
@@ -365,7 +359,7 @@ public class WinterDemonTests
         DragSkill(0, 3);
         arena.Run(1.5f);
         Assert.True(Clone("IceSpike").GetComponent<Rigidbody>().useGravity);
-        Assert.Equal(100, Health(behind));
+        Assert.Equal(100, Match.Health(behind));
         arena.NoErrors();
     }
 
@@ -383,9 +377,9 @@ public class WinterDemonTests
         Arena.Place(late, 0, 3.1f, 0, 0);
         Arena.Place(arena.Player, 1.4f, 4.9f, 0, 0);
         arena.Run(0.5f);
-        Assert.Equal(100, Health(early));
-        Assert.Equal(90, Health(late));
-        Assert.Equal(100, Health(arena.Player));
+        Assert.Equal(100, Match.Health(early));
+        Assert.Equal(90, Match.Health(late));
+        Assert.Equal(100, Match.Health(arena.Player));
         arena.Run(5);
         Assert.Null(Clone("IceBarrier"));
         arena.NoErrors();
@@ -461,9 +455,9 @@ public class WinterDemonTests
         Arena.Place(arena.Player, 3, 0, 0, 0);
         GameObject robot = Still("Robot3", -3, 0), far = Still("Robot4", 0, -7);
         arena.Run(2);
-        Assert.Equal(85, Health(arena.Player));
-        Assert.Equal(85, Health(robot));
-        Assert.Equal(100, Health(far));
+        Assert.Equal(85, Match.Health(arena.Player));
+        Assert.Equal(85, Match.Health(robot));
+        Assert.Equal(100, Match.Health(far));
         float player = arena.Player.transform.position.x - 3, pushed = -3 - robot.transform.position.x;
         Assert.True(pushed > 0.1f && player > 1.8f * pushed, player + " " + pushed);
         arena.NoErrors();
@@ -479,7 +473,7 @@ public class WinterDemonTests
         DragSkill(0, 2.5f);
         arena.Run(3);
         Assert.True(robot.GetComponent<AIEffect>().CheckDead());
-        Assert.Equal(70, Health(arena.Player));
+        Assert.Equal(70, Match.Health(arena.Player));
         Assert.Equal(1, Arena.Field<int>(arena.Player.GetComponent<PlayerScore>(), "kills"));
         Assert.Null(Clone("Meteor"));
         arena.NoErrors();
@@ -495,7 +489,7 @@ public class WinterDemonTests
         Arena.Place(arena.Player, -10, -10, 0, 0);
         arena.Run(6);
         Assert.Null(Clone("FirePath"));
-        Assert.Equal(50, Health(robot));
+        Assert.Equal(50, Match.Health(robot));
         arena.NoErrors();
     }
 
@@ -509,9 +503,9 @@ public class WinterDemonTests
         GameObject path = Clone("FirePath");
         Assert.False(path.GetComponent<FirePath>().CheckLoseFirePath(robot.name));
         arena.Player.GetComponent<DemonFirePath>().LoseFirePathServer();
-        int health = Health(robot);
+        int health = Match.Health(robot);
         arena.Run(1);
-        Assert.Equal(health, Health(robot));
+        Assert.Equal(health, Match.Health(robot));
         Assert.Null(Clone("FirePath"));
         arena.NoErrors();
     }
