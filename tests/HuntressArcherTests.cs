@@ -1,6 +1,6 @@
 // The Huntress with her plant, wolf and bear guards, and the Archer with Arrow and VenomousArrow: one test per job
 // (WG-*, PG-*, HU-*, AR-*), then the rules these jobs rest on: a guard's hit count, lifetime and owner, a summon's
-// slot, an arrow's hit angle, venom ticking on the distance moved.
+// slot, an arrow's hit angle and its stop at a shield, venom ticking on the distance moved.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -165,6 +165,19 @@ public class HuntressArcherTests
         Arena a = new Arena("Huntress", "Warrior");
         Dummy("Robot2", 12, 12);
         Assert.Equal(new[] { 50f, 0.5f }, Pushed(a, Summon(a, 1, "WolfGuard")));
+    }
+
+    [Fact]
+    public void WG_4_a_player_walking_into_its_wolf_does_not_move_it()
+    {
+        Arena a = new Arena("Huntress", "Warrior");
+        Dummy("Robot2", 12, 12);
+        GameObject wolf = Summon(a, 1, "WolfGuard");
+        Vector3 at = wolf.transform.position;
+        a.Match.Press(at + (at - a.Player.transform.position).normalized * 5);
+        a.Run(1);
+        a.Match.Release();
+        Assert.InRange(Vector3.Distance(wolf.transform.position, at), 0, 0.2f);
     }
 
     [Fact]
@@ -536,7 +549,7 @@ public class HuntressArcherTests
         Assert.False(a.Logged("Robot2: SummonWolf"));
     }
 
-    // rules: an arrow's hit angle, venom ticking on the distance moved
+    // rules: an arrow's hit angle, its stop at a shield, venom ticking on the distance moved
 
     [Fact]
     public void An_arrow_hits_from_any_side_at_first_then_only_head_first()
@@ -549,6 +562,19 @@ public class HuntressArcherTests
         Assert.Equal(85, Match.Health(close));
         Assert.Equal(100, Match.Health(far));
         Assert.True(late.GetComponent<Rigidbody>().useGravity);
+    }
+
+    [Fact]
+    public void An_arrow_a_warrior_blocks_falls_at_its_shield_without_pushing_it()
+    {
+        Arena a = new Arena("Warrior", "Archer");
+        GameObject robot = Dummy("Robot2", 12, 12);
+        Arena.Place(a.Player, -12, -12, 0, -12);
+        a.Run(1.2f);
+        Fire(robot.GetComponent<AIArcherAttack>().arrowInstance, new Vector3(-8, 1, -12), Vector3.left, true, "Robot2");
+        a.Run(1);
+        Assert.Equal(100, Match.Health(a.Player));
+        Assert.InRange(Vector3.Distance(a.Player.transform.position, new Vector3(-12, 0, -12)), 0, 0.5f);
     }
 
     [Fact]

@@ -474,19 +474,19 @@ namespace UnityEngine
             {
                 d = Vector3.right;
             }
-            d = d.normalized * depth;
-            if (mx && my)
+            d = d.normalized;
+            // each body gives way the less the more drag holds it (together a hair beyond touching, so that the pair
+            // ends), and loses the velocity that drives it into the other
+            float kx = mx ? 1 / (1 + rx.drag) : 0, ky = my ? 1 / (1 + ry.drag) : 0, push = (depth + 1e-4f) / (kx + ky);
+            if (mx)
             {
-                rx.transform.position += d / 2;
-                ry.transform.position -= d / 2;
+                rx.transform.position += d * push * kx;
+                rx.velocity -= d * Math.Min(0, Vector3.Dot(rx.velocity, d));
             }
-            else if (mx)
+            if (my)
             {
-                rx.transform.position += d;
-            }
-            else
-            {
-                ry.transform.position -= d;
+                ry.transform.position -= d * push * ky;
+                ry.velocity -= d * Math.Max(0, Vector3.Dot(ry.velocity, d));
             }
         }
 
