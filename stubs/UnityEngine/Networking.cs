@@ -70,6 +70,7 @@ namespace UnityEngine.Networking
     {
         public int connectionId;
         public readonly List<GameObject> playerControllers = new List<GameObject>();
+        public void Disconnect() { NetworkServer.connections.Remove(this); }
     }
 
     public class NetworkIdentity : MonoBehaviour
@@ -237,6 +238,7 @@ namespace UnityEngine.Networking
         static uint nextId = 1;
         static readonly Dictionary<uint, NetworkIdentity> spawned = new Dictionary<uint, NetworkIdentity>();
         internal static readonly List<NetworkConnection> connections = new List<NetworkConnection>();
+        internal static string address;
 
         public static bool active { get; internal set; }
         public static bool localClientActive { get; internal set; }
@@ -354,6 +356,7 @@ namespace UnityEngine.Networking
         {
             singleton = this;
             NetworkServer.active = true;
+            NetworkServer.address = networkAddress;
             NetworkServer.localClientActive = true;
             NetworkClient.active = true;
             OnStartHost();
@@ -366,17 +369,20 @@ namespace UnityEngine.Networking
             return client;
         }
 
-        // a client of a host at the address: in this process it joins the host that runs here
+        // a client of a host at the address: in this process it joins the host that runs here, if it listens there
         public virtual NetworkClient StartClient()
         {
-            if (NetworkServer.active && singleton != null && networkAddress == singleton.networkAddress)
+            if (NetworkServer.active && networkAddress == NetworkServer.address)
             {
                 NetworkClient.active = true;
                 NetworkConnection conn = new NetworkConnection { connectionId = NetworkServer.connections.Count };
                 NetworkServer.connections.Add(conn);
                 client = new NetworkClient { connection = conn };
                 OnServerConnect(conn);
-                OnClientConnect(conn);
+                if (NetworkServer.connections.Contains(conn))
+                {
+                    OnClientConnect(conn);
+                }
             }
             return client;
         }
@@ -416,6 +422,15 @@ namespace UnityEngine.Networking
         public NetworkLobbyPlayer[] lobbySlots = new NetworkLobbyPlayer[0];
 
         public int maxPlayers { get { return maxPlayersValue; } set { maxPlayersValue = value; } }
+
+        // a lobby that holds maxPlayers lobby players refuses the connection
+        public override void OnServerConnect(NetworkConnection conn)
+        {
+            if (lobbySlots.Length >= maxPlayers)
+            {
+                conn.Disconnect();
+            }
+        }
 
         public override void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
         {
@@ -516,7 +531,7 @@ namespace UnityEngine.Networking
             }
             foreach (NetworkDiscovery s in servers.Where(s => s.isServer && heard.Add(s)).ToList())
             {
-                OnReceivedBroadcast(NetworkManager.singleton.networkAddress, s.broadcastData);
+                OnReceivedBroadcast(NetworkServer.address, s.broadcastData);
             }
         }
 
