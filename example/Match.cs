@@ -23,8 +23,9 @@ public class Match
     // the local player's character
     public GameObject Player { get; private set; }
 
-    // hosts the lobby, adds the robots, picks the character and starts the game; a refusal, or null
-    public string Start(string character, IEnumerable<string> robots, string address, int seed)
+    // hosts the lobby, adds the robots, picks the character, lets a second device join if asked and starts the game;
+    // a refusal, or null
+    public string Start(string character, IEnumerable<string> robots, string address, int seed, bool join = false)
     {
         Scenes.Host(address, seed);
         print("Hosting a lobby at " + address);
@@ -42,10 +43,18 @@ public class Match
             }
             print("Added a robot: " + robot);
         }
+        NetworkClient host = NetworkManager.singleton.client;
+        if (join)
+        {
+            string label;
+            NetworkLobbyPlayer joined = Scenes.Join(out label);
+            print("A second device hears the host and presses its join button: " + label);
+            print(joined != null ? "Player" + (joined.slot + 1) + " joins the lobby and is ready" : "The lobby refuses the join");
+        }
         Animator.stateEntered = OnState;
         seen.UnionWith(Engine.Live());
         Scenes.Ready();
-        Player = NetworkManager.singleton.client.connection.playerControllers.Last();
+        Player = host.connection.playerControllers.Last();
         print("The match begins in the game scene");
         foreach (GameObject go in Characters())
         {

@@ -26,7 +26,7 @@ public static class Program
         int seed = int.Parse(Arg(args, "--seed", "1"));
 
         Match match = new Match(Console.WriteLine);
-        string refusal = match.Start(character, robots, address, seed);
+        string refusal = match.Start(character, robots, address, seed, args.Contains("--join"));
         if (refusal != null)
         {
             Console.WriteLine(refusal);

@@ -229,4 +229,19 @@ public static class Scenes
     {
         FindButton("ReadyButton").Press();
     }
+
+    // a second device on the LAN listens for the host's broadcast and presses the join button that appears; when the
+    // lobby takes it, its lobby player is readied as that device's ready button would; the lobby player, or null
+    public static NetworkLobbyPlayer Join(out string label)
+    {
+        LobbyManager.GetComponent<NetworkDiscoveryEx>().StartAsClient();
+        Engine.Step();
+        JoinButton button = GameObject.FindObjectOfType<JoinButton>();
+        label = button.GetComponentInChildren<Text>().text;
+        int slots = LobbyManager.lobbySlots.Length;
+        button.Press();
+        NetworkLobbyPlayer joined = LobbyManager.lobbySlots.Skip(slots).FirstOrDefault();
+        joined?.SendReadyToBeginMessage();
+        return joined;
+    }
 }

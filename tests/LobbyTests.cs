@@ -82,12 +82,29 @@ public class LobbyTests
     public void NW_5_a_client_joins_through_the_host_it_found()
     {
         NetworkLobbyManagerEx lobby = Host();
-        lobby.GetComponent<NetworkDiscoveryEx>().StartAsClient();
-        Engine.Step();
-        JoinButton join = Engine.Live().Select(g => g.GetComponent<JoinButton>()).Single(b => b != null);
-        Assert.Equal("Join the game at localhost", join.GetComponentInChildren<Text>().text);
-        join.Press();
-        Assert.Equal(2, lobby.lobbySlots.Length);
+        string label;
+        Assert.True(Scenes.Join(out label).readyToBegin);
+        Assert.Equal("Join the game at localhost", label);
         Assert.Equal(2, lobby.GetLobbyPlayerCount());
+        Scenes.Ready();
+        Assert.Equal(1, Nearest(Arena.Find("Player2")));
+    }
+
+    [Fact]
+    public void NW_5_a_join_where_no_host_listens_does_not_connect()
+    {
+        NetworkLobbyManagerEx lobby = Host();
+        lobby.GetComponent<NetworkDiscoveryEx>().Join("192.168.1.99");
+        Assert.Single(lobby.lobbySlots);
+    }
+
+    [Fact]
+    public void NW_5_a_full_lobby_refuses_a_join()
+    {
+        NetworkLobbyManagerEx lobby = Host();
+        lobby.maxPlayers = 1;
+        string label;
+        Assert.Null(Scenes.Join(out label));
+        Assert.Single(lobby.lobbySlots);
     }
 }
