@@ -94,7 +94,7 @@ public class LobbyTests
     public void NW_5_a_join_where_no_host_listens_does_not_connect()
     {
         NetworkLobbyManagerEx lobby = Host();
-        lobby.GetComponent<NetworkDiscoveryEx>().Join("192.168.1.99");
+        lobby.GetComponent<NetworkDiscoveryEx>().Join("elsewhere");
         Assert.Single(lobby.lobbySlots);
     }
 
@@ -102,7 +102,10 @@ public class LobbyTests
     public void NW_5_a_full_lobby_refuses_a_join()
     {
         NetworkLobbyManagerEx lobby = Host();
-        lobby.maxPlayers = 1;
+        for (int i = 0; i < 5; ++i)
+        {
+            Assert.Null(Scenes.AddRobot("Warrior"));
+        }
         string label;
         Assert.Null(Scenes.Join(out label));
         Assert.Single(lobby.lobbySlots);

@@ -27,6 +27,18 @@ public class NetworkLobbyManagerEx : NetworkLobbyManager
     ++lobbyPlayerCount;
   }
 
+  // the robots hold their lobby slots too: a lobby of maxPlayers refuses a joining device
+  public override void OnServerConnect(NetworkConnection conn)
+  {
+    if (lobbyPlayerCount >= maxPlayers)
+    {
+      conn.Disconnect();
+      return;
+    }
+
+    base.OnServerConnect(conn);
+  }
+
   public override GameObject OnLobbyServerCreateLobbyPlayer(NetworkConnection conn, short playerControllerId)
   {
     GameObject lobbyPlayer = (GameObject)Instantiate(lobbyPlayerPrefab.gameObject, Vector3.zero, Quaternion.identity);
