@@ -150,23 +150,29 @@ public class PlayerEffect : NetworkBehaviour
         if (isStunned)
         {
             playerMotion.SetMotion(false, Vector3.zero);
-            if (isLocalPlayer)
+            ClearSkills();
+        }
+    }
+
+    // 眩晕或死亡时结束玩家正在释放的冲锋、闪电与冰霜
+    public void ClearSkills()
+    {
+        if (isLocalPlayer)
+        {
+            if (GetComponent<WarriorCharge>() != null)
             {
-                if (GetComponent<WarriorCharge>() != null)
-                {
-                    GetComponent<WarriorCharge>().ClearCharge();
-                }
+                GetComponent<WarriorCharge>().ClearCharge();
+            }
 
-                if (GetComponent<MageLightning>() != null)
-                {
-                    GetComponent<MageLightning>().ClearLighting();
-                }
+            if (GetComponent<MageLightning>() != null)
+            {
+                GetComponent<MageLightning>().ClearLighting();
+            }
 
-                if (GetComponent<MageFrost>() != null)
-                {
-                    GetComponent<MageFrost>().ClearFrosting();
-                }
-            }            
+            if (GetComponent<MageFrost>() != null)
+            {
+                GetComponent<MageFrost>().ClearFrosting();
+            }
         }
     }
 

@@ -150,6 +150,19 @@ public class MageWizardTests
     }
 
     [Fact]
+    public void MA_5_a_player_who_dies_holding_lightning_drains_no_more()
+    {
+        Arena a = Start("Mage", "Warrior");
+        GameObject robot = Still("Robot2", 4, 0);
+        Ready(a);
+        Type(a, "slot 1", "press 0 0", "hold 1");
+        a.Player.GetComponent<PlayerHealth>().TakeDamage(100);
+        int now = Match.Health(robot);
+        Type(a, "wait 1");
+        Assert.Equal(now, Match.Health(robot));
+    }
+
+    [Fact]
     public void MA_6_player_hold_and_drag_frosts_the_cone_it_faces()
     {
         Arena a = Start("Mage", "Warrior", "Warrior");
@@ -222,6 +235,19 @@ public class MageWizardTests
         a.Run(0.1f);
         Assert.Equal(AIBehavior.Attack, m.GetComponent<AIMotion>().GetAIBehavior());
         Assert.False(m.GetComponent<Animator>().GetBool("IsLightning"));
+    }
+
+    [Fact]
+    public void MA_9_a_robot_that_dies_casting_lightning_drains_no_more()
+    {
+        Arena a = Start("Mage", "Mage");
+        GameObject m = Robot("Robot2", (int)AIMageSkillSlot.LIGHTNING, 5, 0);
+        a.Run(3);
+        Assert.True(a.Logged("Robot2: Lightning"));
+        m.GetComponent<AIHealth>().TakeDamage(100);
+        int health = Match.Health(a.Player);
+        a.Run(1);
+        Assert.Equal(health, Match.Health(a.Player));
     }
 
     [Fact]

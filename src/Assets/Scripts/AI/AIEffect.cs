@@ -133,22 +133,28 @@ public class AIEffect : NetworkBehaviour
         if (isStunned)
         {
             aiMotion.StopNavMeshAgent();
-            if (isServer)
+            ClearSkills();
+        }
+    }
+
+    // 眩晕或死亡时结束机器人正在释放的冲锋、闪电与冰霜
+    public void ClearSkills()
+    {
+        if (isServer)
+        {
+            if (GetComponent<AIWarriorCharge>() != null)
             {
-                if (GetComponent<AIWarriorCharge>() != null)
-                {
-                    aiMotion.SetMotionCharge(false, 0);
-                }
+                aiMotion.SetMotionCharge(false, 0);
+            }
 
-                if (GetComponent<AIMageLightning>() != null)
-                {
-                    GetComponent<AIMageLightning>().ClearLighting();
-                }
+            if (GetComponent<AIMageLightning>() != null)
+            {
+                GetComponent<AIMageLightning>().ClearLighting();
+            }
 
-                if (GetComponent<AIMageFrost>() != null)
-                {
-                    GetComponent<AIMageFrost>().ClearFrosting();
-                }
+            if (GetComponent<AIMageFrost>() != null)
+            {
+                GetComponent<AIMageFrost>().ClearFrosting();
             }
         }
     }

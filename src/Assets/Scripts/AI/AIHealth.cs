@@ -122,6 +122,7 @@ public class AIHealth : NetworkBehaviour
     {
         aiEffect.ClearEffects();
         aiEffect.SetDead(true);
+        aiEffect.ClearSkills();
         aiMotion.StopNavMeshAgent();
         networkAnimator.SetTrigger("IsDying");
         RpcDeath();

@@ -160,6 +160,7 @@ public class PlayerHealth : NetworkBehaviour
     {
         playerMotion.SetMotion(false, Vector3.zero);
         playerEffect.SetDead(true);
+        playerEffect.ClearSkills();
 
         GetComponent<CapsuleCollider>().enabled = false;
         GetComponent<Rigidbody>().detectCollisions = false;
