@@ -217,6 +217,7 @@ public class GargoyleJokerOrgeTests
         Arena.Place(Robot(3), 0, 8, 0, 0);
         Assert.True(Until(a, 2, () => g.GetComponent<AIGargoyleEvolve>().CheckEvolve()));
         Assert.Equal(1, Arena.Field<int>(g.GetComponent<AIGargoyleEvolve>(), "evolveType"));
+        Still(Robot(3));
         Assert.True(Until(a, 0.5f, () => Behavior(g) == AIBehavior.Flee));
         Assert.True(Until(a, 9, () => Behavior(g) == AIBehavior.Attack));
         Assert.False(g.GetComponent<AIGargoyleEvolve>().CheckEvolve());
@@ -236,6 +237,16 @@ public class GargoyleJokerOrgeTests
         Arena.Place(a.Player, Robot(2).transform.position.x, Robot(2).transform.position.z - 2, 0, 0);
         Assert.True(Until(a, 0.5f, () => Behavior(Robot(2)) == AIBehavior.Flee));
         a.NoErrors();
+    }
+
+    [Fact]
+    public void JO_1_a_bounce_ball_is_a_magic_hit_that_armour_against_physical_hits_doubles()
+    {
+        Arena a = Facing("Gargoyle", "Joker", 6, false);
+        Slot<AIJokerDuplicate>(Robot(2), 0, 0);
+        Arena.Set(a.Player.GetComponent<GargoyleEvolve>(), "evolveType", 1);
+        Assert.True(Until(a, 2, () => Match.Health(a.Player) < 100));
+        Assert.Equal(70, Match.Health(a.Player));
     }
 
     [Fact]

@@ -75,9 +75,9 @@ public class BounceBall : NetworkBehaviour
         AIGargoyleEvolve aiGargoyleEvolve = collision.collider.GetComponent<AIGargoyleEvolve>();
 
         if (gargoyleEvolve != null)
-            damage = gargoyleEvolve.CheckGetEvolveDamage(true, hitDamage);
+            damage = gargoyleEvolve.CheckGetEvolveDamage(false, hitDamage);
         else if (aiGargoyleEvolve != null)
-            damage = aiGargoyleEvolve.CheckGetEvolveDamage(true, hitDamage);
+            damage = aiGargoyleEvolve.CheckGetEvolveDamage(false, hitDamage);
 
         if (playerHealth != null
             && (warriorBlock == null || !warriorBlock.CheckBlocking(transform.position))
