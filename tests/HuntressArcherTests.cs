@@ -447,6 +447,21 @@ public class HuntressArcherTests
     }
 
     [Fact]
+    public void A_robot_dead_aim_takes_both_hits_of_a_bear_too()
+    {
+        Arena a = new Arena("Huntress", "Archer");
+        GameObject bear = Still(Summon(a, 2, "BearGuard"), 15, 15);
+        Robot("Robot2", 1, -4, -12).GetComponent<AIArcherDeadAim>().castSkillProbability = 10;
+        for (int i = 0; i < 250 && !a.Logged("Robot2: DeadAim"); ++i)
+        {
+            a.Match.Step();
+        }
+        Still(bear, -8, -12);
+        a.Run(1);
+        Assert.True(bear.GetComponent<BearGuard>().GetExpired());
+    }
+
+    [Fact]
     public void A_bear_dies_when_its_life_runs_out_though_it_takes_two_hits()
     {
         Arena a = new Arena("Huntress", "Warrior");
