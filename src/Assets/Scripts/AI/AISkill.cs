@@ -24,12 +24,6 @@ public class AISkill : NetworkBehaviour
         return skillSlot;
     }
 
-    // 设置机器人的技能栏位（由技能触发器调用）
-    public void SetSkillSlot(int slot)
-    {
-        skillSlot = slot;
-    }
-
     // 隐藏或显示技能法阵（隐身时隐藏）
     public void HideArcane(bool hide)
     {
