@@ -234,7 +234,7 @@ public static class Prefab
         GameObject go = Character(name, controller);
         NavMeshAgent agent = go.AddComponent<NavMeshAgent>();
         agent.speed = 4;
-        agent.stoppingDistance = 1;
+        agent.stoppingDistance = 0.5f;
         Add(go, "AIMotion", null);
         Add(go, "AIEffect", null);
         Add(go, "AIHealth", new { maxHealth = 100, coinPrefab = Coin(), coinGold = 10 });

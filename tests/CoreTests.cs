@@ -117,7 +117,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void A_robot_attacks_a_player_it_spots_and_patrols_again_when_the_player_dies()
+    public void A_robot_attacks_a_player_it_spots_and_patrols_again_when_the_player_dies_then_picks_up_its_coin()
     {
         Arena arena = Duel();
         AIMotion robot = Arena.Find("Robot2").GetComponent<AIMotion>();
@@ -128,5 +128,6 @@ public class CoreTests
         arena.Player.GetComponent<PlayerHealth>().TakeDamage(1000);
         arena.Run(3);
         Assert.Equal(AIBehavior.Patrol, robot.GetAIBehavior());
+        Assert.Equal(10, Arena.Field<int>(robot.GetComponent<AIScore>(), "gold"));
     }
 }
