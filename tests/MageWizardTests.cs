@@ -177,7 +177,7 @@ public class MageWizardTests
         Assert.True(Match.Health(a.Player) < 100);
         Assert.True(a.Logged("Robot2: Attack"));
         Arena.Place(m, 2.5f, 0, 0, 0);
-        a.Run(0.5f);
+        a.Run(0.2f);
         Assert.Equal(AIBehavior.Flee, m.GetComponent<AIMotion>().GetAIBehavior());
         a.Run(2);
         Assert.True(Vector3.Distance(m.transform.position, a.Player.transform.position) > 4);
@@ -192,6 +192,18 @@ public class MageWizardTests
         Arena.Set(m.GetComponent<AIMageFireBall>(), "castSkillProbability", 0);
         a.Run(2);
         Assert.True(Match.Health(w) <= 76);
+    }
+
+    [Fact]
+    public void MA_7_robot_chases_a_locked_target_pushed_out_of_its_attack_reach()
+    {
+        Arena a = Start("Mage", "Mage");
+        GameObject m = Robot("Robot2", 0, 7, 0);
+        Arena.Set(m.GetComponent<AIMageFireBall>(), "castSkillProbability", 0);
+        a.Run(2);
+        Arena.Place(a.Player, -4, 0, 1, 0);
+        a.Run(2);
+        Assert.True(m.transform.position.x < 6);
     }
 
     [Fact]

@@ -82,7 +82,7 @@ public static class MagePrefabs
     {
         GameObject go = Prefab.Robot("Mage", Animator());
         Transform shootPoint = Prefab.Child(go, "ShootPoint", new Vector3(0, 1, 0.8f)).transform;
-        Prefab.Add(go, "AIMageAttack", new { fireBolt = FireBolt(), shootPoint, aimCheckRange = 12f, aimCheckInterval = 0.2f, aimOffset = 0.6f, monsterSpotProbability = 3 });
+        Prefab.Add(go, "AIMageAttack", new { fireBolt = FireBolt(), shootPoint, aimCheckRange = 8f, aimCheckInterval = 0.2f, aimOffset = 0.6f, monsterSpotProbability = 3 });
         Prefab.Add(go, "AIMageFireBall", new { fireBall = FireBall(), shootPoint, checkSkillInterval = 1f, fireBallInterval = 5f, castSkillProbability = 5 });
         Prefab.Add(go, "AIMageLightning", new { lightningPrimaryEffect = Effect(go, "LightningPrimary", 1, true), lightningSecondaryEffect = Effect(go, "LightningSecondary", 1, true), lightningRadius = 6f, lightningDamageRate = 0.5f, lightningInitialDelay = 0.2f, lightningBaseLength = 6f, lightningDamage = 4, checkSkillInterval = 1f, lightningInterval = 6f, castSkillProbability = 5 });
         Prefab.Add(go, "AIMageFrost", new { frostEffect = Effect(go, "FrostEffect", 3, false), frostRadius = 5f, frostAngle = 90f, frostDamageRate = 0.5f, frostActiveDelay = 0.3f, frozenDuration = 1f, frozenBasicMoveRate = 0.5f, frostDamage = 3, checkSkillInterval = 1f, frostInterval = 6f, castSkillProbability = 5 });

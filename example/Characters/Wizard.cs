@@ -123,7 +123,7 @@ public static class WizardPrefabs
         Transform shootPoint = Prefab.Child(go, "ShootPoint", new Vector3(0, 1, 0.8f)).transform;
         GameObject wizBall = WizBall();
         Orbit(go, "AIWizardBalls");
-        Prefab.Add(go, "AIWizardAttack", new { wizBall, shootPoint, aimCheckRange = 12f, aimCheckInterval = 0.2f, aimOffset = 0.6f, ammoRemainNumInterval = 5f, ammoRemainMaxNum = 2, monsterSpotProbability = 3 });
+        Prefab.Add(go, "AIWizardAttack", new { wizBall, shootPoint, aimCheckRange = 8f, aimCheckInterval = 0.2f, aimOffset = 0.6f, ammoRemainNumInterval = 5f, ammoRemainMaxNum = 2, monsterSpotProbability = 3 });
         Prefab.Add(go, "AIWizardScatterAttack", new { wizBallInstance = wizBall, shootPointsOdd = Fan(go, "Odd", 0, -15, 15, -30, 30), shootPointsEven = Fan(go, "Even", -7.5f, 7.5f, -22.5f, 22.5f), checkSkillInterval = 1f, scatterAttackInterval = 5f, castSkillProbability = 5 });
         Prefab.Add(go, "AIWizardWizWard", new { wizWardInstance = WizWard(), checkSkillInterval = 1f, wizWardInterval = 10f, castSkillProbability = 5 });
         Prefab.Add(go, "AIWizardWizTrap", new { wizTrapInstance = WizTrap(), checkSkillInterval = 1f, wizTrapInterval = 10f, castSkillProbability = 5 });
