@@ -168,9 +168,9 @@ public class NecromancerMusketeerTests
     }
 
     [Fact]
-    public void NE_6_robot_slot_1_lays_a_dark_trap_under_the_player()
+    public void NE_6_robot_slot_1_lays_a_dark_trap_under_the_player_from_where_it_fights()
     {
-        Arena a = Duel("Necromancer", "Necromancer", 1, 9);
+        Arena a = Duel("Necromancer", "Necromancer", 1, 12);
         a.Run(4f);
         Assert.True(a.Logged("Robot2: DarkTrap") && a.Player.GetComponent<PlayerEffect>().CheckCurse(), Log(a));
         Assert.Equal(0, Clones("DarkTrap").Single().transform.position.x, 1);
