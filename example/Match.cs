@@ -235,7 +235,13 @@ public class Match
                 case "release": Release(); break;
                 case "hold": Run(Number(w, 1)); break;
                 case "wait": Run(Number(w, 1)); break;
-                case "slot": Slot((int)Number(w, 1)); break;
+                case "slot":
+                    if (!new[] { "0", "1", "2" }.Contains(w[1]))
+                    {
+                        return "No skill slot " + w[1] + " (slot 0, 1 or 2)";
+                    }
+                    Slot(int.Parse(w[1]));
+                    break;
                 case "status": Status(); break;
                 case "help": return "touch x z | press x z | drag x z | hold s | release | slot n | wait s | status | quit";
                 default: return "Unknown command " + w[0] + " (help lists them)";

@@ -18,12 +18,20 @@ public static class Program
   status         health, effects, kills and gold of everyone
   help, quit";
 
+    static readonly string[] Options = { "--character", "--robots", "--address", "--seed" };
+
     public static int Main(string[] args)
     {
         string character = Arg(args, "--character", "Warrior");
         string[] robots = Arg(args, "--robots", "Werewolf,Huntress").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
         string address = Arg(args, "--address", Environment.GetEnvironmentVariable("ARENA_HOST_ADDRESS") ?? "localhost");
-        int seed = int.Parse(Arg(args, "--seed", "1"));
+        string unknown = args.FirstOrDefault(a => a.StartsWith("--") && !Options.Contains(a));
+        int seed;
+        if (unknown != null || !int.TryParse(Arg(args, "--seed", "1"), out seed))
+        {
+            Console.WriteLine(unknown != null ? "Unknown option " + unknown + " (options: " + string.Join(" ", Options) + ")" : "The seed is a whole number, not " + Arg(args, "--seed", "1"));
+            return 1;
+        }
 
         Match match = new Match(Console.WriteLine);
         string refusal = match.Start(character, robots, address, seed);

@@ -100,10 +100,12 @@ public class CoreTests
     }
 
     [Fact]
-    public void The_chosen_slot_casts_its_skill_once_per_cooldown()
+    public void The_chosen_slot_casts_its_skill_once_per_cooldown_and_a_slot_not_0_1_or_2_is_refused()
     {
         Arena arena = Duel();
         arena.Match.Slot(1);
+        Assert.NotNull(arena.Match.Command(new[] { "slot", "7" }));
+        Assert.NotNull(arena.Match.Command(new[] { "slot", "1.5" }));
         arena.Run(3.5f);
         for (int i = 0; i < 2; ++i)
         {
