@@ -100,10 +100,12 @@ public class CoreTests
     }
 
     [Fact]
-    public void The_chosen_slot_casts_its_skill_once_per_cooldown()
+    public void The_chosen_slot_casts_its_skill_once_per_cooldown_and_a_slot_not_0_1_or_2_is_refused()
     {
         Arena arena = Duel();
         arena.Match.Slot(1);
+        Assert.NotNull(arena.Match.Command(new[] { "slot", "7" }));
+        Assert.NotNull(arena.Match.Command(new[] { "slot", "1.5" }));
         arena.Run(3.5f);
         for (int i = 0; i < 2; ++i)
         {
@@ -117,7 +119,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void A_robot_attacks_a_player_it_spots_and_patrols_again_when_the_player_dies()
+    public void A_robot_attacks_a_player_it_spots_and_patrols_again_when_the_player_dies_then_picks_up_its_coin()
     {
         Arena arena = Duel();
         AIMotion robot = Arena.Find("Robot2").GetComponent<AIMotion>();
@@ -128,5 +130,6 @@ public class CoreTests
         arena.Player.GetComponent<PlayerHealth>().TakeDamage(1000);
         arena.Run(3);
         Assert.Equal(AIBehavior.Patrol, robot.GetAIBehavior());
+        Assert.Equal(10, Arena.Field<int>(robot.GetComponent<AIScore>(), "gold"));
     }
 }
