@@ -33,10 +33,7 @@ public class NetworkLobbyManagerEx : NetworkLobbyManager
     if (lobbyPlayerCount >= maxPlayers)
     {
       conn.Disconnect();
-      return;
     }
-
-    base.OnServerConnect(conn);
   }
 
   public override GameObject OnLobbyServerCreateLobbyPlayer(NetworkConnection conn, short playerControllerId)

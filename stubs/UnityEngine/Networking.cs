@@ -423,15 +423,6 @@ namespace UnityEngine.Networking
 
         public int maxPlayers { get { return maxPlayersValue; } set { maxPlayersValue = value; } }
 
-        // a lobby that holds maxPlayers lobby players refuses the connection
-        public override void OnServerConnect(NetworkConnection conn)
-        {
-            if (lobbySlots.Length >= maxPlayers)
-            {
-                conn.Disconnect();
-            }
-        }
-
         public override void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
         {
             GameObject lobbyPlayer = OnLobbyServerCreateLobbyPlayer(conn, playerControllerId) ?? Instantiate(lobbyPlayerPrefab.gameObject, Vector3.zero, Quaternion.identity);
