@@ -295,6 +295,28 @@ public class HuntressArcherTests
     }
 
     [Theory]
+    [InlineData("Huntress")]
+    [InlineData("Archer")]
+    public void HU_5_AR_6_robot_chases_a_locked_player_that_steps_out_of_its_attack_sphere(string character)
+    {
+        Arena a = new Arena("Huntress", character);
+        GameObject robot = Robot("Robot2", 0, -4, -4);
+        if (character == "Huntress")
+        {
+            robot.GetComponent<AIHuntressSummonPlant>().castSkillProbability = 0;
+        }
+        else
+        {
+            robot.GetComponent<AIArcherMultiAttack>().castSkillProbability = 0;
+        }
+        a.Run(2);
+        Vector3 away = (a.Player.transform.position - robot.transform.position).normalized * 11;
+        Arena.Place(a.Player, robot.transform.position.x + away.x, robot.transform.position.z + away.z, 0, 0);
+        a.Run(2);
+        Assert.InRange(Vector3.Distance(robot.transform.position, a.Player.transform.position), 0, 10.5f);
+    }
+
+    [Theory]
     [InlineData(0, "PlantGuard")]
     [InlineData(1, "WolfGuard")]
     [InlineData(2, "BearGuard")]

@@ -209,6 +209,23 @@ public class NecromancerMusketeerTests
         a.NoErrors();
     }
 
+    [Theory]
+    [InlineData("Necromancer")]
+    [InlineData("Musketeer")]
+    public void NE_6_MU_6_robot_chases_a_locked_player_that_steps_out_of_its_attack_sphere(string robot)
+    {
+        Arena a = Duel("Necromancer", robot, 0, 12);
+        if (robot == "Necromancer")
+        {
+            Robot(2).GetComponent<AINecromancerDispatch>().castSkillProbability = 0;
+        }
+        a.Run(2f);
+        float z = Robot(2).transform.position.z;
+        Arena.Place(a.Player, 0, z - 11, 0, z);
+        a.Run(2f);
+        Assert.True(Vector3.Distance(Robot(2).transform.position, a.Player.transform.position) < 10.5f, Log(a));
+    }
+
     // MU: the Musketeer player
 
     [Fact]

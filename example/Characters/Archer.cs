@@ -57,7 +57,7 @@ public static class ArcherPrefabs
     public static GameObject Robot()
     {
         GameObject go = Prefab.Robot("Archer", Animator());
-        Prefab.Add(go, "AIArcherAttack", new { arrowInstance = HuntressPrefabs.Arrow(), attackForce = 20f, aimCheckRange = 12f, aimCheckInterval = 0.2f, aimOffset = 1f, monsterSpotProbability = 3 });
+        Prefab.Add(go, "AIArcherAttack", new { arrowInstance = HuntressPrefabs.Arrow(), attackForce = 20f, aimCheckRange = 9f, aimCheckInterval = 0.2f, aimOffset = 1f, monsterSpotProbability = 3 });
         Prefab.Add(go, "AIArcherMultiAttack", new { arrowInstance = HuntressPrefabs.Arrow(), shootPoints = ShootPoints(go), multiAttackForce = 20f, checkSkillInterval = 1f, multiAttackInterval = 6f, castSkillProbability = 5 });
         Prefab.Add(go, "AIArcherDeadAim", new { deadAimEffect = DeadAimEffect(go), deadAimRange = 20f, deadAimDamage = 40, checkSkillInterval = 1f, deadAimInterval = 8f, castSkillProbability = 5 });
         Prefab.Add(go, "AIArcherVenomousAttack", new { venomousArrowInstance = VenomousArrow(), venomousAttackForce = 20f, checkSkillInterval = 1f, venomousAttackInterval = 6f, castSkillProbability = 5 });

@@ -84,7 +84,7 @@ public static class HuntressPrefabs
     public static GameObject Robot()
     {
         GameObject go = Prefab.Robot("Huntress", Animator());
-        Prefab.Add(go, "AIHuntressAttack", new { arrowInstance = Arrow(), attackForce = 20f, aimCheckRange = 12f, aimCheckInterval = 0.2f, aimOffset = 1f, monsterSpotProbability = 3 });
+        Prefab.Add(go, "AIHuntressAttack", new { arrowInstance = Arrow(), attackForce = 20f, aimCheckRange = 9f, aimCheckInterval = 0.2f, aimOffset = 1f, monsterSpotProbability = 3 });
         Prefab.Add(go, "AIHuntressSummonPlant", new { plantInstance = PlantGuard(), checkSkillInterval = 1f, summonPlantInterval = 10f, castSkillProbability = 5 });
         Prefab.Add(go, "AIHuntressSummonWolf", new { wolfInstance = WolfGuard(), checkSkillInterval = 1f, summonWolfInterval = 12f, castSkillProbability = 5 });
         Prefab.Add(go, "AIHuntressSummonBear", new { bearInstance = BearGuard(), checkSkillInterval = 1f, summonBearInterval = 15f, castSkillProbability = 5 });

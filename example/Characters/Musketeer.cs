@@ -76,7 +76,7 @@ public static class MusketeerPrefabs
         ParticleSystem muzzle = shootPoint.GetComponent<ParticleSystem>();
         GameObject impact = GunFireImpact();
         Prefab.Add(go, "AIMusketeerReload", new { maxAmmo = MaxAmmo, extraAmmo = 3, checkReloadInterval = 0.5f, checkReloadDistance = 8f });
-        Prefab.Add(go, "AIMusketeerAttack", new { gunFireImpactInstance = impact, gunFireImpactDestroyDelay = 0.5f, muzzleFireEffect = muzzle, shootPoint, attackRange = 14f, attackDamage = 15, aimCheckRange = 12f, aimCheckInterval = 0.2f, aimOffset = 0.6f, aimBiasProbability = 3f, aimBiasOffset = 1f, monsterSpotProbability = 3 });
+        Prefab.Add(go, "AIMusketeerAttack", new { gunFireImpactInstance = impact, gunFireImpactDestroyDelay = 0.5f, muzzleFireEffect = muzzle, shootPoint, attackRange = 14f, attackDamage = 15, aimCheckRange = 9f, aimCheckInterval = 0.2f, aimOffset = 0.6f, aimBiasProbability = 3f, aimBiasOffset = 1f, monsterSpotProbability = 3 });
         Prefab.Add(go, "AIMusketeerPunch", new { punchRadius = 2f, punchAngle = 90f, stunDuration = 1.5f, checkSkillInterval = 0.5f, punchInterval = 5f, castSkillProbability = 5 });
         Prefab.Add(go, "AIMusketeerManualReload", new { checkSkillInterval = 1f, manualReloadInterval = 6f, checkManualReloadDistance = 8f });
         Prefab.Add(go, "AIMusketeerBurst", new { gunFireImpactInstance = impact, burstRange = 12f, muzzleFireEffect = muzzle, shootPoint, gunFireImpactDestroyDelay = 0.5f, burstOverDelay = 0.15f, burstDamage = 8, maxBurst = 5, checkSkillInterval = 1f, burstInterval = 8f, burstBiasProbability = 3f, burstBiasOffset = 1f, castSkillProbability = 5 });

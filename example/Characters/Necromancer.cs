@@ -79,7 +79,7 @@ public static class NecromancerPrefabs
     public static GameObject Robot()
     {
         GameObject go = Prefab.Robot("Necromancer", Animator());
-        Prefab.Add(go, "AINecromancerAttack", new { darkBall = DarkBall(), shootPoint = ShootPoint(go), aimCheckRange = 12f, aimCheckInterval = 0.2f, aimOffset = 0.6f, monsterSpotProbability = 3 });
+        Prefab.Add(go, "AINecromancerAttack", new { darkBall = DarkBall(), shootPoint = ShootPoint(go), aimCheckRange = 9f, aimCheckInterval = 0.2f, aimOffset = 0.6f, monsterSpotProbability = 3 });
         Prefab.Add(go, "AINecromancerDispatch", new { darkBall = DarkBall(), checkSkillInterval = 1f, dispatchMaxDistance = 12f, dispatchInterval = 4f, castSkillProbability = 5 });
         Prefab.Add(go, "AINecromancerDarkTrap", new { darkTrap = DarkTrap(), darkTrapHeight = 0.1f, checkSkillInterval = 1f, darkTrapMaxDistance = 11f, darkTrapInterval = 6f, castSkillProbability = 5 });
         Prefab.Add(go, "AINecromancerDeathBall", new { deathBall = DeathBall(), shootPoint = DeathBallPoint(go), checkSkillInterval = 1f, deathBallMaxDistance = 12f, deathBallInterval = 8f, castSkillProbability = 5 });
