@@ -26,10 +26,16 @@ public static class Program
         string[] robots = Arg(args, "--robots", "Werewolf,Huntress").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
         string address = Arg(args, "--address", Environment.GetEnvironmentVariable("ARENA_HOST_ADDRESS") ?? "localhost");
         string unknown = args.FirstOrDefault(a => a.StartsWith("--") && !Options.Contains(a));
-        int seed;
-        if (unknown != null || !int.TryParse(Arg(args, "--seed", "1"), out seed))
+        if (unknown != null)
         {
-            Console.WriteLine(unknown != null ? "Unknown option " + unknown + " (options: " + string.Join(" ", Options) + ")" : "The seed is a whole number, not " + Arg(args, "--seed", "1"));
+            Console.WriteLine("Unknown option " + unknown + " (options: " + string.Join(" ", Options) + ")");
+            return 1;
+        }
+        string seedText = Arg(args, "--seed", "1");
+        int seed;
+        if (!int.TryParse(seedText, out seed))
+        {
+            Console.WriteLine("The seed is a whole number, not " + seedText);
             return 1;
         }
 
