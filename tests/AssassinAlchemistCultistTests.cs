@@ -201,6 +201,20 @@ public class AssassinAlchemistCultistTests
     }
 
     [Fact]
+    public void AL_1_a_robot_bleeds_to_death_after_the_player_who_stabbed_it_has_left()
+    {
+        Arena a = new Arena("Alchemist", "Warrior");
+        GameObject r2 = Still("Robot2", -12, -10.2f, -12, -12);
+        a.Match.Touch(new Vector3(-12, 0, -10.2f));
+        a.Run(0.5f);
+        Arena.Set(r2.GetComponent<AIHealth>(), "health", 1);
+        Object.Destroy(a.Player);
+        a.Run(1);
+        Assert.True(r2.GetComponent<AIEffect>().CheckDead());
+        a.NoErrors();
+    }
+
+    [Fact]
     public void AL_2_player_bomb_in_slot_0_is_thrown_on_a_drag()
     {
         Arena a = new Arena("Alchemist", "Warrior");

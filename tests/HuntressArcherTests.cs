@@ -636,4 +636,21 @@ public class HuntressArcherTests
         a.Match.Release();
         Assert.Equal(94, Match.Health(a.Player));
     }
+
+    [Fact]
+    public void Venom_kills_a_robot_after_the_archer_who_shot_it_has_left()
+    {
+        Arena a = new Arena("Archer", "Warrior");
+        GameObject robot = Dummy("Robot2", -4, -4);
+        robot.GetComponent<AIMotion>().enabled = true;
+        Fire(a.Player.GetComponent<ArcherVenomousAttack>().venomousArrowInstance, new Vector3(-8, 1, -4), Vector3.right, true);
+        a.Run(1);
+        Arena.Set(robot.GetComponent<AIHealth>(), "health", 1);
+        Object.Destroy(a.Player);
+        a.Match.Step();
+        Arena.Place(robot, -5.2f, -4, 0, 0);
+        a.Run(0.1f);
+        Assert.True(robot.GetComponent<AIEffect>().CheckDead());
+        a.NoErrors();
+    }
 }

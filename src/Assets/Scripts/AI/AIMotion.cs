@@ -315,15 +315,18 @@ public class AIMotion : NetworkBehaviour
             if (aiHealth.TakeDamage(damage) && owner != string.Empty && transform.name != owner)
             {
                 GameObject porter = GameObject.Find(owner);
-                PlayerScore playerScore = porter.GetComponent<PlayerScore>();
-                AIScore aiScore = porter.GetComponent<AIScore>();
-                if (playerScore != null)
+                if (porter != null)
                 {
-                    playerScore.AddKill();
-                }
-                else
-                {
-                    aiScore.AddKill();
+                    PlayerScore playerScore = porter.GetComponent<PlayerScore>();
+                    AIScore aiScore = porter.GetComponent<AIScore>();
+                    if (playerScore != null)
+                    {
+                        playerScore.AddKill();
+                    }
+                    else if (aiScore != null)
+                    {
+                        aiScore.AddKill();
+                    }
                 }
             }
         }

@@ -213,13 +213,16 @@ public class AIWarriorCharge : NetworkBehaviour
             {
                 GameObject porter = GameObject.Find(owner);
 
-                PlayerScore playerScore = porter.GetComponent<PlayerScore>();
-                AIScore aiScore = porter.GetComponent<AIScore>();
+                if (porter != null)
+                {
+                    PlayerScore playerScore = porter.GetComponent<PlayerScore>();
+                    AIScore aiScore = porter.GetComponent<AIScore>();
 
-                if (playerScore != null)
-                    playerScore.AddKill();
-                else
-                    aiScore.AddKill();
+                    if (playerScore != null)
+                        playerScore.AddKill();
+                    else if (aiScore != null)
+                        aiScore.AddKill();
+                }
             }
         }
     }
