@@ -237,7 +237,7 @@ public class AIHuntressAttack : NetworkBehaviour
 
     private void CheckAim()
     {
-        if (aiMotion.GetAIBehavior() != AIBehavior.Attack)
+        if (aiMotion.GetAIBehavior() != AIBehavior.Attack || playerSpot == null)
         {
             isTargetLocked = false;
 

@@ -256,7 +256,7 @@ public class AIJokerAttack : NetworkBehaviour
 
     void CheckAim()
     {
-        if (aiMotion.GetAIBehavior() != AIBehavior.Attack)
+        if (aiMotion.GetAIBehavior() != AIBehavior.Attack || playerSpot == null)
         {
             isTargetLocked = false;
             if (IsInvoking("CheckAim"))

@@ -686,7 +686,7 @@ public class AIOrgeAttack : NetworkBehaviour
             return;
         }
 
-        if (aiMotion.GetAIBehavior() != AIBehavior.Attack)
+        if (aiMotion.GetAIBehavior() != AIBehavior.Attack || playerSpot == null)
         {
             isTargetLocked = false;
 

@@ -212,7 +212,7 @@ public class AIWizardAttack : NetworkBehaviour
 
     void CheckAim()
     {
-        if (aiMotion.GetAIBehavior() != AIBehavior.Attack)
+        if (aiMotion.GetAIBehavior() != AIBehavior.Attack || playerSpot == null)
         {
             isTargetLocked = false;
             if (IsInvoking("CheckAim"))

@@ -120,7 +120,7 @@ public class AIWarriorCharge : NetworkBehaviour
 
     private void CheckCharge()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol || targetSpot == null)
         {
             if (IsInvoking("CheckCharge"))
                 CancelInvoke("CheckCharge");

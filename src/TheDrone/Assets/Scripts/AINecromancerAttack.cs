@@ -197,7 +197,7 @@ public class AINecromancerAttack : NetworkBehaviour
 
     void CheckAim()
     {
-        if (aiMotion.GetAIBehavior() != AIBehavior.Attack)
+        if (aiMotion.GetAIBehavior() != AIBehavior.Attack || playerSpot == null)
         {
             isTargetLocked = false;
 

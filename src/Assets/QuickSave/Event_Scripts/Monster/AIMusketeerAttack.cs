@@ -337,7 +337,7 @@ public class AIMusketeerAttack : NetworkBehaviour {
 	}
 
 	private void CheckAim() {
-		if (aiMotion.GetAIBehavior() != AIBehavior.Attack) {
+		if (aiMotion.GetAIBehavior() != AIBehavior.Attack || playerSpot == null) {
 			isTargetLocked = false;
 
 			if (IsInvoking("CheckAim")) {

@@ -185,7 +185,7 @@ public class AIMageAttack : NetworkBehaviour
 
 	private void CheckAim()
 	{
-		if (aiMotion.GetAIBehavior() != AIBehavior.Attack) 
+		if (aiMotion.GetAIBehavior() != AIBehavior.Attack || playerSpot == null) 
 		{
 			isTargetLocked = false;
 			if (IsInvoking("CheckAim"))

@@ -188,7 +188,7 @@ public class AIArcherAttack : NetworkBehaviour
 	
 	private void CheckAim()
 	{
-		if (aiMotion.GetAIBehavior() != AIBehavior.Attack)
+		if (aiMotion.GetAIBehavior() != AIBehavior.Attack || playerSpot == null)
 		{
 			isTargetLocked = false;
 			if (IsInvoking("CheckAim"))
