@@ -130,7 +130,7 @@ public class AIMageFrost : NetworkBehaviour
 				    all [i].GetComponent<WolfGuard> () != null || all [i].GetComponent<BearGuard> () != null) 
 				{
 					Vector3 dir = all [i].transform.position - transform.position;
-					if (Vector3.Angle (transform.forward, dir) < frostAngle / 2f) 
+					if (Vector3.Angle (transform.forward, dir) < frostAngle / 2f && index < names.Length) 
 					{
 						names [index] = all [i].name;
 						index++;
