@@ -238,9 +238,9 @@ public static class Scenes
         Engine.Step();
         JoinButton button = GameObject.FindObjectOfType<JoinButton>();
         label = button.GetComponentInChildren<Text>().text;
-        int slots = LobbyManager.lobbySlots.Length;
+        NetworkLobbyPlayer[] slots = LobbyManager.lobbySlots.ToArray();
         button.Press();
-        NetworkLobbyPlayer joined = LobbyManager.lobbySlots.Skip(slots).FirstOrDefault();
+        NetworkLobbyPlayer joined = LobbyManager.lobbySlots.Except(slots).FirstOrDefault();
         joined?.SendReadyToBeginMessage();
         return joined;
     }

@@ -95,7 +95,7 @@ public class LobbyTests
     {
         NetworkLobbyManagerEx lobby = Host();
         lobby.GetComponent<NetworkDiscoveryEx>().Join("elsewhere");
-        Assert.Single(lobby.lobbySlots);
+        Assert.Single(lobby.lobbySlots, s => s != null);
     }
 
     [Fact]
@@ -108,6 +108,6 @@ public class LobbyTests
         }
         string label;
         Assert.Null(Scenes.Join(out label));
-        Assert.Single(lobby.lobbySlots);
+        Assert.Single(lobby.lobbySlots, s => s != null);
     }
 }

@@ -52,7 +52,7 @@ public class NetworkLobbyManagerEx : NetworkLobbyManager
     NetworkLobbyPlayerEx lobbyPlayer = null;
     foreach (NetworkLobbyPlayer slot in lobbySlots)
     {
-      if (slot.connectionToClient == conn)
+      if (slot != null && slot.connectionToClient == conn)
       {
         lobbyPlayer = (NetworkLobbyPlayerEx)slot;
       }

@@ -423,12 +423,19 @@ namespace UnityEngine.Networking
 
         public int maxPlayers { get { return maxPlayersValue; } set { maxPlayersValue = value; } }
 
+        // as in Unity, the lobby slots are maxPlayers places, empty (null) until a lobby player takes the first free one
+        public override NetworkClient StartHost()
+        {
+            lobbySlots = new NetworkLobbyPlayer[maxPlayers];
+            return base.StartHost();
+        }
+
         public override void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
         {
             GameObject lobbyPlayer = OnLobbyServerCreateLobbyPlayer(conn, playerControllerId) ?? Instantiate(lobbyPlayerPrefab.gameObject, Vector3.zero, Quaternion.identity);
             NetworkLobbyPlayer slot = lobbyPlayer.GetComponent<NetworkLobbyPlayer>();
-            slot.slot = (byte)lobbySlots.Length;
-            lobbySlots = lobbySlots.Concat(new[] { slot }).ToArray();
+            slot.slot = (byte)Array.IndexOf(lobbySlots, null);
+            lobbySlots[slot.slot] = slot;
             NetworkServer.AddPlayerForConnection(conn, lobbyPlayer, playerControllerId);
             DontDestroyOnLoad(lobbyPlayer);
             slot.OnClientEnterLobby();
@@ -438,7 +445,7 @@ namespace UnityEngine.Networking
         // when every lobby player is ready, the game scene is loaded and each gets its game player
         public virtual void CheckReadyToBegin()
         {
-            if (lobbySlots.Length >= minPlayers && lobbySlots.All(s => s.readyToBegin))
+            if (lobbySlots.Count(s => s != null) >= minPlayers && lobbySlots.All(s => s == null || s.readyToBegin))
             {
                 OnLobbyServerPlayersReady();
             }
@@ -450,7 +457,7 @@ namespace UnityEngine.Networking
             {
                 return;
             }
-            foreach (NetworkLobbyPlayer slot in lobbySlots)
+            foreach (NetworkLobbyPlayer slot in lobbySlots.Where(s => s != null))
             {
                 NetworkConnection conn = slot.connectionToClient;
                 GameObject gamePlayer = OnLobbyServerCreateGamePlayer(conn, 0) ?? Instantiate(gamePlayerPrefab, Vector3.zero, Quaternion.identity);
