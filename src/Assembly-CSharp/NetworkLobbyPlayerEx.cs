@@ -19,7 +19,7 @@ public class NetworkLobbyPlayerEx : NetworkLobbyPlayer
     Dropdown dropdown = GameObject.Find("CharacterDropdown").GetComponent<Dropdown>();
     dropdown.onValueChanged.RemoveAllListeners();
     dropdown.onValueChanged.AddListener(OnCharacterChanged);
-    characterEnum = dropdown.value;
+    CmdSetCharacter(dropdown.value);
 
     Button button = GameObject.Find("ReadyButton").GetComponent<Button>();
     button.onClick.RemoveAllListeners();
