@@ -438,15 +438,18 @@ public class PlayerEffect : NetworkBehaviour
         if(playerHealth.TakeDamage(bleedingDamage))
         {
             GameObject owner = GameObject.Find(bleedingOwner);
-            PlayerScore ownerPlayerScore = owner.GetComponent<PlayerScore>();
-            AIScore ownerAIScore = owner.GetComponent<AIScore>();
-            if (ownerPlayerScore != null)
+            if (owner != null)
             {
-                ownerPlayerScore.AddKill();
-            }
-            else
-            {
-                ownerAIScore.AddKill();
+                PlayerScore ownerPlayerScore = owner.GetComponent<PlayerScore>();
+                AIScore ownerAIScore = owner.GetComponent<AIScore>();
+                if (ownerPlayerScore != null)
+                {
+                    ownerPlayerScore.AddKill();
+                }
+                else if (ownerAIScore != null)
+                {
+                    ownerAIScore.AddKill();
+                }
             }
 
             if (IsInvoking("Bleeding"))

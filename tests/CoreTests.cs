@@ -100,6 +100,19 @@ public class CoreTests
     }
 
     [Fact]
+    public void A_bleed_whose_owner_has_left_still_kills_and_stops()
+    {
+        Arena arena = Duel();
+        PlayerEffect effect = arena.Player.GetComponent<PlayerEffect>();
+        effect.SetBleeding("Robot2", 5, 0.25f, 60);
+        Object.Destroy(Arena.Find("Robot2"));
+        Engine.Run(1);
+        Assert.True(effect.CheckDead());
+        Assert.False(effect.IsInvoking("Bleeding"));
+        arena.NoErrors();
+    }
+
+    [Fact]
     public void The_chosen_slot_casts_its_skill_once_per_cooldown_and_a_slot_not_0_1_or_2_is_refused()
     {
         Arena arena = Duel();

@@ -139,15 +139,18 @@ public class PlayerMotion : NetworkBehaviour
         if (GetComponent<PlayerHealth>().TakeDamage(damage) && name != string.Empty)
         {
             GameObject owner = GameObject.Find(name);
-            PlayerScore ownerPlayerScore = owner.GetComponent<PlayerScore>();
-            AIScore ownerAIScore = owner.GetComponent<AIScore>();
-            if (ownerPlayerScore != null)
+            if (owner != null)
             {
-                ownerPlayerScore.AddKill();
-            }
-            else
-            {
-                ownerAIScore.AddKill();
+                PlayerScore ownerPlayerScore = owner.GetComponent<PlayerScore>();
+                AIScore ownerAIScore = owner.GetComponent<AIScore>();
+                if (ownerPlayerScore != null)
+                {
+                    ownerPlayerScore.AddKill();
+                }
+                else if (ownerAIScore != null)
+                {
+                    ownerAIScore.AddKill();
+                }
             }
         }
     }

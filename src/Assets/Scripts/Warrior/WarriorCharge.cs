@@ -221,15 +221,18 @@ public class WarriorCharge : NetworkBehaviour
 		if ( GetComponent <PlayerHealth> ().TakeDamage ( damage ) && name != string.Empty )
 		{
 			GameObject pInfo = GameObject.Find ( name );
-			PlayerScore playerScore = pInfo.GetComponent <PlayerScore> ();
-			AIScore aIscore = pInfo.GetComponent <AIScore> ();
-			if ( playerScore != null )
+			if ( pInfo != null )
 			{
-				playerScore.AddKill ();
-			}
-			else
-			{
-				aIscore.AddKill ();
+				PlayerScore playerScore = pInfo.GetComponent <PlayerScore> ();
+				AIScore aIscore = pInfo.GetComponent <AIScore> ();
+				if ( playerScore != null )
+				{
+					playerScore.AddKill ();
+				}
+				else if ( aIscore != null )
+				{
+					aIscore.AddKill ();
+				}
 			}
 		}
 	}
