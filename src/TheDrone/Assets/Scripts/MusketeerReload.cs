@@ -40,7 +40,7 @@ public class MusketeerReload : NetworkBehaviour
 
     public bool CheckAmmoFull()
     {
-        return (ammo == maxAmmo + extraAmmo);
+        return (ammo == maxAmmo + (skillSlot == Constants.SKILL_SLOT_ONE ? extraAmmo : 0));
     }
 
     public void ReloadAmmo()
