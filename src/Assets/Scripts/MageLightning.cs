@@ -160,6 +160,10 @@ public class MageLightning : NetworkBehaviour
         bool isDeadPrimary = false;
         bool isDeadSecondary = false;
 
+        // The primary target has left the game: wait for the stop command
+        if (lightningPrimaryTargetServer == null)
+            return;
+
 
         // Player or AI
 

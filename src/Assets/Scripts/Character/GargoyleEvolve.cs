@@ -78,6 +78,11 @@ public class GargoyleEvolve : NetworkBehaviour
 
         if (evolveTy == 1 || evolveTy == 2)
         {
+            if (IsInvoking("ResetEvolveMaterial"))
+            {
+                CancelInvoke("ResetEvolveMaterial");
+            }
+
             meshRenderer.material = materialFadein;    //재질 처리
             audioSource.clip = gargoyleEvolveSound; //사운드 처리
             audioSource.Play();
