@@ -208,15 +208,18 @@ public class WizWard : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject ownerObject = GameObject.Find(owner);
-            PlayerScore ownerScore = ownerObject.GetComponent<PlayerScore>();
-            AIScore ownerAI = ownerObject.GetComponent<AIScore>();
-            if (ownerScore != null)
+            if (ownerObject != null)
             {
-                ownerScore.AddKill();
-            }
-            else
-            {
-                ownerAI.AddKill();
+                PlayerScore ownerScore = ownerObject.GetComponent<PlayerScore>();
+                AIScore ownerAI = ownerObject.GetComponent<AIScore>();
+                if (ownerScore != null)
+                {
+                    ownerScore.AddKill();
+                }
+                else if (ownerAI != null)
+                {
+                    ownerAI.AddKill();
+                }
             }
         }
     }

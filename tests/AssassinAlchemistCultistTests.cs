@@ -224,6 +224,21 @@ public class AssassinAlchemistCultistTests
     }
 
     [Fact]
+    public void AL_3_bomb_of_a_thrower_who_has_left_still_kills_all_it_blasts()
+    {
+        Arena a = new Arena("Alchemist", "Warrior", "Cultist");
+        GameObject r2 = Still("Robot2", -12, -6.5f, 0, 0), r3 = Still("Robot3", -10.5f, -6, 0, 0);
+        r2.GetComponent<AIHealth>().TakeDamage(80);
+        r3.GetComponent<AIHealth>().TakeDamage(80);
+        Drag(a, 0, -12, -8);
+        a.Run(0.6f);
+        Object.Destroy(a.Player);
+        a.Run(1);
+        Assert.True(r2.GetComponent<AIEffect>().CheckDead() && r3.GetComponent<AIEffect>().CheckDead());
+        a.NoErrors();
+    }
+
+    [Fact]
     public void AL_4_player_molotov_in_slot_1_lands_at_the_dragged_point()
     {
         Arena a = new Arena("Alchemist", "Warrior");

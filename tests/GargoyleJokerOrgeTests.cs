@@ -341,6 +341,19 @@ public class GargoyleJokerOrgeTests
     }
 
     [Fact]
+    public void OR_3_a_stone_whose_slinger_has_left_still_kills()
+    {
+        Arena a = Facing("Huntress", "Orge", 7, false);
+        Robot(2).GetComponent<NavMeshAgent>().enabled = false;
+        Slot<AIOrgeSlinger>(Robot(2), 1, 10);
+        a.Player.GetComponent<PlayerHealth>().TakeDamage(90);
+        Assert.True(Until(a, 4, () => a.Logged("Sling(Clone) appears")));
+        UnityEngine.Object.Destroy(Robot(2));
+        Assert.True(Until(a, 1, () => a.Player.GetComponent<PlayerEffect>().CheckDead()));
+        a.NoErrors();
+    }
+
+    [Fact]
     public void OR_4_orge_casts_a_mode_that_wears_off()
     {
         Arena a = Facing("Warrior", "Orge", 4, false);

@@ -160,6 +160,21 @@ public class HuntressArcherTests
     }
 
     [Fact]
+    public void WG_3_a_wolf_whose_owner_has_left_still_kills()
+    {
+        Arena a = new Arena("Huntress", "Warrior");
+        GameObject robot = Dummy("Robot2", -8, -12);
+        robot.GetComponent<AIHealth>().TakeDamage(95);
+        Summon(a, 1, "WolfGuard");
+        a.Run(0.3f);
+        Object.Destroy(a.Player);
+        a.Run(2);
+        Assert.True(a.Logged("Player1WolfGuard0: Attack"));
+        Assert.True(robot.GetComponent<AIEffect>().CheckDead());
+        a.NoErrors();
+    }
+
+    [Fact]
     public void WG_4_a_player_pressing_on_the_wolf_holds_it_in_place()
     {
         Arena a = new Arena("Huntress", "Warrior");

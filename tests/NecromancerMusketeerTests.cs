@@ -419,6 +419,23 @@ public class NecromancerMusketeerTests
     }
 
     [Fact]
+    public void Dark_trap_of_a_necromancer_who_has_left_still_kills_and_goes_on_hurting()
+    {
+        Arena a = new Arena("Necromancer", "Warrior", "Warrior");
+        GameObject left = Still(2, -1.5f, 2.5f), right = Still(3, 1.5f, 2.5f);
+        left.GetComponent<AIHealth>().TakeDamage(95);
+        Arena.Place(a.Player, 0, 0, 0, 1);
+        a.Run(2f);
+        DragSkill(a, 1, 0, 2.5f);
+        a.Run(0.9f);
+        Object.Destroy(a.Player);
+        a.Run(1.5f);
+        Assert.True(left.GetComponent<AIHealth>().CheckDead(), Log(a));
+        Assert.Equal(85, Match.Health(right));
+        a.NoErrors();
+    }
+
+    [Fact]
     public void Empty_musket_does_not_fire_and_the_reload_drops_the_waiting_shot_and_adds_the_extra_rounds_in_slot_1()
     {
         Arena a = new Arena("Musketeer", "Warrior");

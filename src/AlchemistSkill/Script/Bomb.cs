@@ -160,12 +160,15 @@ public class Bomb : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject gameObject = GameObject.Find(owner);
-            PlayerScore playerScore = gameObject.GetComponent<PlayerScore>();
-            AIScore aiScore = gameObject.GetComponent<AIScore>();
-            if (playerScore != null)
-                playerScore.AddKill();
-            else
-                aiScore.AddKill();
+            if (gameObject != null)
+            {
+                PlayerScore playerScore = gameObject.GetComponent<PlayerScore>();
+                AIScore aiScore = gameObject.GetComponent<AIScore>();
+                if (playerScore != null)
+                    playerScore.AddKill();
+                else if (aiScore != null)
+                    aiScore.AddKill();
+            }
         }
     }
 

@@ -138,16 +138,19 @@ public class Meteor : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject player = GameObject.Find(owner);
-            PlayerScore playerScore = player.GetComponent<PlayerScore>();
-            AIScore aiScore = player.GetComponent<AIScore>();
+            if (player != null)
+            {
+                PlayerScore playerScore = player.GetComponent<PlayerScore>();
+                AIScore aiScore = player.GetComponent<AIScore>();
 
-            if (playerScore != null)
-            {
-                playerScore.AddKill();
-            }
-            else
-            {
-                aiScore.AddKill();
+                if (playerScore != null)
+                {
+                    playerScore.AddKill();
+                }
+                else if (aiScore != null)
+                {
+                    aiScore.AddKill();
+                }
             }
         }
     }

@@ -120,12 +120,15 @@ public class Sling : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject ownerObject = GameObject.Find(owner);
-            PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
-            AIScore aiScore = ownerObject.GetComponent<AIScore>();
-            if (playerScore != null)
-                playerScore.AddKill();
-            else
-                aiScore.AddKill();
+            if (ownerObject != null)
+            {
+                PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+                AIScore aiScore = ownerObject.GetComponent<AIScore>();
+                if (playerScore != null)
+                    playerScore.AddKill();
+                else if (aiScore != null)
+                    aiScore.AddKill();
+            }
         }
     }
 

@@ -412,15 +412,18 @@ public class WolfGuard : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject kill = GameObject.Find(owner);
-            PlayerScore playerScore = kill.GetComponent<PlayerScore>();
-            AIScore aiScore = kill.GetComponent<AIScore>();
-            if (playerScore != null)
+            if (kill != null)
             {
-                playerScore.AddKill();
-            }
-            else
-            {
-                aiScore.AddKill();
+                PlayerScore playerScore = kill.GetComponent<PlayerScore>();
+                AIScore aiScore = kill.GetComponent<AIScore>();
+                if (playerScore != null)
+                {
+                    playerScore.AddKill();
+                }
+                else if (aiScore != null)
+                {
+                    aiScore.AddKill();
+                }
             }
         }
     }

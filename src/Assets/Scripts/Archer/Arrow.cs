@@ -135,17 +135,20 @@ public class Arrow : NetworkBehaviour
 		{
 			GameObject ownerObj = GameObject.Find(owner);
 			
-			PlayerScore playerscore = ownerObj.GetComponent<PlayerScore>();
-			AIScore aiplayerscore = ownerObj.GetComponent<AIScore>();
+			if(ownerObj != null)
+			{
+				PlayerScore playerscore = ownerObj.GetComponent<PlayerScore>();
+				AIScore aiplayerscore = ownerObj.GetComponent<AIScore>();
 			
-			if(playerscore != null)
-			{
-				playerscore.AddKill();
+				if(playerscore != null)
+				{
+					playerscore.AddKill();
+				}
+				else if(aiplayerscore != null)
+				{
+					aiplayerscore.AddKill();
+				}		
 			}
-			else
-			{
-				aiplayerscore.AddKill();
-			}		
 		}
 	}
 

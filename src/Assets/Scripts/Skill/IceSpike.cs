@@ -122,12 +122,15 @@ public class IceSpike : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject t_Spawn = GameObject.Find(owner);
-            PlayerScore playerScore = t_Spawn.GetComponent<PlayerScore>();
-            AIScore aiScore = t_Spawn.GetComponent<AIScore>();
-            if (playerScore != null)
-                playerScore.AddKill();
-            else
-                aiScore.AddKill();
+            if (t_Spawn != null)
+            {
+                PlayerScore playerScore = t_Spawn.GetComponent<PlayerScore>();
+                AIScore aiScore = t_Spawn.GetComponent<AIScore>();
+                if (playerScore != null)
+                    playerScore.AddKill();
+                else if (aiScore != null)
+                    aiScore.AddKill();
+            }
         }
     }
 

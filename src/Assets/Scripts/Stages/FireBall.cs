@@ -308,7 +308,7 @@ public class FireBall : NetworkBehaviour
             {
                 ps.AddKill();
             }
-            else
+            else if (aiScore != null)
             {
                 aiScore.AddKill();
             }

@@ -253,7 +253,7 @@ public class FireBolt : NetworkBehaviour
             {
                 ps.AddKill();
             }
-            else
+            else if (aiScore != null)
             {
                 aiScore.AddKill();
             }

@@ -239,7 +239,7 @@ public class DarkBall : NetworkBehaviour
             {
                 ps.AddKill();
             }
-            else
+            else if (aiScore != null)
             {
                 aiScore.AddKill();
             }

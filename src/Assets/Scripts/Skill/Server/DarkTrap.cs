@@ -115,12 +115,15 @@ public class DarkTrap : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject ownerObject = GameObject.Find(owner);
-            PlayerScore ownerPlayerScore = ownerObject.GetComponent<PlayerScore>();
-            AIScore ownerAIScore = ownerObject.GetComponent<AIScore>();
-            if (ownerPlayerScore != null)
-                ownerPlayerScore.AddKill();
-            else
-                ownerAIScore.AddKill();
+            if (ownerObject != null)
+            {
+                PlayerScore ownerPlayerScore = ownerObject.GetComponent<PlayerScore>();
+                AIScore ownerAIScore = ownerObject.GetComponent<AIScore>();
+                if (ownerPlayerScore != null)
+                    ownerPlayerScore.AddKill();
+                else if (ownerAIScore != null)
+                    ownerAIScore.AddKill();
+            }
         }
     }
 }

@@ -130,12 +130,15 @@ public class DeathBall : NetworkBehaviour
         if (owner != string.Empty)
         {
             GameObject ownerObject = GameObject.Find(owner);
-            PlayerScore ownerPlayerScore = ownerObject.GetComponent<PlayerScore>();
-            AIScore ownerAIScore = ownerObject.GetComponent<AIScore>();
-            if (ownerPlayerScore != null)
-                ownerPlayerScore.AddKill();
-            else
-                ownerAIScore.AddKill();
+            if (ownerObject != null)
+            {
+                PlayerScore ownerPlayerScore = ownerObject.GetComponent<PlayerScore>();
+                AIScore ownerAIScore = ownerObject.GetComponent<AIScore>();
+                if (ownerPlayerScore != null)
+                    ownerPlayerScore.AddKill();
+                else if (ownerAIScore != null)
+                    ownerAIScore.AddKill();
+            }
         }
     }
 

@@ -122,15 +122,18 @@ public class Potion : NetworkBehaviour
 		if (owner != string.Empty)
 		{
 			GameObject ownerGO = GameObject.Find(owner);
-			PlayerScore playerScore = ownerGO.GetComponent<PlayerScore>();
-			AIScore aiScore = ownerGO.GetComponent<AIScore>();
-			if (playerScore != null)
+			if (ownerGO != null)
 			{
-				playerScore.AddKill();
-			}
-			else
-			{
-				aiScore.AddKill();
+				PlayerScore playerScore = ownerGO.GetComponent<PlayerScore>();
+				AIScore aiScore = ownerGO.GetComponent<AIScore>();
+				if (playerScore != null)
+				{
+					playerScore.AddKill();
+				}
+				else if (aiScore != null)
+				{
+					aiScore.AddKill();
+				}
 			}
 		}
 	}
