@@ -83,6 +83,7 @@ public class FireTotemSpell : NetworkBehaviour
             return;
 
         isExpired = true;
+        isCountered = false;
 
         Vector3 offset = transform.forward * collideOffset;
         Vector3 hitPoint = transform.TransformPoint(fireTotemSpellParticles[0].position);

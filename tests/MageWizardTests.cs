@@ -561,6 +561,35 @@ public class MageWizardTests
         Assert.Equal(88, Match.Health(a.Player));
     }
 
+    [Theory]
+    [InlineData("Mage", "FireBolt(Clone)", false)]
+    [InlineData("Mage", "FireBall(Clone)", true)]
+    [InlineData("Wizard", "WizBall(Clone)", false)]
+    public void A_countered_projectile_spent_on_the_caster_hurts_no_one_who_walks_into_it(string character, string projectile, bool drag)
+    {
+        Arena a = Start(character, "Warrior", "Warrior");
+        GameObject w = Robot("Robot2", 2, 9, 0), other = Still("Robot3", 15, 15);
+        if (character == "Wizard")
+        {
+            Ammo(a.Player, 1);
+        }
+        a.Run(0.2f);
+        string x = w.transform.position.x.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        Type(a, drag ? new[] { "slot 0", "press 0 0", "drag 3 0", "release" } : new[] { "touch " + x + " 0" });
+        for (int i = 0; i < 150 && Match.Health(a.Player) == 100; i++)
+        {
+            a.Match.Step();
+        }
+        int health = Match.Health(a.Player);
+        SphereCollider spent = GameObject.Find(projectile).GetComponent<SphereCollider>();
+        Vector3 at = spent.transform.TransformPoint(spent.center);
+        Arena.Place(other, at.x, at.z, 0, 0);
+        a.Run(0.1f);
+        Assert.True(health < 100);
+        Assert.Equal(100, Match.Health(other));
+        Assert.Equal(health, Match.Health(a.Player));
+    }
+
     [Fact]
     public void Frost_switches_its_effect_through_the_RPC_message()
     {

@@ -59,6 +59,7 @@ public class WizBall : NetworkBehaviour
             return;
 
         isExpired = true;
+        isCountered = false;
         Vector3 direction = transform.forward * collideOffset;
         Vector3 pos = transform.TransformPoint(wizBallParticles[0].position) - direction;
         WarriorCounter counter = other.GetComponent<WarriorCounter>();

@@ -106,6 +106,7 @@ public class FireBall : NetworkBehaviour
             return;
 
         isExpired = true;
+        isCountered = false;
 
         Vector3 offset = transform.forward * collideOffset;
         Vector3 hitPoint = transform.TransformPoint(fireBallParticles[0].position);

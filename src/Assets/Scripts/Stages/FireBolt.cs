@@ -96,6 +96,7 @@ public class FireBolt : NetworkBehaviour
             return;
 
         isExpired = true;
+        isCountered = false;
 
         Vector3 offset = transform.forward * collideOffset;
         Vector3 hitPoint = transform.TransformPoint(fireBoltParticles[0].position);

@@ -81,6 +81,7 @@ public class DarkBall : NetworkBehaviour
             return;
 
         isExpired = true;
+        isCountered = false;
 
         Vector3 offset = transform.forward * collideOffset;
         Vector3 hitPoint = transform.TransformPoint(darkBallParticles[0].position);
