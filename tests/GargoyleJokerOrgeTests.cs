@@ -296,6 +296,18 @@ public class GargoyleJokerOrgeTests
         a.NoErrors();
     }
 
+    [Fact]
+    public void JO_1_a_bounce_ball_striking_a_wall_off_its_centre_bounces_straight_back()
+    {
+        Arena a = Facing("Gargoyle", "Joker", 6, true);
+        GameObject ball = UnityEngine.Object.Instantiate(JokerPrefabs.BounceBall(), new Vector3(17, 0.5f, 12), Quaternion.LookRotation(Vector3.right));
+        ball.GetComponent<BounceBall>().SetBounceBallOwner("Robot2");
+        NetworkServer.Spawn(ball);
+        Assert.True(Until(a, 1, () => ball.GetComponent<Rigidbody>().velocity.x < 0));
+        Assert.InRange(ball.GetComponent<Rigidbody>().velocity.z, -0.1f, 0.1f);
+        a.NoErrors();
+    }
+
     // ---- Orge (OR-1 to OR-4)
 
     [Fact]

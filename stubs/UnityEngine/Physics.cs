@@ -135,9 +135,16 @@ namespace UnityEngine
         }
     }
 
+    public struct ContactPoint
+    {
+        public Vector3 point { get; internal set; }
+        public Vector3 normal { get; internal set; }
+    }
+
     public class Collision
     {
         public Collider collider { get; internal set; }
+        public ContactPoint[] contacts { get; internal set; }
         public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
         public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider.gameObject; } }
         public Transform transform { get { return gameObject.transform; } }
@@ -499,8 +506,29 @@ namespace UnityEngine
                 Engine.Send(y.gameObject, "OnTrigger" + phase, x);
                 return;
             }
-            Engine.Send(Body(x), "OnCollision" + phase, new Collision { collider = y });
-            Engine.Send(Body(y), "OnCollision" + phase, new Collision { collider = x });
+            Engine.Send(Body(x), "OnCollision" + phase, new Collision { collider = y, contacts = Contact(x, y) });
+            Engine.Send(Body(y), "OnCollision" + phase, new Collision { collider = x, contacts = Contact(y, x) });
+        }
+
+        // one contact as the body of `self` meets `other`: the point of the other shape nearest to the body, with the
+        // normal from there toward the body (a wall's face, not its centre)
+        static ContactPoint[] Contact(Collider self, Collider other)
+        {
+            Vector3 p = Body(self).transform.position, q;
+            BoxCollider box = other as BoxCollider;
+            if (box != null)
+            {
+                q = box.Closest(p);
+            }
+            else
+            {
+                Vector3 a, b;
+                float r;
+                other.Shape(out a, out b, out r);
+                Vector3 c = new Vector3(a.x, Mathf.Clamp(p.y, a.y, b.y), a.z);
+                q = c + (p - c).normalized * r;
+            }
+            return new[] { new ContactPoint { point = q, normal = (p - q).normalized } };
         }
     }
 }

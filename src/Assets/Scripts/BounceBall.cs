@@ -146,7 +146,7 @@ public class BounceBall : NetworkBehaviour
         else if (((1 << collision.collider.gameObject.layer) & LayerMask.GetMask("Ground")) == 0)
         {
             // 撞到墙壁等障碍物时水平反弹，地面的反弹在FixedUpdate中处理
-            Vector3 normal = transform.position - collision.transform.position;
+            Vector3 normal = collision.contacts[0].normal;
             normal.y = 0.0f;
             normal = normal.normalized;
 
