@@ -18,10 +18,13 @@ public class WizWard : NetworkBehaviour
     private string owner;
     private int number;
     private bool[] isExpireds;
+    private Vector3 velocity;
+    private Vector3[] velocities;
 
     public override void PreStartClient()
     {
         isExpireds = new bool[wizWards.Length];
+        velocities = new Vector3[wizWards.Length];
 
         for (int i = 0; i < isExpireds.Length; i++)
         {
@@ -33,8 +36,6 @@ public class WizWard : NetworkBehaviour
 
     private void Update()
     {
-        Vector3 velocity = Vector3.zero;
-
         if (ownerTransform != null)
         {
             transform.position = Vector3.SmoothDamp(transform.position, ownerTransform.position,
@@ -48,22 +49,22 @@ public class WizWard : NetworkBehaviour
             if (number < 3)
             {
                 wizWards[i].transform.position = Vector3.SmoothDamp(wizWards[i].transform.position,
-                    basicPointsAB[i].position, ref velocity, smoothRateB * Time.deltaTime);
+                    basicPointsAB[i].position, ref velocities[i], smoothRateB * Time.deltaTime);
             }
             else if (number == 3)
             {
                 wizWards[i].transform.position = Vector3.SmoothDamp(wizWards[i].transform.position,
-                    basicPointsC[i].position, ref velocity, smoothRateB * Time.deltaTime);
+                    basicPointsC[i].position, ref velocities[i], smoothRateB * Time.deltaTime);
             }
             else if (number == 4)
             {
                 wizWards[i].transform.position = Vector3.SmoothDamp(wizWards[i].transform.position,
-                    basicPointsD[i].position, ref velocity, smoothRateB * Time.deltaTime);
+                    basicPointsD[i].position, ref velocities[i], smoothRateB * Time.deltaTime);
             }
             else if (number == 5)
             {
                 wizWards[i].transform.position = Vector3.SmoothDamp(wizWards[i].transform.position,
-                    basicPointsE[i].position, ref velocity, smoothRateB * Time.deltaTime);
+                    basicPointsE[i].position, ref velocities[i], smoothRateB * Time.deltaTime);
             }
         }
     }
