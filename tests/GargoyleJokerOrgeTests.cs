@@ -296,6 +296,18 @@ public class GargoyleJokerOrgeTests
         a.NoErrors();
     }
 
+    [Fact]
+    public void JO_1_a_bounce_ball_striking_a_wall_off_its_centre_bounces_straight_back()
+    {
+        Arena a = Facing("Gargoyle", "Joker", 6, true);
+        GameObject ball = UnityEngine.Object.Instantiate(JokerPrefabs.BounceBall(), new Vector3(17, 0.5f, 12), Quaternion.LookRotation(Vector3.right));
+        ball.GetComponent<BounceBall>().SetBounceBallOwner("Robot2");
+        NetworkServer.Spawn(ball);
+        Assert.True(Until(a, 1, () => ball.GetComponent<Rigidbody>().velocity.x < 0));
+        Assert.InRange(ball.GetComponent<Rigidbody>().velocity.z, -0.1f, 0.1f);
+        a.NoErrors();
+    }
+
     // ---- Orge (OR-1 to OR-4)
 
     [Fact]
@@ -337,6 +349,19 @@ public class GargoyleJokerOrgeTests
         Assert.True(a.Logged("Sling(Clone) appears"));
         Assert.Equal(health - 15, Match.Health(a.Player));
         Assert.Contains("Robot2:orgeSlingSound", sounds);
+        a.NoErrors();
+    }
+
+    [Fact]
+    public void OR_3_a_stone_whose_slinger_has_left_still_kills()
+    {
+        Arena a = Facing("Huntress", "Orge", 7, false);
+        Robot(2).GetComponent<NavMeshAgent>().enabled = false;
+        Slot<AIOrgeSlinger>(Robot(2), 1, 10);
+        a.Player.GetComponent<PlayerHealth>().TakeDamage(90);
+        Assert.True(Until(a, 4, () => a.Logged("Sling(Clone) appears")));
+        UnityEngine.Object.Destroy(Robot(2));
+        Assert.True(Until(a, 1, () => a.Player.GetComponent<PlayerEffect>().CheckDead()));
         a.NoErrors();
     }
 
