@@ -44,6 +44,12 @@ public class Arena
         c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(c, value);
     }
 
+    // a component's [Command] method called as its local player's client calls it
+    public static void Command(Component c, string name, params object[] args)
+    {
+        c.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, args);
+    }
+
     // whether a character's animator is in a state
     public static bool In(GameObject go, string state)
     {

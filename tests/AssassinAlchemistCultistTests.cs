@@ -126,6 +126,19 @@ public class AssassinAlchemistCultistTests
     }
 
     [Fact]
+    public void Stab_command_deals_the_servers_damage_and_only_in_the_cone()
+    {
+        Arena a = new Arena("Assassin", "Warrior", "Warrior");
+        GameObject front = Still("Robot2", -12, -10.5f, -12, -12), behind = Still("Robot3", -12, -13.5f, -12, -12);
+        Arena.Place(a.Player, -12, -12, -12, 0);
+        Arena.Command(a.Player.GetComponent<AssassinAttack>(), "CmdAssassinAtk", "Robot2", 100);
+        Arena.Command(a.Player.GetComponent<AssassinAttack>(), "CmdAssassinAtk", "Robot3", 20);
+        Assert.Equal(80, Match.Health(front));
+        Assert.Equal(100, Match.Health(behind));
+        a.NoErrors();
+    }
+
+    [Fact]
     public void Robots_drop_a_cloaked_target_and_a_near_player_breaks_the_cloak()
     {
         Arena a = new Arena("Assassin", "Cultist", "Warrior");

@@ -340,6 +340,18 @@ public class WarriorWerewolfTests
     }
 
     [Fact]
+    public void Claw_and_forward_attack_commands_spare_a_robot_behind_or_out_of_reach()
+    {
+        Arena a = Begin("Werewolf", "Warrior", "Warrior");
+        GameObject behind = Still(2, 0, -2), far = Still(3, 0, 9);
+        Arena.Command(a.Player.GetComponent<WerewolfAttack>(), "CmdWerewolfHit", "Robot2");
+        Arena.Command(a.Player.GetComponent<WerewolfForwardAttack>(), "CmdForwardAttack", "Robot3");
+        Assert.Equal(100, Match.Health(behind));
+        Assert.Equal(100, Match.Health(far));
+        a.NoErrors();
+    }
+
+    [Fact]
     public void Attack_cone_hits_only_what_is_in_front_and_within_reach()
     {
         Arena a = Begin("Warrior", "Warrior", "Warrior", "Warrior", "Warrior");

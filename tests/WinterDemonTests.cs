@@ -108,6 +108,18 @@ public class WinterDemonTests
     }
 
     [Fact]
+    public void Winter_hit_command_spares_a_robot_behind_or_out_of_reach()
+    {
+        Start("Winter", "Winter", "Demon");
+        GameObject behind = Still("Robot2", 0, -2), far = Still("Robot3", 0, 8);
+        Arena.Command(arena.Player.GetComponent<WinterAttack>(), "CmdWinterHit", "Robot2");
+        Arena.Command(arena.Player.GetComponent<WinterAttack>(), "CmdWinterHit", "Robot3");
+        Assert.Equal(100, Match.Health(behind));
+        Assert.Equal(100, Match.Health(far));
+        arena.NoErrors();
+    }
+
+    [Fact]
     public void WI_2_player_ice_spike_flies_to_the_robot_and_freezes_it()
     {
         Start("Winter", "Demon");

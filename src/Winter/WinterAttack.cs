@@ -68,7 +68,7 @@ public class WinterAttack : NetworkBehaviour, IPlayerAttack
     void CmdCheckSummons(string name)
     {
         GameObject targetGO = GameObject.Find(name);
-        if (targetGO == null)
+        if (!AttackRange.InCone(transform, targetGO, attackRadius, attackAngle))
         {
             return;
         }
@@ -115,7 +115,7 @@ public class WinterAttack : NetworkBehaviour, IPlayerAttack
     void CmdWinterHit(string name)
     {
         GameObject targetGO = GameObject.Find(name);
-        if (targetGO == null)
+        if (!AttackRange.InCone(transform, targetGO, attackRadius, attackAngle))
         {
             return;
         }

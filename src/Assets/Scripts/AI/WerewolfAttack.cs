@@ -79,7 +79,8 @@ public class WerewolfAttack : NetworkBehaviour
         // 타겟 찾기
         GameObject target = GameObject.Find(name);
 
-        if(target == null)
+        // 서버에서도 공격 범위와 각도 안인지 확인
+        if (!AttackRange.InCone(transform, target, attackRadius, attackAngle))
         {
             return;
         }
@@ -129,7 +130,8 @@ public class WerewolfAttack : NetworkBehaviour
     {
         GameObject target = GameObject.Find(name);
 
-        if (target == null)
+        // 서버에서도 공격 범위와 각도 안인지 확인
+        if (!AttackRange.InCone(transform, target, attackRadius, attackAngle))
         {
             return;
         }

@@ -146,8 +146,8 @@ public class WerewolfForwardAttack : NetworkBehaviour
         // 取得指定名稱的遊戲物件
         GameObject target = GameObject.Find(name);
 
-        // 如果目標不存在
-        if (target == null)
+        // 如果目標不存在，或伺服器確認不是衝撞中撞到的目標
+        if (!CheckForwardAttackTarget(target))
         {
             // 則結束此方法
             return;
@@ -220,6 +220,13 @@ public class WerewolfForwardAttack : NetworkBehaviour
     {
         // 取得被衝撞者
         GameObject target = GameObject.Find(name);
+
+        // 如果被衝撞者不存在，或伺服器確認不是衝撞中撞到的目標
+        if (!CheckForwardAttackTarget(target))
+        {
+            // 則結束此方法
+            return;
+        }
 
         // 取得被衝撞者的蛻變能力元件
         GargoyleCure gargoyleCure = target.GetComponent<GargoyleCure>();
@@ -321,6 +328,17 @@ public class WerewolfForwardAttack : NetworkBehaviour
             // 播放受擊音效(本機端執行)
             aiHealth.PlayHitSound();
         }
+    }
+
+    /// <summary>
+    /// 伺服器檢查衝撞目標方法(衝撞中、沒有被暈眩，而且目標在狼人普通攻擊的範圍內)
+    /// </summary>
+    /// <param name="target">目標</param>
+    /// <returns>檢查結果</returns>
+    private bool CheckForwardAttackTarget(GameObject target)
+    {
+        return CheckCurrentAnimatorState("ForwardAttack") && !playerEffect.CheckStun()
+            && AttackRange.InRadius(transform, target, GetComponent<WerewolfAttack>().GetAttackRadius());
     }
 
     /// <summary>

@@ -70,7 +70,9 @@ public class AssassinAttack : NetworkBehaviour {
     [Command]
     private void CmdAssassinAtk(string name, int damage) {
         GameObject target = GameObject.Find(name);
-        if(target == null) return;
+        if(!AttackRange.InCone(transform, target, attackRadius, attackAngle)) return;
+        // 只有服务器自己也判定为背刺时才给背刺伤害
+        damage = (damage == backAttackDamage && CheckBackAttack()) ? backAttackDamage : attackDamage;
         GargoyleCure gargoyleCure = target.GetComponent<GargoyleCure>();
         AIGargoyleCure AIGargoyleCure = target.GetComponent<AIGargoyleCure>();
         if(gargoyleCure!=null && gargoyleCure.CheckCure() || AIGargoyleCure!=null && AIGargoyleCure.CheckCure())
@@ -127,7 +129,7 @@ public class AssassinAttack : NetworkBehaviour {
     [Command]
     private void CmdCheckSummons(string name, int damage) {
         GameObject target = GameObject.Find(name);
-        if(target == null) return;
+        if(!AttackRange.InCone(transform, target, attackRadius, attackAngle)) return;
         if(target.GetComponent<QuakeTotem>() != null) {
             target.GetComponent<QuakeTotem>().SetExpired();
         }
@@ -147,7 +149,7 @@ public class AssassinAttack : NetworkBehaviour {
             target.GetComponent<WolfGuard>().SetExpired(1);
         }
         else if(target.GetComponent<BearGuard>() != null) {
-            target.GetComponent<BearGuard>().SetExpired((damage==backAttackDamage)?2:1);
+            target.GetComponent<BearGuard>().SetExpired((damage==backAttackDamage && CheckBackAttack())?2:1);
         }
     }
 
