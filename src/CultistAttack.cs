@@ -87,8 +87,8 @@ public class CultistAttack : NetworkBehaviour
         //find game object by name
         GameObject summons = GameObject.Find(name);
 
-        //if game object is not found
-        if (summons == null)
+        //if game object is not found or not in attack range and angle
+        if (!AttackRange.InCone(transform, summons, attackRadius, attackAngle))
         {
             return; //do not run this method
         }
@@ -154,6 +154,12 @@ public class CultistAttack : NetworkBehaviour
     {
         //find game object by name
         GameObject other = GameObject.Find(name);
+
+        //if game object is not found or not in attack range and angle
+        if (!AttackRange.InCone(transform, other, attackRadius, attackAngle))
+        {
+            return; //do not run this method
+        }
 
         //cure check for player
         GargoyleCure gargoyleCure = other.GetComponent<GargoyleCure>();

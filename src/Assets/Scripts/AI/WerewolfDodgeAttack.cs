@@ -97,7 +97,7 @@ public class WerewolfDodgeAttack : NetworkBehaviour
         // 타겟 찾기
         GameObject target = GameObject.Find(name);
 
-        if (target == null)
+        if (!CheckDodgeAttackTarget(target))
         {
             return;
         }
@@ -145,7 +145,7 @@ public class WerewolfDodgeAttack : NetworkBehaviour
     {
         GameObject target = GameObject.Find(name);
 
-        if (target == null)
+        if (!CheckDodgeAttackTarget(target))
         {
             return;
         }
@@ -217,6 +217,13 @@ public class WerewolfDodgeAttack : NetworkBehaviour
             // 타격 사운드 플레이
             aiEnemyHealth.PlayHitSound();
         }
+    }
+
+    // 서버에서도 돌진공격 중이고 기절 상태가 아니며 타겟이 늑대인간 공격 범위 안인지 체크하는 함수
+    bool CheckDodgeAttackTarget(GameObject target)
+    {
+        return CheckCurrentAnimatorState("DodgeAttack") && !playerEffect.CheckStun()
+            && AttackRange.InRadius(transform, target, GetComponent<WerewolfAttack>().GetAttackRadius());
     }
 
     // 애니메이션의 상태를 체크하는 함수

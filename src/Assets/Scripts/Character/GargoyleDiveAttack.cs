@@ -292,7 +292,7 @@ public class GargoyleDiveAttack : NetworkBehaviour
         return networkAnimator.animator.GetCurrentAnimatorStateInfo(0).IsName(name);
     }
 
-    //타겟이 다이브 어택 공격 반경 안에 있는지 판별
+    //타겟이 다이브 어택 공격 반경과 정면 공격 범위 안에 있는지 판별
     private bool IsWithinAttackRadius(GameObject target)
     {
         if (target == gameObject)
@@ -304,7 +304,7 @@ public class GargoyleDiveAttack : NetworkBehaviour
 
         for (int i = 0; i < colliders.Length; i++)
         {
-            if (colliders[i].gameObject == target)
+            if (colliders[i].gameObject == target && Vector3.Angle(transform.forward, target.transform.position - transform.position) < attackAngle / 2.0f)
             {
                 return true;
             }

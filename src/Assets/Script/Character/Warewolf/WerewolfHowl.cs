@@ -113,6 +113,13 @@ public class WerewolfHowl : NetworkBehaviour
     [Command]
     private void CmdSetHowl(string name)
     {
+        // 若伺服器確認拉拉者不存在或不在吼叫範圍內
+        if (!AttackRange.InRadius(transform, GameObject.Find(name), howlRadius))
+        {
+            // 則結束此方法
+            return;
+        }
+
         RpcSetHowl(name);
     }
 
