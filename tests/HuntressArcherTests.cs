@@ -476,7 +476,7 @@ public class HuntressArcherTests
     }
 
     [Fact]
-    public void A_dead_aim_takes_both_hits_of_a_bear_a_venomous_arrow_one()
+    public void A_dead_aim_and_a_venomous_arrow_take_one_hit_of_a_bear_as_an_arrow_does()
     {
         Arena a = new Arena("Archer", "Huntress");
         Dummy("Robot2", 12, 12);
@@ -491,13 +491,12 @@ public class HuntressArcherTests
         Shot(a, 1, -6, -12);
         Fire(a.Player.GetComponent<ArcherVenomousAttack>().venomousArrowInstance, new Vector3(-9, 1, -4), Vector3.right, true);
         a.Run(0.3f);
-        Assert.True(bears[0].GetExpired());
-        Assert.False(bears[1].GetExpired());
+        Assert.Equal(1, Arena.Field<int>(bears[0], "expireCount"));
         Assert.Equal(1, Arena.Field<int>(bears[1], "expireCount"));
     }
 
     [Fact]
-    public void A_robot_dead_aim_takes_both_hits_of_a_bear_too()
+    public void A_robot_dead_aim_takes_one_hit_of_a_bear_too()
     {
         Arena a = new Arena("Huntress", "Archer");
         GameObject bear = Still(Summon(a, 2, "BearGuard"), 15, 15);
@@ -508,7 +507,7 @@ public class HuntressArcherTests
         }
         Still(bear, -8, -12);
         a.Run(1);
-        Assert.True(bear.GetComponent<BearGuard>().GetExpired());
+        Assert.Equal(1, Arena.Field<int>(bear.GetComponent<BearGuard>(), "expireCount"));
     }
 
     [Fact]

@@ -124,7 +124,7 @@ public class ArcherDeadAim : NetworkBehaviour
 			}
 			else if(obj.GetComponent<BearGuard>() != null)
 			{
-				obj.GetComponent<BearGuard>().SetExpired((int)BearGuard.WeaponType.JOKER);
+				obj.GetComponent<BearGuard>().SetExpired((int)BearGuard.WeaponType.ARCHER);
 			}
 			else if(obj.GetComponent<IceSpike>() != null)
 			{

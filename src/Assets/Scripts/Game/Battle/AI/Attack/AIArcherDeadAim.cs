@@ -212,7 +212,7 @@ public class AIArcherDeadAim : NetworkBehaviour
             }
             else if (obj.GetComponent<BearGuard>() != null)
             {
-                obj.GetComponent<BearGuard>().SetExpired((int)BearGuard.WeaponType.JOKER);
+                obj.GetComponent<BearGuard>().SetExpired(1);
             }
             else if (obj.GetComponent<IceSpike>() != null)
             {
