@@ -25,6 +25,8 @@ public class GargoyleDiveAttack : NetworkBehaviour
 
     bool isFlying;                        //첫 번째 특수 능력 - 비행 상태 여부
 
+    float y;                              //첫 번째 특수 능력 - 날아오르고 내려오는 속도 (smooth damp)
+
     public override void PreStartClient()
     {
         audioSource = GetComponent<AudioSource>();
@@ -44,7 +46,6 @@ public class GargoyleDiveAttack : NetworkBehaviour
         isFlying = CheckCurrentAnimatorState("Fly");
 
         Vector3 newPosition = transform.position;
-        float y = 0.0f;
 
         //첫 번째 특수 능력 - 비행 상태 여부에 따라 날아오르거나 내려온다
         newPosition.y = Mathf.SmoothDamp(newPosition.y, isFlying ? flyHeight : 0.0f, ref y, smoothRate * Time.deltaTime);

@@ -100,6 +100,11 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
     private bool isFlying;
 
     /// <summary>
+    /// 날아오르고 내려오는 속도 (smooth damp)
+    /// </summary>
+    private float ySpeed;
+
+    /// <summary>
     /// 타겟이된 스팟 게임오브젝트
     /// </summary>
     private GameObject targetSpot;
@@ -132,7 +137,6 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
         isFlying = CheckCurrentAnimatorState("Fly");
 
         Vector3 pos = transform.position;
-        float ySpeed = 0f;
         pos.y = Mathf.SmoothDamp(pos.y, isFlying ? flyHeight : 0f, ref ySpeed, smoothRate * Time.deltaTime);
         transform.position = pos;
 
