@@ -7,12 +7,6 @@ public class Coin : NetworkBehaviour
 
   private int gold;
 
-  public Coin()
-    :
-    base()
-  {
-  }
-
   public override void PreStartClient()
   {
     sphereCollider = GetComponent<SphereCollider>();
@@ -63,8 +57,7 @@ public class Coin : NetworkBehaviour
 
   public override bool OnSerialize(NetworkWriter writer, bool forceAll)
   {
-    bool result = default(bool);
-    return result;
+    return false;
   }
 
   public override void OnDeserialize(NetworkReader reader, bool initialState)

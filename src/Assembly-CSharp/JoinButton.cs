@@ -3,12 +3,6 @@ using UnityEngine.UI;
 
 public class JoinButton : Button
 {
-  public JoinButton()
-    :
-    base()
-  {
-  }
-
   public void JoinClick()
   {
     string serverIP = GetComponentInChildren<Text>().text.Substring(17);

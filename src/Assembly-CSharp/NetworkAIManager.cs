@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -48,12 +47,6 @@ public class NetworkAIManager : NetworkBehaviour
   private bool isAISlot5;
 
   private static int kRpcRpcAddAI;
-
-  public NetworkAIManager()
-    :
-    base()
-  {
-  }
 
   private void OnAddAI()
   {
@@ -436,12 +429,8 @@ public class NetworkAIManager : NetworkBehaviour
       return aiCharacterEnum1;
     }
 
-    [param: In]
     set
     {
-      int value2 = value;
-      ref int aiCharacterEnum = ref aiCharacterEnum1;
-      uint dirtyBit = 1u;
       if (NetworkServer.localClientActive && !base.syncVarHookGuard)
       {
         base.syncVarHookGuard = true;
@@ -449,7 +438,7 @@ public class NetworkAIManager : NetworkBehaviour
         base.syncVarHookGuard = false;
       }
 
-      SetSyncVar(value2, ref aiCharacterEnum, dirtyBit);
+      SetSyncVar(value, ref aiCharacterEnum1, 1u);
     }
   }
 
@@ -460,12 +449,8 @@ public class NetworkAIManager : NetworkBehaviour
       return aiCharacterEnum2;
     }
 
-    [param: In]
     set
     {
-      int value2 = value;
-      ref int aiCharacterEnum = ref aiCharacterEnum2;
-      uint dirtyBit = 2u;
       if (NetworkServer.localClientActive && !base.syncVarHookGuard)
       {
         base.syncVarHookGuard = true;
@@ -473,7 +458,7 @@ public class NetworkAIManager : NetworkBehaviour
         base.syncVarHookGuard = false;
       }
 
-      SetSyncVar(value2, ref aiCharacterEnum, dirtyBit);
+      SetSyncVar(value, ref aiCharacterEnum2, 2u);
     }
   }
 
@@ -484,12 +469,8 @@ public class NetworkAIManager : NetworkBehaviour
       return aiCharacterEnum3;
     }
 
-    [param: In]
     set
     {
-      int value2 = value;
-      ref int aiCharacterEnum = ref aiCharacterEnum3;
-      uint dirtyBit = 4u;
       if (NetworkServer.localClientActive && !base.syncVarHookGuard)
       {
         base.syncVarHookGuard = true;
@@ -497,7 +478,7 @@ public class NetworkAIManager : NetworkBehaviour
         base.syncVarHookGuard = false;
       }
 
-      SetSyncVar(value2, ref aiCharacterEnum, dirtyBit);
+      SetSyncVar(value, ref aiCharacterEnum3, 4u);
     }
   }
 
@@ -508,12 +489,8 @@ public class NetworkAIManager : NetworkBehaviour
       return aiCharacterEnum4;
     }
 
-    [param: In]
     set
     {
-      int value2 = value;
-      ref int aiCharacterEnum = ref aiCharacterEnum4;
-      uint dirtyBit = 8u;
       if (NetworkServer.localClientActive && !base.syncVarHookGuard)
       {
         base.syncVarHookGuard = true;
@@ -521,7 +498,7 @@ public class NetworkAIManager : NetworkBehaviour
         base.syncVarHookGuard = false;
       }
 
-      SetSyncVar(value2, ref aiCharacterEnum, dirtyBit);
+      SetSyncVar(value, ref aiCharacterEnum4, 8u);
     }
   }
 
@@ -532,12 +509,8 @@ public class NetworkAIManager : NetworkBehaviour
       return aiCharacterEnum5;
     }
 
-    [param: In]
     set
     {
-      int value2 = value;
-      ref int aiCharacterEnum = ref aiCharacterEnum5;
-      uint dirtyBit = 16u;
       if (NetworkServer.localClientActive && !base.syncVarHookGuard)
       {
         base.syncVarHookGuard = true;
@@ -545,7 +518,7 @@ public class NetworkAIManager : NetworkBehaviour
         base.syncVarHookGuard = false;
       }
 
-      SetSyncVar(value2, ref aiCharacterEnum, dirtyBit);
+      SetSyncVar(value, ref aiCharacterEnum5, 16u);
     }
   }
 
@@ -556,7 +529,6 @@ public class NetworkAIManager : NetworkBehaviour
       return isAISlot1;
     }
 
-    [param: In]
     set
     {
       SetSyncVar(value, ref isAISlot1, 32u);
@@ -570,7 +542,6 @@ public class NetworkAIManager : NetworkBehaviour
       return isAISlot2;
     }
 
-    [param: In]
     set
     {
       SetSyncVar(value, ref isAISlot2, 64u);
@@ -584,7 +555,6 @@ public class NetworkAIManager : NetworkBehaviour
       return isAISlot3;
     }
 
-    [param: In]
     set
     {
       SetSyncVar(value, ref isAISlot3, 128u);
@@ -598,7 +568,6 @@ public class NetworkAIManager : NetworkBehaviour
       return isAISlot4;
     }
 
-    [param: In]
     set
     {
       SetSyncVar(value, ref isAISlot4, 256u);
@@ -612,7 +581,6 @@ public class NetworkAIManager : NetworkBehaviour
       return isAISlot5;
     }
 
-    [param: In]
     set
     {
       SetSyncVar(value, ref isAISlot5, 512u);
