@@ -143,10 +143,10 @@ public class AssassinAttack : NetworkBehaviour {
             target.GetComponent<JokerDuplication>().SetExpired();
         }
         else if(target.GetComponent<PlantGuard>() != null) {
-            target.GetComponent<PlantGuard>().SetExpired(1);
+            target.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if(target.GetComponent<WolfGuard>() != null) {
-            target.GetComponent<WolfGuard>().SetExpired(1);
+            target.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if(target.GetComponent<BearGuard>() != null) {
             target.GetComponent<BearGuard>().SetExpired((damage==backAttackDamage && CheckBackAttack())?2:1);

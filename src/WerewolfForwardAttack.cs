@@ -181,19 +181,19 @@ public class WerewolfForwardAttack : NetworkBehaviour
         else if (target.GetComponent<PlantGuard>() != null)
         {
             // 將過期設為真，並傳入參數1
-            target.GetComponent<PlantGuard>().SetExpired(1);
+            target.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         // 如果目標是大野狼陷阱
         else if (target.GetComponent<WolfGuard>() != null)
         {
             // 將過期設為真，並傳入參數1
-            target.GetComponent<WolfGuard>().SetExpired(1);
+            target.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         // 如果目標是陷阱獸陷阱
         else if (target.GetComponent<BearGuard>() != null)
         {
             // 將過期設為真，並傳入參數1
-            target.GetComponent<BearGuard>().SetExpired(1);
+            target.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
     }
 

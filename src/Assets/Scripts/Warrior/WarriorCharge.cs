@@ -270,15 +270,15 @@ public class WarriorCharge : NetworkBehaviour
 		}
 		else if ( summons.GetComponent <PlantGuard> () != null )
 		{
-			summons.GetComponent <PlantGuard> ().SetExpired ( 1 );
+			summons.GetComponent <PlantGuard> ().SetExpired ( (int)EnumSet.SummonChange.CHANGE );
 		}
 		else if ( summons.GetComponent <WolfGuard> () != null )
 		{
-			summons.GetComponent <WolfGuard> ().SetExpired ( 1 );
+			summons.GetComponent <WolfGuard> ().SetExpired ( (int)EnumSet.SummonChange.CHANGE );
 		}
 		else if ( summons.GetComponent <BearGuard> () != null )
 		{
-			summons.GetComponent <BearGuard> ().SetExpired ( 1 );
+			summons.GetComponent <BearGuard> ().SetExpired ( (int)EnumSet.SummonChange.CHANGE );
 		}
 	}
 }
