@@ -54,7 +54,7 @@ public class AssassinController : NetworkBehaviour {
         bool isPreRotate = false;
         int skillSlot = playerSkill.GetSkillSlot();
         skillTimer += Time.deltaTime;
-        playerSkill.SetSkillCoolDownEffect(skillTimer, skillSlot==0?cloakInterval:skillSlot==1?stunTrapInterval:dartInterval);
+        playerSkill.SetSkillCoolDownEffect(skillTimer, skillSlot==Constants.SKILL_SLOT_ZERO?cloakInterval:skillSlot==Constants.SKILL_SLOT_ONE?stunTrapInterval:dartInterval);
         if(playerEffect.CheckStun() || playerEffect.CheckDead()) {
             isPreSkill = false;
             isTargetTouch = false;
@@ -67,7 +67,7 @@ public class AssassinController : NetworkBehaviour {
         if(Input.GetMouseButtonDown(0)) {
             Vector3 hitPoint = GetTouchPosition();
             isTargetTouch = (GetPlayerToTouchTarget(hitPoint)==Vector3.zero)?false:true;
-            isPreSkill = ((skillSlot==0 && skillTimer>=cloakInterval || skillSlot==1 && skillTimer>=stunTrapInterval|| skillSlot==2 && skillTimer>=dartInterval)
+            isPreSkill = ((skillSlot==Constants.SKILL_SLOT_ZERO && skillTimer>=cloakInterval || skillSlot==Constants.SKILL_SLOT_ONE && skillTimer>=stunTrapInterval|| skillSlot==Constants.SKILL_SLOT_TWO && skillTimer>=dartInterval)
                         && GetPlayerToTouch(hitPoint).sqrMagnitude < preSkillWithinRadius*preSkillWithinRadius)?true:false;
             holdTimer = 0;
             holdTargetTouchTime = 0;
@@ -78,11 +78,11 @@ public class AssassinController : NetworkBehaviour {
             holdTargetTouchTime = (!isTargetTouch)?0:holdTargetTouchTime + Time.deltaTime;
             isWalking = (touchPoint.sqrMagnitude >= preSkillWithinRadius*preSkillWithinRadius && !isPreSkill && (holdTargetTouchTime==0 || holdTargetTouchTime>0.3f)
                         && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")))?true:false;
-            holdTimer = ((skillSlot==0 || skillSlot==1) && isPreSkill)?holdTimer+Time.deltaTime:0;
-            skillTimer = ((skillSlot==0 || skillSlot==1) && !playerEffect.CheckTremble() && holdTimer>=preSkillHoldInterval && CheckCurrentAnimatorState("Idle"))?0:skillTimer;
-            isPreSkill = ((skillSlot==0 || skillSlot==1) && skillTimer == 0)?false:isPreSkill;
-            isWalking = (skillSlot==1 && skillTimer<0.3f)?false:isWalking;
-            isPreRotate = (skillSlot==2 && !playerEffect.CheckTremble() && isPreSkill 
+            holdTimer = ((skillSlot==Constants.SKILL_SLOT_ZERO || skillSlot==Constants.SKILL_SLOT_ONE) && isPreSkill)?holdTimer+Time.deltaTime:0;
+            skillTimer = ((skillSlot==Constants.SKILL_SLOT_ZERO || skillSlot==Constants.SKILL_SLOT_ONE) && !playerEffect.CheckTremble() && holdTimer>=preSkillHoldInterval && CheckCurrentAnimatorState("Idle"))?0:skillTimer;
+            isPreSkill = ((skillSlot==Constants.SKILL_SLOT_ZERO || skillSlot==Constants.SKILL_SLOT_ONE) && skillTimer == 0)?false:isPreSkill;
+            isWalking = (skillSlot==Constants.SKILL_SLOT_ONE && skillTimer<0.3f)?false:isWalking;
+            isPreRotate = (skillSlot==Constants.SKILL_SLOT_TWO && !playerEffect.CheckTremble() && isPreSkill 
                             && touchPoint.sqrMagnitude >= preSkillDragLength*preSkillDragLength && CheckCurrentAnimatorState("Idle"))?true:false;
         }
         else if(Input.GetMouseButtonUp(0)) {
@@ -90,7 +90,7 @@ public class AssassinController : NetworkBehaviour {
             isAttacking = assassinAttack.CheckTargetAttack();
             directionVec = (isPreSkill || !isAttacking)?directionVec:GetPlayerToTouchTarget(hitPoint);
             isAttacking = (!isPreSkill && isAttacking && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")))?true:false;
-            skillTimer = (skillSlot==2 && !playerEffect.CheckTremble() && isPreSkill && GetPlayerToTouch(hitPoint).sqrMagnitude >= preSkillDragLength*preSkillDragLength && CheckCurrentAnimatorState("Idle"))?0:skillTimer;
+            skillTimer = (skillSlot==Constants.SKILL_SLOT_TWO && !playerEffect.CheckTremble() && isPreSkill && GetPlayerToTouch(hitPoint).sqrMagnitude >= preSkillDragLength*preSkillDragLength && CheckCurrentAnimatorState("Idle"))?0:skillTimer;
             holdTimer = 0;
             isPreSkill = false;
             isTargetTouch = false;
@@ -99,11 +99,11 @@ public class AssassinController : NetworkBehaviour {
             holdTimer = 0;
         playerMotion.SetMotion(isWalking, directionVec);
         assassinAttack.SetAttack(isAttacking);
-        if(skillSlot==0)
+        if(skillSlot==Constants.SKILL_SLOT_ZERO)
             assassinCloak.SetCloak(skillTimer);
-        else if(skillSlot==1)
+        else if(skillSlot==Constants.SKILL_SLOT_ONE)
             assassinStunTrap.SetStunTrap(skillTimer);
-        else if(skillSlot==2)
+        else if(skillSlot==Constants.SKILL_SLOT_TWO)
             assassinDart.SetDart(skillTimer);
         if(isPreRotate && dirGuideParticleSystem.isStopped) {
             dirGuideParticleSystem.Play();

@@ -52,7 +52,7 @@ public class AlchemistController : NetworkBehaviour
         bool isMove = false, isAttack = false, isPreSkilling = false;
         int skillIdx = playerSkill.GetSkillSlot();
         skillTimer += Time.deltaTime;
-        playerSkill.SetSkillCoolDownEffect(skillTimer, skillIdx == 0 ? bombInterval : skillIdx == 1 ? molotovInterval : potionInterval);
+        playerSkill.SetSkillCoolDownEffect(skillTimer, skillIdx == Constants.SKILL_SLOT_ZERO ? bombInterval : skillIdx == Constants.SKILL_SLOT_ONE ? molotovInterval : potionInterval);
 
         if (playerEffect.CheckStun() || playerEffect.CheckDead())
         {
@@ -70,7 +70,7 @@ public class AlchemistController : NetworkBehaviour
         {
             Vector3 hitPoint = GetTouchPosition();
             isTargetTouch = GetPlayerToTouchTarget(hitPoint) != Vector3.zero;
-            isPreSkill = ((skillIdx == 0 && skillTimer >= bombInterval) || (skillIdx == 1 && skillTimer >= molotovInterval) || (skillIdx == 2 && skillTimer >= potionInterval)) && GetPlayerToTouch(hitPoint).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
+            isPreSkill = ((skillIdx == Constants.SKILL_SLOT_ZERO && skillTimer >= bombInterval) || (skillIdx == Constants.SKILL_SLOT_ONE && skillTimer >= molotovInterval) || (skillIdx == Constants.SKILL_SLOT_TWO && skillTimer >= potionInterval)) && GetPlayerToTouch(hitPoint).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
             holdTargetTouchTime = 0f;
         }
         else if (Input.GetMouseButton(0))
@@ -94,9 +94,9 @@ public class AlchemistController : NetworkBehaviour
 
         playerMotion.SetMotion(isMove, playerToTouch);
         alchemistAttack.SetAttack(isAttack);
-        if (skillIdx == 0) alchemistBomb.SetBomb(skillTimer);
-        else if (skillIdx == 1) alchemistMolotov.SetMolotov(skillTimer, skillTimer != 0f ? Vector3.zero : GetTouchPosition());
-        else if (skillIdx == 2) alchemistPotion.SetPotion(skillTimer, skillTimer != 0f ? Vector3.zero : GetTouchPosition());
+        if (skillIdx == Constants.SKILL_SLOT_ZERO) alchemistBomb.SetBomb(skillTimer);
+        else if (skillIdx == Constants.SKILL_SLOT_ONE) alchemistMolotov.SetMolotov(skillTimer, skillTimer != 0f ? Vector3.zero : GetTouchPosition());
+        else if (skillIdx == Constants.SKILL_SLOT_TWO) alchemistPotion.SetPotion(skillTimer, skillTimer != 0f ? Vector3.zero : GetTouchPosition());
 
         if (isPreSkilling && dirGuideParticleSystem.isStopped) dirGuideParticleSystem.Play();
         else if (!isPreSkilling && dirGuideParticleSystem.isPlaying)

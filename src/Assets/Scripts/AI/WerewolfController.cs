@@ -67,10 +67,10 @@ public class WerewolfController : NetworkBehaviour
 
         switch (selectSkillSlot)
         {
-            case 0: // 달려찍기
+            case Constants.SKILL_SLOT_ZERO: // 달려찍기
                 playerSkill.SetSkillCoolDownEffect(skillTimer, forwardAttackInterval);
                 break;
-            case 1: // 돌진공격
+            case Constants.SKILL_SLOT_ONE: // 돌진공격
                 playerSkill.SetSkillCoolDownEffect(skillTimer, dodgeAttackInterval);
                 break;
             default: // 포효
@@ -101,9 +101,9 @@ public class WerewolfController : NetworkBehaviour
 
             // 스킬 준비 상태 확인
             bool isSkillGuideActive = false;
-            if((selectSkillSlot == 0 && skillTimer >= forwardAttackInterval) || 
-               (selectSkillSlot == 1 && skillTimer >= dodgeAttackInterval) ||
-               (selectSkillSlot == 2 && skillTimer >= howlInterval))
+            if((selectSkillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= forwardAttackInterval) || 
+               (selectSkillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= dodgeAttackInterval) ||
+               (selectSkillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= howlInterval))
             {
                 isSkillGuideActive = true;
             }
@@ -127,18 +127,18 @@ public class WerewolfController : NetworkBehaviour
                            (holdTargetTouchTime == 0 || holdTargetTouchTime > 0.3f) && 
                            (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")) ? true : false;
             
-            holdTimer = (selectSkillSlot == 2 && isPreSkill) ? holdTimer += Time.deltaTime : 0.0f;
+            holdTimer = (selectSkillSlot == Constants.SKILL_SLOT_TWO && isPreSkill) ? holdTimer += Time.deltaTime : 0.0f;
 
-            skillTimer = (selectSkillSlot == 2 &&
+            skillTimer = (selectSkillSlot == Constants.SKILL_SLOT_TWO &&
                          !playerEffect.CheckTremble() &&
                          holdTimer >= preSkillHoldInterval && 
                          CheckCurrentAnimatorState("Idle")) ? 0.0f : skillTimer;
 
-            isPreSkill = (selectSkillSlot == 2 && (skillTimer == 0f)) ? false : isPreSkill;
+            isPreSkill = (selectSkillSlot == Constants.SKILL_SLOT_TWO && (skillTimer == 0f)) ? false : isPreSkill;
 
-            isDirection = (selectSkillSlot == 2 && skillTimer < 0.3f) ? false : isDirection;
+            isDirection = (selectSkillSlot == Constants.SKILL_SLOT_TWO && skillTimer < 0.3f) ? false : isDirection;
 
-            isSkillGuide = ((selectSkillSlot == 0 || selectSkillSlot == 1) && 
+            isSkillGuide = ((selectSkillSlot == Constants.SKILL_SLOT_ZERO || selectSkillSlot == Constants.SKILL_SLOT_ONE) && 
                            !playerEffect.CheckTremble() && 
                             isPreSkill && 
                             (tempHitPoint.sqrMagnitude >= preSkillDragLength * preSkillDragLength) &&
@@ -156,7 +156,7 @@ public class WerewolfController : NetworkBehaviour
             isAttacking = (!isPreSkill && isTargetAttack &&
                           (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"))) ? true : false;
 
-            if ((selectSkillSlot == 0 || selectSkillSlot == 1) && 
+            if ((selectSkillSlot == Constants.SKILL_SLOT_ZERO || selectSkillSlot == Constants.SKILL_SLOT_ONE) && 
                 !playerEffect.CheckTremble() && 
                 isPreSkill && 
                 (GetPlayerToTouch(tempHitPoint).sqrMagnitude >= preSkillDragLength * preSkillDragLength) &&
@@ -182,15 +182,15 @@ public class WerewolfController : NetworkBehaviour
         werewolfAttack.SetAttack(isAttacking);
 
         // 스킬
-        if (selectSkillSlot == 0)
+        if (selectSkillSlot == Constants.SKILL_SLOT_ZERO)
         {
             werewolfForwardAttack.SetForwardAttack(skillTimer);
         }
-        else if(selectSkillSlot == 1)
+        else if(selectSkillSlot == Constants.SKILL_SLOT_ONE)
         {
             werewolfDodgeAttack.SetDodgeAttack(skillTimer);
         }
-        else if(selectSkillSlot == 2)
+        else if(selectSkillSlot == Constants.SKILL_SLOT_TWO)
         {
             werewolfHowl.SetHowl(skillTimer);
         }

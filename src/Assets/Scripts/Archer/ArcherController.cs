@@ -76,8 +76,8 @@ public class ArcherController : NetworkBehaviour
 
         skillTimer += Time.deltaTime;
 
-        playerSkill.SetSkillCoolDownEffect(skillTimer, skillSlot == 0 ? multiAttackInterval :
-            (skillSlot == 1 ? deadAimInterval : venomousAttackInterval));
+        playerSkill.SetSkillCoolDownEffect(skillTimer, skillSlot == Constants.SKILL_SLOT_ZERO ? multiAttackInterval :
+            (skillSlot == Constants.SKILL_SLOT_ONE ? deadAimInterval : venomousAttackInterval));
 
         if (playerEffect.CheckStun() || playerEffect.CheckDead())
         {
@@ -97,7 +97,7 @@ public class ArcherController : NetworkBehaviour
         {
             Vector3 touchPosition = GetTouchPosition();
             isTargetTouch = (GetPlayerToTouchTarget(touchPosition) != Vector3.zero);
-            isPreSkill = (skillSlot == 0 && skillTimer >= multiAttackInterval || skillSlot == 1 && skillTimer >= deadAimInterval || skillSlot == 2 && skillTimer >= venomousAttackInterval) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
+            isPreSkill = (skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= multiAttackInterval || skillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= deadAimInterval || skillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= venomousAttackInterval) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
         }
         else if (Input.GetMouseButton(0))
         {
@@ -117,15 +117,15 @@ public class ArcherController : NetworkBehaviour
 
         playerMotion.SetMotion(isMove, playerToTouch);
 
-        if (skillSlot == 0)
+        if (skillSlot == Constants.SKILL_SLOT_ZERO)
         {
             archerMultiAttack.SetMultiAttack(skillTimer);
         }
-        else if (skillSlot == 1)
+        else if (skillSlot == Constants.SKILL_SLOT_ONE)
         {
             archerDeadAim.SetDeadAim(skillTimer);
         }
-        else if (skillSlot == 2)
+        else if (skillSlot == Constants.SKILL_SLOT_TWO)
         {
             archerVenomousAttack.SetVenomousAttack(skillTimer);
         }

@@ -77,7 +77,7 @@ public class WarriorController : NetworkBehaviour
 		// 技能冷卻
 		int skillSlot = playerSkill.GetSkillSlot ();
 		skillTimer += Time.deltaTime;
-		playerSkill.SetSkillCoolDownEffect ( skillTimer, ( ( skillSlot == 0 ) ? chargeInterval : ( ( skillSlot == 1 ) ? roarInterval : counterInterval ) ) );
+		playerSkill.SetSkillCoolDownEffect ( skillTimer, ( ( skillSlot == Constants.SKILL_SLOT_ZERO ) ? chargeInterval : ( ( skillSlot == Constants.SKILL_SLOT_ONE ) ? roarInterval : counterInterval ) ) );
 
 		// 眩暈或死亡時
 		if ( playerEffect.CheckStun () || playerEffect.CheckDead () )
@@ -107,7 +107,7 @@ public class WarriorController : NetworkBehaviour
 
 			// 判斷是否準備技能
 			// 判斷冷卻時間 && 按壓範圍小於技能準備距離
-			isPreSkill = ( ( ( skillSlot == 0 && skillTimer >= chargeInterval ) || ( skillSlot == 1 && skillTimer >= roarInterval ) || ( skillSlot == 2 && skillTimer >= counterInterval ) ) && ( GetPlayerToTouch ( hitPoint ).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius ) );
+			isPreSkill = ( ( ( skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= chargeInterval ) || ( skillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= roarInterval ) || ( skillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= counterInterval ) ) && ( GetPlayerToTouch ( hitPoint ).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius ) );
 
 			// 拖曳按壓時間清空
 			holdTimer = 0.0f;
@@ -136,22 +136,22 @@ public class WarriorController : NetworkBehaviour
 			// 如果技能未準備
 			// 拖曳按壓持續時間次數超過技能準備持續次數
 			// 於發呆動畫中 或 於防禦動畫中
-			holdTimer = ( ( ( skillSlot == 1 ) && isPreSkill ) ? ( holdTimer + Time.deltaTime ) : 0.0f );
-			skillTimer = ( ( ( ( ( skillSlot == 1 ) && !playerEffect.CheckTremble () ) && ( holdTimer >= preSkillHoldInterval ) ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ? 0.0f : skillTimer );
+			holdTimer = ( ( ( skillSlot == Constants.SKILL_SLOT_ONE ) && isPreSkill ) ? ( holdTimer + Time.deltaTime ) : 0.0f );
+			skillTimer = ( ( ( ( ( skillSlot == Constants.SKILL_SLOT_ONE ) && !playerEffect.CheckTremble () ) && ( holdTimer >= preSkillHoldInterval ) ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ? 0.0f : skillTimer );
 
 			// 如果技能時間
 			// 且按壓持續時間小於預設值
 			// 取消技能狀態
 			// 取消一般攻擊
-			isPreSkill = ( ( skillSlot != 1 ) || ( skillTimer != 0.0f ) ? isPreSkill : false );
-			isBehit = ( ( skillSlot != 1 ) || ( skillTimer >= 0.3f ) ? isBehit : false );
+			isPreSkill = ( ( skillSlot != Constants.SKILL_SLOT_ONE ) || ( skillTimer != 0.0f ) ? isPreSkill : false );
+			isBehit = ( ( skillSlot != Constants.SKILL_SLOT_ONE ) || ( skillTimer >= 0.3f ) ? isBehit : false );
 
 			// 拖曳距離
 			// 衝鋒與嘶吼的技能時間
 			// 技能確認中
 			// 拖曳長度大於短距離準備距離
 			// 於發呆動作中 或 於防禦動作中
-			isDragging = ( ( skillSlot == 0 || skillSlot == 2 ) && !playerEffect.CheckTremble () && ( isPreSkill && ( plyToTrget.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) );
+			isDragging = ( ( skillSlot == Constants.SKILL_SLOT_ZERO || skillSlot == Constants.SKILL_SLOT_TWO ) && !playerEffect.CheckTremble () && ( isPreSkill && ( plyToTrget.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) );
 		}
 		// 滑鼠放開
 		else if ( Input.GetMouseButtonUp ( 0 ) )
@@ -175,8 +175,8 @@ public class WarriorController : NetworkBehaviour
 			// 技能確認中
 			// 按壓距離大於短距離滑動長度
 			// 於發呆動畫中 或 於防禦動畫中
-			skillTimer = ( ( ( ( skillSlot == 0 ) && !playerEffect.CheckTremble () ) && ( isPreSkill && ( plyToTrget.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ) ? 0.0f : skillTimer );
-			skillTimer = ( ( ( ( skillSlot == 2 ) && !playerEffect.CheckTremble () ) && ( isPreSkill && ( plyToTrget.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ) ? 0.0f : skillTimer );
+			skillTimer = ( ( ( ( skillSlot == Constants.SKILL_SLOT_ZERO ) && !playerEffect.CheckTremble () ) && ( isPreSkill && ( plyToTrget.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ) ? 0.0f : skillTimer );
+			skillTimer = ( ( ( ( skillSlot == Constants.SKILL_SLOT_TWO ) && !playerEffect.CheckTremble () ) && ( isPreSkill && ( plyToTrget.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ) ? 0.0f : skillTimer );
 
 			// 拖曳持續時間清空
 			holdTimer = 0.0f;
@@ -197,15 +197,15 @@ public class WarriorController : NetworkBehaviour
 		warriorBlock.SetBlock ( idleTimer );
 
 		// 依技能欄位設定技能
-		if ( skillSlot == 0 )
+		if ( skillSlot == Constants.SKILL_SLOT_ZERO )
 		{
 			warriorCharge.SetCharge ( skillTimer );
 		}
-		else if ( skillSlot == 1 )
+		else if ( skillSlot == Constants.SKILL_SLOT_ONE )
 		{
 			warriorRoar.SetRoar ( skillTimer );
 		}
-		else if ( skillSlot == 2 )
+		else if ( skillSlot == Constants.SKILL_SLOT_TWO )
 		{
 			warriorCounter.SetCounter ( skillTimer );
 		}

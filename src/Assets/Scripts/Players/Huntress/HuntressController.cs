@@ -65,15 +65,15 @@ public class HuntressController : NetworkBehaviour
         skillTimer += Time.deltaTime;
         switch (skillSlot)
         {
-            case 0:
+            case Constants.SKILL_SLOT_ZERO:
                 playerSkill.SetSkillCoolDownEffect(skillTimer, summonPlantInterval);
                 break;
 
-            case 1:
+            case Constants.SKILL_SLOT_ONE:
                 playerSkill.SetSkillCoolDownEffect(skillTimer, summonWolfInterval);
                 break;
 
-            case 2:
+            case Constants.SKILL_SLOT_TWO:
             default:
                 playerSkill.SetSkillCoolDownEffect(skillTimer, summonBearInterval);
                 break;
@@ -98,9 +98,9 @@ public class HuntressController : NetworkBehaviour
             isTargetTouch = GetPlayerToTouchTarget(touchPosition) != Vector3.zero;  // タッチポイントにいる敵を割り出し攻撃対象となるか判定
 
             // スキル冷却時間終了後 && スキル攻撃範囲内
-            isPreSkill  =  (skillSlot == 0 && skillTimer >= summonPlantInterval ||          // 樹木の守護者
-                            skillSlot == 1 && skillTimer >= summonWolfInterval  ||          // 森の狼王
-                            skillSlot == 2 && skillTimer >= summonBearInterval) &&          // 荒れ狂う狩熊
+            isPreSkill  =  (skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= summonPlantInterval ||          // 樹木の守護者
+                            skillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= summonWolfInterval  ||          // 森の狼王
+                            skillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= summonBearInterval) &&          // 荒れ狂う狩熊
                             GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
 
             holdTimer   = 0.0f;                                     // プレスキル時の時間計測をリセット
@@ -150,15 +150,15 @@ public class HuntressController : NetworkBehaviour
 
         switch (skillSlot)
         {
-            case 0:
+            case Constants.SKILL_SLOT_ZERO:
                 huntressSummonPlant.SetSummonPlant(skillTimer);
                 break;
 
-            case 1:
+            case Constants.SKILL_SLOT_ONE:
                 huntressSummonWolf.SetSummonWolf(skillTimer);
                 break;
 
-            case 2:
+            case Constants.SKILL_SLOT_TWO:
                 huntressSummonBear.SetSummonBear(skillTimer);
                 break;
             
