@@ -130,10 +130,10 @@ public class WarriorCharge : NetworkBehaviour
 			chargeSpeed = Mathf.SmoothDamp ( chargeSpeed, 0.0f, ref speedSmoothVelocity, chargeSmoothTime );
 		}
 
-		int venomousTimes = playerEffect.CheckVenomous ( chargeSpeed * Time.fixedDeltaTime );
-		if ( venomousTimes > 0 )
+		int venomousDamage = playerEffect.CheckVenomous ( chargeSpeed * Time.fixedDeltaTime );
+		if ( venomousDamage > 0 )
 		{
-			CmdChargeTakeVenomousDamage ( playerEffect.GetVenomousOwner (), venomousTimes );
+			CmdChargeTakeVenomousDamage ( playerEffect.GetVenomousOwner (), venomousDamage );
 		}
 
 		return transform.forward * chargeSpeed * Time.fixedDeltaTime;
@@ -178,21 +178,21 @@ public class WarriorCharge : NetworkBehaviour
 	{
 		GameObject heroPlayer = GameObject.Find ( name );
 		GargoyleCure gargoyleCure = heroPlayer.GetComponent <GargoyleCure> ();
-		AIGargoyleCure aIgargoyleCure = heroPlayer.GetComponent <AIGargoyleCure> ();
-		if ( ( gargoyleCure != null && gargoyleCure.CheckCure () ) || ( aIgargoyleCure != null && aIgargoyleCure.CheckCure () ) )
+		AIGargoyleCure aiGargoyleCure = heroPlayer.GetComponent <AIGargoyleCure> ();
+		if ( ( gargoyleCure != null && gargoyleCure.CheckCure () ) || ( aiGargoyleCure != null && aiGargoyleCure.CheckCure () ) )
 		{
 			heroPlayer = transform.gameObject;
 		}
 
 		PlayerEffect playerEffect = heroPlayer.GetComponent <PlayerEffect> ();
-		AIEffect aIeffect = heroPlayer.GetComponent <AIEffect> ();
+		AIEffect aiEffect = heroPlayer.GetComponent <AIEffect> ();
 		if ( playerEffect != null )
 		{
 			playerEffect.SetStun ( stunDuration );
 		}
 		else
 		{
-			aIeffect.SetStun ( stunDuration );
+			aiEffect.SetStun ( stunDuration );
 		}
 	}
 
@@ -220,18 +220,18 @@ public class WarriorCharge : NetworkBehaviour
 		// 如果使用者死亡，給予名字給攻擊者增加殺敵數
 		if ( GetComponent <PlayerHealth> ().TakeDamage ( damage ) && name != string.Empty )
 		{
-			GameObject pInfo = GameObject.Find ( name );
-			if ( pInfo != null )
+			GameObject owner = GameObject.Find ( name );
+			if ( owner != null )
 			{
-				PlayerScore playerScore = pInfo.GetComponent <PlayerScore> ();
-				AIScore aIscore = pInfo.GetComponent <AIScore> ();
+				PlayerScore playerScore = owner.GetComponent <PlayerScore> ();
+				AIScore aiScore = owner.GetComponent <AIScore> ();
 				if ( playerScore != null )
 				{
 					playerScore.AddKill ();
 				}
-				else if ( aIscore != null )
+				else if ( aiScore != null )
 				{
-					aIscore.AddKill ();
+					aiScore.AddKill ();
 				}
 			}
 		}

@@ -69,8 +69,8 @@ public class WarriorController : NetworkBehaviour
 	{
 		Vector3 motionDirection = Vector3.zero;
 
-		bool isBehit = false;			// 於普通攻擊
-		bool isSkilled = false;			// 於技能攻擊
+		bool isMoving = false;			// 於普通攻擊
+		bool isAttack = false;			// 於技能攻擊
 
 		bool isDragging = false;		// 拖曳中
 
@@ -121,8 +121,8 @@ public class WarriorController : NetworkBehaviour
 			Vector3 hitPoint = GetTouchPosition ();
 
 			// 方向位置
-			Vector3 plyToTrget = GetPlayerToTouch ( hitPoint );
-			motionDirection = ( !CheckCurrentAnimatorState ( "Idle" ) && !CheckCurrentAnimatorState ( "Move" ) && !CheckCurrentAnimatorState ( "Block" ) ? motionDirection : plyToTrget );		// 於發呆時不可移動
+			Vector3 playerToTouch = GetPlayerToTouch ( hitPoint );
+			motionDirection = ( !CheckCurrentAnimatorState ( "Idle" ) && !CheckCurrentAnimatorState ( "Move" ) && !CheckCurrentAnimatorState ( "Block" ) ? motionDirection : playerToTouch );		// 於發呆時不可移動
 			
 			// 於目標上持續按壓
 			holdTargetTouchTime = ( isTargetTouch ? ( holdTargetTouchTime + Time.deltaTime ) : 0.0f );
@@ -130,7 +130,7 @@ public class WarriorController : NetworkBehaviour
 			// 按壓範圍大於技能準備範圍 && 技能尚未準備
 			// 於目標上持續按壓小於某一時間
 			// 於發呆動畫中 或 動作中或防禦中
-			isBehit = ( ( ( ( plyToTrget.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius ) && !isPreSkill ) && ( holdTargetTouchTime == 0.0f || holdTargetTouchTime > 0.3f ) ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) || CheckCurrentAnimatorState ( "Move" ) ) );
+			isMoving = ( ( ( ( playerToTouch.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius ) && !isPreSkill ) && ( holdTargetTouchTime == 0.0f || holdTargetTouchTime > 0.3f ) ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) || CheckCurrentAnimatorState ( "Move" ) ) );
 
 			// 嘶吼的技能時間
 			// 如果技能未準備
@@ -144,21 +144,21 @@ public class WarriorController : NetworkBehaviour
 			// 取消技能狀態
 			// 取消一般攻擊
 			isPreSkill = ( ( skillSlot != Constants.SKILL_SLOT_ONE ) || ( skillTimer != 0.0f ) ? isPreSkill : false );
-			isBehit = ( ( skillSlot != Constants.SKILL_SLOT_ONE ) || ( skillTimer >= 0.3f ) ? isBehit : false );
+			isMoving = ( ( skillSlot != Constants.SKILL_SLOT_ONE ) || ( skillTimer >= 0.3f ) ? isMoving : false );
 
 			// 拖曳距離
 			// 衝鋒與嘶吼的技能時間
 			// 技能確認中
 			// 拖曳長度大於短距離準備距離
 			// 於發呆動作中 或 於防禦動作中
-			isDragging = ( ( skillSlot == Constants.SKILL_SLOT_ZERO || skillSlot == Constants.SKILL_SLOT_TWO ) && !playerEffect.CheckTremble () && ( isPreSkill && ( plyToTrget.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) );
+			isDragging = ( ( skillSlot == Constants.SKILL_SLOT_ZERO || skillSlot == Constants.SKILL_SLOT_TWO ) && !playerEffect.CheckTremble () && ( isPreSkill && ( playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) );
 		}
 		// 滑鼠放開
 		else if ( Input.GetMouseButtonUp ( 0 ) )
 		{
 			// 按壓位置
 			Vector3 hitPoint = GetTouchPosition ();
-			Vector3 plyToTrget = GetPlayerToTouch ( hitPoint );
+			Vector3 playerToTouch = GetPlayerToTouch ( hitPoint );
 			bool isAttacking = warriorAttack.CheckTargetAttack ();
 
 			// 技能確認 => 自轉方向
@@ -168,15 +168,15 @@ public class WarriorController : NetworkBehaviour
 			// 按壓距離小於衝鋒技能準備距離
 			// 按壓有效性確認
 			// 於發呆動畫中 或 於移動動畫中 或 於防禦動畫中
-			isSkilled = ( !isPreSkill && isAttacking != false && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Move" ) || CheckCurrentAnimatorState ( "Block" ) ) );
+			isAttack = ( !isPreSkill && isAttacking != false && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Move" ) || CheckCurrentAnimatorState ( "Block" ) ) );
 
 			// 技能時間
 			// 衝鋒的技能時間
 			// 技能確認中
 			// 按壓距離大於短距離滑動長度
 			// 於發呆動畫中 或 於防禦動畫中
-			skillTimer = ( ( ( ( skillSlot == Constants.SKILL_SLOT_ZERO ) && !playerEffect.CheckTremble () ) && ( isPreSkill && ( plyToTrget.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ) ? 0.0f : skillTimer );
-			skillTimer = ( ( ( ( skillSlot == Constants.SKILL_SLOT_TWO ) && !playerEffect.CheckTremble () ) && ( isPreSkill && ( plyToTrget.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ) ? 0.0f : skillTimer );
+			skillTimer = ( ( ( ( skillSlot == Constants.SKILL_SLOT_ZERO ) && !playerEffect.CheckTremble () ) && ( isPreSkill && ( playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ) ? 0.0f : skillTimer );
+			skillTimer = ( ( ( ( skillSlot == Constants.SKILL_SLOT_TWO ) && !playerEffect.CheckTremble () ) && ( isPreSkill && ( playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength ) && ( CheckCurrentAnimatorState ( "Idle" ) || CheckCurrentAnimatorState ( "Block" ) ) ) ) ? 0.0f : skillTimer );
 
 			// 拖曳持續時間清空
 			holdTimer = 0.0f;
@@ -189,8 +189,8 @@ public class WarriorController : NetworkBehaviour
 			holdTimer = 0.0f;
 		}
 
-		playerMotion.SetMotion ( isBehit, motionDirection );	// 設定移動方向
-		warriorAttack.SetAttack ( isSkilled );
+		playerMotion.SetMotion ( isMoving, motionDirection );	// 設定移動方向
+		warriorAttack.SetAttack ( isAttack );
 
 		// 如果於發呆動畫中，計數發呆時間，並設定防禦(發呆動畫與防禦動畫)
 		idleTimer = ( CheckCurrentAnimatorState ( "Idle" ) ? ( idleTimer + Time.deltaTime ) : 0.0f );
@@ -246,9 +246,9 @@ public class WarriorController : NetworkBehaviour
 	// 取得玩家至按壓位置的向量
 	private Vector3 GetPlayerToTouch ( Vector3 hitPoint )
 	{
-		Vector3 plyToTrget = hitPoint - transform.position;
-		plyToTrget.y = 0.0f;
-		return plyToTrget;
+		Vector3 playerToTouch = hitPoint - transform.position;
+		playerToTouch.y = 0.0f;
+		return playerToTouch;
 	}
 
 	// 取得觸碰目標的位置
@@ -257,7 +257,7 @@ public class WarriorController : NetworkBehaviour
 		// 幫助按壓更精準，所以要有判斷半徑
 		// 判斷半徑有多個物件
 		Collider[] touchTargets = Physics.OverlapSphere ( hitPoint, targetTouchRadius );
-		Vector3 plyToTrget = Vector3.zero;		// 玩家至按壓位置
+		Vector3 playerToTarget = Vector3.zero;		// 玩家至按壓位置
 
 		for ( int i = 0; i < touchTargets.Length; i++ )
 		{
@@ -268,22 +268,22 @@ public class WarriorController : NetworkBehaviour
 				if ( touchTargets[i].CompareTag ( "Player" ) || touchTargets[i].CompareTag ( "Monster" ) )
 				{
 					// 玩家至按壓目標
-					plyToTrget = touchTargets[i].transform.position - transform.position;
-					plyToTrget.y = 0.0f;
+					playerToTarget = touchTargets[i].transform.position - transform.position;
+					playerToTarget.y = 0.0f;
 					float attRadius = warriorAttack.GetAttackRadius ();
 
-					if ( plyToTrget.sqrMagnitude < attRadius * attRadius )
+					if ( playerToTarget.sqrMagnitude < attRadius * attRadius )
 					{
 						break;
 					}
 					else
 					{
-						plyToTrget = Vector3.zero;
+						playerToTarget = Vector3.zero;
 					}
 				}
 			}
 		}
 
-		return plyToTrget;
+		return playerToTarget;
 	}
 }
