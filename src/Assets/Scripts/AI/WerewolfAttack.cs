@@ -57,9 +57,9 @@ public class WerewolfAttack : NetworkBehaviour
 
             // 공격 각도 구하기
             Vector3 attackDir = targets[i].transform.position - transform.position;
-            float dot = Vector3.Angle(transform.forward, attackDir);
+            float angle = Vector3.Angle(transform.forward, attackDir);
 
-            if (dot < attackAngle / 2.0f)
+            if (angle < attackAngle / 2.0f)
             {
                 if(targets[i].CompareTag("Player"))
                 {
@@ -222,9 +222,9 @@ public class WerewolfAttack : NetworkBehaviour
 
             // 공격 각도 구하기
             Vector3 attackDir = targets[i].transform.position - transform.position;
-            float dot = Vector3.Angle(transform.forward, attackDir);
+            float angle = Vector3.Angle(transform.forward, attackDir);
 
-            if (dot < attackAngle / 2.0f)
+            if (angle < attackAngle / 2.0f)
             {
                 if(targets[i].CompareTag("Player") || targets[i].CompareTag("Monster"))
                 {

@@ -57,7 +57,7 @@ public class WerewolfController : NetworkBehaviour
     {
         Vector3 touchDirection = Vector3.zero;
         bool isAttacking = false;
-        bool isDirection = false;
+        bool isMoving = false;
         bool isSkillGuide = false;
 
         int selectSkillSlot = playerSkill.GetSkillSlot();
@@ -94,10 +94,10 @@ public class WerewolfController : NetworkBehaviour
 
         if (Input.GetMouseButtonDown(0))
         {
-            Vector3 tempHitPoint = GetTouchPosition();
+            Vector3 touchPosition = GetTouchPosition();
 
             // 타겟 터치 여부 확인
-            isTargetTouch = (GetPlayerToTouchTarget(tempHitPoint) == Vector3.zero) ? false : true;
+            isTargetTouch = (GetPlayerToTouchTarget(touchPosition) == Vector3.zero) ? false : true;
 
             // 스킬 준비 상태 확인
             bool isSkillGuideActive = false;
@@ -108,21 +108,21 @@ public class WerewolfController : NetworkBehaviour
                 isSkillGuideActive = true;
             }
             
-            isPreSkill = (isSkillGuideActive && (GetPlayerToTouch(tempHitPoint).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius)) ? true : false;
+            isPreSkill = (isSkillGuideActive && (GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius)) ? true : false;
             
             holdTimer = 0f; // 타이머 초기화
             holdTargetTouchTime = 0f;
         }
         else if (Input.GetMouseButton(0))
         {
-            Vector3 tempHitPoint = GetPlayerToTouch(GetTouchPosition());
+            Vector3 playerToTouch = GetPlayerToTouch(GetTouchPosition());
 
             if (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"))
-                touchDirection = tempHitPoint;
+                touchDirection = playerToTouch;
 
             holdTargetTouchTime = (isTargetTouch == false) ? 0f : holdTargetTouchTime += Time.deltaTime;
 
-            isDirection = (tempHitPoint.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius) && 
+            isMoving = (playerToTouch.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius) && 
                            !isPreSkill && 
                            (holdTargetTouchTime == 0 || holdTargetTouchTime > 0.3f) && 
                            (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")) ? true : false;
@@ -136,22 +136,22 @@ public class WerewolfController : NetworkBehaviour
 
             isPreSkill = (selectSkillSlot == Constants.SKILL_SLOT_TWO && (skillTimer == 0f)) ? false : isPreSkill;
 
-            isDirection = (selectSkillSlot == Constants.SKILL_SLOT_TWO && skillTimer < 0.3f) ? false : isDirection;
+            isMoving = (selectSkillSlot == Constants.SKILL_SLOT_TWO && skillTimer < 0.3f) ? false : isMoving;
 
             isSkillGuide = ((selectSkillSlot == Constants.SKILL_SLOT_ZERO || selectSkillSlot == Constants.SKILL_SLOT_ONE) && 
                            !playerEffect.CheckTremble() && 
                             isPreSkill && 
-                            (tempHitPoint.sqrMagnitude >= preSkillDragLength * preSkillDragLength) &&
+                            (playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) &&
                             CheckCurrentAnimatorState("Idle")) ? true : false;
         }
         else if(Input.GetMouseButtonUp(0))
         {
-            Vector3 tempHitPoint = GetTouchPosition();
+            Vector3 touchPosition = GetTouchPosition();
 
             // 플레이어 및 몬스터의 타겟 검색
             bool isTargetAttack = werewolfAttack.CheckTargetAttack();
 
-            touchDirection = (isPreSkill || !isTargetAttack) ? touchDirection : GetPlayerToTouchTarget(tempHitPoint);
+            touchDirection = (isPreSkill || !isTargetAttack) ? touchDirection : GetPlayerToTouchTarget(touchPosition);
 
             isAttacking = (!isPreSkill && isTargetAttack &&
                           (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"))) ? true : false;
@@ -159,7 +159,7 @@ public class WerewolfController : NetworkBehaviour
             if ((selectSkillSlot == Constants.SKILL_SLOT_ZERO || selectSkillSlot == Constants.SKILL_SLOT_ONE) && 
                 !playerEffect.CheckTremble() && 
                 isPreSkill && 
-                (GetPlayerToTouch(tempHitPoint).sqrMagnitude >= preSkillDragLength * preSkillDragLength) &&
+                (GetPlayerToTouch(touchPosition).sqrMagnitude >= preSkillDragLength * preSkillDragLength) &&
                 (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Attack")))
             {
                 skillTimer = 0.0f;
@@ -176,7 +176,7 @@ public class WerewolfController : NetworkBehaviour
         }
 
         // 이동
-        playerMotion.SetMotion(isDirection, touchDirection);
+        playerMotion.SetMotion(isMoving, touchDirection);
 
         // 공격
         werewolfAttack.SetAttack(isAttacking);
@@ -257,16 +257,16 @@ public class WerewolfController : NetworkBehaviour
             if (colls[i].CompareTag("Player") || colls[i].CompareTag("Monster"))
             {
                 // 타겟과의 방향 벡터 체크
-                Vector3 tempDirection = colls[i].transform.position - transform.position;
-                tempDirection.y = 0;
+                Vector3 targetDirection = colls[i].transform.position - transform.position;
+                targetDirection.y = 0;
 
                 // 자신의 공격 범위
                 float attackRad = werewolfAttack.GetAttackRadius();
 
                 // 공격 범위 안의 타겟
-                if (tempDirection.sqrMagnitude < attackRad * attackRad)
+                if (targetDirection.sqrMagnitude < attackRad * attackRad)
                 {
-                    touchDirection = tempDirection;
+                    touchDirection = targetDirection;
                     break;
                 }
             }
