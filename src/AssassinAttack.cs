@@ -74,22 +74,22 @@ public class AssassinAttack : NetworkBehaviour {
         // 只有服务器自己也判定为背刺时才给背刺伤害
         damage = (damage == backAttackDamage && CheckBackAttack()) ? backAttackDamage : attackDamage;
         GargoyleCure gargoyleCure = target.GetComponent<GargoyleCure>();
-        AIGargoyleCure AIGargoyleCure = target.GetComponent<AIGargoyleCure>();
-        if(gargoyleCure!=null && gargoyleCure.CheckCure() || AIGargoyleCure!=null && AIGargoyleCure.CheckCure())
+        AIGargoyleCure aiGargoyleCure = target.GetComponent<AIGargoyleCure>();
+        if(gargoyleCure!=null && gargoyleCure.CheckCure() || aiGargoyleCure!=null && aiGargoyleCure.CheckCure())
             return;
         PlayerHealth playerHealth = target.GetComponent<PlayerHealth>();
-        AIHealth AIHealth = target.GetComponent<AIHealth>();
+        AIHealth aiHealth = target.GetComponent<AIHealth>();
         int trueDamage = damage;
         GargoyleEvolve gargoyleEvolve = target.GetComponent<GargoyleEvolve>();
-        AIGargoyleEvolve AIGargoyleEvolve = target.GetComponent<AIGargoyleEvolve>();
+        AIGargoyleEvolve aiGargoyleEvolve = target.GetComponent<AIGargoyleEvolve>();
         if(gargoyleEvolve!=null)
             trueDamage = gargoyleEvolve.CheckGetEvolveDamage(true, damage);
-        else if(AIGargoyleEvolve!=null)
-            trueDamage = AIGargoyleEvolve.CheckGetEvolveDamage(true, damage);
+        else if(aiGargoyleEvolve!=null)
+            trueDamage = aiGargoyleEvolve.CheckGetEvolveDamage(true, damage);
         if(playerHealth != null && playerHealth.TakeDamage(trueDamage)) {
             GetComponent<PlayerScore>().AddKill();
         }
-        else if(AIHealth != null && AIHealth.TakeDamage(trueDamage)) {
+        else if(aiHealth != null && aiHealth.TakeDamage(trueDamage)) {
             GetComponent<PlayerScore>().AddKill();
         }
         RpcAssassinAtk(name);
@@ -99,13 +99,13 @@ public class AssassinAttack : NetworkBehaviour {
     private void RpcAssassinAtk(string name) {
         GameObject target = GameObject.Find(name);
         if(target==null) return;
-        PlayerHealth PlayerHealth = target.GetComponent<PlayerHealth>();
-        AIHealth AIHealth = target.GetComponent<AIHealth>();
-        if(PlayerHealth != null) {
-            PlayerHealth.PlayHitSound();
+        PlayerHealth playerHealth = target.GetComponent<PlayerHealth>();
+        AIHealth aiHealth = target.GetComponent<AIHealth>();
+        if(playerHealth != null) {
+            playerHealth.PlayHitSound();
         }
-        else if(AIHealth != null) {
-            AIHealth.PlayHitSound();
+        else if(aiHealth != null) {
+            aiHealth.PlayHitSound();
         }
     }
 
@@ -113,8 +113,8 @@ public class AssassinAttack : NetworkBehaviour {
         Collider[] results = Physics.OverlapSphere(transform.position, attackRadius);
         for(int i=0; i<results.Length; i++) {
             if(results[i].gameObject != gameObject) {
-                Vector3 vec = results[i].transform.position - transform.position;
-                if(Vector3.Angle(transform.forward, vec) < attackAngle/2.0f) {
+                Vector3 targetVec = results[i].transform.position - transform.position;
+                if(Vector3.Angle(transform.forward, targetVec) < attackAngle/2.0f) {
                     if(results[i].CompareTag("Player")) {
                         CmdAssassinAtk(results[i].name, damage);
                     }
@@ -157,9 +157,9 @@ public class AssassinAttack : NetworkBehaviour {
         Collider[] results = Physics.OverlapSphere(transform.position, attackRadius);
         for(int i=0; i<results.Length; i++) {
             if(results[i].gameObject != gameObject && results[i].CompareTag("Player")) {
-                Vector3 attackerToDefenerVec = results[i].transform.position - transform.position;
-                Vector3 defenerToAttackerVec = transform.position - results[i].transform.position;
-                if(Vector3.Angle(transform.forward, attackerToDefenerVec) < attackAngle/2.0f && Vector3.Angle(results[i].transform.forward, defenerToAttackerVec) >= backAttackAngle/2.0f) {
+                Vector3 attackerToDefenderVec = results[i].transform.position - transform.position;
+                Vector3 defenderToAttackerVec = transform.position - results[i].transform.position;
+                if(Vector3.Angle(transform.forward, attackerToDefenderVec) < attackAngle/2.0f && Vector3.Angle(results[i].transform.forward, defenderToAttackerVec) >= backAttackAngle/2.0f) {
                     return true;
                 }
             }
@@ -187,8 +187,8 @@ public class AssassinAttack : NetworkBehaviour {
         Collider[] results = Physics.OverlapSphere(transform.position, attackRadius);
         for(int i=0; i<results.Length; i++) {
             if(results[i].gameObject != gameObject) {
-                Vector3 vec = results[i].transform.position - transform.position;
-                if(Vector3.Angle(transform.forward, vec) < attackAngle/2.0f) {
+                Vector3 targetVec = results[i].transform.position - transform.position;
+                if(Vector3.Angle(transform.forward, targetVec) < attackAngle/2.0f) {
                     if(results[i].CompareTag("Player") || results[i].CompareTag("Monster")) {
                         return true;
                     }

@@ -130,14 +130,14 @@ public class AssassinController : NetworkBehaviour {
     }
 
     private Vector3 GetPlayerToTouch(Vector3 hitPoint) {
-        Vector3 vec = hitPoint - transform.position;
-        vec.y = 0;
-        return vec;
+        Vector3 playerToTouch = hitPoint - transform.position;
+        playerToTouch.y = 0;
+        return playerToTouch;
     }
 
     private Vector3 GetPlayerToTouchTarget(Vector3 hitPoint) {
         Collider[] results = Physics.OverlapSphere(hitPoint, targetTouchRadius);
-        Vector3 vec = Vector3.zero;
+        Vector3 playerToTarget = Vector3.zero;
         for(int i=0; i<results.Length; i++) {
             if(results[i].gameObject != gameObject) {
                 if(results[i].CompareTag("Player") || results[i].CompareTag("Monster")) {
@@ -145,12 +145,12 @@ public class AssassinController : NetworkBehaviour {
                     targetVec.y = 0;
                     float radius = assassinAttack.GetAttackRadius();
                     if(targetVec.sqrMagnitude < radius*radius) {
-                        vec = targetVec;
+                        playerToTarget = targetVec;
                         break;
                     }
                 }
             }
         }
-        return vec;
+        return playerToTarget;
     }
 }

@@ -81,20 +81,20 @@ public class AssassinStunTrap : NetworkBehaviour
         }
 
         // 空出下标 0
-        GameObject tmp = null;
+        GameObject shiftedTrap = null;
         for (int j = 0; j < stunTraps.Length; j++)
         {
-            if (j == 0 || tmp != null)
+            if (j == 0 || shiftedTrap != null)
             {
                 GameObject trap = stunTraps[j];
-                stunTraps[j] = tmp;
-                tmp = trap;
+                stunTraps[j] = shiftedTrap;
+                shiftedTrap = trap;
             }
         }
         // 没有空位时移除最旧的陷阱
-        if (tmp != null)
+        if (shiftedTrap != null)
         {
-            Destroy(tmp);
+            Destroy(shiftedTrap);
         }
 
         stunTraps[0] = Instantiate(stunTrapInstance, transform.position, transform.rotation) as GameObject;
