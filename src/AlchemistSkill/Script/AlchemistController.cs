@@ -75,11 +75,11 @@ public class AlchemistController : NetworkBehaviour
         }
         else if (Input.GetMouseButton(0))
         {
-            Vector3 inputToPlayer = GetPlayerToTouch(GetTouchPosition());
-            playerToTouch = (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")) ? inputToPlayer : playerToTouch;
+            Vector3 toTouch = GetPlayerToTouch(GetTouchPosition());
+            playerToTouch = (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")) ? toTouch : playerToTouch;
             holdTargetTouchTime = isTargetTouch ? (holdTargetTouchTime + Time.deltaTime) : 0f;
-            isMove = ((inputToPlayer.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius && !isPreSkill) && (holdTargetTouchTime == 0f || holdTargetTouchTime > 0.3f)) && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
-            isPreSkilling = (!playerEffect.CheckTremble() && isPreSkill && inputToPlayer.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle");
+            isMove = ((toTouch.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius && !isPreSkill) && (holdTargetTouchTime == 0f || holdTargetTouchTime > 0.3f)) && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
+            isPreSkilling = (!playerEffect.CheckTremble() && isPreSkill && toTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle");
         }
         else if (Input.GetMouseButtonUp(0))
         {
@@ -136,7 +136,7 @@ public class AlchemistController : NetworkBehaviour
     Vector3 GetPlayerToTouchTarget(Vector3 hitPoint)
     {
         Collider[] hitColliders = Physics.OverlapSphere(hitPoint, targetTouchRadius);
-        Vector3 targetPosition = Vector3.zero;
+        Vector3 playerToTarget = Vector3.zero;
 
         foreach (Collider hitCollider in hitColliders)
         {
@@ -150,13 +150,13 @@ public class AlchemistController : NetworkBehaviour
 
                     if (distance.sqrMagnitude < attackRadius * attackRadius)
                     {
-                        targetPosition = distance;
+                        playerToTarget = distance;
                         break;
                     }
                 }
             }
         }
 
-        return targetPosition;
+        return playerToTarget;
     }
 }

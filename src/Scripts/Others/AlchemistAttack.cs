@@ -98,11 +98,11 @@ public class AlchemistAttack : NetworkBehaviour
 		if(target == null || !CanHitTarget(target))
 			return;
 
-		GargoyleCure pgCure = target.GetComponent<GargoyleCure>();
-		AIGargoyleCure aigCure = target.GetComponent<AIGargoyleCure>();
+		GargoyleCure gargoyleCure = target.GetComponent<GargoyleCure>();
+		AIGargoyleCure aiGargoyleCure = target.GetComponent<AIGargoyleCure>();
 
 		// 가고일의 치유 움직임 유무 체크
-		if((pgCure != null && pgCure.CheckCure()) || (aigCure != null && aigCure.CheckCure()))
+		if((gargoyleCure != null && gargoyleCure.CheckCure()) || (aiGargoyleCure != null && aiGargoyleCure.CheckCure()))
 			return;
 
 		PlayerHealth targetHealth = target.GetComponent<PlayerHealth>();
@@ -114,14 +114,14 @@ public class AlchemistAttack : NetworkBehaviour
 		int damage = attackDamage;
 
 		// 가고일의 방어력 상승 능력 유무 체크
-		GargoyleEvolve pgEvolve = target.GetComponent<GargoyleEvolve>();
-		AIGargoyleEvolve aigEvolve = target.GetComponent<AIGargoyleEvolve>();
+		GargoyleEvolve gargoyleEvolve = target.GetComponent<GargoyleEvolve>();
+		AIGargoyleEvolve aiGargoyleEvolve = target.GetComponent<AIGargoyleEvolve>();
 
-		if(pgEvolve != null) {
-			damage = pgEvolve.CheckGetEvolveDamage(true, attackDamage);
+		if(gargoyleEvolve != null) {
+			damage = gargoyleEvolve.CheckGetEvolveDamage(true, attackDamage);
 		}
-		else if(aigEvolve != null) {
-			damage = aigEvolve.CheckGetEvolveDamage(true, attackDamage);
+		else if(aiGargoyleEvolve != null) {
+			damage = aiGargoyleEvolve.CheckGetEvolveDamage(true, attackDamage);
 		}
 
 		// 상대방이 PlayerHealth를 가진 경우(정상), 데미지 변경 후 플레이어의 AddKill 실행
