@@ -52,83 +52,83 @@ public class ArcherDeadAim : NetworkBehaviour
 		
 		if(Physics.Raycast(ray, out hit, deadAimRange))
 		{
-			GameObject obj = hit.collider.gameObject;
+			GameObject target = hit.collider.gameObject;
 
-			if(obj == null)
+			if(target == null)
 				return;
 
 			int damage = deadAimDamage;			
 
-			GargoyleEvolve gargoyle = obj.GetComponent<GargoyleEvolve>();
-			AIGargoyleEvolve aigargoyle = obj.GetComponent<AIGargoyleEvolve>();
+			GargoyleEvolve gargoyleEvolve = target.GetComponent<GargoyleEvolve>();
+			AIGargoyleEvolve aiGargoyleEvolve = target.GetComponent<AIGargoyleEvolve>();
 			
-			if(gargoyle != null)
+			if(gargoyleEvolve != null)
 			{
-				damage = gargoyle.CheckGetEvolveDamage(false, deadAimDamage);
+				damage = gargoyleEvolve.CheckGetEvolveDamage(false, deadAimDamage);
 			}				
-			else if(aigargoyle != null)
+			else if(aiGargoyleEvolve != null)
 			{
-				damage = aigargoyle.CheckGetEvolveDamage(false, deadAimDamage);
+				damage = aiGargoyleEvolve.CheckGetEvolveDamage(false, deadAimDamage);
 			}				
 
-			PlayerHealth player = obj.GetComponent<PlayerHealth>();
-			AIHealth aiplayer = obj.GetComponent<AIHealth>();
+			PlayerHealth playerHealth = target.GetComponent<PlayerHealth>();
+			AIHealth aiHealth = target.GetComponent<AIHealth>();
 
-			if(player != null && player.TakeDamage(damage))
+			if(playerHealth != null && playerHealth.TakeDamage(damage))
 			{
 				GetComponent<PlayerScore>().AddKill();
 			}
-			else if(aiplayer != null && aiplayer.TakeDamage(damage))
+			else if(aiHealth != null && aiHealth.TakeDamage(damage))
 			{
 				GetComponent<PlayerScore>().AddKill();
 			}
-			else if(obj.GetComponent<Arrow>() != null)
+			else if(target.GetComponent<Arrow>() != null)
 			{
-				obj.GetComponent<Arrow>().SetExpired();
+				target.GetComponent<Arrow>().SetExpired();
 			}
-			else if(obj.GetComponent<VenomousArrow>() != null)
+			else if(target.GetComponent<VenomousArrow>() != null)
 			{
-				obj.GetComponent<VenomousArrow>().SetExpired();
+				target.GetComponent<VenomousArrow>().SetExpired();
 			}
-			else if(obj.GetComponent<Dart>() != null)
+			else if(target.GetComponent<Dart>() != null)
 			{
-				obj.GetComponent<Dart>().SetExpired();
+				target.GetComponent<Dart>().SetExpired();
 			}
-			else if(obj.GetComponent<Sling>() != null)
+			else if(target.GetComponent<Sling>() != null)
 			{
-				obj.GetComponent<Sling>().SetExpired();
+				target.GetComponent<Sling>().SetExpired();
 			}
-			else if(obj.GetComponent<QuakeTotem>() != null)
+			else if(target.GetComponent<QuakeTotem>() != null)
 			{
-				obj.GetComponent<QuakeTotem>().SetExpired();
+				target.GetComponent<QuakeTotem>().SetExpired();
 			}
-			else if(obj.GetComponent<FireTotem>() != null)
+			else if(target.GetComponent<FireTotem>() != null)
 			{
-				obj.GetComponent<FireTotem>().SetExpired();
+				target.GetComponent<FireTotem>().SetExpired();
 			}
-			else if(obj.GetComponent<ShockTotem>() != null)
+			else if(target.GetComponent<ShockTotem>() != null)
 			{
-				obj.GetComponent<ShockTotem>().SetExpired();
+				target.GetComponent<ShockTotem>().SetExpired();
 			}
-			else if(obj.GetComponent<JokerDuplication>() != null)
+			else if(target.GetComponent<JokerDuplication>() != null)
 			{
-				obj.GetComponent<JokerDuplication>().SetExpired();
+				target.GetComponent<JokerDuplication>().SetExpired();
 			}
-			else if(obj.GetComponent<PlantGuard>() != null)
+			else if(target.GetComponent<PlantGuard>() != null)
 			{
-				obj.GetComponent<PlantGuard>().SetExpired((int)PlantGuard.WeaponType.ARCHER);
+				target.GetComponent<PlantGuard>().SetExpired((int)PlantGuard.WeaponType.ARCHER);
 			}
-			else if(obj.GetComponent<WolfGuard>() != null)
+			else if(target.GetComponent<WolfGuard>() != null)
 			{
-				obj.GetComponent<WolfGuard>().SetExpired((int)WolfGuard.WeaponType.ARCHER);
+				target.GetComponent<WolfGuard>().SetExpired((int)WolfGuard.WeaponType.ARCHER);
 			}
-			else if(obj.GetComponent<BearGuard>() != null)
+			else if(target.GetComponent<BearGuard>() != null)
 			{
-				obj.GetComponent<BearGuard>().SetExpired((int)BearGuard.WeaponType.ARCHER);
+				target.GetComponent<BearGuard>().SetExpired((int)BearGuard.WeaponType.ARCHER);
 			}
-			else if(obj.GetComponent<IceSpike>() != null)
+			else if(target.GetComponent<IceSpike>() != null)
 			{
-				obj.GetComponent<IceSpike>().SetExpired();
+				target.GetComponent<IceSpike>().SetExpired();
 			}
 		}
 	}
