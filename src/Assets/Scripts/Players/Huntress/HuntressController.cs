@@ -180,24 +180,24 @@ public class HuntressController : NetworkBehaviour
     {
         Ray rayTarget = Camera.main.ScreenPointToRay(Input.mousePosition);
         RaycastHit hit;
-        Vector3 o_outPos = Vector3.zero;
+        Vector3 hitPoint = Vector3.zero;
 
         if (Physics.Raycast(rayTarget, out hit, rayLength, groundMask))
         {
-            o_outPos = hit.point;
-            o_outPos.y = 0.0f;
+            hitPoint = hit.point;
+            hitPoint.y = 0.0f;
         }
-        return o_outPos;
+        return hitPoint;
     }
 
 
     // プレイヤーからタッチポイントへの法線ベクトルを求めて返す
     Vector3 GetPlayerToTouch(Vector3 hitPoint)
     {
-        Vector3 outPos = hitPoint - transform.position;
-        outPos.y = 0.0f;
+        Vector3 playerToTouch = hitPoint - transform.position;
+        playerToTouch.y = 0.0f;
         
-        return outPos;
+        return playerToTouch;
     }
 
 
@@ -206,7 +206,7 @@ public class HuntressController : NetworkBehaviour
     Vector3 GetPlayerToTouchTarget(Vector3 hitPoint)
     {
         Collider[] colliders = Physics.OverlapSphere(hitPoint, targetTouchRadius);
-        Vector3 outPos = Vector3.zero;
+        Vector3 playerToTarget = Vector3.zero;
 
         for (int i = 0; i < colliders.Length; i++)
         {
@@ -214,13 +214,13 @@ public class HuntressController : NetworkBehaviour
             {
                 if (colliders[i].CompareTag("Player") || colliders[i].CompareTag("Monster"))
                 {
-                    outPos = colliders[i].transform.position - transform.position;
-                    outPos.y = 0.0f;
+                    playerToTarget = colliders[i].transform.position - transform.position;
+                    playerToTarget.y = 0.0f;
                     break;
                 }
             }
         }
 
-        return outPos;
+        return playerToTarget;
     }
 }
