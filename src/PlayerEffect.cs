@@ -256,9 +256,9 @@ public class PlayerEffect : NetworkBehaviour
     }
 
     // 服务器端网络同步玩家剧毒状态的回调方法
-    void OnVenomous(bool isVenomoused)
+    void OnVenomous(bool venomous)
     {
-        isVenomous = isVenomoused;
+        isVenomous = venomous;
         if (isLocalPlayer)
         {
             SetHealthSliderEffectColor();
@@ -296,9 +296,9 @@ public class PlayerEffect : NetworkBehaviour
     }
 
     // 服务器端网络同步玩家冻结状态的回调方法
-    void OnFrozen(bool isFrozened)
+    void OnFrozen(bool frozen)
     {
-        isFrozen = isFrozened;
+        isFrozen = frozen;
         if (isLocalPlayer)
         {
             SetHealthSliderEffectColor();
@@ -369,9 +369,9 @@ public class PlayerEffect : NetworkBehaviour
     }
 
     // 服务器端网络同步玩家诅咒状态的回调方法
-    void OnCursed(bool isCursedex)
+    void OnCursed(bool cursed)
     {
-        isCursed = isCursedex;
+        isCursed = cursed;
         if (isLocalPlayer)
         {
             SetHealthSliderEffectColor();
