@@ -45,9 +45,9 @@ public class Coin : NetworkBehaviour
     Destroy(gameObject);
   }
 
-  public void SetCoin(int num)
+  public void SetCoin(int amount)
   {
-    gold = num;
+    gold = amount;
     GetComponent<SphereCollider>().enabled = true;
   }
 

@@ -27,8 +27,8 @@ public class PlayerScore : NetworkBehaviour
     }
 
     // 服务器端增加金币
-    public void AddGold(int num)
+    public void AddGold(int amount)
     {
-        gold += num;
+        gold += amount;
     }
 }
