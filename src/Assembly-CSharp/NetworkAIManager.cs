@@ -63,14 +63,14 @@ public class NetworkAIManager : NetworkBehaviour
   {
     int lobbyPlayerCount = networkLobbyManagerEx.GetLobbyPlayerCount();
 
-    GameObject obj = (GameObject)Instantiate(networkLobbyManagerEx.lobbyAIPanel, networkLobbyManagerEx.lobbyPlayerPanelTransforms[lobbyPlayerCount].transform.position, Quaternion.identity);
-    obj.transform.SetParent(GameObject.Find("Canvas").transform);
-    obj.transform.localScale = Vector3.one;
-    obj.GetComponentInChildren<Text>().text = "Robot" + (lobbyPlayerCount + 1);
-    obj.GetComponentInChildren<Dropdown>().value = GetAICharacterEnum(lobbyPlayerCount);
-    obj.GetComponent<Image>().color = GetComponent<NetworkLobbyPlayerEx>().colors[lobbyPlayerCount];
+    GameObject lobbyAIPanel = (GameObject)Instantiate(networkLobbyManagerEx.lobbyAIPanel, networkLobbyManagerEx.lobbyPlayerPanelTransforms[lobbyPlayerCount].transform.position, Quaternion.identity);
+    lobbyAIPanel.transform.SetParent(GameObject.Find("Canvas").transform);
+    lobbyAIPanel.transform.localScale = Vector3.one;
+    lobbyAIPanel.GetComponentInChildren<Text>().text = "Robot" + (lobbyPlayerCount + 1);
+    lobbyAIPanel.GetComponentInChildren<Dropdown>().value = GetAICharacterEnum(lobbyPlayerCount);
+    lobbyAIPanel.GetComponent<Image>().color = GetComponent<NetworkLobbyPlayerEx>().colors[lobbyPlayerCount];
 
-    SetLobbyAIPanel(lobbyPlayerCount, obj);
+    SetLobbyAIPanel(lobbyPlayerCount, lobbyAIPanel);
 
     networkLobbyManagerEx.AddLobbyPlayerCount();
 
@@ -97,28 +97,28 @@ public class NetworkAIManager : NetworkBehaviour
       return;
     }
 
-    RectTransform transform = networkLobbyManagerEx.aiButton.GetComponent<RectTransform>();
-    transform.position = new Vector3(networkLobbyManagerEx.lobbyPlayerPanelTransforms[lobbyPlayerCount].transform.position.x, networkLobbyManagerEx.lobbyPlayerPanelTransforms[lobbyPlayerCount].transform.position.y, transform.position.z);
+    RectTransform aiButtonTransform = networkLobbyManagerEx.aiButton.GetComponent<RectTransform>();
+    aiButtonTransform.position = new Vector3(networkLobbyManagerEx.lobbyPlayerPanelTransforms[lobbyPlayerCount].transform.position.x, networkLobbyManagerEx.lobbyPlayerPanelTransforms[lobbyPlayerCount].transform.position.y, aiButtonTransform.position.z);
   }
 
-  private int GetAICharacterEnum(int num)
+  private int GetAICharacterEnum(int slot)
   {
-    if (num == 1)
+    if (slot == 1)
     {
       return aiCharacterEnum1;
     }
 
-    if (num == 2)
+    if (slot == 2)
     {
       return aiCharacterEnum2;
     }
 
-    if (num == 3)
+    if (slot == 3)
     {
       return aiCharacterEnum3;
     }
 
-    if (num == 4)
+    if (slot == 4)
     {
       return aiCharacterEnum4;
     }
@@ -126,9 +126,9 @@ public class NetworkAIManager : NetworkBehaviour
     return aiCharacterEnum5;
   }
 
-  private void SetLobbyAIPanel(int num, GameObject lobbyAIPanel)
+  private void SetLobbyAIPanel(int slot, GameObject lobbyAIPanel)
   {
-    if (num == 1)
+    if (slot == 1)
     {
       lobbyAIPanel1 = lobbyAIPanel;
 
@@ -140,7 +140,7 @@ public class NetworkAIManager : NetworkBehaviour
         dropdown.onValueChanged.AddListener(OnAICharacter1Changed);
       }
     }
-    else if (num == 2)
+    else if (slot == 2)
     {
       lobbyAIPanel2 = lobbyAIPanel;
 
@@ -152,7 +152,7 @@ public class NetworkAIManager : NetworkBehaviour
         dropdown.onValueChanged.AddListener(OnAICharacter2Changed);
       }
     }
-    else if (num == 3)
+    else if (slot == 3)
     {
       lobbyAIPanel3 = lobbyAIPanel;
 
@@ -164,7 +164,7 @@ public class NetworkAIManager : NetworkBehaviour
         dropdown.onValueChanged.AddListener(OnAICharacter3Changed);
       }
     }
-    else if (num == 4)
+    else if (slot == 4)
     {
       lobbyAIPanel4 = lobbyAIPanel;
 
@@ -190,21 +190,21 @@ public class NetworkAIManager : NetworkBehaviour
     }
   }
 
-  private void SetAISlot(int num)
+  private void SetAISlot(int slot)
   {
-    if (num == 1)
+    if (slot == 1)
     {
       NetworkisAISlot1 = true;
     }
-    else if (num == 2)
+    else if (slot == 2)
     {
       NetworkisAISlot2 = true;
     }
-    else if (num == 3)
+    else if (slot == 3)
     {
       NetworkisAISlot3 = true;
     }
-    else if (num == 4)
+    else if (slot == 4)
     {
       NetworkisAISlot4 = true;
     }
@@ -383,12 +383,12 @@ public class NetworkAIManager : NetworkBehaviour
     Vector3 position = Vector3.zero;
     Quaternion rotation = Quaternion.identity;
 
-    GameObject[] players = GameObject.FindGameObjectsWithTag("Respawn");
-    for (int i = 0; i < players.Length; ++i)
+    GameObject[] spawnPoints = GameObject.FindGameObjectsWithTag("Respawn");
+    for (int i = 0; i < spawnPoints.Length; ++i)
     {
       bool isOverlap = false;
 
-      foreach (Collider collider in Physics.OverlapSphere(players[i].transform.position, 1.0f))
+      foreach (Collider collider in Physics.OverlapSphere(spawnPoints[i].transform.position, 1.0f))
       {
         if (collider.CompareTag("Player"))
         {
@@ -398,8 +398,8 @@ public class NetworkAIManager : NetworkBehaviour
 
       if (!isOverlap)
       {
-        position = players[i].transform.position;
-        rotation = players[i].transform.rotation;
+        position = spawnPoints[i].transform.position;
+        rotation = spawnPoints[i].transform.rotation;
 
         break;
       }
@@ -409,8 +409,8 @@ public class NetworkAIManager : NetworkBehaviour
     {
       GameObject aiCharacter = (GameObject)Instantiate(networkLobbyManagerEx.aiCharacters[aiCharacterEnum], position, rotation);
 
-      int num = int.Parse(aiName.Substring(5));
-      Color color = GetComponent<NetworkLobbyPlayerEx>().colors[num - 1];
+      int robotNumber = int.Parse(aiName.Substring(5));
+      Color color = GetComponent<NetworkLobbyPlayerEx>().colors[robotNumber - 1];
       color.a = 255;
       aiCharacter.GetComponent<AISetup>().AddPreAINameAndColor(aiName, color);
 
@@ -639,13 +639,13 @@ public class NetworkAIManager : NetworkBehaviour
       return true;
     }
 
-    bool flag = false;
+    bool wroteDirtyBits = false;
     if ((base.syncVarDirtyBits & 1u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.WritePackedUInt32((uint)aiCharacterEnum1);
@@ -653,10 +653,10 @@ public class NetworkAIManager : NetworkBehaviour
 
     if ((base.syncVarDirtyBits & 2u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.WritePackedUInt32((uint)aiCharacterEnum2);
@@ -664,10 +664,10 @@ public class NetworkAIManager : NetworkBehaviour
 
     if ((base.syncVarDirtyBits & 4u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.WritePackedUInt32((uint)aiCharacterEnum3);
@@ -675,10 +675,10 @@ public class NetworkAIManager : NetworkBehaviour
 
     if ((base.syncVarDirtyBits & 8u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.WritePackedUInt32((uint)aiCharacterEnum4);
@@ -686,10 +686,10 @@ public class NetworkAIManager : NetworkBehaviour
 
     if ((base.syncVarDirtyBits & 0x10u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.WritePackedUInt32((uint)aiCharacterEnum5);
@@ -697,10 +697,10 @@ public class NetworkAIManager : NetworkBehaviour
 
     if ((base.syncVarDirtyBits & 0x20u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.Write(isAISlot1);
@@ -708,10 +708,10 @@ public class NetworkAIManager : NetworkBehaviour
 
     if ((base.syncVarDirtyBits & 0x40u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.Write(isAISlot2);
@@ -719,10 +719,10 @@ public class NetworkAIManager : NetworkBehaviour
 
     if ((base.syncVarDirtyBits & 0x80u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.Write(isAISlot3);
@@ -730,10 +730,10 @@ public class NetworkAIManager : NetworkBehaviour
 
     if ((base.syncVarDirtyBits & 0x100u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.Write(isAISlot4);
@@ -741,21 +741,21 @@ public class NetworkAIManager : NetworkBehaviour
 
     if ((base.syncVarDirtyBits & 0x200u) != 0)
     {
-      if (!flag)
+      if (!wroteDirtyBits)
       {
         writer.WritePackedUInt32(base.syncVarDirtyBits);
-        flag = true;
+        wroteDirtyBits = true;
       }
 
       writer.Write(isAISlot5);
     }
 
-    if (!flag)
+    if (!wroteDirtyBits)
     {
       writer.WritePackedUInt32(base.syncVarDirtyBits);
     }
 
-    return flag;
+    return wroteDirtyBits;
   }
 
   public override void OnDeserialize(NetworkReader reader, bool initialState)
@@ -775,53 +775,53 @@ public class NetworkAIManager : NetworkBehaviour
       return;
     }
 
-    int num = (int)reader.ReadPackedUInt32();
-    if ((num & 1) != 0)
+    int dirtyBits = (int)reader.ReadPackedUInt32();
+    if ((dirtyBits & 1) != 0)
     {
       OnAICharacter1Changed((int)reader.ReadPackedUInt32());
     }
 
-    if ((num & 2) != 0)
+    if ((dirtyBits & 2) != 0)
     {
       OnAICharacter2Changed((int)reader.ReadPackedUInt32());
     }
 
-    if ((num & 4) != 0)
+    if ((dirtyBits & 4) != 0)
     {
       OnAICharacter3Changed((int)reader.ReadPackedUInt32());
     }
 
-    if ((num & 8) != 0)
+    if ((dirtyBits & 8) != 0)
     {
       OnAICharacter4Changed((int)reader.ReadPackedUInt32());
     }
 
-    if ((num & 0x10) != 0)
+    if ((dirtyBits & 0x10) != 0)
     {
       OnAICharacter5Changed((int)reader.ReadPackedUInt32());
     }
 
-    if ((num & 0x20) != 0)
+    if ((dirtyBits & 0x20) != 0)
     {
       isAISlot1 = reader.ReadBoolean();
     }
 
-    if ((num & 0x40) != 0)
+    if ((dirtyBits & 0x40) != 0)
     {
       isAISlot2 = reader.ReadBoolean();
     }
 
-    if ((num & 0x80) != 0)
+    if ((dirtyBits & 0x80) != 0)
     {
       isAISlot3 = reader.ReadBoolean();
     }
 
-    if ((num & 0x100) != 0)
+    if ((dirtyBits & 0x100) != 0)
     {
       isAISlot4 = reader.ReadBoolean();
     }
 
-    if ((num & 0x200) != 0)
+    if ((dirtyBits & 0x200) != 0)
     {
       isAISlot5 = reader.ReadBoolean();
     }

@@ -10,12 +10,12 @@ public class NetworkDiscoveryEx : NetworkDiscovery
 
   public override void OnReceivedBroadcast(string fromAddress, string data)
   {
-    GameObject obj = (GameObject)Instantiate(joinButton, joinButtonTransform.position, Quaternion.identity);
-    obj.transform.SetParent(GameObject.Find("Canvas").transform);
-    obj.transform.localScale = Vector3.one;
-    obj.GetComponentInChildren<Text>().text = "Join the game at " + fromAddress;
+    GameObject joinButtonObject = (GameObject)Instantiate(joinButton, joinButtonTransform.position, Quaternion.identity);
+    joinButtonObject.transform.SetParent(GameObject.Find("Canvas").transform);
+    joinButtonObject.transform.localScale = Vector3.one;
+    joinButtonObject.GetComponentInChildren<Text>().text = "Join the game at " + fromAddress;
 
-    JoinButton button = obj.GetComponent<JoinButton>();
+    JoinButton button = joinButtonObject.GetComponent<JoinButton>();
     button.onClick.RemoveAllListeners();
     button.onClick.AddListener(button.JoinClick);
   }
