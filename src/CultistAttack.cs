@@ -126,17 +126,17 @@ public class CultistAttack : NetworkBehaviour
         //if game object is plant guard
         else if (summons.GetComponent<PlantGuard>() != null)
         {
-            summons.GetComponent<PlantGuard>().SetExpired(1); //set expired plant guard
+            summons.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE); //set expired plant guard
         }
         //if game object is wolf guard
         else if (summons.GetComponent<WolfGuard>() != null)
         {
-            summons.GetComponent<WolfGuard>().SetExpired(1); //set expired wolf guard
+            summons.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE); //set expired wolf guard
         }
         //if game object is bear guard
         else if (summons.GetComponent<BearGuard>() != null)
         {
-            summons.GetComponent<BearGuard>().SetExpired(1); //set expired bear guard
+            summons.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE); //set expired bear guard
         }
     }
 

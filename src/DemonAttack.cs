@@ -92,15 +92,15 @@ public class DemonAttack : NetworkBehaviour
         }
         else if (enemy.GetComponent<PlantGuard>() != null)
         {
-            enemy.GetComponent<PlantGuard>().SetExpired(1);
+            enemy.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (enemy.GetComponent<WolfGuard>() != null)
         {
-            enemy.GetComponent<WolfGuard>().SetExpired(1);
+            enemy.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (enemy.GetComponent<BearGuard>() != null)
         {
-            enemy.GetComponent<BearGuard>().SetExpired(1);
+            enemy.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
     }
 

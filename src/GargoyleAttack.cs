@@ -62,11 +62,11 @@ public class GargoyleAttack : NetworkBehaviour {
 		} else if (guard.GetComponent<JokerDuplication> () != null) {
 			guard.GetComponent<JokerDuplication> ().SetExpired ();
 		} else if (guard.GetComponent<PlantGuard> () != null) {
-			guard.GetComponent<PlantGuard> ().SetExpired (1);
+			guard.GetComponent<PlantGuard> ().SetExpired ((int)EnumSet.SummonChange.CHANGE);
 		} else if (guard.GetComponent<WolfGuard> () != null) {
-			guard.GetComponent<WolfGuard> ().SetExpired (1);
+			guard.GetComponent<WolfGuard> ().SetExpired ((int)EnumSet.SummonChange.CHANGE);
 		} else if (guard.GetComponent<BearGuard> () != null) {
-			guard.GetComponent<BearGuard> ().SetExpired (1);
+			guard.GetComponent<BearGuard> ().SetExpired ((int)EnumSet.SummonChange.CHANGE);
 		}
 	}
 

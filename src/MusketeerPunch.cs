@@ -128,11 +128,11 @@ public class MusketeerPunch : NetworkBehaviour
         else if (summon.GetComponent<JokerDuplication>() != null)
             summon.GetComponent<JokerDuplication>().SetExpired();
         else if (summon.GetComponent<PlantGuard>() != null)
-            summon.GetComponent<PlantGuard>().SetExpired(1);
+            summon.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         else if (summon.GetComponent<WolfGuard>() != null)
-            summon.GetComponent<WolfGuard>().SetExpired(1);
+            summon.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         else if (summon.GetComponent<BearGuard>() != null)
-            summon.GetComponent<BearGuard>().SetExpired(1);
+            summon.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
     }
 
     bool CheckPunchTarget(GameObject target, string targetTag)

@@ -193,11 +193,11 @@ public class GargoyleDiveAttack : NetworkBehaviour
         }
         else if (target.GetComponent<PlantGuard>() != null)
         {
-            target.GetComponent<PlantGuard>().SetExpired(1);
+            target.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (target.GetComponent<WolfGuard>() != null)
         {
-            target.GetComponent<WolfGuard>().SetExpired(1);
+            target.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (target.GetComponent<BearGuard>() != null)
         {

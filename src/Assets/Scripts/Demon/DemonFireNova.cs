@@ -93,11 +93,11 @@ public class DemonFireNova : NetworkBehaviour {
 				} else if (hitColliderObject.GetComponent<JokerDuplication>() != null) {
 					hitColliderObject.GetComponent<JokerDuplication>().SetExpired();
 				} else if (hitColliderObject.GetComponent<PlantGuard>() != null) {
-					hitColliderObject.GetComponent<PlantGuard>().SetExpired(1);
+					hitColliderObject.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 				} else if (hitColliderObject.GetComponent<WolfGuard>() != null) {
-					hitColliderObject.GetComponent<WolfGuard>().SetExpired(1);
+					hitColliderObject.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 				} else if (hitColliderObject.GetComponent<BearGuard>() != null) {
-					hitColliderObject.GetComponent<BearGuard>().SetExpired(1);
+					hitColliderObject.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 				} else if (hitColliderObject.GetComponent<IceSpike>() != null) {
 					hitColliderObject.GetComponent<IceSpike>().SetExpired();
 				}

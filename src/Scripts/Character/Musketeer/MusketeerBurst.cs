@@ -164,15 +164,15 @@ public class MusketeerBurst : NetworkBehaviour
 			}
 			else if (hitObject.GetComponent<PlantGuard>() != null)
 			{
-				hitObject.GetComponent<PlantGuard>().SetExpired(1);
+				hitObject.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 			}
 			else if (hitObject.GetComponent<WolfGuard>() != null)
 			{
-				hitObject.GetComponent<WolfGuard>().SetExpired(1);
+				hitObject.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 			}
 			else if (hitObject.GetComponent<BearGuard>() != null)
 			{
-				hitObject.GetComponent<BearGuard>().SetExpired(1);
+				hitObject.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 			}
 			else if (hitObject.GetComponent<IceSpike>() != null)
 			{

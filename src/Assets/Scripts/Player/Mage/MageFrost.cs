@@ -138,15 +138,15 @@ public class MageFrost : NetworkBehaviour
                 else if (aiHealth != null && aiHealth.TakeDamage(finalDamage)) { GetComponent<PlayerScore>().AddKill(); }
                 else if (temp.GetComponent<PlantGuard>() != null)
                 {
-                    temp.GetComponent<PlantGuard>().SetExpired(1);
+                    temp.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 }
                 else if (temp.GetComponent<WolfGuard>() != null)
                 {
-                    temp.GetComponent<WolfGuard>().SetExpired(1);
+                    temp.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 }
                 else if (temp.GetComponent<BearGuard>() != null)
                 {
-                    temp.GetComponent<BearGuard>().SetExpired(1);
+                    temp.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 }
             }
         }
