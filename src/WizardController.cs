@@ -55,12 +55,12 @@ public class WizardController : NetworkBehaviour
         bool isMove = false;
         bool isAttack = false;
         bool isDragging = false;
-        int skill = playerSkill.GetSkillSlot();
+        int skillSlot = playerSkill.GetSkillSlot();
 
         skillTimer += Time.deltaTime;
 
-        playerSkill.SetSkillCoolDownEffect(skillTimer, skill == 0 ? scatterAttackInterval :
-            (skill == 1 ? wizWardInterval : wizTrapInterval));
+        playerSkill.SetSkillCoolDownEffect(skillTimer, skillSlot == 0 ? scatterAttackInterval :
+            (skillSlot == 1 ? wizWardInterval : wizTrapInterval));
 
         if (playerEffect.CheckStun() || playerEffect.CheckDead())
         {
@@ -80,7 +80,7 @@ public class WizardController : NetworkBehaviour
         {
             Vector3 touchPosition = GetTouchPosition();
             isTargetTouch = (GetPlayerToTouchTarget(touchPosition) != Vector3.zero);
-            isPreSkill = (skill == 0 && skillTimer >= scatterAttackInterval || skill == 1 && skillTimer >= wizWardInterval || skill == 2 && skillTimer >= wizTrapInterval) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
+            isPreSkill = (skillSlot == 0 && skillTimer >= scatterAttackInterval || skillSlot == 1 && skillTimer >= wizWardInterval || skillSlot == 2 && skillTimer >= wizTrapInterval) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
             holdTimer = 0f;
         }
         else if (Input.GetMouseButton(0))
@@ -88,18 +88,18 @@ public class WizardController : NetworkBehaviour
             Vector3 toTouch = GetPlayerToTouch(GetTouchPosition());
             direction = (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")) ? toTouch : direction;
             isMove = (toTouch.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius) && !isPreSkill && !isTargetTouch && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
-            holdTimer = (skill == 1 || skill == 2) && isPreSkill ? holdTimer + Time.deltaTime : 0f;
-            skillTimer = (skill == 1 || skill == 2) && !playerEffect.CheckTremble() && (holdTimer >= preSkillHoldInterval) && CheckCurrentAnimatorState("Idle") ? 0f : skillTimer;
-            isPreSkill = (skill == 1 || skill == 2) && (skillTimer == 0f) ? false : isPreSkill;
-            isMove = skill == 2 && (skillTimer < 0.3f) ? false : isMove;
-            isDragging = skill == 0 && !playerEffect.CheckTremble() && isPreSkill && (toTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle");
+            holdTimer = (skillSlot == 1 || skillSlot == 2) && isPreSkill ? holdTimer + Time.deltaTime : 0f;
+            skillTimer = (skillSlot == 1 || skillSlot == 2) && !playerEffect.CheckTremble() && (holdTimer >= preSkillHoldInterval) && CheckCurrentAnimatorState("Idle") ? 0f : skillTimer;
+            isPreSkill = (skillSlot == 1 || skillSlot == 2) && (skillTimer == 0f) ? false : isPreSkill;
+            isMove = skillSlot == 2 && (skillTimer < 0.3f) ? false : isMove;
+            isDragging = skillSlot == 0 && !playerEffect.CheckTremble() && isPreSkill && (toTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle");
         }
         else if (Input.GetMouseButtonUp(0))
         {
             Vector3 touchPosition = GetTouchPosition();
             direction = isPreSkill ? direction : GetPlayerToTouchTarget(touchPosition);
             isAttack = (!isPreSkill && (isTargetTouch || direction != Vector3.zero) && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")));
-            skillTimer = skill == 0 && !playerEffect.CheckTremble() && isPreSkill && (GetPlayerToTouch(touchPosition).sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle") ? 0f : skillTimer;
+            skillTimer = skillSlot == 0 && !playerEffect.CheckTremble() && isPreSkill && (GetPlayerToTouch(touchPosition).sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle") ? 0f : skillTimer;
             holdTimer = 0f;
             isPreSkill = false;
             isTargetTouch = false;
@@ -112,15 +112,15 @@ public class WizardController : NetworkBehaviour
         playerMotion.SetMotion(isMove, direction);
         wizardAttack.SetAttack(isAttack);
 
-        if (skill == 0)
+        if (skillSlot == 0)
         {
             wizardScatterAttack.SetScatterAttack(skillTimer);
         }
-        else if (skill == 1)
+        else if (skillSlot == 1)
         {
             wizardWizWard.SetWizWard(skillTimer);
         }
-        else if (skill == 2)
+        else if (skillSlot == 2)
         {
             wizardWizTrap.SetWizTrap(skillTimer);
         }

@@ -61,10 +61,10 @@ public class NecromancerController : NetworkBehaviour
         bool preTrap = false;
         bool guideDir = false;
 
-        int skillNum = playerSkill.GetSkillSlot();
+        int skillSlot = playerSkill.GetSkillSlot();
         skillTimer += Time.deltaTime;
         playerSkill.SetSkillCoolDownEffect(skillTimer,
-                    skillNum == 0 ? dispatchInterval : skillNum == 1 ? darkTrapInterval : deathBallInterval);
+                    skillSlot == 0 ? dispatchInterval : skillSlot == 1 ? darkTrapInterval : deathBallInterval);
 
         if (playerEffect.CheckStun() || playerEffect.CheckDead())
         {
@@ -92,9 +92,9 @@ public class NecromancerController : NetworkBehaviour
 
             isTargetTouch = GetPlayerToTouchTarget(touchPosition) != Vector3.zero;
 
-            isPreSkill = ((skillNum == 0 && skillTimer >= dispatchInterval) ||
-                          (skillNum == 1 && skillTimer >= darkTrapInterval) ||
-                          (skillNum == 2 && skillTimer >= deathBallInterval)) &&
+            isPreSkill = ((skillSlot == 0 && skillTimer >= dispatchInterval) ||
+                          (skillSlot == 1 && skillTimer >= darkTrapInterval) ||
+                          (skillSlot == 2 && skillTimer >= deathBallInterval)) &&
                           (GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius);
         }
         else if (Input.GetMouseButton(0))
@@ -108,10 +108,10 @@ public class NecromancerController : NetworkBehaviour
                         && (isPreSkill == false) && (isTargetTouch == false)
                         && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
 
-            preTrap = ((skillNum == 0 || skillNum == 1) && playerEffect.CheckTremble() == false && isPreSkill
+            preTrap = ((skillSlot == 0 || skillSlot == 1) && playerEffect.CheckTremble() == false && isPreSkill
                         && (playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle"));
             
-            guideDir = (skillNum == 2 && playerEffect.CheckTremble() == false && isPreSkill
+            guideDir = (skillSlot == 2 && playerEffect.CheckTremble() == false && isPreSkill
                         && (playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle"));
         }
         else if (Input.GetMouseButtonUp(0))
@@ -134,11 +134,11 @@ public class NecromancerController : NetworkBehaviour
 
         necromancerAttack.SetAttack(doAttack);
 
-        if (skillNum == 0)
+        if (skillSlot == 0)
             necromancerDispatch.SetDispatch(skillTimer, skillTimer == 0 ? GetTouchPosition() : Vector3.zero);
-        else if (skillNum == 1)
+        else if (skillSlot == 1)
             necromancerDarkTrap.SetDarkTrap(skillTimer, skillTimer == 0 ? GetTouchPosition() : Vector3.zero);
-        else if (skillNum == 2)
+        else if (skillSlot == 2)
             necromancerDeathBall.SetDeathBall(skillTimer);
 
         if (guideDir && dirGuideParticleSystem.isStopped)
