@@ -80,12 +80,12 @@ public class CultistController : NetworkBehaviour
         skillTimer += Time.deltaTime; //update timer of skill
 
         //if quake totem slot
-        if (skillSlot == 0)
+        if (skillSlot == Constants.SKILL_SLOT_ZERO)
         {
             playerSkill.SetSkillCoolDownEffect(skillTimer, quakeTotemInterval); //call set skill cool down effect
         }
         //if fire totem slot
-        else if (skillSlot == 1)
+        else if (skillSlot == Constants.SKILL_SLOT_ONE)
         {
             playerSkill.SetSkillCoolDownEffect(skillTimer, fireTotemInterval); //call set skill cool down effect
         }
@@ -110,7 +110,7 @@ public class CultistController : NetworkBehaviour
 
             isTargetTouch = GetPlayerToTouchTarget(overPoint) != Vector3.zero;
 
-            isPreSkill = ((skillSlot == 0 && skillTimer >= quakeTotemInterval) || (skillSlot == 1 && skillTimer >= fireTotemInterval) || (skillSlot == 2 && skillTimer >= shockTotemInterval)) && GetPlayerToTouch(overPoint).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
+            isPreSkill = ((skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= quakeTotemInterval) || (skillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= fireTotemInterval) || (skillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= shockTotemInterval)) && GetPlayerToTouch(overPoint).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
             holdTimer = 0.0f; //initialize hold timer
             holdTargetTouchTime = 0;
         }
@@ -162,19 +162,19 @@ public class CultistController : NetworkBehaviour
         cultistAttack.SetAttack(isAttack);
 
         //if skill slot is quake totem
-        if (skillSlot == 0)
+        if (skillSlot == Constants.SKILL_SLOT_ZERO)
         {
             //set method of get quake totem input in cultist quake totem
             cultistQuakeTotem.SetQuakeTotem(skillTimer);
         }
         //if skill slot is fire totem
-        else if (skillSlot == 1)
+        else if (skillSlot == Constants.SKILL_SLOT_ONE)
         {
             //set method of get fire totem input in cultist fire totem
             cultistFireTotem.SetFireTotem(skillTimer);
         }
         //if skill slot is shock totem
-        else if (skillSlot == 2)
+        else if (skillSlot == Constants.SKILL_SLOT_TWO)
         {
             //set method of get shock totem input in cultist shock totem
             cultistShockTotem.SetShockTotem(skillTimer);

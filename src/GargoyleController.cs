@@ -56,7 +56,7 @@ public class GargoyleController : NetworkBehaviour {
 		bool drag = false;
 		int slot = playerSkill.GetSkillSlot ();
 		skillTimer += Time.deltaTime;
-		playerSkill.SetSkillCoolDownEffect (skillTimer, (slot == 0) ? manualCureInterval : ((slot == 1) ? diveAttackInterval : evolveInterval));
+		playerSkill.SetSkillCoolDownEffect (skillTimer, (slot == Constants.SKILL_SLOT_ZERO) ? manualCureInterval : ((slot == Constants.SKILL_SLOT_ONE) ? diveAttackInterval : evolveInterval));
 		if (playerEffect.CheckStun () || playerEffect.CheckDead ()) {
 			isPreSkill = false;
 			isTargetTouch = false;
@@ -69,7 +69,7 @@ public class GargoyleController : NetworkBehaviour {
 		if (Input.GetMouseButtonDown (0)) {
 			Vector3 hitPoint = GetTouchPosition ();
 			isTargetTouch = GetPlayerToTouchTarget (hitPoint) != Vector3.zero;
-			isPreSkill = ((slot == 0 && skillTimer >= manualCureInterval) || (slot == 1 && skillTimer >= diveAttackInterval) || (slot == 2 && skillTimer >= evolveInterval)) && GetPlayerToTouch (hitPoint).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
+			isPreSkill = ((slot == Constants.SKILL_SLOT_ZERO && skillTimer >= manualCureInterval) || (slot == Constants.SKILL_SLOT_ONE && skillTimer >= diveAttackInterval) || (slot == Constants.SKILL_SLOT_TWO && skillTimer >= evolveInterval)) && GetPlayerToTouch (hitPoint).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
 			holdTimer = 0f;
 			holdTargetTouchTime = 0f;
 		} else if (Input.GetMouseButton (0)) {
@@ -77,18 +77,18 @@ public class GargoyleController : NetworkBehaviour {
 			motion = (!CheckCurrentAnimatorState ("Idle") && !CheckCurrentAnimatorState ("Move")) ? motion : playerToTouch;
 			holdTargetTouchTime = (!isTargetTouch ? 0f : holdTargetTouchTime + Time.deltaTime);
 			run = (playerToTouch.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius && !isPreSkill && (holdTargetTouchTime == 0f || holdTargetTouchTime > 0.3f) && (CheckCurrentAnimatorState ("Idle") || CheckCurrentAnimatorState ("Move")));
-			holdTimer = ((slot != 0 && slot != 2 || !isPreSkill) ? 0f : (holdTimer + Time.deltaTime));
-			skillTimer = ((slot != 0 || playerEffect.CheckTremble () || !(holdTimer >= preSkillHoldInterval) || !gargoyleCure.CheckManualCureBegin () || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
-			skillTimer = ((slot != 2 || playerEffect.CheckTremble () || !(holdTimer >= preSkillHoldInterval) || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
-			isPreSkill = ((slot != 0 && slot != 2 || skillTimer != 0f) ? isPreSkill : false);
-			run = ((slot != 0 || !(skillTimer < 0.3f)) ? run : false);
-			drag = (slot == 1 && !playerEffect.CheckTremble () && isPreSkill && playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState ("Idle"));
+			holdTimer = ((slot != Constants.SKILL_SLOT_ZERO && slot != Constants.SKILL_SLOT_TWO || !isPreSkill) ? 0f : (holdTimer + Time.deltaTime));
+			skillTimer = ((slot != Constants.SKILL_SLOT_ZERO || playerEffect.CheckTremble () || !(holdTimer >= preSkillHoldInterval) || !gargoyleCure.CheckManualCureBegin () || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
+			skillTimer = ((slot != Constants.SKILL_SLOT_TWO || playerEffect.CheckTremble () || !(holdTimer >= preSkillHoldInterval) || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
+			isPreSkill = ((slot != Constants.SKILL_SLOT_ZERO && slot != Constants.SKILL_SLOT_TWO || skillTimer != 0f) ? isPreSkill : false);
+			run = ((slot != Constants.SKILL_SLOT_ZERO || !(skillTimer < 0.3f)) ? run : false);
+			drag = (slot == Constants.SKILL_SLOT_ONE && !playerEffect.CheckTremble () && isPreSkill && playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState ("Idle"));
 		} else if (Input.GetMouseButtonUp (0)) {
 			Vector3 hitPoint2 = GetTouchPosition ();
 			bool flag = gargoyleAttack.CheckTargetAttack ();
 			motion = ((isPreSkill || !flag) ? motion : GetPlayerToTouchTarget (hitPoint2));
 			attack = (!isPreSkill && flag && (CheckCurrentAnimatorState ("Idle") || CheckCurrentAnimatorState ("Move")));
-			touchTarget = ((slot != 1 || playerEffect.CheckTremble () || !isPreSkill) ? touchTarget : GetTouchTarget (hitPoint2));
+			touchTarget = ((slot != Constants.SKILL_SLOT_ONE || playerEffect.CheckTremble () || !isPreSkill) ? touchTarget : GetTouchTarget (hitPoint2));
 			skillTimer = ((!(GetPlayerToTouch (hitPoint2).sqrMagnitude >= preSkillDragLength * preSkillDragLength) || !(touchTarget != Vector3.zero) || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
 			holdTimer = 0f;
 			isPreSkill = false;
@@ -99,11 +99,11 @@ public class GargoyleController : NetworkBehaviour {
 		playerMotion.SetMotion (run, motion);
 		gargoyleAttack.SetAttack (attack);
 		idleCureTimer = (!CheckCurrentAnimatorState ("Idle") || !gargoyleCure.CheckCureBegin ()) ? 0f : (idleCureTimer + Time.deltaTime);
-		if (slot == 0) {
+		if (slot == Constants.SKILL_SLOT_ZERO) {
 			idleCureTimer = ((skillTimer != 0f) ? idleCureTimer : manualCureInterval);
-		} else if (slot == 1) {
+		} else if (slot == Constants.SKILL_SLOT_ONE) {
 			gargoyleDiveAttack.SetDiveAttack (skillTimer, touchTarget);
-		} else if (slot == 2) {
+		} else if (slot == Constants.SKILL_SLOT_TWO) {
 			gargoyleEvolve.SetEvolve (skillTimer);
 		}
 		gargoyleCure.SetCure (idleCureTimer);

@@ -59,8 +59,8 @@ public class WizardController : NetworkBehaviour
 
         skillTimer += Time.deltaTime;
 
-        playerSkill.SetSkillCoolDownEffect(skillTimer, skillSlot == 0 ? scatterAttackInterval :
-            (skillSlot == 1 ? wizWardInterval : wizTrapInterval));
+        playerSkill.SetSkillCoolDownEffect(skillTimer, skillSlot == Constants.SKILL_SLOT_ZERO ? scatterAttackInterval :
+            (skillSlot == Constants.SKILL_SLOT_ONE ? wizWardInterval : wizTrapInterval));
 
         if (playerEffect.CheckStun() || playerEffect.CheckDead())
         {
@@ -80,7 +80,7 @@ public class WizardController : NetworkBehaviour
         {
             Vector3 touchPosition = GetTouchPosition();
             isTargetTouch = (GetPlayerToTouchTarget(touchPosition) != Vector3.zero);
-            isPreSkill = (skillSlot == 0 && skillTimer >= scatterAttackInterval || skillSlot == 1 && skillTimer >= wizWardInterval || skillSlot == 2 && skillTimer >= wizTrapInterval) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
+            isPreSkill = (skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= scatterAttackInterval || skillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= wizWardInterval || skillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= wizTrapInterval) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
             holdTimer = 0f;
         }
         else if (Input.GetMouseButton(0))
@@ -88,18 +88,18 @@ public class WizardController : NetworkBehaviour
             Vector3 toTouch = GetPlayerToTouch(GetTouchPosition());
             direction = (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")) ? toTouch : direction;
             isMove = (toTouch.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius) && !isPreSkill && !isTargetTouch && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
-            holdTimer = (skillSlot == 1 || skillSlot == 2) && isPreSkill ? holdTimer + Time.deltaTime : 0f;
-            skillTimer = (skillSlot == 1 || skillSlot == 2) && !playerEffect.CheckTremble() && (holdTimer >= preSkillHoldInterval) && CheckCurrentAnimatorState("Idle") ? 0f : skillTimer;
-            isPreSkill = (skillSlot == 1 || skillSlot == 2) && (skillTimer == 0f) ? false : isPreSkill;
-            isMove = skillSlot == 2 && (skillTimer < 0.3f) ? false : isMove;
-            isDragging = skillSlot == 0 && !playerEffect.CheckTremble() && isPreSkill && (toTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle");
+            holdTimer = (skillSlot == Constants.SKILL_SLOT_ONE || skillSlot == Constants.SKILL_SLOT_TWO) && isPreSkill ? holdTimer + Time.deltaTime : 0f;
+            skillTimer = (skillSlot == Constants.SKILL_SLOT_ONE || skillSlot == Constants.SKILL_SLOT_TWO) && !playerEffect.CheckTremble() && (holdTimer >= preSkillHoldInterval) && CheckCurrentAnimatorState("Idle") ? 0f : skillTimer;
+            isPreSkill = (skillSlot == Constants.SKILL_SLOT_ONE || skillSlot == Constants.SKILL_SLOT_TWO) && (skillTimer == 0f) ? false : isPreSkill;
+            isMove = skillSlot == Constants.SKILL_SLOT_TWO && (skillTimer < 0.3f) ? false : isMove;
+            isDragging = skillSlot == Constants.SKILL_SLOT_ZERO && !playerEffect.CheckTremble() && isPreSkill && (toTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle");
         }
         else if (Input.GetMouseButtonUp(0))
         {
             Vector3 touchPosition = GetTouchPosition();
             direction = isPreSkill ? direction : GetPlayerToTouchTarget(touchPosition);
             isAttack = (!isPreSkill && (isTargetTouch || direction != Vector3.zero) && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")));
-            skillTimer = skillSlot == 0 && !playerEffect.CheckTremble() && isPreSkill && (GetPlayerToTouch(touchPosition).sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle") ? 0f : skillTimer;
+            skillTimer = skillSlot == Constants.SKILL_SLOT_ZERO && !playerEffect.CheckTremble() && isPreSkill && (GetPlayerToTouch(touchPosition).sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle") ? 0f : skillTimer;
             holdTimer = 0f;
             isPreSkill = false;
             isTargetTouch = false;
@@ -112,15 +112,15 @@ public class WizardController : NetworkBehaviour
         playerMotion.SetMotion(isMove, direction);
         wizardAttack.SetAttack(isAttack);
 
-        if (skillSlot == 0)
+        if (skillSlot == Constants.SKILL_SLOT_ZERO)
         {
             wizardScatterAttack.SetScatterAttack(skillTimer);
         }
-        else if (skillSlot == 1)
+        else if (skillSlot == Constants.SKILL_SLOT_ONE)
         {
             wizardWizWard.SetWizWard(skillTimer);
         }
-        else if (skillSlot == 2)
+        else if (skillSlot == Constants.SKILL_SLOT_TWO)
         {
             wizardWizTrap.SetWizTrap(skillTimer);
         }

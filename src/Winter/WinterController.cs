@@ -69,8 +69,8 @@ public class WinterController : NetworkBehaviour
         skillTimer += Time.deltaTime;
         playerSkill.SetSkillCoolDownEffect(
             skillTimer,
-            skillSlot == 0 ? iceSpikeInterval :
-            skillSlot == 1 ? iceBarrierInterval : iceNovaInterval
+            skillSlot == Constants.SKILL_SLOT_ZERO ? iceSpikeInterval :
+            skillSlot == Constants.SKILL_SLOT_ONE ? iceBarrierInterval : iceNovaInterval
         );
 
         if (playerEffect.CheckStun() || playerEffect.CheckDead())
@@ -95,9 +95,9 @@ public class WinterController : NetworkBehaviour
             Vector3 hitPoint = GetTouchPosition();
 
             isTargetTouch = (GetPlayerToTouchTarget(hitPoint) != Vector3.zero);
-            isPreSkill = ((skillSlot == 0 && skillTimer >= iceSpikeInterval)
-                || (skillSlot == 1 && skillTimer >= iceBarrierInterval)
-                || (skillSlot == 2 && skillTimer >= iceNovaInterval))
+            isPreSkill = ((skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= iceSpikeInterval)
+                || (skillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= iceBarrierInterval)
+                || (skillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= iceNovaInterval))
                 && GetPlayerToTouch(hitPoint).sqrMagnitude < (preSkillWithinRadius * preSkillWithinRadius);
 
             holdTimer = 0;
@@ -113,13 +113,13 @@ public class WinterController : NetworkBehaviour
             isMove = (curPlayerToTouch.sqrMagnitude >= (preSkillWithinRadius * preSkillWithinRadius)
                 && !isPreSkill && (holdTargetTouchTime == 0 || holdTargetTouchTime > 0.3f)
                 && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")));
-            holdTimer = skillSlot == 2 && isPreSkill ? (holdTimer + Time.deltaTime) : 0;
-            skillTimer = skillSlot == 2 && !playerEffect.CheckTremble() && holdTimer >= preSkillHoldInterval && CheckCurrentAnimatorState("Idle") ? 0 : skillTimer;
-            isPreSkill = (skillSlot == 2 && skillTimer == 0 ? false : isPreSkill);
-            isMove = (skillSlot == 2 && skillTimer < 0.3f ? false : isMove);
-            isShowDirGuide = (skillSlot == 0 && !playerEffect.CheckTremble() && isPreSkill
+            holdTimer = skillSlot == Constants.SKILL_SLOT_TWO && isPreSkill ? (holdTimer + Time.deltaTime) : 0;
+            skillTimer = skillSlot == Constants.SKILL_SLOT_TWO && !playerEffect.CheckTremble() && holdTimer >= preSkillHoldInterval && CheckCurrentAnimatorState("Idle") ? 0 : skillTimer;
+            isPreSkill = (skillSlot == Constants.SKILL_SLOT_TWO && skillTimer == 0 ? false : isPreSkill);
+            isMove = (skillSlot == Constants.SKILL_SLOT_TWO && skillTimer < 0.3f ? false : isMove);
+            isShowDirGuide = (skillSlot == Constants.SKILL_SLOT_ZERO && !playerEffect.CheckTremble() && isPreSkill
                 && curPlayerToTouch.sqrMagnitude >= (preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle"));
-            isShowLocGuide = (skillSlot == 1 && !playerEffect.CheckTremble() && isPreSkill
+            isShowLocGuide = (skillSlot == Constants.SKILL_SLOT_ONE && !playerEffect.CheckTremble() && isPreSkill
                 && curPlayerToTouch.sqrMagnitude >= (preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle"));
         }
         else if (Input.GetMouseButtonUp(0))
@@ -130,7 +130,7 @@ public class WinterController : NetworkBehaviour
             playerToTouch = !isPreSkill && isMINTarget ? GetPlayerToTouchTarget(hitPoint) : playerToTouch;
             isAttack = (!isPreSkill && isMINTarget && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")));
 
-            skillTimer = ((skillSlot == 0 || skillSlot == 1) && !playerEffect.CheckTremble() && isPreSkill
+            skillTimer = ((skillSlot == Constants.SKILL_SLOT_ZERO || skillSlot == Constants.SKILL_SLOT_ONE) && !playerEffect.CheckTremble() && isPreSkill
                 && GetPlayerToTouch(hitPoint).sqrMagnitude >= (preSkillDragLength * preSkillDragLength)
                 && CheckCurrentAnimatorState("Idle")) ? 0 : skillTimer;
             holdTimer = 0;
@@ -145,15 +145,15 @@ public class WinterController : NetworkBehaviour
         playerMotion.SetMotion(isMove, playerToTouch);
         winterAttack.SetAttack(isAttack);
 
-        if (skillSlot == 0)
+        if (skillSlot == Constants.SKILL_SLOT_ZERO)
         {
             winterIceSpike.SetIceSpiking(skillTimer);
         }
-        else if (skillSlot == 1)
+        else if (skillSlot == Constants.SKILL_SLOT_ONE)
         {
             winterIceBarrier.SetIceBarrier(skillTimer, skillTimer != 0 ? Vector3.zero : GetTouchPosition());
         }
-        else if (skillSlot == 2)
+        else if (skillSlot == Constants.SKILL_SLOT_TWO)
         {
             winterIceNova.SetIceNova(skillTimer);
         }

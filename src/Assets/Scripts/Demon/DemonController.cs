@@ -50,7 +50,7 @@ public class DemonController : NetworkBehaviour {
 		bool isAttack = false;
 		bool isDragSkill = false;
 		int skillSlot = playerSkill.GetSkillSlot();
-		float skillInterval = skillSlot == 0 ? fireNovaInterval : skillSlot == 1 ? firePathInterval : meteorInterval;
+		float skillInterval = skillSlot == Constants.SKILL_SLOT_ZERO ? fireNovaInterval : skillSlot == Constants.SKILL_SLOT_ONE ? firePathInterval : meteorInterval;
 
 		skillTimer += Time.deltaTime;
 		playerSkill.SetSkillCoolDownEffect(skillTimer, skillInterval);
@@ -68,9 +68,9 @@ public class DemonController : NetworkBehaviour {
 			Vector3 touchPosition = GetTouchPosition();
 
 			isTargetTouch = GetPlayerToTouchTarget(touchPosition) != Vector3.zero;
-			isPreSkill = ((skillSlot == 0 && skillTimer >= fireNovaInterval) ||
-				(skillSlot == 1 && skillTimer >= firePathInterval) ||
-				(skillSlot == 2 && skillTimer >= meteorInterval)) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
+			isPreSkill = ((skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= fireNovaInterval) ||
+				(skillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= firePathInterval) ||
+				(skillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= meteorInterval)) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
 			holdTimer = 0;
 			holdTargetTouchTime = 0;
 		} else if (Input.GetMouseButton(0)) {
@@ -80,18 +80,18 @@ public class DemonController : NetworkBehaviour {
 			holdTargetTouchTime = isTargetTouch ? holdTargetTouchTime + Time.deltaTime : 0;
 			isMove = playerToTouch.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius && 
 				!isPreSkill && (holdTargetTouchTime == 0 || holdTargetTouchTime > 0.3f) && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
-			holdTimer = (skillSlot == 0 || skillSlot == 1) && isPreSkill ? holdTimer + Time.deltaTime : 0;
-			skillTimer = (skillSlot == 0 || skillSlot == 1) && !playerEffect.CheckTremble() && holdTimer >= preSkillHoldInterval && CheckCurrentAnimatorState("Idle") ? 0.0f : skillTimer;
-			isPreSkill = (skillSlot == 0 || skillSlot == 1) && skillTimer == 0 ? false : isPreSkill;
-			isMove = skillSlot == 0 && skillTimer < 0.3f ? false : isMove;
-			isDragSkill = skillSlot == 2 && !playerEffect.CheckTremble() && isPreSkill && playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState("Idle");
+			holdTimer = (skillSlot == Constants.SKILL_SLOT_ZERO || skillSlot == Constants.SKILL_SLOT_ONE) && isPreSkill ? holdTimer + Time.deltaTime : 0;
+			skillTimer = (skillSlot == Constants.SKILL_SLOT_ZERO || skillSlot == Constants.SKILL_SLOT_ONE) && !playerEffect.CheckTremble() && holdTimer >= preSkillHoldInterval && CheckCurrentAnimatorState("Idle") ? 0.0f : skillTimer;
+			isPreSkill = (skillSlot == Constants.SKILL_SLOT_ZERO || skillSlot == Constants.SKILL_SLOT_ONE) && skillTimer == 0 ? false : isPreSkill;
+			isMove = skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer < 0.3f ? false : isMove;
+			isDragSkill = skillSlot == Constants.SKILL_SLOT_TWO && !playerEffect.CheckTremble() && isPreSkill && playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState("Idle");
 		} else if (Input.GetMouseButtonUp(0)) {
 			Vector3 touchPosition = GetTouchPosition();
 			bool isCheckAttack = demonAttack.CheckTargetAttack();
 
 			touchDirection = isPreSkill || !isCheckAttack ? touchDirection : GetPlayerToTouchTarget(touchPosition);
 			isAttack = !isPreSkill && isCheckAttack && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
-			skillTimer = skillSlot == 2 && !playerEffect.CheckTremble() && isPreSkill && GetPlayerToTouch(touchPosition).sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState("Idle") ? 0.0f : skillTimer;
+			skillTimer = skillSlot == Constants.SKILL_SLOT_TWO && !playerEffect.CheckTremble() && isPreSkill && GetPlayerToTouch(touchPosition).sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState("Idle") ? 0.0f : skillTimer;
 			holdTimer = 0;
 			isPreSkill = false;
 			isTargetTouch = false;
@@ -100,11 +100,11 @@ public class DemonController : NetworkBehaviour {
 		}
 		playerMotion.SetMotion(isMove, touchDirection);
 		demonAttack.SetAttack(isAttack);
-		if (skillSlot == 0) {
+		if (skillSlot == Constants.SKILL_SLOT_ZERO) {
 			demonFireNova.SetFireNova(skillTimer);
-		} else if (skillSlot == 1) {
+		} else if (skillSlot == Constants.SKILL_SLOT_ONE) {
 			demonFirePath.SetFirePath(skillTimer);
-		} else if (skillSlot == 2) {
+		} else if (skillSlot == Constants.SKILL_SLOT_TWO) {
 			demonMeteor.SetMeteor(skillTimer, skillTimer != 0 ? Vector3.zero : GetTouchPosition());
 		}
 		if (isDragSkill) {

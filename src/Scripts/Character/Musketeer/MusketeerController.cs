@@ -87,7 +87,7 @@ public class MusketeerController : NetworkBehaviour
 		skillTimer += Time.deltaTime;
 		playerSkill.SetSkillCoolDownEffect(
 			skillTimer,
-			(skillSlot == 0) ? punchInterval : ((skillSlot == 1) ? manualReloadInterval : burstInterval));
+			(skillSlot == Constants.SKILL_SLOT_ZERO) ? punchInterval : ((skillSlot == Constants.SKILL_SLOT_ONE) ? manualReloadInterval : burstInterval));
 
 		if (playerEffect.CheckStun() || playerEffect.CheckDead())
 		{
@@ -107,9 +107,9 @@ public class MusketeerController : NetworkBehaviour
 			Vector3 point = GetTouchPosition();
 			isTargetTouch = (GetPlayerToTouchTarget(point) != Vector3.zero);
 			isPreSkill =
-				(((skillSlot == 0) && skillTimer >= punchInterval) ||
-				((skillSlot == 1) && skillTimer >= manualReloadInterval) ||
-				((skillSlot == 2) && skillTimer >= burstInterval)) &&
+				(((skillSlot == Constants.SKILL_SLOT_ZERO) && skillTimer >= punchInterval) ||
+				((skillSlot == Constants.SKILL_SLOT_ONE) && skillTimer >= manualReloadInterval) ||
+				((skillSlot == Constants.SKILL_SLOT_TWO) && skillTimer >= burstInterval)) &&
 				GetPlayerToTouch(point).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius;
 			holdTimer = 0f;
 		}
@@ -131,24 +131,24 @@ public class MusketeerController : NetworkBehaviour
 				CheckCurrentAnimatorState("Move") ||
 				CheckCurrentAnimatorState("Reload"));
 
-			holdTimer = (skillSlot == 1) && isPreSkill ? (holdTimer + Time.deltaTime) : 0f;
+			holdTimer = (skillSlot == Constants.SKILL_SLOT_ONE) && isPreSkill ? (holdTimer + Time.deltaTime) : 0f;
 			skillTimer =
-				(skillSlot != 1 || playerEffect.CheckTremble() || !(holdTimer >= preSkillHoldInterval) || !CheckCurrentAnimatorState("Idle")) ?
+				(skillSlot != Constants.SKILL_SLOT_ONE || playerEffect.CheckTremble() || !(holdTimer >= preSkillHoldInterval) || !CheckCurrentAnimatorState("Idle")) ?
 				skillTimer :
 				0f;
 
 			skillTimer =
-				(skillSlot != 2 || playerEffect.CheckTremble() || !isPreSkill || !(point.sqrMagnitude >= preSkillDragLength * preSkillDragLength) ||
+				(skillSlot != Constants.SKILL_SLOT_TWO || playerEffect.CheckTremble() || !isPreSkill || !(point.sqrMagnitude >= preSkillDragLength * preSkillDragLength) ||
 				!CheckCurrentAnimatorState("Idle") && !CheckCurrentAnimatorState("Reload")) ?
 				skillTimer : 0f;
-			isPreSkill = (skillSlot != 1 && skillSlot != 2 || skillTimer != 0f) ? isPreSkill : false;
-			isMove = (skillSlot != 1 && skillSlot != 2 || !(skillTimer < 0.3f)) ? isMove : false;
+			isPreSkill = (skillSlot != Constants.SKILL_SLOT_ONE && skillSlot != Constants.SKILL_SLOT_TWO || skillTimer != 0f) ? isPreSkill : false;
+			isMove = (skillSlot != Constants.SKILL_SLOT_ONE && skillSlot != Constants.SKILL_SLOT_TWO || !(skillTimer < 0.3f)) ? isMove : false;
 			isPreSkillDirAction =
-				(skillSlot == 0 && !playerEffect.CheckTremble() &&
+				(skillSlot == Constants.SKILL_SLOT_ZERO && !playerEffect.CheckTremble() &&
 				isPreSkill && point.sqrMagnitude >= preSkillDragLength * preSkillDragLength &&
 				CheckCurrentAnimatorState("Idle"));
 			isPreSkillDirAction =
-				(skillSlot != 2 ||
+				(skillSlot != Constants.SKILL_SLOT_TWO ||
 				playerEffect.CheckTremble() ||
 				!isPreSkill ||
 				!(point.sqrMagnitude < preSkillDragLength * preSkillDragLength) || !CheckCurrentAnimatorState("Idle")) ?
@@ -164,7 +164,7 @@ public class MusketeerController : NetworkBehaviour
 				(!isPreSkill && (isTargetTouch || motionDir != Vector3.zero) && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")));
 
 			skillTimer =
-				(skillSlot == 0 && !playerEffect.CheckTremble() && isPreSkill &&
+				(skillSlot == Constants.SKILL_SLOT_ZERO && !playerEffect.CheckTremble() && isPreSkill &&
 				GetPlayerToTouch(point).sqrMagnitude >= preSkillDragLength * preSkillDragLength &&
 				(CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Reload") || CheckCurrentAnimatorState("Attack"))) ?
 				0f : skillTimer;
@@ -184,15 +184,15 @@ public class MusketeerController : NetworkBehaviour
 		idleTimer = CheckCurrentAnimatorState("Idle") ? (idleTimer + Time.deltaTime) : 0f;
 		musketeerReload.SetReload(idleTimer, skillSlot);
 		
-		if (skillSlot == 0)
+		if (skillSlot == Constants.SKILL_SLOT_ZERO)
 		{
 			musketeerPunch.SetPunch(skillTimer);
 		}
-		else if (skillSlot == 1)
+		else if (skillSlot == Constants.SKILL_SLOT_ONE)
 		{
 			musketeerManualReload.SetManualReload(skillTimer);
 		}
-		else if (skillSlot == 2)
+		else if (skillSlot == Constants.SKILL_SLOT_TWO)
 		{
 			musketeerBurst.SetBurst(skillTimer);
 		}

@@ -63,8 +63,8 @@ public class MageController : NetworkBehaviour
         skillTimer += Time.deltaTime;
         switch (skillSlot)
         {
-            case 0: playerSkill.SetSkillCoolDownEffect(skillTimer, fireBallInterval); break;
-            case 1: playerSkill.SetSkillCoolDownEffect(skillTimer, lightningInterval); break;
+            case Constants.SKILL_SLOT_ZERO: playerSkill.SetSkillCoolDownEffect(skillTimer, fireBallInterval); break;
+            case Constants.SKILL_SLOT_ONE: playerSkill.SetSkillCoolDownEffect(skillTimer, lightningInterval); break;
             default: playerSkill.SetSkillCoolDownEffect(skillTimer, frostInterval); break;
         }
 
@@ -86,7 +86,7 @@ public class MageController : NetworkBehaviour
             isTargetTouch = GetPlayerToTouchTarget(touchPosition) == Vector3.zero ? false : true;
             //スキル発動まで十分に時間が経っている状態でスキルの初期位置が遠い場合、
             //次のフレームの判定(発射中判定)になるかもしれないので先に代入する。
-            isPreSkill = ((skillSlot == 0 && skillTimer >= fireBallInterval) || (skillSlot == 1 && skillTimer >= lightningInterval) || (skillSlot == 2 && skillTimer >= frostInterval)) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius ? true : false;
+            isPreSkill = ((skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= fireBallInterval) || (skillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= lightningInterval) || (skillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= frostInterval)) && GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius ? true : false;
             holdTimer = 0.0f;
         }
         else if (Input.GetMouseButton(0))
@@ -103,12 +103,12 @@ public class MageController : NetworkBehaviour
                     true
                     :
                     false;
-            holdTimer = skillSlot == 1 && isPreSkill ? holdTimer + Time.deltaTime : 0.0f;
-            skillTimer = skillSlot == 1 && !playerEffect.CheckTremble() && holdTimer >= preSkillHoldInterval && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Lightning")) ? 0.0f : skillTimer;
-            skillTimer = skillSlot == 2 && !playerEffect.CheckTremble() && isPreSkill && toDir.sqrMagnitude >= preSkillDragLength * preSkillDragLength && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Frosting")) ? 0.0f : skillTimer;
+            holdTimer = skillSlot == Constants.SKILL_SLOT_ONE && isPreSkill ? holdTimer + Time.deltaTime : 0.0f;
+            skillTimer = skillSlot == Constants.SKILL_SLOT_ONE && !playerEffect.CheckTremble() && holdTimer >= preSkillHoldInterval && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Lightning")) ? 0.0f : skillTimer;
+            skillTimer = skillSlot == Constants.SKILL_SLOT_TWO && !playerEffect.CheckTremble() && isPreSkill && toDir.sqrMagnitude >= preSkillDragLength * preSkillDragLength && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Frosting")) ? 0.0f : skillTimer;
 
             isDrawSkillGuid =
-                skillSlot == 0
+                skillSlot == Constants.SKILL_SLOT_ZERO
                 && !playerEffect.CheckTremble()
                 && isPreSkill
                 && toDir.sqrMagnitude >= preSkillDragLength * preSkillDragLength
@@ -123,7 +123,7 @@ public class MageController : NetworkBehaviour
             Vector3 touchPosition = GetTouchPosition();
             hitDir = isPreSkill ? hitDir : GetPlayerToTouchTarget(touchPosition);
             isNormalAttack = !isPreSkill && (isTargetTouch || hitDir != Vector3.zero) && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")) ? true : false;
-            skillTimer = skillSlot == 0 && !playerEffect.CheckTremble() && isPreSkill && GetPlayerToTouch(touchPosition).sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState("Idle") ? 0.0f : skillTimer;
+            skillTimer = skillSlot == Constants.SKILL_SLOT_ZERO && !playerEffect.CheckTremble() && isPreSkill && GetPlayerToTouch(touchPosition).sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState("Idle") ? 0.0f : skillTimer;
 
             holdTimer = 0.0f;
             isPreSkill = false;
@@ -138,9 +138,9 @@ public class MageController : NetworkBehaviour
         mageAttack.SetAttack(isNormalAttack);
         switch (skillSlot)
         {
-            case 0: mageFireBall.SetFiring(skillTimer); break;
-            case 1: mageLightning.SetLightning(skillTimer); break;
-            case 2: mageFrost.SetFrost(skillTimer); break;
+            case Constants.SKILL_SLOT_ZERO: mageFireBall.SetFiring(skillTimer); break;
+            case Constants.SKILL_SLOT_ONE: mageLightning.SetLightning(skillTimer); break;
+            case Constants.SKILL_SLOT_TWO: mageFrost.SetFrost(skillTimer); break;
             default: break;
         }
 

@@ -64,7 +64,7 @@ public class NecromancerController : NetworkBehaviour
         int skillSlot = playerSkill.GetSkillSlot();
         skillTimer += Time.deltaTime;
         playerSkill.SetSkillCoolDownEffect(skillTimer,
-                    skillSlot == 0 ? dispatchInterval : skillSlot == 1 ? darkTrapInterval : deathBallInterval);
+                    skillSlot == Constants.SKILL_SLOT_ZERO ? dispatchInterval : skillSlot == Constants.SKILL_SLOT_ONE ? darkTrapInterval : deathBallInterval);
 
         if (playerEffect.CheckStun() || playerEffect.CheckDead())
         {
@@ -92,9 +92,9 @@ public class NecromancerController : NetworkBehaviour
 
             isTargetTouch = GetPlayerToTouchTarget(touchPosition) != Vector3.zero;
 
-            isPreSkill = ((skillSlot == 0 && skillTimer >= dispatchInterval) ||
-                          (skillSlot == 1 && skillTimer >= darkTrapInterval) ||
-                          (skillSlot == 2 && skillTimer >= deathBallInterval)) &&
+            isPreSkill = ((skillSlot == Constants.SKILL_SLOT_ZERO && skillTimer >= dispatchInterval) ||
+                          (skillSlot == Constants.SKILL_SLOT_ONE && skillTimer >= darkTrapInterval) ||
+                          (skillSlot == Constants.SKILL_SLOT_TWO && skillTimer >= deathBallInterval)) &&
                           (GetPlayerToTouch(touchPosition).sqrMagnitude < preSkillWithinRadius * preSkillWithinRadius);
         }
         else if (Input.GetMouseButton(0))
@@ -108,10 +108,10 @@ public class NecromancerController : NetworkBehaviour
                         && (isPreSkill == false) && (isTargetTouch == false)
                         && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move"));
 
-            preTrap = ((skillSlot == 0 || skillSlot == 1) && playerEffect.CheckTremble() == false && isPreSkill
+            preTrap = ((skillSlot == Constants.SKILL_SLOT_ZERO || skillSlot == Constants.SKILL_SLOT_ONE) && playerEffect.CheckTremble() == false && isPreSkill
                         && (playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle"));
             
-            guideDir = (skillSlot == 2 && playerEffect.CheckTremble() == false && isPreSkill
+            guideDir = (skillSlot == Constants.SKILL_SLOT_TWO && playerEffect.CheckTremble() == false && isPreSkill
                         && (playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) && CheckCurrentAnimatorState("Idle"));
         }
         else if (Input.GetMouseButtonUp(0))
@@ -134,11 +134,11 @@ public class NecromancerController : NetworkBehaviour
 
         necromancerAttack.SetAttack(doAttack);
 
-        if (skillSlot == 0)
+        if (skillSlot == Constants.SKILL_SLOT_ZERO)
             necromancerDispatch.SetDispatch(skillTimer, skillTimer == 0 ? GetTouchPosition() : Vector3.zero);
-        else if (skillSlot == 1)
+        else if (skillSlot == Constants.SKILL_SLOT_ONE)
             necromancerDarkTrap.SetDarkTrap(skillTimer, skillTimer == 0 ? GetTouchPosition() : Vector3.zero);
-        else if (skillSlot == 2)
+        else if (skillSlot == Constants.SKILL_SLOT_TWO)
             necromancerDeathBall.SetDeathBall(skillTimer);
 
         if (guideDir && dirGuideParticleSystem.isStopped)
