@@ -211,8 +211,7 @@ public class MageController : NetworkBehaviour
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool isWriterDirty = default(bool);
-        return isWriterDirty;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

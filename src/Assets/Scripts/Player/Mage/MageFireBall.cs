@@ -96,8 +96,7 @@ public class MageFireBall : NetworkBehaviour
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool isWriterDirty = default(bool);
-        return isWriterDirty;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
