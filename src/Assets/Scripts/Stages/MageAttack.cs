@@ -40,10 +40,10 @@ public class MageAttack : NetworkBehaviour
     {
         GameObject go = Instantiate(fireBolt, shootPoint.position, shootPoint.rotation) as GameObject;
 
-        FireBolt fb = go.GetComponent<FireBolt>();
+        FireBolt fireBoltScript = go.GetComponent<FireBolt>();
 
         // 设置攻击者名称用于计算击杀数
-        fb.SetOwner(transform.name);
+        fireBoltScript.SetOwner(transform.name);
 
         NetworkServer.Spawn(go);
     }

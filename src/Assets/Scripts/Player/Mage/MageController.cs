@@ -57,7 +57,7 @@ public class MageController : NetworkBehaviour
     void CheckInput()
     {
         Vector3 hitDir = Vector3.zero;
-        bool isMove = false, isNormalAttack = false, isDrawSkillGuid = false;
+        bool isMove = false, isNormalAttack = false, isDrawSkillGuide = false;
         int skillSlot = playerSkill.GetSkillSlot();
 
         skillTimer += Time.deltaTime;
@@ -107,7 +107,7 @@ public class MageController : NetworkBehaviour
             skillTimer = skillSlot == Constants.SKILL_SLOT_ONE && !playerEffect.CheckTremble() && holdTimer >= preSkillHoldInterval && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Lightning")) ? 0.0f : skillTimer;
             skillTimer = skillSlot == Constants.SKILL_SLOT_TWO && !playerEffect.CheckTremble() && isPreSkill && toDir.sqrMagnitude >= preSkillDragLength * preSkillDragLength && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Frosting")) ? 0.0f : skillTimer;
 
-            isDrawSkillGuid =
+            isDrawSkillGuide =
                 skillSlot == Constants.SKILL_SLOT_ZERO
                 && !playerEffect.CheckTremble()
                 && isPreSkill
@@ -145,11 +145,11 @@ public class MageController : NetworkBehaviour
         }
 
         //スキルの座標誘導
-        if (isDrawSkillGuid && dirGuideParticleSystem.isStopped)
+        if (isDrawSkillGuide && dirGuideParticleSystem.isStopped)
         {
             dirGuideParticleSystem.Play();
         }
-        else if (!isDrawSkillGuid && dirGuideParticleSystem.isPlaying)
+        else if (!isDrawSkillGuide && dirGuideParticleSystem.isPlaying)
         {
             dirGuideParticleSystem.Stop();
             dirGuideParticleSystem.Clear();
@@ -186,15 +186,15 @@ public class MageController : NetworkBehaviour
     //プレイヤーからターゲットキャラクターへのベクトルを取得
     Vector3 GetPlayerToTouchTarget(Vector3 hitPoint)
     {
-        Collider[] taregts = Physics.OverlapSphere(hitPoint, targetTouchRadius);
+        Collider[] targets = Physics.OverlapSphere(hitPoint, targetTouchRadius);
         Vector3 toTargetDir = Vector3.zero;
-        for (int i = 0; i < taregts.Length; i++)
+        for (int i = 0; i < targets.Length; i++)
         {
-            if (taregts[i].gameObject != gameObject)
+            if (targets[i].gameObject != gameObject)
             {
-                if (taregts[i].CompareTag("Player") || taregts[i].CompareTag("Monster"))
+                if (targets[i].CompareTag("Player") || targets[i].CompareTag("Monster"))
                 {
-                    toTargetDir = taregts[i].transform.position - transform.position;
+                    toTargetDir = targets[i].transform.position - transform.position;
                     toTargetDir.y = 0;
                     break;
                 }

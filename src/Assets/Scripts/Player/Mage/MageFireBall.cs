@@ -33,8 +33,8 @@ public class MageFireBall : NetworkBehaviour
     void CmdCastFireBall()
     {
         GameObject fireBallObj = Instantiate(fireBall, shootPoint.position, shootPoint.rotation) as GameObject;
-        FireBall fire = fireBallObj.GetComponent<FireBall>();
-        fire.SetOwner(transform.name);
+        FireBall fireBallScript = fireBallObj.GetComponent<FireBall>();
+        fireBallScript.SetOwner(transform.name);
         NetworkServer.Spawn(fireBallObj);
     }
 

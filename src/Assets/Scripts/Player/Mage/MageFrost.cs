@@ -36,8 +36,8 @@ public class MageFrost : NetworkBehaviour
 
     public void SetFrost(float frostTm)
     {
-        bool tmp = frostTm == 0 ? true : false;
-        if (!isFrosting && tmp)
+        bool isFrostOn = frostTm == 0 ? true : false;
+        if (!isFrosting && isFrostOn)
         {
             //フロスト範囲を更新
             if (!IsInvoking("CheckFrostTargets"))
@@ -49,13 +49,13 @@ public class MageFrost : NetworkBehaviour
                 Invoke("SetFrostEnd", frostEffect.duration);
             }
         }
-        else if (isFrosting && !tmp)
+        else if (isFrosting && !isFrostOn)
         {
             //誤ってキャンセルした時の処置
             if (IsInvoking("SetFrostEnd")) { CancelInvoke("SetFrostEnd"); }
             SetFrostEnd();
         }
-        isFrosting = tmp;
+        isFrosting = isFrostOn;
         Animating();
     }
 
@@ -74,8 +74,8 @@ public class MageFrost : NetworkBehaviour
     //フロスト範囲のターゲットをゲット
     void CheckFrostTargets()
     {
-        int num = 0;
-        string[] getName = new string[10];
+        int targetCount = 0;
+        string[] foundNames = new string[10];
 
         Collider[] targets = Physics.OverlapSphere(transform.position, frostRadius);
         for (int i = 0; i < targets.Length; i++)
@@ -86,17 +86,17 @@ public class MageFrost : NetworkBehaviour
                 {
                     Vector3 dir = targets[i].transform.position - transform.position;
                     float angle = Vector3.Angle(transform.forward, dir);
-                    if (angle < (frostAngle / 2) && num < getName.Length)
+                    if (angle < (frostAngle / 2) && targetCount < foundNames.Length)
                     {
-                        getName[num] = targets[i].name;
-                        num++;
+                        foundNames[targetCount] = targets[i].name;
+                        targetCount++;
                     }
                 }
             }
         }
 
-        string[] targetsName = new string[num];
-        for (int i = 0; i < num; i++) { targetsName[i] = getName[i]; }
+        string[] targetsName = new string[targetCount];
+        for (int i = 0; i < targetCount; i++) { targetsName[i] = foundNames[i]; }
         CallCmdFrostTargets(targetsName, true);
     }
 
@@ -113,40 +113,40 @@ public class MageFrost : NetworkBehaviour
                 return;
             }
 
-            GameObject temp = GameObject.Find(names[i]);
-            if (temp != null && !frostedTargets.Contains(temp) && IsFrostTarget(temp, inRange))
+            GameObject target = GameObject.Find(names[i]);
+            if (target != null && !frostedTargets.Contains(target) && IsFrostTarget(target, inRange))
             {
-                frostedTargets.Add(temp);
-                PlayerEffect effect = temp.GetComponent<PlayerEffect>();
-                AIEffect aiEffect = temp.GetComponent<AIEffect>();
+                frostedTargets.Add(target);
+                PlayerEffect effect = target.GetComponent<PlayerEffect>();
+                AIEffect aiEffect = target.GetComponent<AIEffect>();
                 if (effect != null) { effect.SetFrozen(frozenDuration, frozenBasicMoveRate); }
                 else { aiEffect.SetFrozen(frozenDuration, frozenBasicMoveRate); }
-                PlayerHealth health = temp.GetComponent<PlayerHealth>();
-                AIHealth aiHealth = temp.GetComponent<AIHealth>();
+                PlayerHealth health = target.GetComponent<PlayerHealth>();
+                AIHealth aiHealth = target.GetComponent<AIHealth>();
                 int finalDamage = frostDamage;
-                GargoyleEvolve evo = temp.GetComponent<GargoyleEvolve>();
-                AIGargoyleEvolve aiEvo = temp.GetComponent<AIGargoyleEvolve>();
-                if (evo != null)
+                GargoyleEvolve gargoyleEvolve = target.GetComponent<GargoyleEvolve>();
+                AIGargoyleEvolve aiGargoyleEvolve = target.GetComponent<AIGargoyleEvolve>();
+                if (gargoyleEvolve != null)
                 {
-                    finalDamage = evo.CheckGetEvolveDamage(false, frostDamage);
+                    finalDamage = gargoyleEvolve.CheckGetEvolveDamage(false, frostDamage);
                 }
-                else if (aiEvo != null)
+                else if (aiGargoyleEvolve != null)
                 {
-                    finalDamage = aiEvo.CheckGetEvolveDamage(false, frostDamage);
+                    finalDamage = aiGargoyleEvolve.CheckGetEvolveDamage(false, frostDamage);
                 }
                 if (health != null && health.TakeDamage(finalDamage)) { GetComponent<PlayerScore>().AddKill(); }
                 else if (aiHealth != null && aiHealth.TakeDamage(finalDamage)) { GetComponent<PlayerScore>().AddKill(); }
-                else if (temp.GetComponent<PlantGuard>() != null)
+                else if (target.GetComponent<PlantGuard>() != null)
                 {
-                    temp.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
+                    target.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 }
-                else if (temp.GetComponent<WolfGuard>() != null)
+                else if (target.GetComponent<WolfGuard>() != null)
                 {
-                    temp.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
+                    target.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 }
-                else if (temp.GetComponent<BearGuard>() != null)
+                else if (target.GetComponent<BearGuard>() != null)
                 {
-                    temp.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
+                    target.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 }
             }
         }
