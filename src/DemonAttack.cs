@@ -42,24 +42,24 @@ public class DemonAttack : NetworkBehaviour
             return;
         }
 
-        Collider[] hitColliers = Physics.OverlapSphere(transform.position, attackRadius);
-        for (int i = 0; i < hitColliers.Length; i++)
+        Collider[] hitColliders = Physics.OverlapSphere(transform.position, attackRadius);
+        for (int i = 0; i < hitColliders.Length; i++)
         {
-            if (hitColliers[i].gameObject == gameObject)
+            if (hitColliders[i].gameObject == gameObject)
             {
                 continue;
             }
 
-            Vector3 directionVec = hitColliers[i].transform.position - transform.position;
+            Vector3 directionVec = hitColliders[i].transform.position - transform.position;
             if (Vector3.Angle(transform.forward, directionVec) < attackAngle / 2)
             {
-                if (hitColliers[i].CompareTag("Player"))
+                if (hitColliders[i].CompareTag("Player"))
                 {                    
-                    CmdDemonHit(hitColliers[i].name);
+                    CmdDemonHit(hitColliders[i].name);
                 }
-                else if (hitColliers[i].CompareTag("Monster"))
+                else if (hitColliders[i].CompareTag("Monster"))
                 {
-                    CmdCheckSummons(hitColliers[i].name);
+                    CmdCheckSummons(hitColliders[i].name);
                 }
             }
         }
@@ -185,15 +185,15 @@ public class DemonAttack : NetworkBehaviour
             return false;
         }
 
-        Collider[] hitColliers = Physics.OverlapSphere(transform.position, attackRadius);
-        for (int i = 0; i < hitColliers.Length; i++)
+        Collider[] hitColliders = Physics.OverlapSphere(transform.position, attackRadius);
+        for (int i = 0; i < hitColliders.Length; i++)
         {
-            if (hitColliers[i].gameObject != enemy || enemy == gameObject)
+            if (hitColliders[i].gameObject != enemy || enemy == gameObject)
             {
                 continue;
             }
 
-            Vector3 directionVec = hitColliers[i].transform.position - transform.position;
+            Vector3 directionVec = hitColliders[i].transform.position - transform.position;
             if (Vector3.Angle(transform.forward, directionVec) < attackAngle / 2)
             {
                 return true;
@@ -209,18 +209,18 @@ public class DemonAttack : NetworkBehaviour
 
     public bool CheckTargetAttack()
     {
-        Collider[] hitColliers = Physics.OverlapSphere(transform.position, attackRadius);
-        for (int i = 0; i < hitColliers.Length; i++)
+        Collider[] hitColliders = Physics.OverlapSphere(transform.position, attackRadius);
+        for (int i = 0; i < hitColliders.Length; i++)
         {
-            if (hitColliers[i].gameObject == gameObject)
+            if (hitColliders[i].gameObject == gameObject)
             {
                 continue;
             }
 
-            Vector3 directionVec = hitColliers[i].transform.position - transform.position;
+            Vector3 directionVec = hitColliders[i].transform.position - transform.position;
             if (Vector3.Angle(transform.forward, directionVec) < attackAngle / 2)
             {
-                if (hitColliers[i].CompareTag("Player") || hitColliers[i].CompareTag("Monster"))
+                if (hitColliders[i].CompareTag("Player") || hitColliders[i].CompareTag("Monster"))
                 {
                     return true;
                 }

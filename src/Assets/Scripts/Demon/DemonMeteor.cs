@@ -29,11 +29,11 @@ public class DemonMeteor : NetworkBehaviour {
 	[Command]
 	void CmdCastMeteor(Vector3 meteorHitPos) {
 		Vector3 meteorDestination = new Vector3(meteorHitPos.x - meteorHitTransform.localPosition.x, meteorHeight, meteorHitPos.z - meteorHitTransform.localPosition.z);
-		GameObject meteorTemp = Instantiate(meteorInstance, meteorDestination, Quaternion.identity) as GameObject;
-		Meteor meteorScript = meteorTemp.GetComponent<Meteor>();
+		GameObject spawnedMeteor = Instantiate(meteorInstance, meteorDestination, Quaternion.identity) as GameObject;
+		Meteor meteorScript = spawnedMeteor.GetComponent<Meteor>();
 
 		meteorScript.SetOwner(transform.name);
-		NetworkServer.Spawn(meteorTemp);
+		NetworkServer.Spawn(spawnedMeteor);
 	}
 	void Animating() {
 		networkAnimator.SetTrigger("IsMeteoring");
