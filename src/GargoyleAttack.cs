@@ -83,23 +83,23 @@ public class GargoyleAttack : NetworkBehaviour {
 			return;
 		}
 		GargoyleCure gargoyleCure = target.GetComponent<GargoyleCure> ();
-		AIGargoyleCure aIGargoyleCure = target.GetComponent<AIGargoyleCure> ();
-		if (gargoyleCure != null && gargoyleCure.CheckCure () || aIGargoyleCure != null && aIGargoyleCure.CheckCure ()) {
+		AIGargoyleCure aiGargoyleCure = target.GetComponent<AIGargoyleCure> ();
+		if (gargoyleCure != null && gargoyleCure.CheckCure () || aiGargoyleCure != null && aiGargoyleCure.CheckCure ()) {
 			return;
 		}
 		int damage = attackDamage;
 		GargoyleEvolve gargoyleEvolve = target.GetComponent<GargoyleEvolve> ();
-		AIGargoyleEvolve aIGargoyleEvolve = target.GetComponent<AIGargoyleEvolve> ();
+		AIGargoyleEvolve aiGargoyleEvolve = target.GetComponent<AIGargoyleEvolve> ();
 		if (gargoyleEvolve != null) {
 			damage = gargoyleEvolve.CheckGetEvolveDamage (true, attackDamage);
-		} else if (aIGargoyleEvolve != null) {
-			damage = aIGargoyleEvolve.CheckGetEvolveDamage (true, attackDamage);
+		} else if (aiGargoyleEvolve != null) {
+			damage = aiGargoyleEvolve.CheckGetEvolveDamage (true, attackDamage);
 		}
 		PlayerHealth playerHealth = target.GetComponent<PlayerHealth> ();
-		AIHealth aIHealth = target.GetComponent<AIHealth> ();
+		AIHealth aiHealth = target.GetComponent<AIHealth> ();
 		if (playerHealth != null && playerHealth.TakeDamage (damage)) {
 			GetComponent<PlayerScore> ().AddKill ();
-		} else if (aIHealth != null && aIHealth.TakeDamage (damage)) {
+		} else if (aiHealth != null && aiHealth.TakeDamage (damage)) {
 			GetComponent<PlayerScore> ().AddKill ();
 		}
 		RpcGargoyleHit (name);
@@ -112,11 +112,11 @@ public class GargoyleAttack : NetworkBehaviour {
 			return;
 		}
 		PlayerHealth playerHealth = target.GetComponent<PlayerHealth> ();
-		AIHealth aIHealth = target.GetComponent<AIHealth> ();
+		AIHealth aiHealth = target.GetComponent<AIHealth> ();
 		if (playerHealth != null) {
 			playerHealth.PlayHitSound ();
-		} else if (aIHealth != null) {
-			aIHealth.PlayHitSound ();
+		} else if (aiHealth != null) {
+			aiHealth.PlayHitSound ();
 		}
 	}
 

@@ -84,12 +84,12 @@ public class GargoyleController : NetworkBehaviour {
 			run = ((slot != Constants.SKILL_SLOT_ZERO || !(skillTimer < 0.3f)) ? run : false);
 			drag = (slot == Constants.SKILL_SLOT_ONE && !playerEffect.CheckTremble () && isPreSkill && playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength && CheckCurrentAnimatorState ("Idle"));
 		} else if (Input.GetMouseButtonUp (0)) {
-			Vector3 hitPoint2 = GetTouchPosition ();
-			bool flag = gargoyleAttack.CheckTargetAttack ();
-			motion = ((isPreSkill || !flag) ? motion : GetPlayerToTouchTarget (hitPoint2));
-			attack = (!isPreSkill && flag && (CheckCurrentAnimatorState ("Idle") || CheckCurrentAnimatorState ("Move")));
-			touchTarget = ((slot != Constants.SKILL_SLOT_ONE || playerEffect.CheckTremble () || !isPreSkill) ? touchTarget : GetTouchTarget (hitPoint2));
-			skillTimer = ((!(GetPlayerToTouch (hitPoint2).sqrMagnitude >= preSkillDragLength * preSkillDragLength) || !(touchTarget != Vector3.zero) || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
+			Vector3 hitPoint = GetTouchPosition ();
+			bool isCheckAttack = gargoyleAttack.CheckTargetAttack ();
+			motion = ((isPreSkill || !isCheckAttack) ? motion : GetPlayerToTouchTarget (hitPoint));
+			attack = (!isPreSkill && isCheckAttack && (CheckCurrentAnimatorState ("Idle") || CheckCurrentAnimatorState ("Move")));
+			touchTarget = ((slot != Constants.SKILL_SLOT_ONE || playerEffect.CheckTremble () || !isPreSkill) ? touchTarget : GetTouchTarget (hitPoint));
+			skillTimer = ((!(GetPlayerToTouch (hitPoint).sqrMagnitude >= preSkillDragLength * preSkillDragLength) || !(touchTarget != Vector3.zero) || !CheckCurrentAnimatorState ("Idle")) ? skillTimer : 0f);
 			holdTimer = 0f;
 			isPreSkill = false;
 			isTargetTouch = false;
@@ -143,15 +143,15 @@ public class GargoyleController : NetworkBehaviour {
 	}
 
 	Vector3 GetPlayerToTouchTarget(Vector3 hitPoint) {
-		Collider[] array = Physics.OverlapSphere (hitPoint, targetTouchRadius);
+		Collider[] touchColliders = Physics.OverlapSphere (hitPoint, targetTouchRadius);
 		Vector3 result = Vector3.zero;
-		for (int i = 0; i < array.Length; i++) {
-			if (array [i].gameObject != base.gameObject && (array [i].CompareTag ("Player") || array [i].CompareTag ("Monster"))) {
-				Vector3 vector = array [i].transform.position - transform.position;
-				vector.y = 0f;
+		for (int i = 0; i < touchColliders.Length; i++) {
+			if (touchColliders [i].gameObject != base.gameObject && (touchColliders [i].CompareTag ("Player") || touchColliders [i].CompareTag ("Monster"))) {
+				Vector3 playerToTouchTarget = touchColliders [i].transform.position - transform.position;
+				playerToTouchTarget.y = 0f;
 				float attackRadius = gargoyleAttack.GetAttackRadius ();
-				if (vector.sqrMagnitude < attackRadius * attackRadius) {
-					result = vector;
+				if (playerToTouchTarget.sqrMagnitude < attackRadius * attackRadius) {
+					result = playerToTouchTarget;
 					break;
 				}
 			}
@@ -160,15 +160,15 @@ public class GargoyleController : NetworkBehaviour {
 	}
 
 	Vector3 GetTouchTarget(Vector3 hitPoint) {
-		Collider[] array = Physics.OverlapSphere (hitPoint, targetTouchRadius);
-		Vector3 zero = Vector3.zero;
-		for (int i = 0; i < array.Length; i++) {
-			if (array [i].gameObject != base.gameObject && (array [i].CompareTag ("Player") || array [i].CompareTag ("Monster"))) {
-				zero = array [i].transform.position;
-				zero.y = 0f;
+		Collider[] touchColliders = Physics.OverlapSphere (hitPoint, targetTouchRadius);
+		Vector3 targetPosition = Vector3.zero;
+		for (int i = 0; i < touchColliders.Length; i++) {
+			if (touchColliders [i].gameObject != base.gameObject && (touchColliders [i].CompareTag ("Player") || touchColliders [i].CompareTag ("Monster"))) {
+				targetPosition = touchColliders [i].transform.position;
+				targetPosition.y = 0f;
 				break;
 			}
 		}
-		return zero;
+		return targetPosition;
 	}
 }

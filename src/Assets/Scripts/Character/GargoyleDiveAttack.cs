@@ -25,7 +25,7 @@ public class GargoyleDiveAttack : NetworkBehaviour
 
     bool isFlying;                        //첫 번째 특수 능력 - 비행 상태 여부
 
-    float y;                              //첫 번째 특수 능력 - 날아오르고 내려오는 속도 (smooth damp)
+    float ySpeed;                         //첫 번째 특수 능력 - 날아오르고 내려오는 속도 (smooth damp)
 
     public override void PreStartClient()
     {
@@ -48,7 +48,7 @@ public class GargoyleDiveAttack : NetworkBehaviour
         Vector3 newPosition = transform.position;
 
         //첫 번째 특수 능력 - 비행 상태 여부에 따라 날아오르거나 내려온다
-        newPosition.y = Mathf.SmoothDamp(newPosition.y, isFlying ? flyHeight : 0.0f, ref y, smoothRate * Time.deltaTime);
+        newPosition.y = Mathf.SmoothDamp(newPosition.y, isFlying ? flyHeight : 0.0f, ref ySpeed, smoothRate * Time.deltaTime);
 
         transform.position = newPosition;             //첫 번째 특수 능력 - 날아오르는 포지션 입력
 

@@ -38,22 +38,22 @@ public class GargoyleEvolve : NetworkBehaviour
     //진화
     void Evolving()
     {
-        Material newColor = null;
+        Material transitionMaterial = null;
 
         if (evolveType == 1) //첫 번째 진화
         {
-            newColor = physicsMaterialFadeout;     //피지컬 fade out 재질 할당
+            transitionMaterial = physicsMaterialFadeout;     //피지컬 fade out 재질 할당
         }
         else if (evolveType == 2) //두 번째 진화
         {
-            newColor = magicMaterialFadeout;       //마법 fade out 재질 할당
+            transitionMaterial = magicMaterialFadeout;       //마법 fade out 재질 할당
         }
         else
         {
-            newColor = materialFadein;             //재질 fade in
+            transitionMaterial = materialFadein;             //재질 fade in
         }
 
-        meshRenderer.material.Lerp(meshRenderer.material, newColor, evolveLerpTime * Time.deltaTime);
+        meshRenderer.material.Lerp(meshRenderer.material, transitionMaterial, evolveLerpTime * Time.deltaTime);
     }
 
     //진화 설정
