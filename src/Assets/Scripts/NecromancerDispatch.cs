@@ -38,9 +38,9 @@ public class NecromancerDispatch : NetworkBehaviour
     bool CheckCreateNewDispatch(Vector3 dispatchPos)
     {
         GameObject[] balls = GameObject.FindGameObjectsWithTag("DarkBall");
-        int activedBallNumber = 0;
-        Vector3 selectedActivedBallPos = Vector3.zero;
-        Vector3 selectedActivedBallLookAt = Vector3.zero;
+        int activeBallNumber = 0;
+        Vector3 selectedActiveBallPos = Vector3.zero;
+        Vector3 selectedActiveBallLookAt = Vector3.zero;
 
         for (int i = 0; i < balls.Length; ++i)
         {
@@ -69,18 +69,18 @@ public class NecromancerDispatch : NetworkBehaviour
             Vector3 currentBallLookAt = dispatchPos - currentBallPos;
             currentBallLookAt.y = 0.0f;
 
-            activedBallNumber++;
+            activeBallNumber++;
 
-            if (activedBallNumber == 1)
+            if (activeBallNumber == 1)
             {
-                selectedActivedBallPos = currentBallPos;
-                selectedActivedBallLookAt = currentBallLookAt;
+                selectedActiveBallPos = currentBallPos;
+                selectedActiveBallLookAt = currentBallLookAt;
             }
         }
 
-        if (activedBallNumber > 0 && Random.Range(0, activedBallNumber) == 0)
+        if (activeBallNumber > 0 && Random.Range(0, activeBallNumber) == 0)
         {
-            GameObject dispatchBall = Instantiate(darkBall, selectedActivedBallPos, Quaternion.LookRotation(selectedActivedBallLookAt)) as GameObject;
+            GameObject dispatchBall = Instantiate(darkBall, selectedActiveBallPos, Quaternion.LookRotation(selectedActiveBallLookAt)) as GameObject;
             DarkBall ballCtrl = dispatchBall.GetComponent<DarkBall>();
 
             ballCtrl.SetOwner(transform.name);

@@ -31,8 +31,8 @@ public class NecromancerAttack : NetworkBehaviour
     void CmdDarkAttack()
     {
         GameObject spawnedDarkBall = Instantiate(darkBall, shootPoint.position, shootPoint.rotation) as GameObject;
-        DarkBall darkballScript = spawnedDarkBall.GetComponent<DarkBall>();
-        darkballScript.SetOwner(transform.name);
+        DarkBall darkBallScript = spawnedDarkBall.GetComponent<DarkBall>();
+        darkBallScript.SetOwner(transform.name);
 
         NetworkServer.Spawn(spawnedDarkBall);
     }
