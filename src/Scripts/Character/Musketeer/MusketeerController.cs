@@ -115,16 +115,16 @@ public class MusketeerController : NetworkBehaviour
 		}
 		else if (Input.GetMouseButton(0))
 		{
-			Vector3 point = GetPlayerToTouch(GetTouchPosition());
+			Vector3 playerToTouch = GetPlayerToTouch(GetTouchPosition());
 
 			motionDir =
 				(CheckCurrentAnimatorState("Idle") ||
 				CheckCurrentAnimatorState("Move") ||
 				CheckCurrentAnimatorState("Reload") ||
-				CheckCurrentAnimatorState("Burst")) ? point : motionDir;
+				CheckCurrentAnimatorState("Burst")) ? playerToTouch : motionDir;
 
 			isMove =
-				point.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius &&
+				playerToTouch.sqrMagnitude >= preSkillWithinRadius * preSkillWithinRadius &&
 				!isPreSkill &&
 				!isTargetTouch &&
 				(CheckCurrentAnimatorState("Idle") ||
@@ -138,20 +138,20 @@ public class MusketeerController : NetworkBehaviour
 				0f;
 
 			skillTimer =
-				(skillSlot != Constants.SKILL_SLOT_TWO || playerEffect.CheckTremble() || !isPreSkill || !(point.sqrMagnitude >= preSkillDragLength * preSkillDragLength) ||
+				(skillSlot != Constants.SKILL_SLOT_TWO || playerEffect.CheckTremble() || !isPreSkill || !(playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength) ||
 				!CheckCurrentAnimatorState("Idle") && !CheckCurrentAnimatorState("Reload")) ?
 				skillTimer : 0f;
 			isPreSkill = (skillSlot != Constants.SKILL_SLOT_ONE && skillSlot != Constants.SKILL_SLOT_TWO || skillTimer != 0f) ? isPreSkill : false;
 			isMove = (skillSlot != Constants.SKILL_SLOT_ONE && skillSlot != Constants.SKILL_SLOT_TWO || !(skillTimer < 0.3f)) ? isMove : false;
 			isPreSkillDirAction =
 				(skillSlot == Constants.SKILL_SLOT_ZERO && !playerEffect.CheckTremble() &&
-				isPreSkill && point.sqrMagnitude >= preSkillDragLength * preSkillDragLength &&
+				isPreSkill && playerToTouch.sqrMagnitude >= preSkillDragLength * preSkillDragLength &&
 				CheckCurrentAnimatorState("Idle"));
 			isPreSkillDirAction =
 				(skillSlot != Constants.SKILL_SLOT_TWO ||
 				playerEffect.CheckTremble() ||
 				!isPreSkill ||
-				!(point.sqrMagnitude < preSkillDragLength * preSkillDragLength) || !CheckCurrentAnimatorState("Idle")) ?
+				!(playerToTouch.sqrMagnitude < preSkillDragLength * preSkillDragLength) || !CheckCurrentAnimatorState("Idle")) ?
 				isPreSkillDirAction : true;
 		}
 		else if (Input.GetMouseButtonUp(0))
