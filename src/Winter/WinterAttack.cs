@@ -120,9 +120,9 @@ public class WinterAttack : NetworkBehaviour, IPlayerAttack
             return;
         }
 
-        GargoyleCure targetGago = targetGO.GetComponent<GargoyleCure>();
-        AIGargoyleCure targetAIGago = targetGO.GetComponent<AIGargoyleCure>();
-        if ((targetGago != null && targetGago.CheckCure()) || (targetAIGago != null && targetAIGago.CheckCure()))
+        GargoyleCure targetGargoyleCure = targetGO.GetComponent<GargoyleCure>();
+        AIGargoyleCure targetAIGargoyleCure = targetGO.GetComponent<AIGargoyleCure>();
+        if ((targetGargoyleCure != null && targetGargoyleCure.CheckCure()) || (targetAIGargoyleCure != null && targetAIGargoyleCure.CheckCure()))
         {
             return;
         }
@@ -131,15 +131,15 @@ public class WinterAttack : NetworkBehaviour, IPlayerAttack
         AIHealth targetAIHealth = targetGO.GetComponent<AIHealth>();
 
         int finalDamage = attackDamage;
-        GargoyleEvolve targetGaEvolve = targetGO.GetComponent<GargoyleEvolve>();
-        AIGargoyleEvolve targetAIGaEvolve = targetGO.GetComponent<AIGargoyleEvolve>();
-        if (targetGaEvolve != null)
+        GargoyleEvolve targetGargoyleEvolve = targetGO.GetComponent<GargoyleEvolve>();
+        AIGargoyleEvolve targetAIGargoyleEvolve = targetGO.GetComponent<AIGargoyleEvolve>();
+        if (targetGargoyleEvolve != null)
         {
-            finalDamage = targetGaEvolve.CheckGetEvolveDamage(true, attackDamage);
+            finalDamage = targetGargoyleEvolve.CheckGetEvolveDamage(true, attackDamage);
         }
-        else if (targetAIGaEvolve != null)
+        else if (targetAIGargoyleEvolve != null)
         {
-            finalDamage = targetAIGaEvolve.CheckGetEvolveDamage(true, attackDamage);
+            finalDamage = targetAIGargoyleEvolve.CheckGetEvolveDamage(true, attackDamage);
         }
 
         if (targetHealth != null && targetHealth.TakeDamage(finalDamage))

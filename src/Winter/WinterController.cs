@@ -125,10 +125,10 @@ public class WinterController : NetworkBehaviour
         else if (Input.GetMouseButtonUp(0))
         {
             Vector3 hitPoint = GetTouchPosition();
-            bool isMINTarget = winterAttack.CheckTargetAttack();
+            bool isCheckAttack = winterAttack.CheckTargetAttack();
 
-            playerToTouch = !isPreSkill && isMINTarget ? GetPlayerToTouchTarget(hitPoint) : playerToTouch;
-            isAttack = (!isPreSkill && isMINTarget && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")));
+            playerToTouch = !isPreSkill && isCheckAttack ? GetPlayerToTouchTarget(hitPoint) : playerToTouch;
+            isAttack = (!isPreSkill && isCheckAttack && (CheckCurrentAnimatorState("Idle") || CheckCurrentAnimatorState("Move")));
 
             skillTimer = ((skillSlot == Constants.SKILL_SLOT_ZERO || skillSlot == Constants.SKILL_SLOT_ONE) && !playerEffect.CheckTremble() && isPreSkill
                 && GetPlayerToTouch(hitPoint).sqrMagnitude >= (preSkillDragLength * preSkillDragLength)

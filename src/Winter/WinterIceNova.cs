@@ -70,16 +70,16 @@ public class WinterIceNova : NetworkBehaviour
                 PlayerHealth targetHealth = targetGo.GetComponent<PlayerHealth>();
                 AIHealth targetAIHealth = targetGo.GetComponent<AIHealth>();
 
-                int finDamage = iceNovaDamage;
-                GargoyleEvolve targetGaEvolve = targetGo.GetComponent<GargoyleEvolve>();
-                AIGargoyleEvolve targetAIGaEvolve = targetGo.GetComponent<AIGargoyleEvolve>();
-                if (targetGaEvolve != null)
+                int finalDamage = iceNovaDamage;
+                GargoyleEvolve targetGargoyleEvolve = targetGo.GetComponent<GargoyleEvolve>();
+                AIGargoyleEvolve targetAIGargoyleEvolve = targetGo.GetComponent<AIGargoyleEvolve>();
+                if (targetGargoyleEvolve != null)
                 {
-                    finDamage = targetGaEvolve.CheckGetEvolveDamage(false, iceNovaDamage);
+                    finalDamage = targetGargoyleEvolve.CheckGetEvolveDamage(false, iceNovaDamage);
                 }
-                else if (targetAIGaEvolve != null)
+                else if (targetAIGargoyleEvolve != null)
                 {
-                    finDamage = targetAIGaEvolve.CheckGetEvolveDamage(false, iceNovaDamage);
+                    finalDamage = targetAIGargoyleEvolve.CheckGetEvolveDamage(false, iceNovaDamage);
                 }
 
                 if (targetHealth != null)
@@ -87,7 +87,7 @@ public class WinterIceNova : NetworkBehaviour
                     WarriorBlock targetWarBlock = targetGo.GetComponent<WarriorBlock>();
                     if (targetWarBlock == null || !targetWarBlock.CheckBlocking(transform.position))
                     {
-                        if (targetHealth.TakeDamage(finDamage))
+                        if (targetHealth.TakeDamage(finalDamage))
                         {
                             GetComponent<PlayerScore>().AddKill();
                         }
@@ -102,7 +102,7 @@ public class WinterIceNova : NetworkBehaviour
                     WarriorBlock targetWarBlock = targetGo.GetComponent<WarriorBlock>();
                     if (targetWarBlock == null || !targetWarBlock.CheckBlocking(transform.position))
                     {
-                        if (targetAIHealth.TakeDamage(finDamage))
+                        if (targetAIHealth.TakeDamage(finalDamage))
                         {
                             GetComponent<PlayerScore>().AddKill();
                         }

@@ -32,10 +32,10 @@ public class WinterIceSpike : NetworkBehaviour
     void CmdCastIceSpike()
     {
         GameObject goIceSpike = Instantiate(iceSpike, shootPoint.position, shootPoint.rotation) as GameObject;
-        IceSpike isIceSpike = goIceSpike.GetComponent<IceSpike>();
+        IceSpike iceSpikeScript = goIceSpike.GetComponent<IceSpike>();
         Rigidbody rbGoIceSpike = goIceSpike.GetComponent<Rigidbody>();
 
-        isIceSpike.SetOwner(transform.name);
+        iceSpikeScript.SetOwner(transform.name);
         rbGoIceSpike.velocity = attackForce * shootPoint.forward;
 
         NetworkServer.Spawn(goIceSpike);
