@@ -38,9 +38,9 @@ public class WizardBalls : NetworkBehaviour
         }
     }
 
-    private void OnAmmoHook(int num)
+    private void OnAmmoHook(int newAmmo)
     {
-        ammo = num;
+        ammo = newAmmo;
         CheckWizardBalls();
     }
 

@@ -34,10 +34,10 @@ public class WizardWizWard : NetworkBehaviour
     private void CmdWizWardCast()
     {
         GameObject wizWard = Instantiate(wizWardInstance, transform.position, transform.rotation) as GameObject;
-        WizWard wiz = wizWard.GetComponent<WizWard>();
-        wiz.SetOwner(transform.name);
+        WizWard wizWardScript = wizWard.GetComponent<WizWard>();
+        wizWardScript.SetOwner(transform.name);
         NetworkServer.Spawn(wizWard);
-        wiz.SetWizWard(wizardBalls.GetAmmo(), transform.name);
+        wizWardScript.SetWizWard(wizardBalls.GetAmmo(), transform.name);
         wizardBalls.ConsumeAmmo(true);
 
         RpcWizWardCast();
