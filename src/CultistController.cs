@@ -25,7 +25,7 @@ public class CultistController : NetworkBehaviour
     private float holdTimer; //timer of hold
     private float holdTargetTouchTime;
     private int groundMask; //ground layer mask
-    private bool isPreSkill; //is preskill already excuted
+    private bool isPreSkill; //is preskill already executed
     private bool isTargetTouch;
 
     public override void PreStartClient()
@@ -98,7 +98,7 @@ public class CultistController : NetworkBehaviour
         //if player is stunned or dead
         if (playerEffect.CheckStun() || playerEffect.CheckDead())
         {
-            isPreSkill = false; //preskill is not excuted
+            isPreSkill = false; //preskill is not executed
             isTargetTouch = false;
             return; //get out
         }
@@ -132,7 +132,7 @@ public class CultistController : NetworkBehaviour
                 skillTimer = 0.0f; //initialize skill timer
             }
 
-            isPreSkill = skillTimer == 0 ? false : isPreSkill; //check preskill is already excuted or not
+            isPreSkill = skillTimer == 0 ? false : isPreSkill; //check preskill is already executed or not
 
             isMove = skillTimer >= 0.3f ? isMove : false;
         }
