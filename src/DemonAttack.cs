@@ -42,24 +42,24 @@ public class DemonAttack : NetworkBehaviour
             return;
         }
 
-        Collider[] hitColliers = Physics.OverlapSphere(transform.position, attackRadius);
-        for (int i = 0; i < hitColliers.Length; i++)
+        Collider[] hitColliders = Physics.OverlapSphere(transform.position, attackRadius);
+        for (int i = 0; i < hitColliders.Length; i++)
         {
-            if (hitColliers[i].gameObject == gameObject)
+            if (hitColliders[i].gameObject == gameObject)
             {
                 continue;
             }
 
-            Vector3 directionVec = hitColliers[i].transform.position - transform.position;
+            Vector3 directionVec = hitColliders[i].transform.position - transform.position;
             if (Vector3.Angle(transform.forward, directionVec) < attackAngle / 2)
             {
-                if (hitColliers[i].CompareTag("Player"))
+                if (hitColliders[i].CompareTag("Player"))
                 {                    
-                    CmdDemonHit(hitColliers[i].name);
+                    CmdDemonHit(hitColliders[i].name);
                 }
-                else if (hitColliers[i].CompareTag("Monster"))
+                else if (hitColliders[i].CompareTag("Monster"))
                 {
-                    CmdCheckSummons(hitColliers[i].name);
+                    CmdCheckSummons(hitColliders[i].name);
                 }
             }
         }
@@ -92,15 +92,15 @@ public class DemonAttack : NetworkBehaviour
         }
         else if (enemy.GetComponent<PlantGuard>() != null)
         {
-            enemy.GetComponent<PlantGuard>().SetExpired(1);
+            enemy.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (enemy.GetComponent<WolfGuard>() != null)
         {
-            enemy.GetComponent<WolfGuard>().SetExpired(1);
+            enemy.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (enemy.GetComponent<BearGuard>() != null)
         {
-            enemy.GetComponent<BearGuard>().SetExpired(1);
+            enemy.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
     }
 
@@ -185,15 +185,15 @@ public class DemonAttack : NetworkBehaviour
             return false;
         }
 
-        Collider[] hitColliers = Physics.OverlapSphere(transform.position, attackRadius);
-        for (int i = 0; i < hitColliers.Length; i++)
+        Collider[] hitColliders = Physics.OverlapSphere(transform.position, attackRadius);
+        for (int i = 0; i < hitColliders.Length; i++)
         {
-            if (hitColliers[i].gameObject != enemy || enemy == gameObject)
+            if (hitColliders[i].gameObject != enemy || enemy == gameObject)
             {
                 continue;
             }
 
-            Vector3 directionVec = hitColliers[i].transform.position - transform.position;
+            Vector3 directionVec = hitColliders[i].transform.position - transform.position;
             if (Vector3.Angle(transform.forward, directionVec) < attackAngle / 2)
             {
                 return true;
@@ -209,18 +209,18 @@ public class DemonAttack : NetworkBehaviour
 
     public bool CheckTargetAttack()
     {
-        Collider[] hitColliers = Physics.OverlapSphere(transform.position, attackRadius);
-        for (int i = 0; i < hitColliers.Length; i++)
+        Collider[] hitColliders = Physics.OverlapSphere(transform.position, attackRadius);
+        for (int i = 0; i < hitColliders.Length; i++)
         {
-            if (hitColliers[i].gameObject == gameObject)
+            if (hitColliders[i].gameObject == gameObject)
             {
                 continue;
             }
 
-            Vector3 directionVec = hitColliers[i].transform.position - transform.position;
+            Vector3 directionVec = hitColliders[i].transform.position - transform.position;
             if (Vector3.Angle(transform.forward, directionVec) < attackAngle / 2)
             {
-                if (hitColliers[i].CompareTag("Player") || hitColliers[i].CompareTag("Monster"))
+                if (hitColliders[i].CompareTag("Player") || hitColliders[i].CompareTag("Monster"))
                 {
                     return true;
                 }
