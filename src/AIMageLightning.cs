@@ -75,7 +75,7 @@ public class AIMageLightning : NetworkBehaviour {
     // Check Lightning
     private void CheckLightning() {
         // Not yet
-        if (aiEffect.CheckDead() == true || aiSkill.GetSkillSlot() != 1 || aiMotion.GetAIBehavior() == AIBehavior.Patrol) {
+        if (aiEffect.CheckDead() == true || aiSkill.GetSkillSlot() != (int)AIMageSkillSlot.LIGHTNING || aiMotion.GetAIBehavior() == AIBehavior.Patrol) {
             if (IsInvoking("CheckLightning") == true) {
                 CancelInvoke("CheckLightning");
             }
@@ -177,7 +177,7 @@ public class AIMageLightning : NetworkBehaviour {
     private void Lightning() {
         // Clear target
         if (lightningPrimaryTargetClient == null) {
-            if (isServer == true && aiSkill.GetSkillSlot() == 1 && aiMotion.GetAIBehavior() == AIBehavior.Cast) {
+            if (isServer == true && aiSkill.GetSkillSlot() == (int)AIMageSkillSlot.LIGHTNING && aiMotion.GetAIBehavior() == AIBehavior.Cast) {
                 // Clear effect
                 SetLightningOver();
             }
@@ -259,7 +259,7 @@ public class AIMageLightning : NetworkBehaviour {
 
 #region Lightning Client
     private void CheckLightningInterrupt() {
-        if (aiSkill.GetSkillSlot() == 1 && aiMotion.GetAIBehavior() == AIBehavior.Cast) {
+        if (aiSkill.GetSkillSlot() == (int)AIMageSkillSlot.LIGHTNING && aiMotion.GetAIBehavior() == AIBehavior.Cast) {
             skillTimer = 0;
             if (aiEffect.CheckTremble() == true) {
                 SetLightningOver();

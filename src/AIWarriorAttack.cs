@@ -160,11 +160,11 @@ public class AIWarriorAttack : NetworkBehaviour
         {
             int activeSkillSlot = aiSkill.GetSkillSlot();
 
-            if (activeSkillSlot == 0)
+            if (activeSkillSlot == Constants.SKILL_SLOT_ZERO)
             {
                 aiWarriorCharge.CheckCastCharge(playerSpot);
             }
-            else if (activeSkillSlot == 1)
+            else if (activeSkillSlot == Constants.SKILL_SLOT_ONE)
             {
                 aiWarriorRoar.CheckCastRoar(playerSpot);
             }

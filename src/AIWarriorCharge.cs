@@ -120,7 +120,7 @@ public class AIWarriorCharge : NetworkBehaviour
 
     private void CheckCharge()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol || targetSpot == null)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO || aiMotion.GetAIBehavior() == AIBehavior.Patrol || targetSpot == null)
         {
             if (IsInvoking("CheckCharge"))
                 CancelInvoke("CheckCharge");

@@ -137,13 +137,13 @@ public class AIWerewolfAttack : NetworkBehaviour
 		{
 			int skillSlot = aiSkill.GetSkillSlot();
 
-			if (skillSlot == 0) 
+			if (skillSlot == Constants.SKILL_SLOT_ZERO) 
 			{
 				aiWerewolfForwardAttack.CheckCastForwardAttack(playerSpot);
-			} else if (skillSlot == 1) 
+			} else if (skillSlot == Constants.SKILL_SLOT_ONE) 
 			{
 				aiWerewolfDodgeAttack.CheckCastDodgeAttack(playerSpot);
-			} else if (skillSlot == 2) 
+			} else if (skillSlot == Constants.SKILL_SLOT_TWO) 
 			{
 				aiWerewolfHowl.CheckCastHowl(playerSpot);
 			}

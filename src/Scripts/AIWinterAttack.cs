@@ -120,11 +120,11 @@ public class AIWinterAttack : NetworkBehaviour
 		if (playerSpot.CompareTag("Player"))
 		{
 			int slot = aiSkill.GetSkillSlot();
-			if (slot == 0)
+			if (slot == Constants.SKILL_SLOT_ZERO)
 				aiWinterIceSpike.CheckCastIceSpike(playerSpot);
-			else if (slot == 1)
+			else if (slot == Constants.SKILL_SLOT_ONE)
 				aiWinterIceBarrier.CheckCastIceBarrier(playerSpot);
-			else if (slot == 2)
+			else if (slot == Constants.SKILL_SLOT_TWO)
 				aiWinterIceNova.CheckCastIceNova(playerSpot);
 		}
 	}

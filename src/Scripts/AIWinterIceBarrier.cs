@@ -70,7 +70,7 @@ public class AIWinterIceBarrier : NetworkBehaviour
 
 	private void CheckIceBarrier()
 	{
-		if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+		if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
 		{
 			if (IsInvoking("CheckIceBarrier"))
 				CancelInvoke("CheckIceBarrier");

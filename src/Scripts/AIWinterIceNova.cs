@@ -51,7 +51,7 @@ public class AIWinterIceNova : NetworkBehaviour
 
 	private void CheckIceNova()
 	{
-		if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+		if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
 		{
 			if (IsInvoking("CheckIceNova"))
 				CancelInvoke("CheckIceNova");

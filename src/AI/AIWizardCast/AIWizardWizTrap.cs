@@ -47,7 +47,7 @@ public class AIWizardWizTrap : NetworkBehaviour
 
     void CheckWizTrap()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO)
         {
             if (IsInvoking("CheckWizTrap"))
                 CancelInvoke("CheckWizTrap");

@@ -46,7 +46,7 @@ public class AIWizardWizWard : NetworkBehaviour
 
     void CheckWizWard()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckWizWard"))
                 CancelInvoke("CheckWizWard");

@@ -100,7 +100,7 @@ public class AIWerewolfDodgeAttack : NetworkBehaviour
     void CheckDodgeAttack()
     {
         // 如果死亡或為巡邏或技能攻擊栏位不相符時
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             // 如果為反覆呼叫時
             if (IsInvoking("CheckDodgeAttack"))

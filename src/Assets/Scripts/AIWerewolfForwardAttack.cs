@@ -99,7 +99,7 @@ public class AIWerewolfForwardAttack : NetworkBehaviour
     void CheckForwardAttack()
     {
         // 如果死亡或為巡邏或技能攻擊栏位不相符或目標已不存在時
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol || targetSpot == null)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO || aiMotion.GetAIBehavior() == AIBehavior.Patrol || targetSpot == null)
         {
             // 如果為反覆呼叫時
             if (IsInvoking("CheckForwardAttack"))

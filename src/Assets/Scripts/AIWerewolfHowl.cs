@@ -56,7 +56,7 @@ public class AIWerewolfHowl : NetworkBehaviour
     void CheckHowl()
     {
         // 如果死亡或為巡邏或技能攻擊栏位不相符時
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             // 如果為反覆呼叫時
             if (IsInvoking("CheckHowl"))

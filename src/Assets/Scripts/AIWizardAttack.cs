@@ -129,11 +129,11 @@ public class AIWizardAttack : NetworkBehaviour
         if (playerSpot.CompareTag("Player"))
         {
             int sl = aiSkill.GetSkillSlot();
-            if (sl == 0)
+            if (sl == Constants.SKILL_SLOT_ZERO)
                 aiWizardScatterAttack.CheckCastScatterAttack(playerSpot);
-            else if (sl == 1)
+            else if (sl == Constants.SKILL_SLOT_ONE)
                 aiWizardWizWard.CheckCastWizWard();
-            else if (sl == 2)
+            else if (sl == Constants.SKILL_SLOT_TWO)
                 aiWizardWizTrap.CheckCastWizTrap();
         }
     }

@@ -53,7 +53,7 @@ public class AIWizardScatterAttack : NetworkBehaviour
 
     void CheckScatterAttack()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckScatterAttack"))
                 CancelInvoke("CheckScatterAttack");

@@ -38,7 +38,7 @@ public class AIWarriorCounter : NetworkBehaviour {
 
 	// 檢查施放反擊
 	public void CheckCastCounter (GameObject counterGO) {
-		if (aiEffect.CheckDead () || aiSkill.GetSkillSlot () != 2 || aiMotion.GetAIBehavior () != AIBehavior.Attack || skillTimer < counterInterval || aiEffect.CheckTremble () || aiEffect.CheckStun () || CheckCurrentAnimatorState ("Counter")) {
+		if (aiEffect.CheckDead () || aiSkill.GetSkillSlot () != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior () != AIBehavior.Attack || skillTimer < counterInterval || aiEffect.CheckTremble () || aiEffect.CheckStun () || CheckCurrentAnimatorState ("Counter")) {
 			return;
 		}
 

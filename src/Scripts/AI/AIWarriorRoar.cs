@@ -50,7 +50,7 @@ public class AIWarriorRoar : NetworkBehaviour {
 
 	// 檢查怒吼
 	private void CheckRoar () {
-		if (aiEffect.CheckDead () || aiSkill.GetSkillSlot () != 1 || aiMotion.GetAIBehavior () == AIBehavior.Patrol) {
+		if (aiEffect.CheckDead () || aiSkill.GetSkillSlot () != Constants.SKILL_SLOT_ONE || aiMotion.GetAIBehavior () == AIBehavior.Patrol) {
 			if (IsInvoking ("CheckRoar")) {
 				CancelInvoke ("CheckRoar"); // 取消呼叫
 			}

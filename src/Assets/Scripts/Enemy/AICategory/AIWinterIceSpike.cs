@@ -74,7 +74,7 @@ public class AIWinterIceSpike : NetworkBehaviour
 
     void CheckIceSpike()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckIceSpike"))
                 CancelInvoke("CheckIceSpike");

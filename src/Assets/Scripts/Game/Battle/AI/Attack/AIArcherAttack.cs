@@ -118,15 +118,15 @@ public class AIArcherAttack : NetworkBehaviour
 		if (playerSpot.CompareTag("Player"))
 		{
 			int slot = aiSkill.GetSkillSlot();
-			if (slot == 0)
+			if (slot == Constants.SKILL_SLOT_ZERO)
 			{
 				aiArcherMultiAttack.CheckCastMultiAttack(playerSpot);
 			}
-			else if (slot == 1)
+			else if (slot == Constants.SKILL_SLOT_ONE)
 			{
 				aiArcherDeadAim.CheckCastDeadAim(playerSpot);
 			}
-			else if (slot == 2)
+			else if (slot == Constants.SKILL_SLOT_TWO)
 			{
 				aiArcherVenomousAttack.CheckCastVenomousAttack(playerSpot);
 			}

@@ -73,7 +73,7 @@ public class AIArcherDeadAim : NetworkBehaviour
     // 定期检查是否施放致命瞄准
     void CheckDeadAim()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckDeadAim"))
             {

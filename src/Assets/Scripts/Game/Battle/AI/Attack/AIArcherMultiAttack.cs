@@ -73,7 +73,7 @@ public class AIArcherMultiAttack : NetworkBehaviour
     // 定期检查是否施放多重射击
     void CheckMultiAttack()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckMultiAttack"))
             {

@@ -73,7 +73,7 @@ public class AIArcherVenomousAttack : NetworkBehaviour
     // 定期检查是否施放剧毒射击
     void CheckVenomousAttack()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckVenomousAttack"))
             {
