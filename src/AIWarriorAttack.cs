@@ -267,11 +267,11 @@ public class AIWarriorAttack : NetworkBehaviour
                         else if(attackZone[i].GetComponent<JokerDuplication>() != null)
                             attackZone[i].GetComponent<JokerDuplication>().SetExpired();
                         else if (attackZone[i].GetComponent<PlantGuard>() != null)
-                            attackZone[i].GetComponent<PlantGuard>().SetExpired(1);
+                            attackZone[i].GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                         else if (attackZone[i].GetComponent<WolfGuard>() != null)
-                            attackZone[i].GetComponent<WolfGuard>().SetExpired(1);
+                            attackZone[i].GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                         else if (attackZone[i].GetComponent<BearGuard>() != null)
-                            attackZone[i].GetComponent<BearGuard>().SetExpired(1);
+                            attackZone[i].GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                     }
                 }
             }           

@@ -214,11 +214,11 @@ public class AIWinterAttack : NetworkBehaviour
 		else if (jokerDuplication != null)
 			jokerDuplication.SetExpired();
 		else if (plantGuard != null)
-			plantGuard.SetExpired(1);
+			plantGuard.SetExpired((int)EnumSet.SummonChange.CHANGE);
 		else if (wolfGuard != null)
-			wolfGuard.SetExpired(1);
+			wolfGuard.SetExpired((int)EnumSet.SummonChange.CHANGE);
 		else if (bearGuard != null)
-			bearGuard.SetExpired(1);
+			bearGuard.SetExpired((int)EnumSet.SummonChange.CHANGE);
 	}
 
 	private void WinterHitDamage(GameObject takeDamagePlayer)

@@ -184,17 +184,17 @@ public class AIWinterIceNova : NetworkBehaviour
 				else if (hitGO.GetComponent<PlantGuard>() != null)
 				{
 					PlantGuard plantGuard = hitGO.GetComponent<PlantGuard>();
-					plantGuard.SetExpired(1);
+					plantGuard.SetExpired((int)EnumSet.SummonChange.CHANGE);
 				}
 				else if (hitGO.GetComponent<WolfGuard>() != null)
 				{
 					WolfGuard wolfGuard = hitGO.GetComponent<WolfGuard>();
-					wolfGuard.SetExpired(1);
+					wolfGuard.SetExpired((int)EnumSet.SummonChange.CHANGE);
 				}
 				else if (hitGO.GetComponent<BearGuard>() != null)
 				{
 					BearGuard bearGuard = hitGO.GetComponent<BearGuard>();
-					bearGuard.SetExpired(1);
+					bearGuard.SetExpired((int)EnumSet.SummonChange.CHANGE);
 				}
 				else if (hitGO.GetComponent<IceSpike>() != null &&
 				         hitGO.GetComponent<IceSpike>().GetOwner() != transform.name)

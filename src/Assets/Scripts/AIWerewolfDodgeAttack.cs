@@ -185,13 +185,13 @@ public class AIWerewolfDodgeAttack : NetworkBehaviour
             checkObj.GetComponent<JokerDuplication>().SetExpired();
         // 判斷碰撞到目標物為植物守衛時
         else if (checkObj.GetComponent<PlantGuard>() != null)
-            checkObj.GetComponent<PlantGuard>().SetExpired(1);
+            checkObj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         // 判斷碰撞到目標物為森狼守護時
         else if (checkObj.GetComponent<WolfGuard>() != null)
-            checkObj.GetComponent<WolfGuard>().SetExpired(1);
+            checkObj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         // 判斷碰撞到目標物為熊衛時
         else if (checkObj.GetComponent<BearGuard>() != null)
-            checkObj.GetComponent<BearGuard>().SetExpired(1);
+            checkObj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
     }
 
     // 閃避攻擊造成傷害

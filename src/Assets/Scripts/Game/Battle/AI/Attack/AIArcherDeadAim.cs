@@ -204,15 +204,15 @@ public class AIArcherDeadAim : NetworkBehaviour
             }
             else if (obj.GetComponent<PlantGuard>() != null)
             {
-                obj.GetComponent<PlantGuard>().SetExpired(1);
+                obj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (obj.GetComponent<WolfGuard>() != null)
             {
-                obj.GetComponent<WolfGuard>().SetExpired(1);
+                obj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (obj.GetComponent<BearGuard>() != null)
             {
-                obj.GetComponent<BearGuard>().SetExpired(1);
+                obj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (obj.GetComponent<IceSpike>() != null)
             {
