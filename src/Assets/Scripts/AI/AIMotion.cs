@@ -28,7 +28,7 @@ public class AIMotion : NetworkBehaviour
     // 导航的默认移动速度
     float defaultSpeed;
     // 导航是否已经停止
-    bool isNavMeshAgentStoped;
+    bool isNavMeshAgentStopped;
     // 是否处于攻击动画中
     bool isAttack;
     // 是否处于冲锋中
@@ -69,7 +69,7 @@ public class AIMotion : NetworkBehaviour
 
         aiBehavior = AIBehavior.Patrol;
         defaultSpeed = navMeshAgent.speed;
-        isNavMeshAgentStoped = false;
+        isNavMeshAgentStopped = false;
         isAttack = false;
         isCharge = false;
         isBackStab = false;
@@ -112,7 +112,7 @@ public class AIMotion : NetworkBehaviour
 
         CalcVenomous();
 
-        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStoped;
+        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStopped;
         Animating(isMove);
     }
 
@@ -150,10 +150,10 @@ public class AIMotion : NetworkBehaviour
     // 停止导航
     public void StopNavMeshAgent()
     {
-        if (!isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (!isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Stop();
-            isNavMeshAgentStoped = true;
+            isNavMeshAgentStopped = true;
         }
     }
 
@@ -165,10 +165,10 @@ public class AIMotion : NetworkBehaviour
             return;
         }
 
-        if (isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Resume();
-            isNavMeshAgentStoped = false;
+            isNavMeshAgentStopped = false;
         }
     }
 
@@ -314,11 +314,11 @@ public class AIMotion : NetworkBehaviour
             string owner = aiEffect.GetVenomousOwner();
             if (aiHealth.TakeDamage(damage) && owner != string.Empty && transform.name != owner)
             {
-                GameObject porter = GameObject.Find(owner);
-                if (porter != null)
+                GameObject ownerObject = GameObject.Find(owner);
+                if (ownerObject != null)
                 {
-                    PlayerScore playerScore = porter.GetComponent<PlayerScore>();
-                    AIScore aiScore = porter.GetComponent<AIScore>();
+                    PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+                    AIScore aiScore = ownerObject.GetComponent<AIScore>();
                     if (playerScore != null)
                     {
                         playerScore.AddKill();

@@ -17,8 +17,8 @@ public class AIScore : NetworkBehaviour
     }
 
     // 增加拾取的金币
-    public void AddGold(int num)
+    public void AddGold(int amount)
     {
-        gold += num;
+        gold += amount;
     }
 }
