@@ -200,7 +200,7 @@ public class AIWarriorAttack : NetworkBehaviour
         return networkAnimator.animator.GetCurrentAnimatorStateInfo (0).IsName (name);
     }
 	
-    // Trigger Animaton
+    // Trigger Animation
     private void Animating ()
     {
         networkAnimator.SetTrigger ("IsAttacking");
@@ -318,7 +318,7 @@ public class AIWarriorAttack : NetworkBehaviour
 
     private bool CheckSummonsIgnore()
     {
-        bool isExpired = false;
+        bool isIgnore = false;
         QuakeTotem quakeTotem = playerSpot.GetComponent<QuakeTotem>();
         FireTotem fireTotem = playerSpot.GetComponent<FireTotem>();
         ShockTotem shockTotem = playerSpot.GetComponent<ShockTotem>();
@@ -329,33 +329,33 @@ public class AIWarriorAttack : NetworkBehaviour
 
         if (quakeTotem != null)
         {
-            isExpired = quakeTotem.GetExpired() || (quakeTotem.GetOwner() == gameObject.name);
+            isIgnore = quakeTotem.GetExpired() || (quakeTotem.GetOwner() == gameObject.name);
         }
         else if (fireTotem != null)
         {
-            isExpired = fireTotem.GetExpired() || (fireTotem.GetOwner() == gameObject.name);
+            isIgnore = fireTotem.GetExpired() || (fireTotem.GetOwner() == gameObject.name);
         }
         else if (shockTotem != null)
         {
-            isExpired = shockTotem.GetExpired() || (shockTotem.GetOwner() == gameObject.name);
+            isIgnore = shockTotem.GetExpired() || (shockTotem.GetOwner() == gameObject.name);
         }
         else if (jokerDuplication != null)
         {
-            isExpired = jokerDuplication.GetExpired() || (jokerDuplication.GetOwner() == gameObject.name);
+            isIgnore = jokerDuplication.GetExpired() || (jokerDuplication.GetOwner() == gameObject.name);
         }
         else if (plantGuard != null)
         {
-            isExpired = plantGuard.GetExpired() || (plantGuard.GetOwner() == gameObject.name);
+            isIgnore = plantGuard.GetExpired() || (plantGuard.GetOwner() == gameObject.name);
         }
         else if (wolfGuard != null)
         {
-            isExpired = wolfGuard.GetExpired() || (wolfGuard.GetOwner() == gameObject.name);
+            isIgnore = wolfGuard.GetExpired() || (wolfGuard.GetOwner() == gameObject.name);
         }
         else if (bearGuard != null)
         {
-            isExpired = bearGuard.GetExpired() || (bearGuard.GetOwner() == gameObject.name);
+            isIgnore = bearGuard.GetExpired() || (bearGuard.GetOwner() == gameObject.name);
         }
 
-        return isExpired;
+        return isIgnore;
     }
 }

@@ -203,20 +203,20 @@ public class AIWarriorCharge : NetworkBehaviour
 
     private void CalcChargeVenomous()
     {
-        int checkVenomous = aiEffect.CheckVenomous(maxChargeSpeed * Time.deltaTime);
+        int venomousDamage = aiEffect.CheckVenomous(maxChargeSpeed * Time.deltaTime);
 
-        if (checkVenomous > 0)
+        if (venomousDamage > 0)
         {
             string owner = aiEffect.GetVenomousOwner();
 
-            if (GetComponent<AIHealth>().TakeDamage(checkVenomous) && owner != string.Empty && transform.name != owner)
+            if (GetComponent<AIHealth>().TakeDamage(venomousDamage) && owner != string.Empty && transform.name != owner)
             {
-                GameObject porter = GameObject.Find(owner);
+                GameObject ownerObject = GameObject.Find(owner);
 
-                if (porter != null)
+                if (ownerObject != null)
                 {
-                    PlayerScore playerScore = porter.GetComponent<PlayerScore>();
-                    AIScore aiScore = porter.GetComponent<AIScore>();
+                    PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+                    AIScore aiScore = ownerObject.GetComponent<AIScore>();
 
                     if (playerScore != null)
                         playerScore.AddKill();
