@@ -122,12 +122,12 @@ public class AIWerewolfDodgeAttack : NetworkBehaviour
             skillTimer = 0f;                                    // 技能計時器歸零
             aiMotion.StopNavMeshAgent();                        // 停止自動移動
             aiMotion.SetAIBehavior(AIBehavior.Cast);            // 設定施法
-            Vector3 dTarget = targetSpot.transform.position - transform.position;   // 攻擊方向
+            Vector3 targetDirection = targetSpot.transform.position - transform.position;   // 攻擊方向
 
             // 如果沒有挫行時
             if (!aiEffect.CheckCramp())
             {
-                transform.rotation = Quaternion.LookRotation(dTarget);   // 朝著攻擊方向看
+                transform.rotation = Quaternion.LookRotation(targetDirection);   // 朝著攻擊方向看
             }
 
             networkAnimator.SetTrigger("IsDodgeAttacking");     // 設定為閃避攻擊動畫
@@ -269,12 +269,12 @@ public class AIWerewolfDodgeAttack : NetworkBehaviour
     // 檢查閃避攻擊目標者
     bool CheckDodgeAttackTarget()
     {
-        Animator targetSpotState = targetSpot.GetComponent<Animator>();
+        Animator targetAnimator = targetSpot.GetComponent<Animator>();
 
-        string getTargetName = targetSpotState.runtimeAnimatorController.name;
-        if (getTargetName == "Warrior" || getTargetName == "Assassin" || getTargetName == "Orge" ||
-            getTargetName == "Demon" || getTargetName == "Cultist" || getTargetName == "Alchemist" ||
-            getTargetName == "Werewolf" || getTargetName == "Gargoyle" || getTargetName == "Winter")
+        string targetName = targetAnimator.runtimeAnimatorController.name;
+        if (targetName == "Warrior" || targetName == "Assassin" || targetName == "Orge" ||
+            targetName == "Demon" || targetName == "Cultist" || targetName == "Alchemist" ||
+            targetName == "Werewolf" || targetName == "Gargoyle" || targetName == "Winter")
         {
             return true;
         }

@@ -73,8 +73,8 @@ public class AIWerewolfHowl : NetworkBehaviour
             return;
         }
 
-        float disXYZ = Vector3.SqrMagnitude(targetSpot.transform.position - transform.position);
-        if (disXYZ < howlRadius * howlRadius)
+        float sqrDistance = Vector3.SqrMagnitude(targetSpot.transform.position - transform.position);
+        if (sqrDistance < howlRadius * howlRadius)
         {
             skillTimer = 0f;                            // 技能計時器歸零
             aiMotion.StopNavMeshAgent();                // 停止自動移動
@@ -122,12 +122,12 @@ public class AIWerewolfHowl : NetworkBehaviour
         if (target == null)
             return;
 
-        Rigidbody tRigid = target.GetComponent<Rigidbody>();        // 取得目標剛體
+        Rigidbody targetRigidbody = target.GetComponent<Rigidbody>();        // 取得目標剛體
 
-        if (tRigid != null)
+        if (targetRigidbody != null)
         {
-            Vector3 dtHowlSpot = transform.position - target.transform.position;    // 施法點方向
-            tRigid.AddForce(pullForce * dtHowlSpot.normalized);     // 往施法點拉近
+            Vector3 howlSpotDirection = transform.position - target.transform.position;    // 施法點方向
+            targetRigidbody.AddForce(pullForce * howlSpotDirection.normalized);     // 往施法點拉近
         }
     }
 }
