@@ -128,12 +128,12 @@ public class AIWizardAttack : NetworkBehaviour
 
         if (playerSpot.CompareTag("Player"))
         {
-            int sl = aiSkill.GetSkillSlot();
-            if (sl == Constants.SKILL_SLOT_ZERO)
+            int slot = aiSkill.GetSkillSlot();
+            if (slot == Constants.SKILL_SLOT_ZERO)
                 aiWizardScatterAttack.CheckCastScatterAttack(playerSpot);
-            else if (sl == Constants.SKILL_SLOT_ONE)
+            else if (slot == Constants.SKILL_SLOT_ONE)
                 aiWizardWizWard.CheckCastWizWard();
-            else if (sl == Constants.SKILL_SLOT_TWO)
+            else if (slot == Constants.SKILL_SLOT_TWO)
                 aiWizardWizTrap.CheckCastWizTrap();
         }
     }
@@ -305,31 +305,31 @@ public class AIWizardAttack : NetworkBehaviour
     // a little bit false, but this game isn't for fighting beings yet
     bool CheckSummonsIgnore()
     {
-        bool flag = false;
-        QuakeTotem qt = playerSpot.GetComponent<QuakeTotem>();
-        FireTotem ft = playerSpot.GetComponent<FireTotem>();
-        ShockTotem st = playerSpot.GetComponent<ShockTotem>();
-        JokerDuplication jd = playerSpot.GetComponent<JokerDuplication>();
-        PlantGuard pg = playerSpot.GetComponent<PlantGuard>();
-        WolfGuard wg = playerSpot.GetComponent<WolfGuard>();
-        BearGuard bg = playerSpot.GetComponent<BearGuard>();
+        bool isIgnore = false;
+        QuakeTotem quakeTotem = playerSpot.GetComponent<QuakeTotem>();
+        FireTotem fireTotem = playerSpot.GetComponent<FireTotem>();
+        ShockTotem shockTotem = playerSpot.GetComponent<ShockTotem>();
+        JokerDuplication jokerDuplication = playerSpot.GetComponent<JokerDuplication>();
+        PlantGuard plantGuard = playerSpot.GetComponent<PlantGuard>();
+        WolfGuard wolfGuard = playerSpot.GetComponent<WolfGuard>();
+        BearGuard bearGuard = playerSpot.GetComponent<BearGuard>();
 
-        if (qt != null)
-            flag = qt.GetExpired() || qt.GetOwner() == gameObject.name;
-        else if (ft != null)
-            flag = ft.GetExpired() || ft.GetOwner() == gameObject.name;
-        else if (st != null)
-            flag = st.GetExpired() || st.GetOwner() == gameObject.name;
-        else if (jd != null)
-            flag = jd.GetExpired() || jd.GetOwner() == gameObject.name;
-        else if (pg != null)
-            flag = pg.GetExpired() || pg.GetOwner() == gameObject.name;
-        else if (wg != null)
-            flag = wg.GetExpired() || wg.GetOwner() == gameObject.name;
-        else if (bg != null)
-            flag = bg.GetExpired() || bg.GetOwner() == gameObject.name;
+        if (quakeTotem != null)
+            isIgnore = quakeTotem.GetExpired() || quakeTotem.GetOwner() == gameObject.name;
+        else if (fireTotem != null)
+            isIgnore = fireTotem.GetExpired() || fireTotem.GetOwner() == gameObject.name;
+        else if (shockTotem != null)
+            isIgnore = shockTotem.GetExpired() || shockTotem.GetOwner() == gameObject.name;
+        else if (jokerDuplication != null)
+            isIgnore = jokerDuplication.GetExpired() || jokerDuplication.GetOwner() == gameObject.name;
+        else if (plantGuard != null)
+            isIgnore = plantGuard.GetExpired() || plantGuard.GetOwner() == gameObject.name;
+        else if (wolfGuard != null)
+            isIgnore = wolfGuard.GetExpired() || wolfGuard.GetOwner() == gameObject.name;
+        else if (bearGuard != null)
+            isIgnore = bearGuard.GetExpired() || bearGuard.GetOwner() == gameObject.name;
 
-        return flag;
+        return isIgnore;
     }
 
     void SetAmmoRemainNum()

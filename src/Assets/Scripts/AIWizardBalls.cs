@@ -37,9 +37,9 @@ public class AIWizardBalls : NetworkBehaviour
         }
     }
 
-    void OnAmmoHook(int num)
+    void OnAmmoHook(int newAmmo)
     {
-        ammo = num;
+        ammo = newAmmo;
         CheckWizardBalls();
     }
 

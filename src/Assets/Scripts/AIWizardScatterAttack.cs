@@ -97,10 +97,10 @@ public class AIWizardScatterAttack : NetworkBehaviour
     void ScatterShoot()
     {
         // here is for multiple spawn with many AI player instance per game
-        int num = aiWizardBalls.GetAmmo();
-        if (num % 2 == 0)
+        int ammo = aiWizardBalls.GetAmmo();
+        if (ammo % 2 == 0)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < ammo; i++)
             {
                 GameObject goWizBall = Instantiate(wizBallInstance, shootPointsEven[i].position, shootPointsEven[i].rotation) as GameObject;
                 WizBall wbWizBall = goWizBall.GetComponent<WizBall>();
@@ -110,7 +110,7 @@ public class AIWizardScatterAttack : NetworkBehaviour
         }
         else
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < ammo; i++)
             {
                 GameObject goWizBall = Instantiate(wizBallInstance, shootPointsOdd[i].position, shootPointsOdd[i].rotation) as GameObject;
                 WizBall wbWizBall = goWizBall.GetComponent<WizBall>();
