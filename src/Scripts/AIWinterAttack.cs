@@ -180,8 +180,8 @@ public class AIWinterAttack : NetworkBehaviour
 		{
 			if (hitTargets[index].gameObject != gameObject)
 			{
-				Vector3 bossInputVec = hitTargets[index].transform.position - transform.position;
-				if (Vector3.Angle(transform.forward, bossInputVec) < attackAngle / 2)
+				Vector3 targetVec = hitTargets[index].transform.position - transform.position;
+				if (Vector3.Angle(transform.forward, targetVec) < attackAngle / 2)
 				{
 					if (hitTargets[index].CompareTag("Player"))
 						WinterHitDamage(hitTargets[index].gameObject);
@@ -291,7 +291,7 @@ public class AIWinterAttack : NetworkBehaviour
 
 	private bool CheckSummonsIgnore()
 	{
-		bool returnBool = false;
+		bool isIgnore = false;
 		
 		QuakeTotem quakeTotem = playerSpot.GetComponent<QuakeTotem>();
 		FireTotem fireTotem = playerSpot.GetComponent<FireTotem>();
@@ -302,20 +302,20 @@ public class AIWinterAttack : NetworkBehaviour
 		BearGuard bearGuard = playerSpot.GetComponent<BearGuard>();
 
 		if (quakeTotem != null)
-			returnBool = quakeTotem.GetExpired() || quakeTotem.GetOwner() == gameObject.name;
+			isIgnore = quakeTotem.GetExpired() || quakeTotem.GetOwner() == gameObject.name;
 		else if (fireTotem != null)
-			returnBool = fireTotem.GetExpired() || fireTotem.GetOwner() == gameObject.name;
+			isIgnore = fireTotem.GetExpired() || fireTotem.GetOwner() == gameObject.name;
 		else if (shockTotem != null)
-			returnBool = shockTotem.GetExpired() || shockTotem.GetOwner() == gameObject.name;
+			isIgnore = shockTotem.GetExpired() || shockTotem.GetOwner() == gameObject.name;
 		else if (jokerDuplication != null)
-			returnBool = jokerDuplication.GetExpired() || jokerDuplication.GetOwner() == gameObject.name;
+			isIgnore = jokerDuplication.GetExpired() || jokerDuplication.GetOwner() == gameObject.name;
 		else if (plantGuard != null)
-			returnBool = plantGuard.GetExpired() || plantGuard.GetOwner() == gameObject.name;
+			isIgnore = plantGuard.GetExpired() || plantGuard.GetOwner() == gameObject.name;
 		else if (wolfGuard != null)
-			returnBool = wolfGuard.GetExpired() || wolfGuard.GetOwner() == gameObject.name;
+			isIgnore = wolfGuard.GetExpired() || wolfGuard.GetOwner() == gameObject.name;
 		else if (bearGuard != null)
-			returnBool = bearGuard.GetExpired() || bearGuard.GetOwner() == gameObject.name;
+			isIgnore = bearGuard.GetExpired() || bearGuard.GetOwner() == gameObject.name;
 
-		return returnBool;
+		return isIgnore;
 	}
 }

@@ -57,12 +57,12 @@ public class AIWinterIceSpike : NetworkBehaviour
 
     void CastIceSpikeDmg()
     {
-        GameObject obj = (GameObject)Instantiate(this.iceSpike, shootPoint.position, shootPoint.rotation);
-        IceSpike iceSpike = obj.GetComponent<IceSpike>();
-        Rigidbody rigbody = obj.GetComponent<Rigidbody>();
+        GameObject goIceSpike = (GameObject)Instantiate(this.iceSpike, shootPoint.position, shootPoint.rotation);
+        IceSpike iceSpike = goIceSpike.GetComponent<IceSpike>();
+        Rigidbody rigbody = goIceSpike.GetComponent<Rigidbody>();
         iceSpike.SetOwner(transform.name);
         rigbody.velocity = attackForce * shootPoint.forward;
-        NetworkServer.Spawn(obj);
+        NetworkServer.Spawn(goIceSpike);
     }
 
     public void CheckCastIceSpike(GameObject spotGO)
