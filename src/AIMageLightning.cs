@@ -64,7 +64,7 @@ public class AIMageLightning : NetworkBehaviour {
         }
     }
 
-    // Chekc skill
+    // Check skill
     public void CheckCastLightning(GameObject spotGO) {
         targetSpot = spotGO;
         if (IsInvoking("CheckLightning") == false) {
@@ -219,7 +219,7 @@ public class AIMageLightning : NetworkBehaviour {
             }
             // Check second effect
             if (lightningSecondaryTargetDirection != Vector3.zero && lightningSecondaryTargetDirection.sqrMagnitude < lightningRadius * lightningRadius) {
-                // Immitate lightning
+                // Imitate lightning
                 Quaternion secondaryTargetRotation = Quaternion.LookRotation(lightningSecondaryTargetDirection);
                 // Set Y pos
                 Vector3 secondaryTargetPos = lightningPrimaryTargetClient.transform.position;
@@ -282,7 +282,7 @@ public class AIMageLightning : NetworkBehaviour {
 #endregion
 
 #region Lightning Server
-    public void ClearLighting() {
+    public void ClearLightning() {
         SetLightningOver();
     }
 

@@ -149,7 +149,7 @@ public class AIEffect : NetworkBehaviour
 
             if (GetComponent<AIMageLightning>() != null)
             {
-                GetComponent<AIMageLightning>().ClearLighting();
+                GetComponent<AIMageLightning>().ClearLightning();
             }
 
             if (GetComponent<AIMageFrost>() != null)

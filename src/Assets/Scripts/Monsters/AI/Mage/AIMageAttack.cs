@@ -114,7 +114,7 @@ public class AIMageAttack : NetworkBehaviour
 		if ((assassinCloak != null && assassinCloak.CheckCloaking ()) || (aiAssassinCloak != null && aiAssassinCloak.CheckCloaking ()))
 				return;
 		aiMotion.SetAIBehavior(AIBehavior.Attack); // attack
-		if (playerSpot.tag == "Player") // only cast spell for palyers
+		if (playerSpot.tag == "Player") // only cast spell for players
 		{
 			int slot = aiSkill.GetSkillSlot();
 			if (slot == (int)AIMageSkillSlot.FIREBALL)
@@ -198,14 +198,14 @@ public class AIMageAttack : NetworkBehaviour
 		point.y = shootPoint.position.y;
 		Ray ray = new Ray(point, dir); // check from shoot point
 		RaycastHit hit;
-		bool flag = false;
+		bool isLocked = false;
 		if (Physics.Raycast(ray, out hit, aimCheckRange) && playerSpot != null) 
 		{
 			GameObject collideObj = hit.collider.gameObject;
 			if (collideObj == playerSpot)
-				flag = true;
+				isLocked = true;
 		}
-		isTargetLocked = flag;
+		isTargetLocked = isLocked;
 	}
 
 	public void SetFleeBegin(GameObject gameObj)
@@ -241,7 +241,7 @@ public class AIMageAttack : NetworkBehaviour
 	/// <returns><c>true</c>, if summons ignore was checked, <c>false</c> otherwise.</returns>
 	private bool CheckSummonsIgnore()
 	{
-		bool flag = false;
+		bool isIgnore = false;
 		QuakeTotem quakeTotemComponent = playerSpot.GetComponent<QuakeTotem>();
 		FireTotem fireTotemComponent = playerSpot.GetComponent<FireTotem>();
 		ShockTotem shockTotemComponent = playerSpot.GetComponent<ShockTotem>();
@@ -250,20 +250,20 @@ public class AIMageAttack : NetworkBehaviour
 		WolfGuard wolfGuardComponent = playerSpot.GetComponent<WolfGuard>();
 		BearGuard bearGuardComponent = playerSpot.GetComponent<BearGuard>();
 		if (quakeTotemComponent != null)
-			flag = quakeTotemComponent.GetExpired() || quakeTotemComponent.GetOwner() == gameObject.name;
+			isIgnore = quakeTotemComponent.GetExpired() || quakeTotemComponent.GetOwner() == gameObject.name;
 		else if (fireTotemComponent != null)
-			flag = fireTotemComponent.GetExpired() || fireTotemComponent.GetOwner() == gameObject.name;
+			isIgnore = fireTotemComponent.GetExpired() || fireTotemComponent.GetOwner() == gameObject.name;
 		else if (shockTotemComponent != null)
-			flag = shockTotemComponent.GetExpired() || shockTotemComponent.GetOwner() == gameObject.name;
+			isIgnore = shockTotemComponent.GetExpired() || shockTotemComponent.GetOwner() == gameObject.name;
 		else if (jokerDuplicationComponent != null)
-			flag = jokerDuplicationComponent.GetExpired() || jokerDuplicationComponent.GetOwner() == gameObject.name;
+			isIgnore = jokerDuplicationComponent.GetExpired() || jokerDuplicationComponent.GetOwner() == gameObject.name;
 		else if (plantGuardComponent != null)
-			flag = plantGuardComponent.GetExpired() || plantGuardComponent.GetOwner() == gameObject.name;
+			isIgnore = plantGuardComponent.GetExpired() || plantGuardComponent.GetOwner() == gameObject.name;
 		else if (wolfGuardComponent != null)
-			flag = wolfGuardComponent.GetExpired() || wolfGuardComponent.GetOwner() == gameObject.name;
+			isIgnore = wolfGuardComponent.GetExpired() || wolfGuardComponent.GetOwner() == gameObject.name;
 		else if (bearGuardComponent != null)
-			flag = bearGuardComponent.GetExpired() || bearGuardComponent.GetOwner() == gameObject.name;
-		return flag;
+			isIgnore = bearGuardComponent.GetExpired() || bearGuardComponent.GetOwner() == gameObject.name;
+		return isIgnore;
 	}
     #region UNet Command
 
