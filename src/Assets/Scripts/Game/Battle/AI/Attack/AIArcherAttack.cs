@@ -197,13 +197,13 @@ public class AIArcherAttack : NetworkBehaviour
 			}
 			return;
 		}
-		Vector3 normal = (playerSpot.transform.position - transform.position);
-		Vector3 offset = normal.normalized * aimOffset;
+		Vector3 direction = (playerSpot.transform.position - transform.position);
+		Vector3 offset = direction.normalized * aimOffset;
 		Vector3 startPosition = transform.position + offset;
 		startPosition.y = shootPoint.position.y;
 		bool locked = false;
 		RaycastHit hitObject;
-		Ray aimRay = new Ray(startPosition, normal);
+		Ray aimRay = new Ray(startPosition, direction);
 		if (Physics.Raycast(aimRay, out hitObject, aimCheckRange))
 		{
 			if (playerSpot != null && hitObject.collider.gameObject == playerSpot)

@@ -138,85 +138,85 @@ public class AIArcherDeadAim : NetworkBehaviour
 
         if (Physics.Raycast(ray, out hit, deadAimRange))
         {
-            GameObject obj = hit.collider.gameObject;
+            GameObject hitObject = hit.collider.gameObject;
 
-            if (obj == null)
+            if (hitObject == null)
             {
                 return;
             }
 
             int damage = deadAimDamage;
 
-            GargoyleEvolve gargoyle = obj.GetComponent<GargoyleEvolve>();
-            AIGargoyleEvolve aigargoyle = obj.GetComponent<AIGargoyleEvolve>();
+            GargoyleEvolve gargoyleEvolve = hitObject.GetComponent<GargoyleEvolve>();
+            AIGargoyleEvolve aiGargoyleEvolve = hitObject.GetComponent<AIGargoyleEvolve>();
 
-            if (gargoyle != null)
+            if (gargoyleEvolve != null)
             {
-                damage = gargoyle.CheckGetEvolveDamage(false, deadAimDamage);
+                damage = gargoyleEvolve.CheckGetEvolveDamage(false, deadAimDamage);
             }
-            else if (aigargoyle != null)
+            else if (aiGargoyleEvolve != null)
             {
-                damage = aigargoyle.CheckGetEvolveDamage(false, deadAimDamage);
+                damage = aiGargoyleEvolve.CheckGetEvolveDamage(false, deadAimDamage);
             }
 
-            PlayerHealth player = obj.GetComponent<PlayerHealth>();
-            AIHealth aiplayer = obj.GetComponent<AIHealth>();
+            PlayerHealth playerHealth = hitObject.GetComponent<PlayerHealth>();
+            AIHealth aiHealth = hitObject.GetComponent<AIHealth>();
 
-            if (player != null && player.TakeDamage(damage))
+            if (playerHealth != null && playerHealth.TakeDamage(damage))
             {
                 GetComponent<AIScore>().AddKill();
             }
-            else if (aiplayer != null && aiplayer.TakeDamage(damage))
+            else if (aiHealth != null && aiHealth.TakeDamage(damage))
             {
                 GetComponent<AIScore>().AddKill();
             }
-            else if (obj.GetComponent<Arrow>() != null)
+            else if (hitObject.GetComponent<Arrow>() != null)
             {
-                obj.GetComponent<Arrow>().SetExpired();
+                hitObject.GetComponent<Arrow>().SetExpired();
             }
-            else if (obj.GetComponent<VenomousArrow>() != null)
+            else if (hitObject.GetComponent<VenomousArrow>() != null)
             {
-                obj.GetComponent<VenomousArrow>().SetExpired();
+                hitObject.GetComponent<VenomousArrow>().SetExpired();
             }
-            else if (obj.GetComponent<Dart>() != null)
+            else if (hitObject.GetComponent<Dart>() != null)
             {
-                obj.GetComponent<Dart>().SetExpired();
+                hitObject.GetComponent<Dart>().SetExpired();
             }
-            else if (obj.GetComponent<Sling>() != null)
+            else if (hitObject.GetComponent<Sling>() != null)
             {
-                obj.GetComponent<Sling>().SetExpired();
+                hitObject.GetComponent<Sling>().SetExpired();
             }
-            else if (obj.GetComponent<QuakeTotem>() != null)
+            else if (hitObject.GetComponent<QuakeTotem>() != null)
             {
-                obj.GetComponent<QuakeTotem>().SetExpired();
+                hitObject.GetComponent<QuakeTotem>().SetExpired();
             }
-            else if (obj.GetComponent<FireTotem>() != null)
+            else if (hitObject.GetComponent<FireTotem>() != null)
             {
-                obj.GetComponent<FireTotem>().SetExpired();
+                hitObject.GetComponent<FireTotem>().SetExpired();
             }
-            else if (obj.GetComponent<ShockTotem>() != null)
+            else if (hitObject.GetComponent<ShockTotem>() != null)
             {
-                obj.GetComponent<ShockTotem>().SetExpired();
+                hitObject.GetComponent<ShockTotem>().SetExpired();
             }
-            else if (obj.GetComponent<JokerDuplication>() != null)
+            else if (hitObject.GetComponent<JokerDuplication>() != null)
             {
-                obj.GetComponent<JokerDuplication>().SetExpired();
+                hitObject.GetComponent<JokerDuplication>().SetExpired();
             }
-            else if (obj.GetComponent<PlantGuard>() != null)
+            else if (hitObject.GetComponent<PlantGuard>() != null)
             {
-                obj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
+                hitObject.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
-            else if (obj.GetComponent<WolfGuard>() != null)
+            else if (hitObject.GetComponent<WolfGuard>() != null)
             {
-                obj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
+                hitObject.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
-            else if (obj.GetComponent<BearGuard>() != null)
+            else if (hitObject.GetComponent<BearGuard>() != null)
             {
-                obj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
+                hitObject.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
-            else if (obj.GetComponent<IceSpike>() != null)
+            else if (hitObject.GetComponent<IceSpike>() != null)
             {
-                obj.GetComponent<IceSpike>().SetExpired();
+                hitObject.GetComponent<IceSpike>().SetExpired();
             }
         }
     }
