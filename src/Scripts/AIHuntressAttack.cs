@@ -304,7 +304,7 @@ public class AIHuntressAttack : NetworkBehaviour
 
     private bool CheckSummonsIgnore()
     {
-        bool check = false;
+        bool isIgnore = false;
 
         QuakeTotem quakeTotem = playerSpot.GetComponent<QuakeTotem>();
         FireTotem fireTotem = playerSpot.GetComponent<FireTotem>();
@@ -316,33 +316,33 @@ public class AIHuntressAttack : NetworkBehaviour
 
         if (quakeTotem != null)
         {
-            check = quakeTotem.GetExpired() || quakeTotem.GetOwner() == gameObject.name;
+            isIgnore = quakeTotem.GetExpired() || quakeTotem.GetOwner() == gameObject.name;
         }
         else if (fireTotem != null)
         {
-            check = fireTotem.GetExpired() || fireTotem.GetOwner() == gameObject.name;
+            isIgnore = fireTotem.GetExpired() || fireTotem.GetOwner() == gameObject.name;
         }
         else if (shockTotem != null)
         {
-            check = shockTotem.GetExpired() || shockTotem.GetOwner() == gameObject.name;
+            isIgnore = shockTotem.GetExpired() || shockTotem.GetOwner() == gameObject.name;
         }
         else if (jokerDuplication != null)
         {
-            check = jokerDuplication.GetExpired() || jokerDuplication.GetOwner() == gameObject.name;
+            isIgnore = jokerDuplication.GetExpired() || jokerDuplication.GetOwner() == gameObject.name;
         }
         else if (plantGuard != null)
         {
-            check = plantGuard.GetExpired() || plantGuard.GetOwner() == gameObject.name;
+            isIgnore = plantGuard.GetExpired() || plantGuard.GetOwner() == gameObject.name;
         }
         else if (wolfGuard != null)
         {
-            check = wolfGuard.GetExpired() || wolfGuard.GetOwner() == gameObject.name;
+            isIgnore = wolfGuard.GetExpired() || wolfGuard.GetOwner() == gameObject.name;
         }
         else if (bearGuard != null)
         {
-            check = bearGuard.GetExpired() || bearGuard.GetOwner() == gameObject.name;
+            isIgnore = bearGuard.GetExpired() || bearGuard.GetOwner() == gameObject.name;
         }
 
-        return check;
+        return isIgnore;
     }
 }
