@@ -138,10 +138,10 @@ public class AIMageFrost : NetworkBehaviour
 				}
 			}
 		}
-		string[] arrays = new string[index];
+		string[] targetNames = new string[index];
 		for (int i = 0; i < index; i++)
-			arrays [i] = names [i];
-		FrostTargets(arrays, true);
+			targetNames [i] = names [i];
+		FrostTargets(targetNames, true);
 	}
 
 	private void FrostTargets(string[] names, bool isEnable)
