@@ -120,7 +120,7 @@ public class AIWarriorCharge : NetworkBehaviour
 
     private void CheckCharge()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol || targetSpot == null)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO || aiMotion.GetAIBehavior() == AIBehavior.Patrol || targetSpot == null)
         {
             if (IsInvoking("CheckCharge"))
                 CancelInvoke("CheckCharge");
@@ -203,20 +203,20 @@ public class AIWarriorCharge : NetworkBehaviour
 
     private void CalcChargeVenomous()
     {
-        int checkVenomous = aiEffect.CheckVenomous(maxChargeSpeed * Time.deltaTime);
+        int venomousDamage = aiEffect.CheckVenomous(maxChargeSpeed * Time.deltaTime);
 
-        if (checkVenomous > 0)
+        if (venomousDamage > 0)
         {
             string owner = aiEffect.GetVenomousOwner();
 
-            if (GetComponent<AIHealth>().TakeDamage(checkVenomous) && owner != string.Empty && transform.name != owner)
+            if (GetComponent<AIHealth>().TakeDamage(venomousDamage) && owner != string.Empty && transform.name != owner)
             {
-                GameObject porter = GameObject.Find(owner);
+                GameObject ownerObject = GameObject.Find(owner);
 
-                if (porter != null)
+                if (ownerObject != null)
                 {
-                    PlayerScore playerScore = porter.GetComponent<PlayerScore>();
-                    AIScore aiScore = porter.GetComponent<AIScore>();
+                    PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+                    AIScore aiScore = ownerObject.GetComponent<AIScore>();
 
                     if (playerScore != null)
                         playerScore.AddKill();
@@ -254,15 +254,15 @@ public class AIWarriorCharge : NetworkBehaviour
         }
         else if (checkObj.GetComponent<PlantGuard>() != null)
         {
-            checkObj.GetComponent<PlantGuard>().SetExpired(1);
+            checkObj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (checkObj.GetComponent<WolfGuard>() != null)
         {
-            checkObj.GetComponent<WolfGuard>().SetExpired(1);
+            checkObj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (checkObj.GetComponent<BearGuard>() != null)
         {
-            checkObj.GetComponent<BearGuard>().SetExpired(1);
+            checkObj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
     }
 }

@@ -137,13 +137,13 @@ public class AIWerewolfAttack : NetworkBehaviour
 		{
 			int skillSlot = aiSkill.GetSkillSlot();
 
-			if (skillSlot == 0) 
+			if (skillSlot == Constants.SKILL_SLOT_ZERO) 
 			{
 				aiWerewolfForwardAttack.CheckCastForwardAttack(playerSpot);
-			} else if (skillSlot == 1) 
+			} else if (skillSlot == Constants.SKILL_SLOT_ONE) 
 			{
 				aiWerewolfDodgeAttack.CheckCastDodgeAttack(playerSpot);
-			} else if (skillSlot == 2) 
+			} else if (skillSlot == Constants.SKILL_SLOT_TWO) 
 			{
 				aiWerewolfHowl.CheckCastHowl(playerSpot);
 			}
@@ -250,13 +250,13 @@ public class AIWerewolfAttack : NetworkBehaviour
 			checkObj.GetComponent<JokerDuplication>().SetExpired();
 		} else if (checkObj.GetComponent<PlantGuard>() != null) 
 		{
-			checkObj.GetComponent<PlantGuard>().SetExpired(1);
+			checkObj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 		}else if (checkObj.GetComponent<WolfGuard>() != null) 
 		{
-			checkObj.GetComponent<WolfGuard>().SetExpired(1);
+			checkObj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 		} else if (checkObj.GetComponent<BearGuard>() != null) 
 		{
-			checkObj.GetComponent<BearGuard>().SetExpired(1);
+			checkObj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 		}
 	}
 

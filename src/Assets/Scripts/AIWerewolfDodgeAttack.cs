@@ -100,7 +100,7 @@ public class AIWerewolfDodgeAttack : NetworkBehaviour
     void CheckDodgeAttack()
     {
         // 如果死亡或為巡邏或技能攻擊栏位不相符時
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             // 如果為反覆呼叫時
             if (IsInvoking("CheckDodgeAttack"))
@@ -122,12 +122,12 @@ public class AIWerewolfDodgeAttack : NetworkBehaviour
             skillTimer = 0f;                                    // 技能計時器歸零
             aiMotion.StopNavMeshAgent();                        // 停止自動移動
             aiMotion.SetAIBehavior(AIBehavior.Cast);            // 設定施法
-            Vector3 dTarget = targetSpot.transform.position - transform.position;   // 攻擊方向
+            Vector3 targetDirection = targetSpot.transform.position - transform.position;   // 攻擊方向
 
             // 如果沒有挫行時
             if (!aiEffect.CheckCramp())
             {
-                transform.rotation = Quaternion.LookRotation(dTarget);   // 朝著攻擊方向看
+                transform.rotation = Quaternion.LookRotation(targetDirection);   // 朝著攻擊方向看
             }
 
             networkAnimator.SetTrigger("IsDodgeAttacking");     // 設定為閃避攻擊動畫
@@ -185,13 +185,13 @@ public class AIWerewolfDodgeAttack : NetworkBehaviour
             checkObj.GetComponent<JokerDuplication>().SetExpired();
         // 判斷碰撞到目標物為植物守衛時
         else if (checkObj.GetComponent<PlantGuard>() != null)
-            checkObj.GetComponent<PlantGuard>().SetExpired(1);
+            checkObj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         // 判斷碰撞到目標物為森狼守護時
         else if (checkObj.GetComponent<WolfGuard>() != null)
-            checkObj.GetComponent<WolfGuard>().SetExpired(1);
+            checkObj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         // 判斷碰撞到目標物為熊衛時
         else if (checkObj.GetComponent<BearGuard>() != null)
-            checkObj.GetComponent<BearGuard>().SetExpired(1);
+            checkObj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
     }
 
     // 閃避攻擊造成傷害
@@ -269,12 +269,12 @@ public class AIWerewolfDodgeAttack : NetworkBehaviour
     // 檢查閃避攻擊目標者
     bool CheckDodgeAttackTarget()
     {
-        Animator targetSpotState = targetSpot.GetComponent<Animator>();
+        Animator targetAnimator = targetSpot.GetComponent<Animator>();
 
-        string getTargetName = targetSpotState.runtimeAnimatorController.name;
-        if (getTargetName == "Warrior" || getTargetName == "Assassin" || getTargetName == "Orge" ||
-            getTargetName == "Demon" || getTargetName == "Cultist" || getTargetName == "Alchemist" ||
-            getTargetName == "Werewolf" || getTargetName == "Gargoyle" || getTargetName == "Winter")
+        string targetName = targetAnimator.runtimeAnimatorController.name;
+        if (targetName == "Warrior" || targetName == "Assassin" || targetName == "Orge" ||
+            targetName == "Demon" || targetName == "Cultist" || targetName == "Alchemist" ||
+            targetName == "Werewolf" || targetName == "Gargoyle" || targetName == "Winter")
         {
             return true;
         }

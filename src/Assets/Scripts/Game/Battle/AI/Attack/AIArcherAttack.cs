@@ -118,15 +118,15 @@ public class AIArcherAttack : NetworkBehaviour
 		if (playerSpot.CompareTag("Player"))
 		{
 			int slot = aiSkill.GetSkillSlot();
-			if (slot == 0)
+			if (slot == Constants.SKILL_SLOT_ZERO)
 			{
 				aiArcherMultiAttack.CheckCastMultiAttack(playerSpot);
 			}
-			else if (slot == 1)
+			else if (slot == Constants.SKILL_SLOT_ONE)
 			{
 				aiArcherDeadAim.CheckCastDeadAim(playerSpot);
 			}
-			else if (slot == 2)
+			else if (slot == Constants.SKILL_SLOT_TWO)
 			{
 				aiArcherVenomousAttack.CheckCastVenomousAttack(playerSpot);
 			}
@@ -197,13 +197,13 @@ public class AIArcherAttack : NetworkBehaviour
 			}
 			return;
 		}
-		Vector3 normal = (playerSpot.transform.position - transform.position);
-		Vector3 offset = normal.normalized * aimOffset;
+		Vector3 direction = (playerSpot.transform.position - transform.position);
+		Vector3 offset = direction.normalized * aimOffset;
 		Vector3 startPosition = transform.position + offset;
 		startPosition.y = shootPoint.position.y;
 		bool locked = false;
 		RaycastHit hitObject;
-		Ray aimRay = new Ray(startPosition, normal);
+		Ray aimRay = new Ray(startPosition, direction);
 		if (Physics.Raycast(aimRay, out hitObject, aimCheckRange))
 		{
 			if (playerSpot != null && hitObject.collider.gameObject == playerSpot)
