@@ -101,11 +101,11 @@ public class AIAssassinAttack : UnityEngine.Networking.NetworkBehaviour {
         }
         if (playerSpot.CompareTag("Player")) {
             int skillSlot = aiSkill.GetSkillSlot();
-            if (skillSlot == 0) {
+            if (skillSlot == Constants.SKILL_SLOT_ZERO) {
                 aiAssassinCloak.CheckCastCloak();
-            } else if (skillSlot == 1) {
+            } else if (skillSlot == Constants.SKILL_SLOT_ONE) {
                 aiAssassinStunTrap.CheckCastStunTrap();
-            } else if (skillSlot == 2) {
+            } else if (skillSlot == Constants.SKILL_SLOT_TWO) {
                 aiAssassinDart.CheckCastDart(playerSpot);
             }
         }

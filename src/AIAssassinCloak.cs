@@ -93,7 +93,7 @@ public class AIAssassinCloak : NetworkBehaviour
 
     private void CheckCloak()
     {        
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO)
         {
             if (IsInvoking("CheckCloak"))
             {

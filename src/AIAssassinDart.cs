@@ -63,7 +63,7 @@ public class AIAssassinDart : NetworkBehaviour
 
     private void CheckDart()
     {        
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckDart"))
             {

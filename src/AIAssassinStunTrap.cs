@@ -60,7 +60,7 @@ public class AIAssassinStunTrap : NetworkBehaviour
 
     private void CheckStunTrap()
     {        
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE)
         {
             if (IsInvoking("CheckStunTrap"))
             {

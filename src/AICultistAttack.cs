@@ -94,13 +94,13 @@ public class AICultistAttack : NetworkBehaviour
 			InvokeRepeating ("CheckFlee", 0.0f, lockCheckInterval);
 		if (playerSpot.CompareTag ("Player"))
 			switch (aiSkill.GetSkillSlot ()) {
-			case 0:
+			case Constants.SKILL_SLOT_ZERO:
 				aiCultistQuakeTotem.CheckCastQuakeTotem ();
 				break;
-			case 1:
+			case Constants.SKILL_SLOT_ONE:
 				aiCultistFireTotem.CheckCastFireTotem ();
 				break;
-			case 2:
+			case Constants.SKILL_SLOT_TWO:
 				aiCultistShockTotem.CheckCastShockTotem ();
 				break;
 		}

@@ -41,7 +41,7 @@ public class AICultistFireTotem : NetworkBehaviour
 	}
 	void CheckFireTotem()
 	{
-		if (aiEffect.CheckDead () || aiSkill.GetSkillSlot () != 1) {
+		if (aiEffect.CheckDead () || aiSkill.GetSkillSlot () != Constants.SKILL_SLOT_ONE) {
 			if (IsInvoking ("CheckFireTotem"))
 				CancelInvoke ("CheckFireTotem");
 			return;

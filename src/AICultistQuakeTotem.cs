@@ -41,7 +41,7 @@ public class AICultistQuakeTotem : NetworkBehaviour
 	}
 	void CheckQuakeTotem()
 	{
-		if (aiEffect.CheckDead () || aiSkill.GetSkillSlot () != 0) {
+		if (aiEffect.CheckDead () || aiSkill.GetSkillSlot () != Constants.SKILL_SLOT_ZERO) {
 			if (IsInvoking ("CheckQuakeTotem"))
 				CancelInvoke ("CheckQuakeTotem");
 			return;

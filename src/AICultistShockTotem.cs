@@ -71,7 +71,7 @@ public class AICultistShockTotem : NetworkBehaviour
     void CheckShockTotem()
     {
         //if monster is dead or ai skill slot is not two
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO)
         {
             //if check is running
             if (IsInvoking("CheckShockTotem"))

@@ -134,11 +134,11 @@ public class AIDemonAttack : NetworkBehaviour
         {
             int currentSlot = aiSkill.GetSkillSlot();
 
-            if (currentSlot == 0)
+            if (currentSlot == Constants.SKILL_SLOT_ZERO)
                 aiDemonFireNova.CheckCastFireNova(playerSpot);
-            else if (currentSlot == 1)
+            else if (currentSlot == Constants.SKILL_SLOT_ONE)
                 aiDemonFirePath.CheckCastFirePath();
-            else if (currentSlot == 2)
+            else if (currentSlot == Constants.SKILL_SLOT_TWO)
                 aiDemonMeteor.CheckCastMeteor(playerSpot);
         }
     }

@@ -44,7 +44,7 @@ public class AIDemonFirePath : NetworkBehaviour {
 
     void CheckFirePath()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE)
         {
             if (IsInvoking("CheckFirePath"))
             {

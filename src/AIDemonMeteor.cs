@@ -80,7 +80,7 @@ public class AIDemonMeteor : NetworkBehaviour {
 
     void CheckMeteor()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckMeteor"))
             {

@@ -150,13 +150,13 @@ public class AIMusketeerAttack : NetworkBehaviour {
 		aiMusketeerReload.CheckCastReload(playerSpot);
 		if (playerSpot.CompareTag("Player")) {
 			int skillSlot = aiSkill.GetSkillSlot();
-			if (skillSlot == 0) {
+			if (skillSlot == Constants.SKILL_SLOT_ZERO) {
 				aiMusketeerPunch.CheckCastPunch(playerSpot);
 			}
-			else if (skillSlot == 1) {
+			else if (skillSlot == Constants.SKILL_SLOT_ONE) {
 				aiMusketeerManualReload.CheckCastManualReload(playerSpot);
 			}
-			else if (skillSlot == 2) {
+			else if (skillSlot == Constants.SKILL_SLOT_TWO) {
 				aiMusketeerBurst.CheckCastBurst(playerSpot);
 			}
 		}

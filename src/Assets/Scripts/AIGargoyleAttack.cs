@@ -152,15 +152,15 @@ public class AIGargoyleAttack : NetworkBehaviour
         {
             int skillSlot = aiSkill.GetSkillSlot();
 
-            if (skillSlot == 0)
+            if (skillSlot == Constants.SKILL_SLOT_ZERO)
             {
                 aiGargoyleCure.CheckCastCure();
             }
-            else if (skillSlot == 1)
+            else if (skillSlot == Constants.SKILL_SLOT_ONE)
             {
                 aiGargoyleDiveAttack.CheckCastDiveAttack(playerSpot);
             }
-            else if (skillSlot == 2)
+            else if (skillSlot == Constants.SKILL_SLOT_TWO)
             {
                 aiGargoyleEvolve.CheckCastEvolve(playerSpot);
             }
@@ -382,7 +382,7 @@ public class AIGargoyleAttack : NetworkBehaviour
 
     void CheckFlee() //gargoyle
     {
-        if (aiSkill.GetSkillSlot() != 2) //isn't equip evolve
+        if (aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO) //isn't equip evolve
         {
             if (IsInvoking("CheckFlee"))
             {

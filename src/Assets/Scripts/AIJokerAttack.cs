@@ -162,15 +162,15 @@ public class AIJokerAttack : NetworkBehaviour
         {
             // 서버에서 스킬 슬롯을 확인하고 스킬을 시전
             int slot = aiSkill.GetSkillSlot();
-            if (slot == 0) // 조커 분신
+            if (slot == Constants.SKILL_SLOT_ZERO) // 조커 분신
             {
                 aiJokerDuplicate.CheckCastDuplicate(playerSpot);
             }
-            else if (slot == 1) // 조커 이동
+            else if (slot == Constants.SKILL_SLOT_ONE) // 조커 이동
             {
                 aiJokerTeleport.CheckCastTeleport();
             }
-            else if (slot == 2) // 조커 폭격
+            else if (slot == Constants.SKILL_SLOT_TWO) // 조커 폭격
             {
                 aiJokerBombing.CheckCastBombing(playerSpot);
             }

@@ -98,7 +98,7 @@ public class AIJokerBombing : NetworkBehaviour
     void CheckBombing()
     {
         // 죽은 후에는 스킬을 시전하지 않음
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckBombing"))
             {

@@ -71,7 +71,7 @@ public class AIJokerDuplicate : NetworkBehaviour
     void CheckDuplicate()
     {
         // 죽은 후에는 스킬을 시전하지 않음
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckDuplicate"))
             {

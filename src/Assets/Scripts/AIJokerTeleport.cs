@@ -78,7 +78,7 @@ public class AIJokerTeleport : NetworkBehaviour
     // 定期检查是否施放瞬移，并选定远离目标的目的地
     void CheckTeleport()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckTeleport"))
             {

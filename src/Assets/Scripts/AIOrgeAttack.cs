@@ -182,15 +182,15 @@ public class AIOrgeAttack : NetworkBehaviour
         {
             int skill = aiSkill.GetSkillSlot();
 
-            if (skill == 0)
+            if (skill == Constants.SKILL_SLOT_ZERO)
             {
                 aiOrgeAvatar.CheckCastAvatar();
             }
-            else if (skill == 1)
+            else if (skill == Constants.SKILL_SLOT_ONE)
             {
                 aiOrgeSlinger.CheckCastSlinger();
             }
-            else if (skill == 2)
+            else if (skill == Constants.SKILL_SLOT_TWO)
             {
                 aiOrgeMidget.CheckCastMidget(playerSpot);
             }

@@ -73,7 +73,7 @@ public class AIOrgeAvatar : NetworkBehaviour
     // 定期检查是否变身巨人
     private void CheckAvatar()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckAvatar"))
             {

@@ -77,7 +77,7 @@ public class AIOrgeMidget : NetworkBehaviour
     // 定期检查是否变成侏儒（目标在范围内时）
     private void CheckMidget()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckMidget"))
             {

@@ -76,7 +76,7 @@ public class AIOrgeSlinger : NetworkBehaviour
     // 定期检查是否进入投石形态
     private void CheckSlinger()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckSlinger"))
             {

@@ -164,11 +164,11 @@ public class AIAlchemistAttack : NetworkBehaviour
         {
             int skillSlot = aiSkill.GetSkillSlot();
 
-            if (skillSlot == 1)
+            if (skillSlot == Constants.SKILL_SLOT_ONE)
             {
                 aiAlchemistMolotov.CheckCastMolotov(playerSpot);
             }
-            else if (skillSlot == 2)
+            else if (skillSlot == Constants.SKILL_SLOT_TWO)
             {
                 aiAlchemistPotion.CheckCastPotion(playerSpot);
             }

@@ -56,7 +56,7 @@ public class AIAlchemistMolotov : NetworkBehaviour {
 
 	// 몰로토프 시전 체크 - Invoke Repeating 함수
 	void CheckMolotov() {
-		if(aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 1 || aiMotion.GetAIBehavior() == AIBehavior.Patrol) {    // 사망, 스킬 슬롯, 상태 확인
+		if(aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE || aiMotion.GetAIBehavior() == AIBehavior.Patrol) {    // 사망, 스킬 슬롯, 상태 확인
 			if(IsInvoking("CheckMolotov"))
 				CancelInvoke("CheckMolotov");
 			return;

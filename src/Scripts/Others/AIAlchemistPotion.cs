@@ -55,7 +55,7 @@ public class AIAlchemistPotion : NetworkBehaviour {
 
 	// 포션 시전 체크 - Invoke Repeating 함수
 	void CheckPotion() {
-		if(aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol) {
+		if(aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior() == AIBehavior.Patrol) {
 			if(IsInvoking("CheckPotion"))
 				CancelInvoke("CheckPotion");
 			return;

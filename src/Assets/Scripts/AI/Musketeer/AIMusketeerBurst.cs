@@ -72,7 +72,7 @@ public class AIMusketeerBurst : NetworkBehaviour
 
     private void CheckBurst()
     {
-        if (aiEffect.CheckDead() || (aiSkill.GetSkillSlot() != 2) || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || (aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO) || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckBurst"))
             {

@@ -52,7 +52,7 @@ public class AIMusketeerManualReload : NetworkBehaviour
                 CancelInvoke("CheckManualReload");
             }
         }
-        else if (aiSkill.GetSkillSlot() != 1)
+        else if (aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE)
         {
             if (IsInvoking("CheckManualReload"))
             {

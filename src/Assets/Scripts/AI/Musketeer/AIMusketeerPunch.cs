@@ -49,7 +49,7 @@ public class AIMusketeerPunch : NetworkBehaviour
 
     private void CheckPunch()
     {
-        if (aiEffect.CheckDead() || (aiSkill.GetSkillSlot() != 0) || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || (aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO) || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckPunch"))
             {

@@ -69,7 +69,7 @@ public class AIMusketeerReload : NetworkBehaviour
 
     public void ReloadAmmo()
     {
-        ammo = maxAmmo + (aiSkill.GetSkillSlot() != 1 ? 0 : extraAmmo);
+        ammo = maxAmmo + (aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE ? 0 : extraAmmo);
     }
 
     private void Animating()
@@ -116,7 +116,7 @@ public class AIMusketeerReload : NetworkBehaviour
                 CancelInvoke("CheckReload");
             }
         }
-        else if (aiSkill.GetSkillSlot() == 1)
+        else if (aiSkill.GetSkillSlot() == Constants.SKILL_SLOT_ONE)
         {
             if (IsInvoking("CheckReload"))
             {

@@ -81,7 +81,7 @@ public class AIGargoyleCure : NetworkBehaviour
     /// </summary>
     void CheckCuring()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 0)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO)
         {
             if (IsInvoking("CheckCuring"))
             {

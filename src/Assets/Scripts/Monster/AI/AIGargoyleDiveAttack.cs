@@ -225,7 +225,7 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
     void CheckDiveAttack()
     {
         if (aiEffect.CheckDead() || 
-            aiSkill.GetSkillSlot() != 1 ||
+            aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE ||
             aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckDiveAttack"))

@@ -142,7 +142,7 @@ public class AIGargoyleEvolve : NetworkBehaviour
     void CheckEvolving()
     {
         if (aiEffect.CheckDead() ||
-            aiSkill.GetSkillSlot() != 2 ||
+            aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO ||
             aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckEvolving"))
