@@ -226,9 +226,9 @@ public class AIAssassinAttack : UnityEngine.Networking.NetworkBehaviour {
                 } else if (colliders[i].GetComponent<JokerDuplication>() != null) {
                     colliders[i].GetComponent<JokerDuplication>().SetExpired();
                 } else if (colliders[i].GetComponent<PlantGuard>() != null) {
-                    colliders[i].GetComponent<PlantGuard>().SetExpired(1);
+                    colliders[i].GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 } else if (colliders[i].GetComponent<WolfGuard>() != null) {
-                    colliders[i].GetComponent<WolfGuard>().SetExpired(1);
+                    colliders[i].GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 } else if (colliders[i].GetComponent<BearGuard>() != null) {
                     colliders[i].GetComponent<BearGuard>().SetExpired(damage == backAttackDamage ? 2 : 1);
                 }

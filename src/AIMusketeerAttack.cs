@@ -303,13 +303,13 @@ public class AIMusketeerAttack : NetworkBehaviour {
 				go.GetComponent<JokerDuplication>().SetExpired(); /// Compatibility code with "JokerDuplication"
 			}
 			else if (go.GetComponent<PlantGuard>() != null) {
-				go.GetComponent<PlantGuard>().SetExpired(1); /// Compatibility code with "PlantGuard"
+				go.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE); /// Compatibility code with "PlantGuard"
 			}
 			else if (go.GetComponent<WolfGuard>() != null) {
-				go.GetComponent<WolfGuard>().SetExpired(1); /// Compatibility code with "WolfGuard"
+				go.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE); /// Compatibility code with "WolfGuard"
 			}
 			else if (go.GetComponent<BearGuard>() != null) {
-				go.GetComponent<BearGuard>().SetExpired(1); /// Compatibility code with "BearGuard"
+				go.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE); /// Compatibility code with "BearGuard"
 			}
 			else if (go.GetComponent<IceSpike>() != null) {
 				go.GetComponent<IceSpike>().SetExpired(); /// Compatibility code with "IceSpike"

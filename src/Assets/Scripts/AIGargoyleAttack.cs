@@ -274,15 +274,15 @@ public class AIGargoyleAttack : NetworkBehaviour
         }
         else if (checkObj.GetComponent<PlantGuard>() != null)
         {
-            checkObj.GetComponent<PlantGuard>().SetExpired(1);
+            checkObj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (checkObj.GetComponent<WolfGuard>() != null)
         {
-            checkObj.GetComponent<WolfGuard>().SetExpired(1);
+            checkObj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (checkObj.GetComponent<BearGuard>() != null)
         {
-            checkObj.GetComponent<BearGuard>().SetExpired(1);
+            checkObj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
     }
 

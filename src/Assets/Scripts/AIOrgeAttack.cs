@@ -488,7 +488,7 @@ public class AIOrgeAttack : NetworkBehaviour
 
         if (plantGuard != null)
         {
-            plantGuard.SetExpired(1);
+            plantGuard.SetExpired((int)EnumSet.SummonChange.CHANGE);
             return;
         }
 
@@ -496,7 +496,7 @@ public class AIOrgeAttack : NetworkBehaviour
 
         if (wolfGuard != null)
         {
-            wolfGuard.SetExpired(1);
+            wolfGuard.SetExpired((int)EnumSet.SummonChange.CHANGE);
             return;
         }
 

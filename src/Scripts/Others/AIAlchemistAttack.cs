@@ -357,15 +357,15 @@ public class AIAlchemistAttack : NetworkBehaviour
         }
         else if (target.GetComponent<PlantGuard>() != null)
         {
-            target.GetComponent<PlantGuard>().SetExpired(1);
+            target.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (target.GetComponent<WolfGuard>() != null)
         {
-            target.GetComponent<WolfGuard>().SetExpired(1);
+            target.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (target.GetComponent<BearGuard>() != null)
         {
-            target.GetComponent<BearGuard>().SetExpired(1);
+            target.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
     }
 

@@ -229,15 +229,15 @@ public class AIMusketeerBurst : NetworkBehaviour
             }
             else if (hitObj.GetComponent<PlantGuard>() != null)
             {
-                hitObj.GetComponent<PlantGuard>().SetExpired(1);
+                hitObj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (hitObj.GetComponent<WolfGuard>() != null)
             {
-                hitObj.GetComponent<WolfGuard>().SetExpired(1);
+                hitObj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (hitObj.GetComponent<BearGuard>() != null)
             {
-                hitObj.GetComponent<BearGuard>().SetExpired(1);
+                hitObj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (hitObj.GetComponent<IceSpike>() != null)
             {
