@@ -26,8 +26,6 @@ public class AIAssassinAttack : UnityEngine.Networking.NetworkBehaviour {
     private AssassinCloak spotAssassinCloak;
     private AIAssassinCloak spotAIAssassinCloak;
 
-    public AIAssassinAttack() { }
-
     public override void PreStartClient() {
         audioSource = GetComponent<UnityEngine.AudioSource>();
         networkAnimator = GetComponent<UnityEngine.Networking.NetworkAnimator>();

@@ -76,8 +76,7 @@ public class AIJokerBombing : NetworkBehaviour
 
     void CastBombingDamage()
     {
-        Vector3 thisPosition = transform.position;
-        Vector3 spawnPosition = new Vector3(thisPosition.x, bombingHeight, transform.position.z);
+        Vector3 spawnPosition = new Vector3(transform.position.x, bombingHeight, transform.position.z);
         Vector3 direction = bombingHitPosition - spawnPosition;
 
         GameObject bombingBall = Instantiate(bombingInstance, spawnPosition, Quaternion.LookRotation(direction));
@@ -136,6 +135,6 @@ public class AIJokerBombing : NetworkBehaviour
     }
 
     void UNetVersion() { }
-    public override bool OnSerialize(NetworkWriter writer, bool forceAll) { bool dirty = default; return dirty; }
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll) { return false; }
     public override void OnDeserialize(NetworkReader reader, bool initialState) { }
 }

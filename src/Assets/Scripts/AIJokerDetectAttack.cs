@@ -40,6 +40,6 @@ public class AIJokerDetectAttack : NetworkBehaviour
     }
 
     void UNetVersion() { }
-    public override bool OnSerialize(NetworkWriter writer, bool forceAll) { bool dirty = default; return dirty; }
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll) { return false; }
     public override void OnDeserialize(NetworkReader reader, bool initialState) { }
 }
