@@ -107,13 +107,13 @@ public class AIMusketeerBurst : NetworkBehaviour
             return;
         }
         Vector3 direction;
-        Vector3 tempV;
-        Vector3 tempV1;
-        Vector3 tempV2;
-        Vector3 temp = targetSpot.transform.position - transform.position;
+        Vector3 biasOffset;
+        Vector3 biasPoint;
+        Vector3 biasDirection;
+        Vector3 lookDirection = targetSpot.transform.position - transform.position;
         if (!aiEffect.CheckCramp())
         {
-            transform.rotation = Quaternion.LookRotation(temp);
+            transform.rotation = Quaternion.LookRotation(lookDirection);
         }
         if (Random.Range(0, 10) >= burstBiasProbability)
         {
@@ -121,12 +121,12 @@ public class AIMusketeerBurst : NetworkBehaviour
         }
         else
         {
-            tempV = Random.Range(0, 2) != 0 ? -shootPoint.transform.right : shootPoint.transform.right;
-            tempV *= burstBiasOffset;
-            tempV1 = shootPoint.transform.position + tempV;
-            tempV2 = (tempV1 - transform.position);
-            tempV2.y = 0;
-            direction = tempV2.normalized;
+            biasOffset = Random.Range(0, 2) != 0 ? -shootPoint.transform.right : shootPoint.transform.right;
+            biasOffset *= burstBiasOffset;
+            biasPoint = shootPoint.transform.position + biasOffset;
+            biasDirection = (biasPoint - transform.position);
+            biasDirection.y = 0;
+            direction = biasDirection.normalized;
         }
         BurstDamage(direction);
         currentBurst++;
@@ -170,27 +170,27 @@ public class AIMusketeerBurst : NetworkBehaviour
             warriorBlock = hitObj.GetComponent<WarriorBlock>();
             gargoyleCure = hitObj.GetComponent<GargoyleCure>();
             aiGargoyleCure = hitObj.GetComponent<AIGargoyleCure>();
-            int temp = burstDamage;
+            int totalDamage = burstDamage;
             gargoyleEvolve = hitObj.GetComponent<GargoyleEvolve>();
             aiGargoyleEvolve = hitObj.GetComponent<AIGargoyleEvolve>();
             if (gargoyleEvolve != null)
             {
-                temp = gargoyleEvolve.CheckGetEvolveDamage(true, burstDamage);
+                totalDamage = gargoyleEvolve.CheckGetEvolveDamage(true, burstDamage);
             }
             else if (aiGargoyleEvolve != null)
             {
-                temp = aiGargoyleEvolve.CheckGetEvolveDamage(true, burstDamage);
+                totalDamage = aiGargoyleEvolve.CheckGetEvolveDamage(true, burstDamage);
             }
             if (playerHealth != null && ((warriorBlock == null) || !warriorBlock.CheckBlocking(transform.position)) && ((gargoyleCure == null) || !gargoyleCure.CheckCure()))
             {
-                if (playerHealth.TakeDamage(temp))
+                if (playerHealth.TakeDamage(totalDamage))
                 {
                     GetComponent<AIScore>().AddKill();
                 }
             }
             else if (aiHealth != null && ((warriorBlock == null) || !warriorBlock.CheckBlocking(transform.position)) && ((aiGargoyleCure == null) || !aiGargoyleCure.CheckCure()))
             {
-                if (aiHealth.TakeDamage(temp))
+                if (aiHealth.TakeDamage(totalDamage))
                 {
                     GetComponent<AIScore>().AddKill();
                 }

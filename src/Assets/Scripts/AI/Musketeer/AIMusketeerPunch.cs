@@ -95,16 +95,16 @@ public class AIMusketeerPunch : NetworkBehaviour
             {
                 if (targets[i].CompareTag("Player"))
                 {
-                    Vector3 temp = targets[i].transform.position - transform.position;
-                    if (Vector3.Angle(transform.forward, temp) < punchAngle / 2)
+                    Vector3 targetDirection = targets[i].transform.position - transform.position;
+                    if (Vector3.Angle(transform.forward, targetDirection) < punchAngle / 2)
                     {
                         PunchDamage(targets[i].gameObject);
                     }
                 }
                 else if (targets[i].CompareTag("Monster"))
                 {
-                    Vector3 temp = targets[i].transform.position - transform.position;
-                    if (Vector3.Angle(transform.forward, temp) < punchAngle / 2)
+                    Vector3 summonDirection = targets[i].transform.position - transform.position;
+                    if (Vector3.Angle(transform.forward, summonDirection) < punchAngle / 2)
                     {
                         CheckSummons(targets[i].gameObject);
                     }
