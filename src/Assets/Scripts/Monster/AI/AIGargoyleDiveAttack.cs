@@ -47,7 +47,7 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
     public float flySpeed;
 
     /// <summary>
-    /// Dive Attck 공격력
+    /// Dive Attack 공격력
     /// </summary>
     public int diveAttackDamage;
 
@@ -57,7 +57,7 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
     public float checkSkillInterval;
 
     /// <summary>
-    /// Dive Attck 시전 최소 거리
+    /// Dive Attack 시전 최소 거리
     /// </summary>
     public float diveAttackMinDistance;
 
@@ -156,9 +156,9 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
 
         if (isFlying && hitPosition != Vector3.zero)
         {
-            Vector3 ptoh = hitPosition - transform.position;
-            ptoh.y = 0f;
-            playerToHit = ptoh;
+            Vector3 playerForward = hitPosition - transform.position;
+            playerForward.y = 0f;
+            playerToHit = playerForward;
 
             if (audioSource.clip != flySound)
             {
@@ -351,38 +351,38 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
     /// <param name="takeDamagePlayer"></param>
     void DiveAttackDamage(GameObject takeDamagePlayer)
     {
-        GargoyleCure playerCure = takeDamagePlayer.GetComponent<GargoyleCure>();
-        AIGargoyleCure aiCure = takeDamagePlayer.GetComponent<AIGargoyleCure>();
-        if (playerCure != null && playerCure.CheckCure())
+        GargoyleCure gargoyleCure = takeDamagePlayer.GetComponent<GargoyleCure>();
+        AIGargoyleCure aiGargoyleCure = takeDamagePlayer.GetComponent<AIGargoyleCure>();
+        if (gargoyleCure != null && gargoyleCure.CheckCure())
         {
             return;
         }
-        else if (aiCure != null && aiCure.CheckCure())
+        else if (aiGargoyleCure != null && aiGargoyleCure.CheckCure())
         {
             return;
         }
 
-        PlayerHealth pHealth = takeDamagePlayer.GetComponent<PlayerHealth>();
-        AIHealth aHealth = takeDamagePlayer.GetComponent<AIHealth>();
+        PlayerHealth playerHealth = takeDamagePlayer.GetComponent<PlayerHealth>();
+        AIHealth aiHealth = takeDamagePlayer.GetComponent<AIHealth>();
 
         int attackDamage = diveAttackDamage;
-        GargoyleEvolve playerGargoyleEvolve = takeDamagePlayer.GetComponent<GargoyleEvolve>();
+        GargoyleEvolve gargoyleEvolve = takeDamagePlayer.GetComponent<GargoyleEvolve>();
         AIGargoyleEvolve aiGargoyleEvolve = takeDamagePlayer.GetComponent<AIGargoyleEvolve>();
 
-        if (playerGargoyleEvolve != null)
+        if (gargoyleEvolve != null)
         {
-            attackDamage = playerGargoyleEvolve.CheckGetEvolveDamage(true, diveAttackDamage);
+            attackDamage = gargoyleEvolve.CheckGetEvolveDamage(true, diveAttackDamage);
         }
         else if (aiGargoyleEvolve != null)
         {
             attackDamage = aiGargoyleEvolve.CheckGetEvolveDamage(true, diveAttackDamage);
         }
 
-        if (pHealth != null && pHealth.TakeDamage(attackDamage))
+        if (playerHealth != null && playerHealth.TakeDamage(attackDamage))
         {
             GetComponent<AIScore>().AddKill();
         }
-        else if (aHealth != null && aHealth.TakeDamage(attackDamage))
+        else if (aiHealth != null && aiHealth.TakeDamage(attackDamage))
         {
             GetComponent<AIScore>().AddKill();
         }
@@ -400,16 +400,16 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
         GameObject go = GameObject.Find(name);
         if (go == null) return;
 
-        PlayerHealth pHealth = go.GetComponent<PlayerHealth>();
-        AIHealth aHealth = go.GetComponent<AIHealth>();
+        PlayerHealth playerHealth = go.GetComponent<PlayerHealth>();
+        AIHealth aiHealth = go.GetComponent<AIHealth>();
 
-        if (pHealth != null)
+        if (playerHealth != null)
         {
-            pHealth.PlayHitSound();
+            playerHealth.PlayHitSound();
         }
-        else if (aHealth != null)
+        else if (aiHealth != null)
         {
-            aHealth.PlayHitSound();
+            aiHealth.PlayHitSound();
         }
     }
 
@@ -429,9 +429,9 @@ public class AIGargoyleDiveAttack : NetworkBehaviour
     /// <returns></returns>
     bool CheckDiveAttackTarget()
     {
-        Vector3 temp = transform.position;
-        temp.y = 0f;
-        Collider[] colliders = Physics.OverlapSphere(temp, attackRadius);
+        Vector3 targetPosition = transform.position;
+        targetPosition.y = 0f;
+        Collider[] colliders = Physics.OverlapSphere(targetPosition, attackRadius);
         for (int i = 0; i < colliders.Length; i++)
         {
             if (colliders[i].gameObject != gameObject)

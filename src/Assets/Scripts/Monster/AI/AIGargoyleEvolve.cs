@@ -177,12 +177,12 @@ public class AIGargoyleEvolve : NetworkBehaviour
     /// <summary>
     /// 네트워크 변이 타입 변수의 Hook 메소드에 의한 변이 네트워크 동기화 메소드
     /// </summary>
-    /// <param name="evolveTy"></param>
-    void OnHookEvolve(int evolveTy)
+    /// <param name="newEvolveType"></param>
+    void OnHookEvolve(int newEvolveType)
     {
-        evolveType = evolveTy;
+        evolveType = newEvolveType;
 
-        if (evolveTy == 1 || evolveTy == 2)
+        if (newEvolveType == 1 || newEvolveType == 2)
         {
             meshRenderer.material = materialFadein;
             audioSource.clip = gargoyleEvolveSound;
@@ -199,7 +199,7 @@ public class AIGargoyleEvolve : NetworkBehaviour
 
         if (!isServer) return;
 
-        if (evolveTy == 1 || evolveTy == 2)
+        if (newEvolveType == 1 || newEvolveType == 2)
         {
             if (IsInvoking("LoseEvolve"))
             {
@@ -271,14 +271,14 @@ public class AIGargoyleEvolve : NetworkBehaviour
     {
         if (targetSpot == null) return false;
 
-        Animator clAni = targetSpot.GetComponent<Animator>();
-        string clName = clAni.runtimeAnimatorController.name;
+        Animator animator = targetSpot.GetComponent<Animator>();
+        string controllerName = animator.runtimeAnimatorController.name;
 
         bool isMagicPlayer = false;
-        if (clName == "Mage" ||
-            clName == "Necromancer" ||
-            clName == "Joker" ||
-            clName == "Wizard")
+        if (controllerName == "Mage" ||
+            controllerName == "Necromancer" ||
+            controllerName == "Joker" ||
+            controllerName == "Wizard")
         {
             isMagicPlayer = true;
         }
