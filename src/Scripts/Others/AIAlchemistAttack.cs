@@ -264,10 +264,10 @@ public class AIAlchemistAttack : NetworkBehaviour
     // 对目标造成伤害，没有击杀时使其出血
     private void AlchemistHitTarget(GameObject target)
     {
-        GargoyleCure pgCure = target.GetComponent<GargoyleCure>();
-        AIGargoyleCure aigCure = target.GetComponent<AIGargoyleCure>();
+        GargoyleCure gargoyleCure = target.GetComponent<GargoyleCure>();
+        AIGargoyleCure aiGargoyleCure = target.GetComponent<AIGargoyleCure>();
 
-        if ((pgCure != null && pgCure.CheckCure()) || (aigCure != null && aigCure.CheckCure()))
+        if ((gargoyleCure != null && gargoyleCure.CheckCure()) || (aiGargoyleCure != null && aiGargoyleCure.CheckCure()))
         {
             return;
         }
@@ -280,16 +280,16 @@ public class AIAlchemistAttack : NetworkBehaviour
 
         int damage = attackDamage;
 
-        GargoyleEvolve pgEvolve = target.GetComponent<GargoyleEvolve>();
-        AIGargoyleEvolve aigEvolve = target.GetComponent<AIGargoyleEvolve>();
+        GargoyleEvolve gargoyleEvolve = target.GetComponent<GargoyleEvolve>();
+        AIGargoyleEvolve aiGargoyleEvolve = target.GetComponent<AIGargoyleEvolve>();
 
-        if (pgEvolve != null)
+        if (gargoyleEvolve != null)
         {
-            damage = pgEvolve.CheckGetEvolveDamage(true, attackDamage);
+            damage = gargoyleEvolve.CheckGetEvolveDamage(true, attackDamage);
         }
-        else if (aigEvolve != null)
+        else if (aiGargoyleEvolve != null)
         {
-            damage = aigEvolve.CheckGetEvolveDamage(true, attackDamage);
+            damage = aiGargoyleEvolve.CheckGetEvolveDamage(true, attackDamage);
         }
 
         if (targetHealth != null && targetHealth.TakeDamage(damage))

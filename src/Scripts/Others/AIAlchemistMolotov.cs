@@ -67,8 +67,8 @@ public class AIAlchemistMolotov : NetworkBehaviour {
 
 		// 몰로토프 시전 전 AI의 상태 확인 - 특정 효과 확인, Invoke Repeating 취소
 		bool isAttacking = (aiMotion.GetAIBehavior() == AIBehavior.Attack) ? true : false;
-		Vector3 vec = targetSpot.transform.position - transform.position;
-		if(vec.sqrMagnitude >= (molotovMinDistance * molotovMinDistance) && vec.sqrMagnitude < (molotovMaxDistance * molotovMaxDistance)) {
+		Vector3 targetDirection = targetSpot.transform.position - transform.position;
+		if(targetDirection.sqrMagnitude >= (molotovMinDistance * molotovMinDistance) && targetDirection.sqrMagnitude < (molotovMaxDistance * molotovMaxDistance)) {
 			skillTimer = 0;
 			aiMotion.StopNavMeshAgent();
 			aiMotion.SetAIBehavior(AIBehavior.Cast);
@@ -76,13 +76,13 @@ public class AIAlchemistMolotov : NetworkBehaviour {
 
 			if(isAttacking) {
 				if(!aiEffect.CheckCramp())
-					transform.rotation = Quaternion.LookRotation(vec);
+					transform.rotation = Quaternion.LookRotation(targetDirection);
 				hitPosition = targetSpot.transform.position;
 			} else {
 				if(!aiEffect.CheckCramp())
 					transform.rotation = Quaternion.LookRotation(-transform.forward);
-				Vector3 temp = transform.forward * predictMolotovOffset;
-				hitPosition = transform.position + temp;
+				Vector3 predictOffset = transform.forward * predictMolotovOffset;
+				hitPosition = transform.position + predictOffset;
 			}
 
 			aiMotion.SetMotionOrientation(true);
@@ -138,9 +138,9 @@ public class AIAlchemistMolotov : NetworkBehaviour {
 
 	// 몰로토프 투척 물리력 계산
 	float CalcForce(Vector3 hitPos) {
-		Vector3 vec = hitPos - tossPoint.position;
-		vec.y = 0;
-		float length = vec.magnitude;
+		Vector3 distance = hitPos - tossPoint.position;
+		distance.y = 0;
+		float length = distance.magnitude;
 
 		return Mathf.Sqrt(2f * -Physics.gravity.y * length * length / (1.732f * length + tossPoint.position.y));
 	}
