@@ -72,15 +72,15 @@ public class AINecromancerDispatch : NetworkBehaviour
     bool CheckCreateNewDispatch(Vector3 dispatchPos)
     {
         GameObject[] balls = GameObject.FindGameObjectsWithTag("DarkBall");
-        int activedBallNumber = 0;
-        Vector3 selectedActivedBallPos = Vector3.zero;
-        Vector3 selectedActivedBallLookAt = Vector3.zero;
+        int activeBallNumber = 0;
+        Vector3 selectedActiveBallPos = Vector3.zero;
+        Vector3 selectedActiveBallLookAt = Vector3.zero;
 
         for (int i = 0; i < balls.Length; ++i)
         {
-            ParticleSystem ballEfc = balls[i].GetComponent<ParticleSystem>();
+            ParticleSystem ballEffect = balls[i].GetComponent<ParticleSystem>();
 
-            if (ballEfc.particleCount == 0)
+            if (ballEffect.particleCount == 0)
                 continue;
 
             DarkBall ballCtrl = balls[i].GetComponent<DarkBall>();
@@ -91,24 +91,24 @@ public class AINecromancerDispatch : NetworkBehaviour
             if (ballCtrl.CheckExpired())
                 continue;
 
-            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ballEfc.particleCount];
-            ballEfc.GetParticles(particles);
-            Vector3 currentBallPos = ballEfc.transform.TransformPoint(particles[0].position);
+            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ballEffect.particleCount];
+            ballEffect.GetParticles(particles);
+            Vector3 currentBallPos = ballEffect.transform.TransformPoint(particles[0].position);
             Vector3 currentBallLookAt = dispatchPos - currentBallPos;
             currentBallLookAt.y = 0.0f;
 
-            activedBallNumber++;
+            activeBallNumber++;
 
-            if (activedBallNumber == 1)
+            if (activeBallNumber == 1)
             {
-                selectedActivedBallPos = currentBallPos;
-                selectedActivedBallLookAt = currentBallLookAt;
+                selectedActiveBallPos = currentBallPos;
+                selectedActiveBallLookAt = currentBallLookAt;
             }
         }
 
-        if (activedBallNumber > 0 && Random.Range(0, activedBallNumber) == 0)
+        if (activeBallNumber > 0 && Random.Range(0, activeBallNumber) == 0)
         {
-            GameObject dispatchBall = Instantiate(darkBall, selectedActivedBallPos, Quaternion.LookRotation(selectedActivedBallLookAt)) as GameObject;
+            GameObject dispatchBall = Instantiate(darkBall, selectedActiveBallPos, Quaternion.LookRotation(selectedActiveBallLookAt)) as GameObject;
             DarkBall ballCtrl = dispatchBall.GetComponent<DarkBall>();
 
             ballCtrl.SetOwner(transform.name);
@@ -129,9 +129,9 @@ public class AINecromancerDispatch : NetworkBehaviour
 
         for (int i = 0; i < balls.Length; ++i)
         {
-            ParticleSystem ballEfc = balls[i].GetComponent<ParticleSystem>();
+            ParticleSystem ballEffect = balls[i].GetComponent<ParticleSystem>();
 
-            if (ballEfc.particleCount == 0)
+            if (ballEffect.particleCount == 0)
                 continue;
 
             DarkBall ballCtrl = balls[i].GetComponent<DarkBall>();
@@ -142,9 +142,9 @@ public class AINecromancerDispatch : NetworkBehaviour
             if (ballCtrl.CheckExpired())
                 continue;
 
-            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ballEfc.particleCount];
-            ballEfc.GetParticles(particles);
-            Vector3 currentBallPos = ballEfc.transform.TransformPoint(particles[0].position);
+            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ballEffect.particleCount];
+            ballEffect.GetParticles(particles);
+            Vector3 currentBallPos = ballEffect.transform.TransformPoint(particles[0].position);
             Vector3 currentBallLookAt = dispatchPos - currentBallPos;
             currentBallLookAt.y = 0.0f;
 
@@ -154,7 +154,7 @@ public class AINecromancerDispatch : NetworkBehaviour
                 continue;
             }
 
-            if (ballEfc.isPlaying)
+            if (ballEffect.isPlaying)
                 balls[i].SetActive(false);
 
             balls[i].transform.position = currentBallPos;
