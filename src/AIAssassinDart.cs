@@ -90,8 +90,8 @@ public class AIAssassinDart : NetworkBehaviour
         }
                                 
         Vector3 directionRaycast = targetSpot.transform.position - transform.position;
-        Vector3 tmpDirectionRaycast = directionRaycast.normalized * dartCheckOffset;
-        Vector3 posRaycast = transform.position + tmpDirectionRaycast;
+        Vector3 offsetRaycast = directionRaycast.normalized * dartCheckOffset;
+        Vector3 posRaycast = transform.position + offsetRaycast;
         posRaycast.y = shootPoint.position.y;
 
         RaycastHit hitData;

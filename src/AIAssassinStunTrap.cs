@@ -130,20 +130,20 @@ public class AIAssassinStunTrap : NetworkBehaviour
         }
 
         //make sure index 0 is empty
-        GameObject tmp = null;
+        GameObject carriedTrap = null;
         for (int j = 0; j < stunTraps.Length ; j++)
         {
-            if (j == 0 || tmp != null)
+            if (j == 0 || carriedTrap != null)
             {
                 GameObject trap = stunTraps[j];
-                stunTraps[j] = tmp;
-                tmp = trap;
+                stunTraps[j] = carriedTrap;
+                carriedTrap = trap;
             }
         }
         //no empty spot left: drop the oldest trap
-        if (tmp != null)
+        if (carriedTrap != null)
         {
-            Destroy(tmp);
+            Destroy(carriedTrap);
         }
                         
         stunTraps[0] = Instantiate(stunTrapInstance, transform.position, transform.rotation) as GameObject;
