@@ -71,10 +71,10 @@ public class AIDemonFirePath : NetworkBehaviour {
 
     void SetFirePath()
     {
-        GameObject newGO = Instantiate(firePath, new Vector3(transform.position.x, 0.1f, transform.position.z), transform.rotation) as GameObject;
-        FirePath newGOScript = newGO.GetComponent<FirePath>();
-        newGOScript.SetOwner(transform.name);
-        NetworkServer.Spawn(newGO);
+        GameObject firePathGO = Instantiate(firePath, new Vector3(transform.position.x, 0.1f, transform.position.z), transform.rotation) as GameObject;
+        FirePath firePathScript = firePathGO.GetComponent<FirePath>();
+        firePathScript.SetOwner(transform.name);
+        NetworkServer.Spawn(firePathGO);
         RpcFirePathSound();
         
     }

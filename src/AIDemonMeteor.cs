@@ -62,10 +62,10 @@ public class AIDemonMeteor : NetworkBehaviour {
 
         
         Vector3 newPosition = new Vector3(meteorHitPosition.x - meteorHitTransform.localPosition.x, meteorHeight, meteorHitPosition.z - meteorHitTransform.localPosition.z);
-        GameObject newGO = Instantiate(meteorInstance, newPosition, Quaternion.identity) as GameObject;
-        Meteor newGOScript = newGO.GetComponent<Meteor>();
-        newGOScript.SetOwner(transform.name); 
-        NetworkServer.Spawn(newGO);
+        GameObject meteorGO = Instantiate(meteorInstance, newPosition, Quaternion.identity) as GameObject;
+        Meteor meteorScript = meteorGO.GetComponent<Meteor>();
+        meteorScript.SetOwner(transform.name); 
+        NetworkServer.Spawn(meteorGO);
         aiMotion.SetAIBehavior(AIBehavior.Attack);        
     }
 
@@ -114,8 +114,8 @@ public class AIDemonMeteor : NetworkBehaviour {
             }
             else
             {
-                Vector3 angleVector = targetSpot.transform.forward * Random.Range(predictMeteorMinOffset, predictMeteorMaxOffset + 1);
-                meteorHitPosition = targetSpot.transform.position + angleVector;
+                Vector3 forwardMovement = targetSpot.transform.forward * Random.Range(predictMeteorMinOffset, predictMeteorMaxOffset + 1);
+                meteorHitPosition = targetSpot.transform.position + forwardMovement;
                 if ((meteorHitPosition - transform.position).sqrMagnitude < meteorMinDistance * meteorMinDistance)
                 {
                     meteorHitPosition = targetSpot.transform.position;
