@@ -269,11 +269,11 @@ public class AIJokerAttack : NetworkBehaviour
         Vector3 originalDir = playerSpot.transform.position - transform.position;
         // 기둥 등에 막혀서 공격할 수 없는 경우가 있어서 레이 시작 위치를 본체에서 대상 방향으로 aimOffset만큼 옮김
         Vector3 normVec = originalDir.normalized;
-        Vector3 shootRay = transform.position + normVec * aimOffset;
-        shootRay.y = shootPoint.position.y; // y 위치를 발사체 발사 위치로 맞춰 줌
+        Vector3 rayOrigin = transform.position + normVec * aimOffset;
+        rayOrigin.y = shootPoint.position.y; // y 위치를 발사체 발사 위치로 맞춰 줌
 
         bool isLock = false;
-        Ray ray = new Ray(shootRay, originalDir);
+        Ray ray = new Ray(rayOrigin, originalDir);
         RaycastHit hit;
         if (Physics.Raycast(ray, out hit, aimCheckRange))
         {
