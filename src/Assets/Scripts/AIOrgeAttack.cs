@@ -177,20 +177,20 @@ public class AIOrgeAttack : NetworkBehaviour
 
         aiMotion.SetAIBehavior(AIBehavior.Attack);
 
-        // Check Orge skill casting if targetting player
+        // Check Orge skill casting if targeting player
         if (playerSpot.tag == "Player")
         {
-            int skill = aiSkill.GetSkillSlot();
+            int skillSlot = aiSkill.GetSkillSlot();
 
-            if (skill == Constants.SKILL_SLOT_ZERO)
+            if (skillSlot == Constants.SKILL_SLOT_ZERO)
             {
                 aiOrgeAvatar.CheckCastAvatar();
             }
-            else if (skill == Constants.SKILL_SLOT_ONE)
+            else if (skillSlot == Constants.SKILL_SLOT_ONE)
             {
                 aiOrgeSlinger.CheckCastSlinger();
             }
-            else if (skill == Constants.SKILL_SLOT_TWO)
+            else if (skillSlot == Constants.SKILL_SLOT_TWO)
             {
                 aiOrgeMidget.CheckCastMidget(playerSpot);
             }
@@ -533,9 +533,9 @@ public class AIOrgeAttack : NetworkBehaviour
         }
 
         GameObject sling = Instantiate(aiOrgeSlinger.GetSlingInstance(), aiOrgeSlinger.GetShootPoint().position, aiOrgeSlinger.GetShootPoint().rotation) as GameObject;
-        Sling slingInstance = sling.GetComponent<Sling>();
+        Sling slingScript = sling.GetComponent<Sling>();
 
-        slingInstance.SetOwner(transform.name);
+        slingScript.SetOwner(transform.name);
 
         Rigidbody slingRigidbody = sling.GetComponent<Rigidbody>();
         slingRigidbody.velocity = aiOrgeSlinger.GetSlingAttackForce() * aiOrgeSlinger.GetShootPoint().forward;
@@ -581,25 +581,25 @@ public class AIOrgeAttack : NetworkBehaviour
 
         PlayerHealth playerHealth = takeDamagePlayer.GetComponent<PlayerHealth>();
         AIHealth aiHealth = takeDamagePlayer.GetComponent<AIHealth>();
-        int rndDamage = damage;
+        int finalDamage = damage;
 
         GargoyleEvolve gargoyleEvolve = takeDamagePlayer.GetComponent<GargoyleEvolve>();
         AIGargoyleEvolve aiGargoyleEvolve = takeDamagePlayer.GetComponent<AIGargoyleEvolve>();
 
         if (gargoyleEvolve != null)
         {
-            rndDamage = gargoyleEvolve.CheckGetEvolveDamage(true, damage);
+            finalDamage = gargoyleEvolve.CheckGetEvolveDamage(true, damage);
         }
         else if (aiGargoyleEvolve != null)
         {
-            rndDamage = aiGargoyleEvolve.CheckGetEvolveDamage(true, damage);
+            finalDamage = aiGargoyleEvolve.CheckGetEvolveDamage(true, damage);
         }
 
-        if (playerHealth != null && playerHealth.TakeDamage(rndDamage))
+        if (playerHealth != null && playerHealth.TakeDamage(finalDamage))
         {
             GetComponent<AIScore>().AddKill();
         }
-        else if (aiHealth != null && aiHealth.TakeDamage(rndDamage))
+        else if (aiHealth != null && aiHealth.TakeDamage(finalDamage))
         {
             GetComponent<AIScore>().AddKill();
         }
