@@ -82,7 +82,7 @@ public class AICultistShockTotem : NetworkBehaviour
             return; //get out
         }
 
-        //if ai behavior is not cast and skill timer reached shock totem interval and monster is not trembling or stunned and skill is excuted
+        //if ai behavior is not cast and skill timer reached shock totem interval and monster is not trembling or stunned and skill is executed
         if (aiMotion.GetAIBehavior() != AIBehavior.Cast && skillTimer >= shockTotemInterval && !aiEffect.CheckTremble() && !aiEffect.CheckStun() && Random.Range(0, 10) < castSkillProbability)
         {
             skillTimer = 0.0f; //initialize skill timer
