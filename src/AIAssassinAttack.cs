@@ -26,8 +26,6 @@ public class AIAssassinAttack : UnityEngine.Networking.NetworkBehaviour {
     private AssassinCloak spotAssassinCloak;
     private AIAssassinCloak spotAIAssassinCloak;
 
-    public AIAssassinAttack() { }
-
     public override void PreStartClient() {
         audioSource = GetComponent<UnityEngine.AudioSource>();
         networkAnimator = GetComponent<UnityEngine.Networking.NetworkAnimator>();
@@ -101,11 +99,11 @@ public class AIAssassinAttack : UnityEngine.Networking.NetworkBehaviour {
         }
         if (playerSpot.CompareTag("Player")) {
             int skillSlot = aiSkill.GetSkillSlot();
-            if (skillSlot == 0) {
+            if (skillSlot == Constants.SKILL_SLOT_ZERO) {
                 aiAssassinCloak.CheckCastCloak();
-            } else if (skillSlot == 1) {
+            } else if (skillSlot == Constants.SKILL_SLOT_ONE) {
                 aiAssassinStunTrap.CheckCastStunTrap();
-            } else if (skillSlot == 2) {
+            } else if (skillSlot == Constants.SKILL_SLOT_TWO) {
                 aiAssassinDart.CheckCastDart(playerSpot);
             }
         }
@@ -226,9 +224,9 @@ public class AIAssassinAttack : UnityEngine.Networking.NetworkBehaviour {
                 } else if (colliders[i].GetComponent<JokerDuplication>() != null) {
                     colliders[i].GetComponent<JokerDuplication>().SetExpired();
                 } else if (colliders[i].GetComponent<PlantGuard>() != null) {
-                    colliders[i].GetComponent<PlantGuard>().SetExpired(1);
+                    colliders[i].GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 } else if (colliders[i].GetComponent<WolfGuard>() != null) {
-                    colliders[i].GetComponent<WolfGuard>().SetExpired(1);
+                    colliders[i].GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 } else if (colliders[i].GetComponent<BearGuard>() != null) {
                     colliders[i].GetComponent<BearGuard>().SetExpired(damage == backAttackDamage ? 2 : 1);
                 }

@@ -94,13 +94,13 @@ public class AICultistAttack : NetworkBehaviour
 			InvokeRepeating ("CheckFlee", 0.0f, lockCheckInterval);
 		if (playerSpot.CompareTag ("Player"))
 			switch (aiSkill.GetSkillSlot ()) {
-			case 0:
+			case Constants.SKILL_SLOT_ZERO:
 				aiCultistQuakeTotem.CheckCastQuakeTotem ();
 				break;
-			case 1:
+			case Constants.SKILL_SLOT_ONE:
 				aiCultistFireTotem.CheckCastFireTotem ();
 				break;
-			case 2:
+			case Constants.SKILL_SLOT_TWO:
 				aiCultistShockTotem.CheckCastShockTotem ();
 				break;
 		}
@@ -181,11 +181,11 @@ public class AICultistAttack : NetworkBehaviour
 		if (checkObj.GetComponent<JokerDuplication> () != null)
 			checkObj.GetComponent<JokerDuplication> ().SetExpired ();
 		else if (checkObj.GetComponent<PlantGuard> () != null)
-			checkObj.GetComponent<PlantGuard> ().SetExpired (1);
+			checkObj.GetComponent<PlantGuard> ().SetExpired ((int)EnumSet.SummonChange.CHANGE);
 		else if (checkObj.GetComponent<WolfGuard> () != null)
-			checkObj.GetComponent<WolfGuard> ().SetExpired (1);
+			checkObj.GetComponent<WolfGuard> ().SetExpired ((int)EnumSet.SummonChange.CHANGE);
 		else if (checkObj.GetComponent<BearGuard> () != null)
-			checkObj.GetComponent<BearGuard> ().SetExpired (1);
+			checkObj.GetComponent<BearGuard> ().SetExpired ((int)EnumSet.SummonChange.CHANGE);
 	}
 	void CultistHit(GameObject takeDamagePlayer)
 	{

@@ -71,7 +71,7 @@ public class AICultistShockTotem : NetworkBehaviour
     void CheckShockTotem()
     {
         //if monster is dead or ai skill slot is not two
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO)
         {
             //if check is running
             if (IsInvoking("CheckShockTotem"))
@@ -82,7 +82,7 @@ public class AICultistShockTotem : NetworkBehaviour
             return; //get out
         }
 
-        //if ai behavior is not cast and skill timer reached shock totem interval and monster is not trembling or stunned and skill is excuted
+        //if ai behavior is not cast and skill timer reached shock totem interval and monster is not trembling or stunned and skill is executed
         if (aiMotion.GetAIBehavior() != AIBehavior.Cast && skillTimer >= shockTotemInterval && !aiEffect.CheckTremble() && !aiEffect.CheckStun() && Random.Range(0, 10) < castSkillProbability)
         {
             skillTimer = 0.0f; //initialize skill timer

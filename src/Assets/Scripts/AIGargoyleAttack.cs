@@ -152,15 +152,15 @@ public class AIGargoyleAttack : NetworkBehaviour
         {
             int skillSlot = aiSkill.GetSkillSlot();
 
-            if (skillSlot == 0)
+            if (skillSlot == Constants.SKILL_SLOT_ZERO)
             {
                 aiGargoyleCure.CheckCastCure();
             }
-            else if (skillSlot == 1)
+            else if (skillSlot == Constants.SKILL_SLOT_ONE)
             {
                 aiGargoyleDiveAttack.CheckCastDiveAttack(playerSpot);
             }
-            else if (skillSlot == 2)
+            else if (skillSlot == Constants.SKILL_SLOT_TWO)
             {
                 aiGargoyleEvolve.CheckCastEvolve(playerSpot);
             }
@@ -274,15 +274,15 @@ public class AIGargoyleAttack : NetworkBehaviour
         }
         else if (checkObj.GetComponent<PlantGuard>() != null)
         {
-            checkObj.GetComponent<PlantGuard>().SetExpired(1);
+            checkObj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (checkObj.GetComponent<WolfGuard>() != null)
         {
-            checkObj.GetComponent<WolfGuard>().SetExpired(1);
+            checkObj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (checkObj.GetComponent<BearGuard>() != null)
         {
-            checkObj.GetComponent<BearGuard>().SetExpired(1);
+            checkObj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
     }
 
@@ -382,7 +382,7 @@ public class AIGargoyleAttack : NetworkBehaviour
 
     void CheckFlee() //gargoyle
     {
-        if (aiSkill.GetSkillSlot() != 2) //isn't equip evolve
+        if (aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO) //isn't equip evolve
         {
             if (IsInvoking("CheckFlee"))
             {

@@ -162,15 +162,15 @@ public class AIJokerAttack : NetworkBehaviour
         {
             // 서버에서 스킬 슬롯을 확인하고 스킬을 시전
             int slot = aiSkill.GetSkillSlot();
-            if (slot == 0) // 조커 분신
+            if (slot == Constants.SKILL_SLOT_ZERO) // 조커 분신
             {
                 aiJokerDuplicate.CheckCastDuplicate(playerSpot);
             }
-            else if (slot == 1) // 조커 이동
+            else if (slot == Constants.SKILL_SLOT_ONE) // 조커 이동
             {
                 aiJokerTeleport.CheckCastTeleport();
             }
-            else if (slot == 2) // 조커 폭격
+            else if (slot == Constants.SKILL_SLOT_TWO) // 조커 폭격
             {
                 aiJokerBombing.CheckCastBombing(playerSpot);
             }
@@ -269,11 +269,11 @@ public class AIJokerAttack : NetworkBehaviour
         Vector3 originalDir = playerSpot.transform.position - transform.position;
         // 기둥 등에 막혀서 공격할 수 없는 경우가 있어서 레이 시작 위치를 본체에서 대상 방향으로 aimOffset만큼 옮김
         Vector3 normVec = originalDir.normalized;
-        Vector3 shootRay = transform.position + normVec * aimOffset;
-        shootRay.y = shootPoint.position.y; // y 위치를 발사체 발사 위치로 맞춰 줌
+        Vector3 rayOrigin = transform.position + normVec * aimOffset;
+        rayOrigin.y = shootPoint.position.y; // y 위치를 발사체 발사 위치로 맞춰 줌
 
         bool isLock = false;
-        Ray ray = new Ray(shootRay, originalDir);
+        Ray ray = new Ray(rayOrigin, originalDir);
         RaycastHit hit;
         if (Physics.Raycast(ray, out hit, aimCheckRange))
         {
@@ -356,6 +356,6 @@ public class AIJokerAttack : NetworkBehaviour
     }
 
     void UNetVersion() { }
-    public override bool OnSerialize(NetworkWriter writer, bool forceAll) { bool dirty = default; return dirty; }
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll) { return false; }
     public override void OnDeserialize(NetworkReader reader, bool initialState) { }
 }

@@ -76,8 +76,7 @@ public class AIJokerBombing : NetworkBehaviour
 
     void CastBombingDamage()
     {
-        Vector3 thisPosition = transform.position;
-        Vector3 spawnPosition = new Vector3(thisPosition.x, bombingHeight, transform.position.z);
+        Vector3 spawnPosition = new Vector3(transform.position.x, bombingHeight, transform.position.z);
         Vector3 direction = bombingHitPosition - spawnPosition;
 
         GameObject bombingBall = Instantiate(bombingInstance, spawnPosition, Quaternion.LookRotation(direction));
@@ -98,7 +97,7 @@ public class AIJokerBombing : NetworkBehaviour
     void CheckBombing()
     {
         // 죽은 후에는 스킬을 시전하지 않음
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != 2 || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_TWO || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckBombing"))
             {
@@ -136,6 +135,6 @@ public class AIJokerBombing : NetworkBehaviour
     }
 
     void UNetVersion() { }
-    public override bool OnSerialize(NetworkWriter writer, bool forceAll) { bool dirty = default; return dirty; }
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll) { return false; }
     public override void OnDeserialize(NetworkReader reader, bool initialState) { }
 }

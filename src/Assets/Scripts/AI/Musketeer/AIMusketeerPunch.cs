@@ -49,7 +49,7 @@ public class AIMusketeerPunch : NetworkBehaviour
 
     private void CheckPunch()
     {
-        if (aiEffect.CheckDead() || (aiSkill.GetSkillSlot() != 0) || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
+        if (aiEffect.CheckDead() || (aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ZERO) || aiMotion.GetAIBehavior() == AIBehavior.Patrol)
         {
             if (IsInvoking("CheckPunch"))
             {
@@ -95,16 +95,16 @@ public class AIMusketeerPunch : NetworkBehaviour
             {
                 if (targets[i].CompareTag("Player"))
                 {
-                    Vector3 temp = targets[i].transform.position - transform.position;
-                    if (Vector3.Angle(transform.forward, temp) < punchAngle / 2)
+                    Vector3 targetDirection = targets[i].transform.position - transform.position;
+                    if (Vector3.Angle(transform.forward, targetDirection) < punchAngle / 2)
                     {
                         PunchDamage(targets[i].gameObject);
                     }
                 }
                 else if (targets[i].CompareTag("Monster"))
                 {
-                    Vector3 temp = targets[i].transform.position - transform.position;
-                    if (Vector3.Angle(transform.forward, temp) < punchAngle / 2)
+                    Vector3 summonDirection = targets[i].transform.position - transform.position;
+                    if (Vector3.Angle(transform.forward, summonDirection) < punchAngle / 2)
                     {
                         CheckSummons(targets[i].gameObject);
                     }
@@ -189,15 +189,15 @@ public class AIMusketeerPunch : NetworkBehaviour
         }
         else if (checkObj.GetComponent<PlantGuard>() != null)
         {
-            checkObj.GetComponent<PlantGuard>().SetExpired(1);
+            checkObj.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (checkObj.GetComponent<WolfGuard>() != null)
         {
-            checkObj.GetComponent<WolfGuard>().SetExpired(1);
+            checkObj.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (checkObj.GetComponent<BearGuard>() != null)
         {
-            checkObj.GetComponent<BearGuard>().SetExpired(1);
+            checkObj.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
     }
 }
