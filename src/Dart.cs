@@ -103,12 +103,12 @@ public class Dart : NetworkBehaviour
             }
             else if (collision.collider.GetComponent<PlantGuard>() != null)
             {
-                collision.collider.GetComponent<PlantGuard>().SetExpired(1);
+                collision.collider.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 Destroy(gameObject);
             }
             else if (collision.collider.GetComponent<WolfGuard>() != null)
             {
-                collision.collider.GetComponent<WolfGuard>().SetExpired(1);
+                collision.collider.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 Destroy(gameObject);
             }
             else if (collision.collider.GetComponent<BearGuard>() != null)

@@ -152,15 +152,15 @@ public class WizWard : NetworkBehaviour
         }
         else if (other.GetComponent<PlantGuard>() != null)
         {
-            other.GetComponent<PlantGuard>().SetExpired(1);
+            other.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (other.GetComponent<WolfGuard>() != null)
         {
-            other.GetComponent<WolfGuard>().SetExpired(1);
+            other.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (other.GetComponent<BearGuard>() != null)
         {
-            other.GetComponent<BearGuard>().SetExpired(1);
+            other.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
 
         RpcTriggerEnter(order);

@@ -107,15 +107,15 @@ public class Bomb : NetworkBehaviour
             }
             else if (nearby.GetComponent<PlantGuard>() != null)
             {
-                nearby.GetComponent<PlantGuard>().SetExpired(1);
+                nearby.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (nearby.GetComponent<WolfGuard>() != null)
             {
-                nearby.GetComponent<WolfGuard>().SetExpired(1);
+                nearby.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (nearby.GetComponent<BearGuard>() != null)
             {
-                nearby.GetComponent<BearGuard>().SetExpired(1);
+                nearby.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (nearby.GetComponent<IceSpike>() != null)
             {

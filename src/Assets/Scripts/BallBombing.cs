@@ -116,11 +116,11 @@ public class BallBombing : NetworkBehaviour
             }
             else if (nearby.GetComponent<PlantGuard>() != null)
             {
-                nearby.GetComponent<PlantGuard>().SetExpired(1);
+                nearby.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (nearby.GetComponent<WolfGuard>() != null)
             {
-                nearby.GetComponent<WolfGuard>().SetExpired(1);
+                nearby.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (nearby.GetComponent<BearGuard>() != null)
             {

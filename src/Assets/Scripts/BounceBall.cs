@@ -128,13 +128,13 @@ public class BounceBall : NetworkBehaviour
         else if (collision.collider.GetComponent<PlantGuard>() != null)
         {
             isExpired = true;
-            collision.collider.GetComponent<PlantGuard>().SetExpired(1);
+            collision.collider.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else if (collision.collider.GetComponent<WolfGuard>() != null)
         {
             isExpired = true;
-            collision.collider.GetComponent<WolfGuard>().SetExpired(1);
+            collision.collider.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else if (collision.collider.GetComponent<BearGuard>() != null)

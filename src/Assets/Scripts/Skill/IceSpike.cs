@@ -93,17 +93,17 @@ public class IceSpike : NetworkBehaviour
         }
         else if (collision.collider.GetComponent<PlantGuard>() != null)
         {
-            collision.collider.GetComponent<PlantGuard>().SetExpired(1);
+            collision.collider.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else if (collision.collider.GetComponent<WolfGuard>() != null)
         {
-            collision.collider.GetComponent<WolfGuard>().SetExpired(1);
+            collision.collider.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else if (collision.collider.GetComponent<BearGuard>() != null)
         {
-            collision.collider.GetComponent<BearGuard>().SetExpired(1);
+            collision.collider.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else

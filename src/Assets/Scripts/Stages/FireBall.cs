@@ -214,15 +214,15 @@ public class FireBall : NetworkBehaviour
                 }
                 else if (cols[i].GetComponent<PlantGuard>() != null)
                 {
-                    cols[i].GetComponent<PlantGuard>().SetExpired(1);
+                    cols[i].GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 }
                 else if (cols[i].GetComponent<WolfGuard>() != null)
                 {
-                    cols[i].GetComponent<WolfGuard>().SetExpired(1);
+                    cols[i].GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 }
                 else if (cols[i].GetComponent<BearGuard>() != null)
                 {
-                    cols[i].GetComponent<BearGuard>().SetExpired(1);
+                    cols[i].GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
                 }
                 else if (cols[i].GetComponent<IceSpike>() != null)
                 {

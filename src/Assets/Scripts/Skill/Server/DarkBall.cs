@@ -154,11 +154,11 @@ public class DarkBall : NetworkBehaviour
             }
             else if (other.GetComponent<PlantGuard>() != null)
             {
-                other.GetComponent<PlantGuard>().SetExpired(1);
+                other.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (other.GetComponent<WolfGuard>() != null)
             {
-                other.GetComponent<WolfGuard>().SetExpired(1);
+                other.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (other.GetComponent<BearGuard>() != null)
             {

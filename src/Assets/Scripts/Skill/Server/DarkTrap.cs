@@ -96,11 +96,11 @@ public class DarkTrap : NetworkBehaviour
             }
             else if (colliders[i].GetComponent<PlantGuard>() != null)
             {
-                colliders[i].GetComponent<PlantGuard>().SetExpired(1);
+                colliders[i].GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (colliders[i].GetComponent<WolfGuard>() != null)
             {
-                colliders[i].GetComponent<WolfGuard>().SetExpired(1);
+                colliders[i].GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             }
             else if (colliders[i].GetComponent<BearGuard>() != null)
             {

@@ -100,15 +100,15 @@ public class Molotov : NetworkBehaviour
 			}
 			else if (colliders[i].GetComponent<PlantGuard>() != null)
 			{
-				colliders[i].GetComponent<PlantGuard>().SetExpired(1);
+				colliders[i].GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 			}
 			else if (colliders[i].GetComponent<WolfGuard>() != null)
 			{
-				colliders[i].GetComponent<WolfGuard>().SetExpired(1);
+				colliders[i].GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 			}
 			else if (colliders[i].GetComponent<BearGuard>() != null)
 			{
-				colliders[i].GetComponent<BearGuard>().SetExpired(1);
+				colliders[i].GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
 			}
 		}
 	}
