@@ -89,10 +89,10 @@ public class FireTotemSpell : NetworkBehaviour
         Vector3 hitPoint = transform.TransformPoint(fireTotemSpellParticles[0].position);
         Vector3 hitPos = hitPoint - offset;
 
-        WarriorCounter wc = other.GetComponent<WarriorCounter>();
-        AIWarriorCounter aiwc = other.GetComponent<AIWarriorCounter>();
+        WarriorCounter warriorCounter = other.GetComponent<WarriorCounter>();
+        AIWarriorCounter aiWarriorCounter = other.GetComponent<AIWarriorCounter>();
 
-        if ((wc != null && wc.CheckCounter(hitPos)) || (aiwc != null && aiwc.CheckCounter(hitPos)))
+        if ((warriorCounter != null && warriorCounter.CheckCounter(hitPos)) || (aiWarriorCounter != null && aiWarriorCounter.CheckCounter(hitPos)))
         {
             isCountered = true;
 
@@ -109,16 +109,16 @@ public class FireTotemSpell : NetworkBehaviour
 
             int damage = hitDamage;
 
-            GargoyleEvolve gargoyle = other.GetComponent<GargoyleEvolve>();
-            AIGargoyleEvolve aiGargoyle = other.GetComponent<AIGargoyleEvolve>();
+            GargoyleEvolve gargoyleEvolve = other.GetComponent<GargoyleEvolve>();
+            AIGargoyleEvolve aiGargoyleEvolve = other.GetComponent<AIGargoyleEvolve>();
 
-            if (gargoyle != null)
+            if (gargoyleEvolve != null)
             {
-                damage = gargoyle.CheckGetEvolveDamage(false, hitDamage);
+                damage = gargoyleEvolve.CheckGetEvolveDamage(false, hitDamage);
             }
-            else if (aiGargoyle != null)
+            else if (aiGargoyleEvolve != null)
             {
-                damage = aiGargoyle.CheckGetEvolveDamage(false, hitDamage);
+                damage = aiGargoyleEvolve.CheckGetEvolveDamage(false, hitDamage);
             }
 
             if (playerHealth != null)
@@ -246,12 +246,12 @@ public class FireTotemSpell : NetworkBehaviour
             if (go == null)
                 return;
 
-            PlayerScore ps = go.GetComponent<PlayerScore>();
+            PlayerScore playerScore = go.GetComponent<PlayerScore>();
             AIScore aiScore = go.GetComponent<AIScore>();
 
-            if (ps != null)
+            if (playerScore != null)
             {
-                ps.AddKill();
+                playerScore.AddKill();
             }
             else if (aiScore != null)
             {

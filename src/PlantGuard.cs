@@ -214,26 +214,26 @@ public class PlantGuard : NetworkBehaviour
 			if (arrayCollider [i].gameObject != gameObject && arrayCollider [i].gameObject.name != owner) {
 				Vector3 v = arrayCollider [i].transform.position - transform.position;
 				if (Vector3.Angle (transform.forward, v) < attackAngle / 2.0f && arrayCollider [i].CompareTag ("Player")) {
-					GargoyleCure gc = arrayCollider [i].GetComponent<GargoyleCure> ();
-					AIGargoyleCure agc = arrayCollider [i].GetComponent<AIGargoyleCure> ();
-					if ((gc != null && gc.CheckCure () == true)
-					    || (agc != null && agc.CheckCure () == true))
+					GargoyleCure gargoyleCure = arrayCollider [i].GetComponent<GargoyleCure> ();
+					AIGargoyleCure aiGargoyleCure = arrayCollider [i].GetComponent<AIGargoyleCure> ();
+					if ((gargoyleCure != null && gargoyleCure.CheckCure () == true)
+					    || (aiGargoyleCure != null && aiGargoyleCure.CheckCure () == true))
 						continue;
-					PlayerHealth ph = arrayCollider [i].GetComponent<PlayerHealth> ();
-					AIHealth ah = arrayCollider [i].GetComponent<AIHealth> ();
+					PlayerHealth playerHealth = arrayCollider [i].GetComponent<PlayerHealth> ();
+					AIHealth aiHealth = arrayCollider [i].GetComponent<AIHealth> ();
 					int damage = attackDamage;
-					GargoyleEvolve ge = arrayCollider [i].GetComponent<GargoyleEvolve> ();
-					AIGargoyleEvolve age = arrayCollider [i].GetComponent<AIGargoyleEvolve> ();
+					GargoyleEvolve gargoyleEvolve = arrayCollider [i].GetComponent<GargoyleEvolve> ();
+					AIGargoyleEvolve aiGargoyleEvolve = arrayCollider [i].GetComponent<AIGargoyleEvolve> ();
 
-					if (ge != null) {
-						damage = ge.CheckGetEvolveDamage (true, attackDamage);
-					} else if (age != null) {
-						damage = age.CheckGetEvolveDamage (true, attackDamage);
+					if (gargoyleEvolve != null) {
+						damage = gargoyleEvolve.CheckGetEvolveDamage (true, attackDamage);
+					} else if (aiGargoyleEvolve != null) {
+						damage = aiGargoyleEvolve.CheckGetEvolveDamage (true, attackDamage);
 					}
 
-					if (ph != null && ph.TakeDamage (damage) == true) {
+					if (playerHealth != null && playerHealth.TakeDamage (damage) == true) {
 						CheckAddKill ();
-					} else if (ah != null && ah.TakeDamage (damage) == true) {
+					} else if (aiHealth != null && aiHealth.TakeDamage (damage) == true) {
 						CheckAddKill ();
 					}
 					RpcPlantGuardHit (arrayCollider [i].name);
@@ -248,12 +248,12 @@ public class PlantGuard : NetworkBehaviour
 		GameObject go = GameObject.Find (name);
 		if (go == null)
 			return;
-		PlayerHealth ph = go.GetComponent<PlayerHealth> ();
-		AIHealth ah = go.GetComponent<AIHealth> ();
-		if (ph != null) {
-			ph.PlayHitSound ();
-		} else if (ah != null) {
-			ah.PlayHitSound ();
+		PlayerHealth playerHealth = go.GetComponent<PlayerHealth> ();
+		AIHealth aiHealth = go.GetComponent<AIHealth> ();
+		if (playerHealth != null) {
+			playerHealth.PlayHitSound ();
+		} else if (aiHealth != null) {
+			aiHealth.PlayHitSound ();
 		}
 	}
 
@@ -280,10 +280,10 @@ public class PlantGuard : NetworkBehaviour
 			GameObject ownerGO = GameObject.Find (owner);
 			if (ownerGO == null)
 				return;
-			PlayerScore ps = ownerGO.GetComponent<PlayerScore> ();
+			PlayerScore playerScore = ownerGO.GetComponent<PlayerScore> ();
 			AIScore aiScore = ownerGO.GetComponent<AIScore> ();
-			if (ps != null) {
-				ps.AddKill ();
+			if (playerScore != null) {
+				playerScore.AddKill ();
 			} else if (aiScore != null) {
 				aiScore.AddKill ();
 			}

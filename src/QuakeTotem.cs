@@ -76,7 +76,7 @@ public class QuakeTotem : NetworkBehaviour
                 aiEffect.SetTremble(trembleDuration);
             }
 
-            PlayerHealth health = list[i].GetComponent<PlayerHealth>();
+            PlayerHealth playerHealth = list[i].GetComponent<PlayerHealth>();
             AIHealth aiHealth = list[i].GetComponent<AIHealth>();
 
             int damage = quakeDamage;
@@ -94,7 +94,7 @@ public class QuakeTotem : NetworkBehaviour
             }
 
             // 击杀计分
-            if (health != null && health.TakeDamage(damage))
+            if (playerHealth != null && playerHealth.TakeDamage(damage))
             {
                 CheckAddKill();
             }
@@ -116,11 +116,11 @@ public class QuakeTotem : NetworkBehaviour
             return;
         }
 
-        PlayerHealth health = target.GetComponent<PlayerHealth>();
+        PlayerHealth playerHealth = target.GetComponent<PlayerHealth>();
         AIHealth aiHealth = target.GetComponent<AIHealth>();
-        if (health != null)
+        if (playerHealth != null)
         {
-            health.PlayHitSound();
+            playerHealth.PlayHitSound();
         }
         else if (aiHealth != null)
         {

@@ -349,7 +349,7 @@ public class BearGuard : NetworkBehaviour
                         {
                             continue;
                         }
-                        PlayerHealth health = list[i].GetComponent<PlayerHealth>();
+                        PlayerHealth playerHealth = list[i].GetComponent<PlayerHealth>();
                         AIHealth aiHealth = list[i].GetComponent<AIHealth>();
 
                         int damage = attackDamage;
@@ -367,7 +367,7 @@ public class BearGuard : NetworkBehaviour
                         }
 
                         // 击杀计分
-                        if (health != null && health.TakeDamage(damage))
+                        if (playerHealth != null && playerHealth.TakeDamage(damage))
                         {
                             CheckAddKill();
                         }
@@ -392,11 +392,11 @@ public class BearGuard : NetworkBehaviour
             return;
         }
 
-        PlayerHealth health = target.GetComponent<PlayerHealth>();
+        PlayerHealth playerHealth = target.GetComponent<PlayerHealth>();
         AIHealth aiHealth = target.GetComponent<AIHealth>();
-        if (health != null)
+        if (playerHealth != null)
         {
-            health.PlayHitSound();
+            playerHealth.PlayHitSound();
         }
         else if (aiHealth != null)
         {

@@ -323,7 +323,7 @@ public class WolfGuard : NetworkBehaviour
                         {
                             continue;
                         }
-                        PlayerHealth health = list[i].GetComponent<PlayerHealth>();
+                        PlayerHealth playerHealth = list[i].GetComponent<PlayerHealth>();
                         AIHealth aiHealth = list[i].GetComponent<AIHealth>();
 
                         // Pre get damage if any
@@ -342,7 +342,7 @@ public class WolfGuard : NetworkBehaviour
                         }
 
                         // Kill score
-                        if (health != null && health.TakeDamage(damage))
+                        if (playerHealth != null && playerHealth.TakeDamage(damage))
                         {
                             CheckAddKill();
                         }
@@ -369,11 +369,11 @@ public class WolfGuard : NetworkBehaviour
         }
 
         // PlayerHealth
-        PlayerHealth health = target.GetComponent<PlayerHealth>();
+        PlayerHealth playerHealth = target.GetComponent<PlayerHealth>();
         AIHealth aiHealth = target.GetComponent<AIHealth>();
-        if (health != null)
+        if (playerHealth != null)
         {
-            health.PlayHitSound();
+            playerHealth.PlayHitSound();
         }
         else if (aiHealth != null)
         {

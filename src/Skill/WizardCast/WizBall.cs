@@ -73,8 +73,8 @@ public class WizBall : NetworkBehaviour
         }
         else
         {
-            PlayerHealth plrhealth = other.GetComponent<PlayerHealth>();
-            AIHealth aihealth = other.GetComponent<AIHealth>();
+            PlayerHealth playerHealth = other.GetComponent<PlayerHealth>();
+            AIHealth aiHealth = other.GetComponent<AIHealth>();
             WarriorBlock block = other.GetComponent<WarriorBlock>();
             int damage = hitDamage;
             GargoyleEvolve gargoyleEvolve = other.GetComponent<GargoyleEvolve>();
@@ -85,19 +85,19 @@ public class WizBall : NetworkBehaviour
             else if (aiGargoyleEvolve != null)
                 damage = aiGargoyleEvolve.CheckGetEvolveDamage(false, hitDamage);
 
-            if (plrhealth != null)
+            if (playerHealth != null)
             {
                 if (block == null || !block.CheckBlocking(pos))
                 {
-                    if (plrhealth.TakeDamage(damage))
+                    if (playerHealth.TakeDamage(damage))
                         CheckAddKill();
                 }
             }
-            else if (aihealth != null)
+            else if (aiHealth != null)
             {
                 if (block == null || !block.CheckBlocking(pos))
                 {
-                    if (aihealth.TakeDamage(damage))
+                    if (aiHealth.TakeDamage(damage))
                         CheckAddKill();
                 }
             }
@@ -163,13 +163,13 @@ public class WizBall : NetworkBehaviour
             if (shooter == null)
                 return;
 
-            PlayerScore pscore = shooter.GetComponent<PlayerScore>();
-            AIScore aiscore = shooter.GetComponent<AIScore>();
+            PlayerScore playerScore = shooter.GetComponent<PlayerScore>();
+            AIScore aiScore = shooter.GetComponent<AIScore>();
 
-            if (pscore != null)
-                pscore.AddKill();
-            else if (aiscore != null)
-                aiscore.AddKill();
+            if (playerScore != null)
+                playerScore.AddKill();
+            else if (aiScore != null)
+                aiScore.AddKill();
         }
     }
 }

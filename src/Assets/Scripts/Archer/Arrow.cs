@@ -39,37 +39,37 @@ public class Arrow : NetworkBehaviour
 
 		if(Vector3.Angle(-transform.right, dir) < currentHitAngle / 2)
 		{
-			PlayerHealth player = collision.collider.GetComponent<PlayerHealth>();
-			AIHealth aiplayer = collision.collider.GetComponent<AIHealth>();
+			PlayerHealth playerHealth = collision.collider.GetComponent<PlayerHealth>();
+			AIHealth aiHealth = collision.collider.GetComponent<AIHealth>();
 			WarriorBlock warriorBlock = collision.collider.GetComponent<WarriorBlock>();
 			GargoyleCure gargoyleCure = collision.collider.GetComponent<GargoyleCure>();
-			AIGargoyleCure aigargoyleCure = collision.collider.GetComponent<AIGargoyleCure>();
+			AIGargoyleCure aiGargoyleCure = collision.collider.GetComponent<AIGargoyleCure>();
 			int damage = hitDamage;			
 
-			GargoyleEvolve gargoyle = collision.collider.GetComponent<GargoyleEvolve>();
-			AIGargoyleEvolve aigargoyle = collision.collider.GetComponent<AIGargoyleEvolve>();
+			GargoyleEvolve gargoyleEvolve = collision.collider.GetComponent<GargoyleEvolve>();
+			AIGargoyleEvolve aiGargoyleEvolve = collision.collider.GetComponent<AIGargoyleEvolve>();
 			
-			if(gargoyle != null)
+			if(gargoyleEvolve != null)
 			{
-				damage = gargoyle.CheckGetEvolveDamage(true, hitDamage);
+				damage = gargoyleEvolve.CheckGetEvolveDamage(true, hitDamage);
 			}				
-			else if(aigargoyle != null)
+			else if(aiGargoyleEvolve != null)
 			{
-				damage = aigargoyle.CheckGetEvolveDamage(true, hitDamage);
+				damage = aiGargoyleEvolve.CheckGetEvolveDamage(true, hitDamage);
 			}	
 			
-			if(player != null && (warriorBlock == null || !warriorBlock.CheckBlocking(transform.position)) && (gargoyleCure == null || !gargoyleCure.CheckCure()))
+			if(playerHealth != null && (warriorBlock == null || !warriorBlock.CheckBlocking(transform.position)) && (gargoyleCure == null || !gargoyleCure.CheckCure()))
 			{
-				if(player.TakeDamage(damage) && collision.collider.name != owner)
+				if(playerHealth.TakeDamage(damage) && collision.collider.name != owner)
 				{
 					CheckAddKill();			
 				}
 
 				RpcCollisionEnter(collision.collider.name);
 			}
-			else if(aiplayer != null && (warriorBlock == null || !warriorBlock.CheckBlocking(transform.position)) && (aigargoyleCure == null || !aigargoyleCure.CheckCure()))
+			else if(aiHealth != null && (warriorBlock == null || !warriorBlock.CheckBlocking(transform.position)) && (aiGargoyleCure == null || !aiGargoyleCure.CheckCure()))
 			{
-				if(aiplayer.TakeDamage(damage) && collision.collider.name != owner)
+				if(aiHealth.TakeDamage(damage) && collision.collider.name != owner)
 				{
 					CheckAddKill();
 				}
@@ -137,16 +137,16 @@ public class Arrow : NetworkBehaviour
 			
 			if(ownerObj != null)
 			{
-				PlayerScore playerscore = ownerObj.GetComponent<PlayerScore>();
-				AIScore aiplayerscore = ownerObj.GetComponent<AIScore>();
+				PlayerScore playerScore = ownerObj.GetComponent<PlayerScore>();
+				AIScore aiScore = ownerObj.GetComponent<AIScore>();
 			
-				if(playerscore != null)
+				if(playerScore != null)
 				{
-					playerscore.AddKill();
+					playerScore.AddKill();
 				}
-				else if(aiplayerscore != null)
+				else if(aiScore != null)
 				{
-					aiplayerscore.AddKill();
+					aiScore.AddKill();
 				}		
 			}
 		}
@@ -160,16 +160,16 @@ public class Arrow : NetworkBehaviour
 		if(colliderObj == null)
 			return;		
 
-		PlayerHealth player = colliderObj.GetComponent<PlayerHealth>();
-		AIHealth aiplayer = colliderObj.GetComponent<AIHealth>();
+		PlayerHealth playerHealth = colliderObj.GetComponent<PlayerHealth>();
+		AIHealth aiHealth = colliderObj.GetComponent<AIHealth>();
 
-		if(player != null)
+		if(playerHealth != null)
 		{
-			player.PlayHitSound();
+			playerHealth.PlayHitSound();
 		}
-		else if(aiplayer != null)
+		else if(aiHealth != null)
 		{
-			aiplayer.PlayHitSound();
+			aiHealth.PlayHitSound();
 		}
 
 		Destroy(gameObject);

@@ -112,10 +112,10 @@ public class FireBall : NetworkBehaviour
         Vector3 hitPoint = transform.TransformPoint(fireBallParticles[0].position);
         Vector3 hitPos = hitPoint - offset;
 
-        WarriorCounter wc = other.GetComponent<WarriorCounter>();
-        AIWarriorCounter aiwc = other.GetComponent<AIWarriorCounter>();
+        WarriorCounter warriorCounter = other.GetComponent<WarriorCounter>();
+        AIWarriorCounter aiWarriorCounter = other.GetComponent<AIWarriorCounter>();
 
-        if ((wc != null && wc.CheckCounter(hitPos)) || (aiwc != null && aiwc.CheckCounter(hitPos)))
+        if ((warriorCounter != null && warriorCounter.CheckCounter(hitPos)) || (aiWarriorCounter != null && aiWarriorCounter.CheckCounter(hitPos)))
         {
             isCountered = true;
 
@@ -136,16 +136,16 @@ public class FireBall : NetworkBehaviour
 
                 int damage = hitDamage;
 
-                GargoyleEvolve gargoyle = cols[i].GetComponent<GargoyleEvolve>();
-                AIGargoyleEvolve aiGargoyle = cols[i].GetComponent<AIGargoyleEvolve>();
+                GargoyleEvolve gargoyleEvolve = cols[i].GetComponent<GargoyleEvolve>();
+                AIGargoyleEvolve aiGargoyleEvolve = cols[i].GetComponent<AIGargoyleEvolve>();
 
-                if (gargoyle != null)
+                if (gargoyleEvolve != null)
                 {
-                    damage = gargoyle.CheckGetEvolveDamage(false, hitDamage);
+                    damage = gargoyleEvolve.CheckGetEvolveDamage(false, hitDamage);
                 }
-                else if (aiGargoyle != null)
+                else if (aiGargoyleEvolve != null)
                 {
-                    damage = aiGargoyle.CheckGetEvolveDamage(false, hitDamage);
+                    damage = aiGargoyleEvolve.CheckGetEvolveDamage(false, hitDamage);
                 }
 
                 if (playerHealth != null)
@@ -302,12 +302,12 @@ public class FireBall : NetworkBehaviour
             if (go == null)
                 return;
 
-            PlayerScore ps = go.GetComponent<PlayerScore>();
+            PlayerScore playerScore = go.GetComponent<PlayerScore>();
             AIScore aiScore = go.GetComponent<AIScore>();
 
-            if (ps != null)
+            if (playerScore != null)
             {
-                ps.AddKill();
+                playerScore.AddKill();
             }
             else if (aiScore != null)
             {
