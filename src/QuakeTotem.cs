@@ -133,13 +133,13 @@ public class QuakeTotem : NetworkBehaviour
     {
         if (!string.IsNullOrEmpty(owner))
         {
-            GameObject kill = GameObject.Find(owner);
-            if (kill == null)
+            GameObject ownerObject = GameObject.Find(owner);
+            if (ownerObject == null)
             {
                 return;
             }
-            PlayerScore playerScore = kill.GetComponent<PlayerScore>();
-            AIScore aiScore = kill.GetComponent<AIScore>();
+            PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+            AIScore aiScore = ownerObject.GetComponent<AIScore>();
             if (playerScore != null)
             {
                 playerScore.AddKill();

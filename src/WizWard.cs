@@ -212,14 +212,14 @@ public class WizWard : NetworkBehaviour
             if (ownerObject != null)
             {
                 PlayerScore ownerScore = ownerObject.GetComponent<PlayerScore>();
-                AIScore ownerAI = ownerObject.GetComponent<AIScore>();
+                AIScore ownerAIScore = ownerObject.GetComponent<AIScore>();
                 if (ownerScore != null)
                 {
                     ownerScore.AddKill();
                 }
-                else if (ownerAI != null)
+                else if (ownerAIScore != null)
                 {
-                    ownerAI.AddKill();
+                    ownerAIScore.AddKill();
                 }
             }
         }

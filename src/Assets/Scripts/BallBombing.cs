@@ -138,13 +138,13 @@ public class BallBombing : NetworkBehaviour
     [ClientRpc]
     void RpcAddExplosionForce(string name, Vector3 point)
     {
-        GameObject gameObject = GameObject.Find(name);
-        if (gameObject == null)
+        GameObject target = GameObject.Find(name);
+        if (target == null)
             return;
 
-        Rigidbody rigidbody = gameObject.GetComponent<Rigidbody>();
+        Rigidbody rigidbody = target.GetComponent<Rigidbody>();
         if (rigidbody != null)
-            rigidbody.AddExplosionForce(gameObject.GetComponent<NavMeshAgent>() == null ? explosionForce : explosionForce / 2f, point, explosionRadius);
+            rigidbody.AddExplosionForce(target.GetComponent<NavMeshAgent>() == null ? explosionForce : explosionForce / 2f, point, explosionRadius);
     }
 
     // 客户端播放爆炸效果并销毁轰炸球
@@ -173,11 +173,11 @@ public class BallBombing : NetworkBehaviour
     {
         if (owner != string.Empty)
         {
-            GameObject gameObject = GameObject.Find(owner);
-            if (gameObject != null)
+            GameObject ownerObject = GameObject.Find(owner);
+            if (ownerObject != null)
             {
-                PlayerScore playerScore = gameObject.GetComponent<PlayerScore>();
-                AIScore aiScore = gameObject.GetComponent<AIScore>();
+                PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+                AIScore aiScore = ownerObject.GetComponent<AIScore>();
                 if (playerScore != null)
                     playerScore.AddKill();
                 else if (aiScore != null)

@@ -106,12 +106,12 @@ public class BearGuard : NetworkBehaviour
         {
             if (playerSpot != null && playerSpot.name != owner)
             {
-                GameObject find = GameObject.Find(owner);
-                if (find != null)
+                GameObject ownerObject = GameObject.Find(owner);
+                if (ownerObject != null)
                 {
-                    playerSpot = find;
-                    playerSpotEffect = find.GetComponent<PlayerEffect>();
-                    aiSpotEffect = find.GetComponent<AIEffect>();
+                    playerSpot = ownerObject;
+                    playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+                    aiSpotEffect = ownerObject.GetComponent<AIEffect>();
                 }
             }
         }
@@ -119,12 +119,12 @@ public class BearGuard : NetworkBehaviour
         {
             if (playerSpot != null && playerSpot.name != owner)
             {
-                GameObject find = GameObject.Find(owner);
-                if (find != null)
+                GameObject ownerObject = GameObject.Find(owner);
+                if (ownerObject != null)
                 {
-                    playerSpot = find;
-                    playerSpotEffect = find.GetComponent<PlayerEffect>();
-                    aiSpotEffect = find.GetComponent<AIEffect>();
+                    playerSpot = ownerObject;
+                    playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+                    aiSpotEffect = ownerObject.GetComponent<AIEffect>();
                 }
             }
         }
@@ -436,13 +436,13 @@ public class BearGuard : NetworkBehaviour
     {
         if (!string.IsNullOrEmpty(owner))
         {
-            GameObject kill = GameObject.Find(owner);
-            if (kill == null)
+            GameObject ownerObject = GameObject.Find(owner);
+            if (ownerObject == null)
             {
                 return;
             }
-            PlayerScore playerScore = kill.GetComponent<PlayerScore>();
-            AIScore aiScore = kill.GetComponent<AIScore>();
+            PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+            AIScore aiScore = ownerObject.GetComponent<AIScore>();
             if (playerScore != null)
             {
                 playerScore.AddKill();
@@ -548,18 +548,18 @@ public class BearGuard : NetworkBehaviour
             }
             return;
         }
-        GameObject find = GameObject.Find(owner);
-        if (find == null)
+        GameObject ownerObject = GameObject.Find(owner);
+        if (ownerObject == null)
         {
             return;
         }
-        Vector3 between = playerSpot.transform.position - find.transform.position;
+        Vector3 between = playerSpot.transform.position - ownerObject.transform.position;
         if (between.sqrMagnitude >= attackMaxDistance * attackMaxDistance)
         {
             isOutOfAttack = true;
-            playerSpot = find;
-            playerSpotEffect = find.GetComponent<PlayerEffect>();
-            aiSpotEffect = find.GetComponent<AIEffect>();
+            playerSpot = ownerObject;
+            playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+            aiSpotEffect = ownerObject.GetComponent<AIEffect>();
         }
     }
 }

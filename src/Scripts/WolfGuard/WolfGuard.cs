@@ -77,12 +77,12 @@ public class WolfGuard : NetworkBehaviour
         {
             if (playerSpot != null && playerSpot.name != owner)
             {
-                GameObject find = GameObject.Find(owner);
-                if (find != null)
+                GameObject ownerObject = GameObject.Find(owner);
+                if (ownerObject != null)
                 {
-                    playerSpot = find;
-                    playerSpotEffect = find.GetComponent<PlayerEffect>();
-                    aiSpotEffect = find.GetComponent<AIEffect>();
+                    playerSpot = ownerObject;
+                    playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+                    aiSpotEffect = ownerObject.GetComponent<AIEffect>();
                 }
             }
         }
@@ -90,12 +90,12 @@ public class WolfGuard : NetworkBehaviour
         {
             if (playerSpot != null && playerSpot.name != owner)
             {
-                GameObject find = GameObject.Find(owner);
-                if (find != null)
+                GameObject ownerObject = GameObject.Find(owner);
+                if (ownerObject != null)
                 {
-                    playerSpot = find;
-                    playerSpotEffect = find.GetComponent<PlayerEffect>();
-                    aiSpotEffect = find.GetComponent<AIEffect>();
+                    playerSpot = ownerObject;
+                    playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+                    aiSpotEffect = ownerObject.GetComponent<AIEffect>();
                 }
             }
         }
@@ -411,11 +411,11 @@ public class WolfGuard : NetworkBehaviour
     {
         if (owner != string.Empty)
         {
-            GameObject kill = GameObject.Find(owner);
-            if (kill != null)
+            GameObject ownerObject = GameObject.Find(owner);
+            if (ownerObject != null)
             {
-                PlayerScore playerScore = kill.GetComponent<PlayerScore>();
-                AIScore aiScore = kill.GetComponent<AIScore>();
+                PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+                AIScore aiScore = ownerObject.GetComponent<AIScore>();
                 if (playerScore != null)
                 {
                     playerScore.AddKill();
@@ -511,18 +511,18 @@ public class WolfGuard : NetworkBehaviour
             }
             return;
         }
-        GameObject find = GameObject.Find(owner);
-        if (find == null)
+        GameObject ownerObject = GameObject.Find(owner);
+        if (ownerObject == null)
         {
             return;
         }
-        Vector3 between = playerSpot.transform.position - find.transform.position;
+        Vector3 between = playerSpot.transform.position - ownerObject.transform.position;
         if (between.sqrMagnitude >= attackMaxDistance * attackMaxDistance)
         {
             isOutOfAttack = true;
-            playerSpot = find;
-            playerSpotEffect = find.GetComponent<PlayerEffect>();
-            aiSpotEffect = find.GetComponent<AIEffect>();
+            playerSpot = ownerObject;
+            playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+            aiSpotEffect = ownerObject.GetComponent<AIEffect>();
         }
     }
 

@@ -67,11 +67,11 @@ public class IceBarrier : NetworkBehaviour
     {
         if (owner != string.Empty)
         {
-            GameObject t_Spawn = GameObject.Find(owner);
-            if (t_Spawn != null)
+            GameObject ownerObject = GameObject.Find(owner);
+            if (ownerObject != null)
             {
-                PlayerScore playerScore = t_Spawn.GetComponent<PlayerScore>();
-                AIScore aiScore = t_Spawn.GetComponent<AIScore>();
+                PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+                AIScore aiScore = ownerObject.GetComponent<AIScore>();
                 if (playerScore != null)
                     playerScore.AddKill();
                 else if (aiScore != null)
