@@ -21,7 +21,7 @@ public class PlantGuard : NetworkBehaviour
 	string owner;
 	float defaultSpeed;
 	int expireCount;
-	bool isNavMeshAgentStoped;
+	bool isNavMeshAgentStopped;
 	bool isTargetLocked;
 
 	GameObject playerSpot;
@@ -36,7 +36,7 @@ public class PlantGuard : NetworkBehaviour
 		navMeshAgent = GetComponent<NavMeshAgent> ();
 		defaultSpeed = navMeshAgent.speed;
 		expireCount = 1;
-		isNavMeshAgentStoped = false;
+		isNavMeshAgentStopped = false;
 		isTargetLocked = false;
 		if (isServer == true)
 			Invoke ("PlantGuardLifeOut", lifeTime);
@@ -61,7 +61,7 @@ public class PlantGuard : NetworkBehaviour
 		} else if (playerSpot != null) {
 			navMeshAgent.SetDestination (playerSpot.transform.position);
 		}
-		bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && isNavMeshAgentStoped == false;
+		bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && isNavMeshAgentStopped == false;
 		Animating (isMove);
 	}
 
@@ -319,17 +319,17 @@ public class PlantGuard : NetworkBehaviour
 
 	void StopNavMeshAgent ()
 	{
-		if (isNavMeshAgentStoped == false && navMeshAgent.enabled == true && gameObject.activeSelf == true) {
+		if (isNavMeshAgentStopped == false && navMeshAgent.enabled == true && gameObject.activeSelf == true) {
 			navMeshAgent.Stop ();
-			isNavMeshAgentStoped = true;
+			isNavMeshAgentStopped = true;
 		}
 	}
 
 	void ResumeNavMeshAgent ()
 	{
-		if (isNavMeshAgentStoped == true && navMeshAgent.enabled == true && gameObject.activeSelf == true) {
+		if (isNavMeshAgentStopped == true && navMeshAgent.enabled == true && gameObject.activeSelf == true) {
 			navMeshAgent.Resume ();
-			isNavMeshAgentStoped = false;
+			isNavMeshAgentStopped = false;
 		}
 	}
 

@@ -49,7 +49,7 @@ public class BearGuard : NetworkBehaviour
     // 熊守卫还能承受的命中次数
     private int expireCount;
     // 寻路是否已停止
-    private bool isNavMeshAgentStoped = false;
+    private bool isNavMeshAgentStopped = false;
     // 目标是否在攻击范围内
     private bool isTargetLocked = false;
     // 目标是否离主人太远
@@ -71,7 +71,7 @@ public class BearGuard : NetworkBehaviour
         navMeshAgent = GetComponent<NavMeshAgent>();
         defaultSpeed = navMeshAgent.speed;
         expireCount = 2;
-        isNavMeshAgentStoped = false;
+        isNavMeshAgentStopped = false;
         isTargetLocked = false;
         isOutOfAttack = false;
 
@@ -137,7 +137,7 @@ public class BearGuard : NetworkBehaviour
         }
 
         // 移动动画
-        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStoped;
+        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStopped;
         Animating(isMove);
     }
 
@@ -495,20 +495,20 @@ public class BearGuard : NetworkBehaviour
     // 停止寻路
     private void StopNavMeshAgent()
     {
-        if (!isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (!isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Stop();
-            isNavMeshAgentStoped = true;
+            isNavMeshAgentStopped = true;
         }
     }
 
     // 恢复寻路
     private void ResumeNavMeshAgent()
     {
-        if (isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Resume();
-            isNavMeshAgentStoped = false;
+            isNavMeshAgentStopped = false;
         }
     }
 

@@ -27,7 +27,7 @@ public class WolfGuard : NetworkBehaviour
     private String owner;
     private float defaultSpeed;
     private int expireCount;
-    private bool isNavMeshAgentStoped = false;
+    private bool isNavMeshAgentStopped = false;
     private bool isTargetLocked = false;
     private bool isOutOfAttack = false;
     private GameObject playerSpot = null;
@@ -43,7 +43,7 @@ public class WolfGuard : NetworkBehaviour
         navMeshAgent = GetComponent<NavMeshAgent>();
         defaultSpeed = navMeshAgent.speed;
         expireCount = 1;
-        isNavMeshAgentStoped = false;
+        isNavMeshAgentStopped = false;
         isTargetLocked = false;
         isOutOfAttack = false;
 
@@ -108,7 +108,7 @@ public class WolfGuard : NetworkBehaviour
         }
 
         // Animation
-        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStoped;
+        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStopped;
         Animating(isMove);
     }
 
@@ -464,19 +464,19 @@ public class WolfGuard : NetworkBehaviour
 
     private void StopNavMeshAgent()
     {
-        if (!isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (!isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Stop();
-            isNavMeshAgentStoped = true;
+            isNavMeshAgentStopped = true;
         }
     }
 
     private void ResumeNavMeshAgent()
     {
-        if (isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Resume();
-            isNavMeshAgentStoped = false;
+            isNavMeshAgentStopped = false;
         }
     }
 
