@@ -117,9 +117,9 @@ public class PlantGuard : NetworkBehaviour
 				playerSpotEffect = playerEffect;
 				aiSpotEffect = aiEffect;
 			} else {
-				Vector3 v1 = playerSpot.transform.position - transform.position;
-				Vector3 v2 = spotGO.transform.position - transform.position;
-				if (v2.sqrMagnitude < v1.sqrMagnitude) {
+				Vector3 currentSpotDir = playerSpot.transform.position - transform.position;
+				Vector3 newSpotDir = spotGO.transform.position - transform.position;
+				if (newSpotDir.sqrMagnitude < currentSpotDir.sqrMagnitude) {
 					playerSpot = spotGO;
 					playerSpotEffect = playerEffect;
 					aiSpotEffect = aiEffect;
@@ -209,21 +209,21 @@ public class PlantGuard : NetworkBehaviour
 		audioSource.Play ();
 		if (isServer == false)
 			return;
-		Collider[] arrayCollider = Physics.OverlapSphere (transform.position, attackRadius);
-		for (int i = 0; i < arrayCollider.Length; i++) {
-			if (arrayCollider [i].gameObject != gameObject && arrayCollider [i].gameObject.name != owner) {
-				Vector3 v = arrayCollider [i].transform.position - transform.position;
-				if (Vector3.Angle (transform.forward, v) < attackAngle / 2.0f && arrayCollider [i].CompareTag ("Player")) {
-					GargoyleCure gargoyleCure = arrayCollider [i].GetComponent<GargoyleCure> ();
-					AIGargoyleCure aiGargoyleCure = arrayCollider [i].GetComponent<AIGargoyleCure> ();
+		Collider[] colliders = Physics.OverlapSphere (transform.position, attackRadius);
+		for (int i = 0; i < colliders.Length; i++) {
+			if (colliders [i].gameObject != gameObject && colliders [i].gameObject.name != owner) {
+				Vector3 targetDir = colliders [i].transform.position - transform.position;
+				if (Vector3.Angle (transform.forward, targetDir) < attackAngle / 2.0f && colliders [i].CompareTag ("Player")) {
+					GargoyleCure gargoyleCure = colliders [i].GetComponent<GargoyleCure> ();
+					AIGargoyleCure aiGargoyleCure = colliders [i].GetComponent<AIGargoyleCure> ();
 					if ((gargoyleCure != null && gargoyleCure.CheckCure () == true)
 					    || (aiGargoyleCure != null && aiGargoyleCure.CheckCure () == true))
 						continue;
-					PlayerHealth playerHealth = arrayCollider [i].GetComponent<PlayerHealth> ();
-					AIHealth aiHealth = arrayCollider [i].GetComponent<AIHealth> ();
+					PlayerHealth playerHealth = colliders [i].GetComponent<PlayerHealth> ();
+					AIHealth aiHealth = colliders [i].GetComponent<AIHealth> ();
 					int damage = attackDamage;
-					GargoyleEvolve gargoyleEvolve = arrayCollider [i].GetComponent<GargoyleEvolve> ();
-					AIGargoyleEvolve aiGargoyleEvolve = arrayCollider [i].GetComponent<AIGargoyleEvolve> ();
+					GargoyleEvolve gargoyleEvolve = colliders [i].GetComponent<GargoyleEvolve> ();
+					AIGargoyleEvolve aiGargoyleEvolve = colliders [i].GetComponent<AIGargoyleEvolve> ();
 
 					if (gargoyleEvolve != null) {
 						damage = gargoyleEvolve.CheckGetEvolveDamage (true, attackDamage);
@@ -236,7 +236,7 @@ public class PlantGuard : NetworkBehaviour
 					} else if (aiHealth != null && aiHealth.TakeDamage (damage) == true) {
 						CheckAddKill ();
 					}
-					RpcPlantGuardHit (arrayCollider [i].name);
+					RpcPlantGuardHit (colliders [i].name);
 				}
 			}
 		}
