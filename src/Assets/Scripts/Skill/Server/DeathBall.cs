@@ -53,7 +53,7 @@ public class DeathBall : NetworkBehaviour
         if (deathBallParticles.Length == 0)
             return;
 
-        int flag = 0;
+        int killCount = 0;
 
         PlayerHealth playerHealth = other.gameObject.GetComponent<PlayerHealth>();
         AIHealth aiHealth = other.gameObject.GetComponent<AIHealth>();
@@ -69,7 +69,7 @@ public class DeathBall : NetworkBehaviour
                 if (playerHealth.TakeDamage(hitDamage))
                 {
                     if (other.name != owner)
-                        flag = 1;
+                        killCount = 1;
                 }
             }
         }
@@ -80,7 +80,7 @@ public class DeathBall : NetworkBehaviour
                 if (aiHealth.TakeDamage(hitDamage))
                 {
                     if (other.name != owner)
-                        flag = 1;
+                        killCount = 1;
                 }
             }
         }
@@ -113,7 +113,7 @@ public class DeathBall : NetworkBehaviour
             other.GetComponent<BearGuard>().SetExpired(2);
         }
 
-        if (flag == 1)
+        if (killCount == 1)
         {
             CheckAddKill();
         }
