@@ -9,8 +9,6 @@ public class VenomousArrow : UnityEngine.Networking.NetworkBehaviour {
     private string owner;
     private bool isExpired;
 
-    public VenomousArrow() { }
-
     public override void PreStartClient() {
         rigbody = GetComponent<UnityEngine.Rigidbody>();
         isExpired = false;
