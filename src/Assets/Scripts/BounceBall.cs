@@ -140,7 +140,7 @@ public class BounceBall : NetworkBehaviour
         else if (collision.collider.GetComponent<BearGuard>() != null)
         {
             isExpired = true;
-            collision.collider.GetComponent<BearGuard>().SetExpired(2);
+            collision.collider.GetComponent<BearGuard>().SetExpired((int)BearGuard.WeaponType.JOKER);
             Destroy(gameObject);
         }
         else if (((1 << collision.collider.gameObject.layer) & LayerMask.GetMask("Ground")) == 0)
