@@ -21,7 +21,7 @@ public class PlantGuard : NetworkBehaviour
 	string owner;
 	float defaultSpeed;
 	int expireCount;
-	bool isNavMeshAgentStoped;
+	bool isNavMeshAgentStopped;
 	bool isTargetLocked;
 
 	GameObject playerSpot;
@@ -36,7 +36,7 @@ public class PlantGuard : NetworkBehaviour
 		navMeshAgent = GetComponent<NavMeshAgent> ();
 		defaultSpeed = navMeshAgent.speed;
 		expireCount = 1;
-		isNavMeshAgentStoped = false;
+		isNavMeshAgentStopped = false;
 		isTargetLocked = false;
 		if (isServer == true)
 			Invoke ("PlantGuardLifeOut", lifeTime);
@@ -61,7 +61,7 @@ public class PlantGuard : NetworkBehaviour
 		} else if (playerSpot != null) {
 			navMeshAgent.SetDestination (playerSpot.transform.position);
 		}
-		bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && isNavMeshAgentStoped == false;
+		bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && isNavMeshAgentStopped == false;
 		Animating (isMove);
 	}
 
@@ -117,9 +117,9 @@ public class PlantGuard : NetworkBehaviour
 				playerSpotEffect = playerEffect;
 				aiSpotEffect = aiEffect;
 			} else {
-				Vector3 v1 = playerSpot.transform.position - transform.position;
-				Vector3 v2 = spotGO.transform.position - transform.position;
-				if (v2.sqrMagnitude < v1.sqrMagnitude) {
+				Vector3 currentSpotDir = playerSpot.transform.position - transform.position;
+				Vector3 newSpotDir = spotGO.transform.position - transform.position;
+				if (newSpotDir.sqrMagnitude < currentSpotDir.sqrMagnitude) {
 					playerSpot = spotGO;
 					playerSpotEffect = playerEffect;
 					aiSpotEffect = aiEffect;
@@ -209,34 +209,34 @@ public class PlantGuard : NetworkBehaviour
 		audioSource.Play ();
 		if (isServer == false)
 			return;
-		Collider[] arrayCollider = Physics.OverlapSphere (transform.position, attackRadius);
-		for (int i = 0; i < arrayCollider.Length; i++) {
-			if (arrayCollider [i].gameObject != gameObject && arrayCollider [i].gameObject.name != owner) {
-				Vector3 v = arrayCollider [i].transform.position - transform.position;
-				if (Vector3.Angle (transform.forward, v) < attackAngle / 2.0f && arrayCollider [i].CompareTag ("Player")) {
-					GargoyleCure gc = arrayCollider [i].GetComponent<GargoyleCure> ();
-					AIGargoyleCure agc = arrayCollider [i].GetComponent<AIGargoyleCure> ();
-					if ((gc != null && gc.CheckCure () == true)
-					    || (agc != null && agc.CheckCure () == true))
+		Collider[] colliders = Physics.OverlapSphere (transform.position, attackRadius);
+		for (int i = 0; i < colliders.Length; i++) {
+			if (colliders [i].gameObject != gameObject && colliders [i].gameObject.name != owner) {
+				Vector3 targetDir = colliders [i].transform.position - transform.position;
+				if (Vector3.Angle (transform.forward, targetDir) < attackAngle / 2.0f && colliders [i].CompareTag ("Player")) {
+					GargoyleCure gargoyleCure = colliders [i].GetComponent<GargoyleCure> ();
+					AIGargoyleCure aiGargoyleCure = colliders [i].GetComponent<AIGargoyleCure> ();
+					if ((gargoyleCure != null && gargoyleCure.CheckCure () == true)
+					    || (aiGargoyleCure != null && aiGargoyleCure.CheckCure () == true))
 						continue;
-					PlayerHealth ph = arrayCollider [i].GetComponent<PlayerHealth> ();
-					AIHealth ah = arrayCollider [i].GetComponent<AIHealth> ();
+					PlayerHealth playerHealth = colliders [i].GetComponent<PlayerHealth> ();
+					AIHealth aiHealth = colliders [i].GetComponent<AIHealth> ();
 					int damage = attackDamage;
-					GargoyleEvolve ge = arrayCollider [i].GetComponent<GargoyleEvolve> ();
-					AIGargoyleEvolve age = arrayCollider [i].GetComponent<AIGargoyleEvolve> ();
+					GargoyleEvolve gargoyleEvolve = colliders [i].GetComponent<GargoyleEvolve> ();
+					AIGargoyleEvolve aiGargoyleEvolve = colliders [i].GetComponent<AIGargoyleEvolve> ();
 
-					if (ge != null) {
-						damage = ge.CheckGetEvolveDamage (true, attackDamage);
-					} else if (age != null) {
-						damage = age.CheckGetEvolveDamage (true, attackDamage);
+					if (gargoyleEvolve != null) {
+						damage = gargoyleEvolve.CheckGetEvolveDamage (true, attackDamage);
+					} else if (aiGargoyleEvolve != null) {
+						damage = aiGargoyleEvolve.CheckGetEvolveDamage (true, attackDamage);
 					}
 
-					if (ph != null && ph.TakeDamage (damage) == true) {
+					if (playerHealth != null && playerHealth.TakeDamage (damage) == true) {
 						CheckAddKill ();
-					} else if (ah != null && ah.TakeDamage (damage) == true) {
+					} else if (aiHealth != null && aiHealth.TakeDamage (damage) == true) {
 						CheckAddKill ();
 					}
-					RpcPlantGuardHit (arrayCollider [i].name);
+					RpcPlantGuardHit (colliders [i].name);
 				}
 			}
 		}
@@ -248,12 +248,12 @@ public class PlantGuard : NetworkBehaviour
 		GameObject go = GameObject.Find (name);
 		if (go == null)
 			return;
-		PlayerHealth ph = go.GetComponent<PlayerHealth> ();
-		AIHealth ah = go.GetComponent<AIHealth> ();
-		if (ph != null) {
-			ph.PlayHitSound ();
-		} else if (ah != null) {
-			ah.PlayHitSound ();
+		PlayerHealth playerHealth = go.GetComponent<PlayerHealth> ();
+		AIHealth aiHealth = go.GetComponent<AIHealth> ();
+		if (playerHealth != null) {
+			playerHealth.PlayHitSound ();
+		} else if (aiHealth != null) {
+			aiHealth.PlayHitSound ();
 		}
 	}
 
@@ -280,10 +280,10 @@ public class PlantGuard : NetworkBehaviour
 			GameObject ownerGO = GameObject.Find (owner);
 			if (ownerGO == null)
 				return;
-			PlayerScore ps = ownerGO.GetComponent<PlayerScore> ();
+			PlayerScore playerScore = ownerGO.GetComponent<PlayerScore> ();
 			AIScore aiScore = ownerGO.GetComponent<AIScore> ();
-			if (ps != null) {
-				ps.AddKill ();
+			if (playerScore != null) {
+				playerScore.AddKill ();
 			} else if (aiScore != null) {
 				aiScore.AddKill ();
 			}
@@ -319,17 +319,17 @@ public class PlantGuard : NetworkBehaviour
 
 	void StopNavMeshAgent ()
 	{
-		if (isNavMeshAgentStoped == false && navMeshAgent.enabled == true && gameObject.activeSelf == true) {
+		if (isNavMeshAgentStopped == false && navMeshAgent.enabled == true && gameObject.activeSelf == true) {
 			navMeshAgent.Stop ();
-			isNavMeshAgentStoped = true;
+			isNavMeshAgentStopped = true;
 		}
 	}
 
 	void ResumeNavMeshAgent ()
 	{
-		if (isNavMeshAgentStoped == true && navMeshAgent.enabled == true && gameObject.activeSelf == true) {
+		if (isNavMeshAgentStopped == true && navMeshAgent.enabled == true && gameObject.activeSelf == true) {
 			navMeshAgent.Resume ();
-			isNavMeshAgentStoped = false;
+			isNavMeshAgentStopped = false;
 		}
 	}
 

@@ -152,15 +152,15 @@ public class WizWard : NetworkBehaviour
         }
         else if (other.GetComponent<PlantGuard>() != null)
         {
-            other.GetComponent<PlantGuard>().SetExpired(1);
+            other.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (other.GetComponent<WolfGuard>() != null)
         {
-            other.GetComponent<WolfGuard>().SetExpired(1);
+            other.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (other.GetComponent<BearGuard>() != null)
         {
-            other.GetComponent<BearGuard>().SetExpired(1);
+            other.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
 
         RpcTriggerEnter(order);
@@ -212,14 +212,14 @@ public class WizWard : NetworkBehaviour
             if (ownerObject != null)
             {
                 PlayerScore ownerScore = ownerObject.GetComponent<PlayerScore>();
-                AIScore ownerAI = ownerObject.GetComponent<AIScore>();
+                AIScore ownerAIScore = ownerObject.GetComponent<AIScore>();
                 if (ownerScore != null)
                 {
                     ownerScore.AddKill();
                 }
-                else if (ownerAI != null)
+                else if (ownerAIScore != null)
                 {
-                    ownerAI.AddKill();
+                    ownerAIScore.AddKill();
                 }
             }
         }

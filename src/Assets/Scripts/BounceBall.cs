@@ -128,19 +128,19 @@ public class BounceBall : NetworkBehaviour
         else if (collision.collider.GetComponent<PlantGuard>() != null)
         {
             isExpired = true;
-            collision.collider.GetComponent<PlantGuard>().SetExpired(1);
+            collision.collider.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else if (collision.collider.GetComponent<WolfGuard>() != null)
         {
             isExpired = true;
-            collision.collider.GetComponent<WolfGuard>().SetExpired(1);
+            collision.collider.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else if (collision.collider.GetComponent<BearGuard>() != null)
         {
             isExpired = true;
-            collision.collider.GetComponent<BearGuard>().SetExpired(2);
+            collision.collider.GetComponent<BearGuard>().SetExpired((int)BearGuard.WeaponType.JOKER);
             Destroy(gameObject);
         }
         else if (((1 << collision.collider.gameObject.layer) & LayerMask.GetMask("Ground")) == 0)

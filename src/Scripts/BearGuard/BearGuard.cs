@@ -49,7 +49,7 @@ public class BearGuard : NetworkBehaviour
     // 熊守卫还能承受的命中次数
     private int expireCount;
     // 寻路是否已停止
-    private bool isNavMeshAgentStoped = false;
+    private bool isNavMeshAgentStopped = false;
     // 目标是否在攻击范围内
     private bool isTargetLocked = false;
     // 目标是否离主人太远
@@ -71,7 +71,7 @@ public class BearGuard : NetworkBehaviour
         navMeshAgent = GetComponent<NavMeshAgent>();
         defaultSpeed = navMeshAgent.speed;
         expireCount = 2;
-        isNavMeshAgentStoped = false;
+        isNavMeshAgentStopped = false;
         isTargetLocked = false;
         isOutOfAttack = false;
 
@@ -106,12 +106,12 @@ public class BearGuard : NetworkBehaviour
         {
             if (playerSpot != null && playerSpot.name != owner)
             {
-                GameObject find = GameObject.Find(owner);
-                if (find != null)
+                GameObject ownerObject = GameObject.Find(owner);
+                if (ownerObject != null)
                 {
-                    playerSpot = find;
-                    playerSpotEffect = find.GetComponent<PlayerEffect>();
-                    aiSpotEffect = find.GetComponent<AIEffect>();
+                    playerSpot = ownerObject;
+                    playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+                    aiSpotEffect = ownerObject.GetComponent<AIEffect>();
                 }
             }
         }
@@ -119,12 +119,12 @@ public class BearGuard : NetworkBehaviour
         {
             if (playerSpot != null && playerSpot.name != owner)
             {
-                GameObject find = GameObject.Find(owner);
-                if (find != null)
+                GameObject ownerObject = GameObject.Find(owner);
+                if (ownerObject != null)
                 {
-                    playerSpot = find;
-                    playerSpotEffect = find.GetComponent<PlayerEffect>();
-                    aiSpotEffect = find.GetComponent<AIEffect>();
+                    playerSpot = ownerObject;
+                    playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+                    aiSpotEffect = ownerObject.GetComponent<AIEffect>();
                 }
             }
         }
@@ -137,7 +137,7 @@ public class BearGuard : NetworkBehaviour
         }
 
         // 移动动画
-        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStoped;
+        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStopped;
         Animating(isMove);
     }
 
@@ -349,7 +349,7 @@ public class BearGuard : NetworkBehaviour
                         {
                             continue;
                         }
-                        PlayerHealth health = list[i].GetComponent<PlayerHealth>();
+                        PlayerHealth playerHealth = list[i].GetComponent<PlayerHealth>();
                         AIHealth aiHealth = list[i].GetComponent<AIHealth>();
 
                         int damage = attackDamage;
@@ -367,7 +367,7 @@ public class BearGuard : NetworkBehaviour
                         }
 
                         // 击杀计分
-                        if (health != null && health.TakeDamage(damage))
+                        if (playerHealth != null && playerHealth.TakeDamage(damage))
                         {
                             CheckAddKill();
                         }
@@ -392,11 +392,11 @@ public class BearGuard : NetworkBehaviour
             return;
         }
 
-        PlayerHealth health = target.GetComponent<PlayerHealth>();
+        PlayerHealth playerHealth = target.GetComponent<PlayerHealth>();
         AIHealth aiHealth = target.GetComponent<AIHealth>();
-        if (health != null)
+        if (playerHealth != null)
         {
-            health.PlayHitSound();
+            playerHealth.PlayHitSound();
         }
         else if (aiHealth != null)
         {
@@ -436,13 +436,13 @@ public class BearGuard : NetworkBehaviour
     {
         if (!string.IsNullOrEmpty(owner))
         {
-            GameObject kill = GameObject.Find(owner);
-            if (kill == null)
+            GameObject ownerObject = GameObject.Find(owner);
+            if (ownerObject == null)
             {
                 return;
             }
-            PlayerScore playerScore = kill.GetComponent<PlayerScore>();
-            AIScore aiScore = kill.GetComponent<AIScore>();
+            PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+            AIScore aiScore = ownerObject.GetComponent<AIScore>();
             if (playerScore != null)
             {
                 playerScore.AddKill();
@@ -495,20 +495,20 @@ public class BearGuard : NetworkBehaviour
     // 停止寻路
     private void StopNavMeshAgent()
     {
-        if (!isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (!isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Stop();
-            isNavMeshAgentStoped = true;
+            isNavMeshAgentStopped = true;
         }
     }
 
     // 恢复寻路
     private void ResumeNavMeshAgent()
     {
-        if (isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Resume();
-            isNavMeshAgentStoped = false;
+            isNavMeshAgentStopped = false;
         }
     }
 
@@ -548,18 +548,18 @@ public class BearGuard : NetworkBehaviour
             }
             return;
         }
-        GameObject find = GameObject.Find(owner);
-        if (find == null)
+        GameObject ownerObject = GameObject.Find(owner);
+        if (ownerObject == null)
         {
             return;
         }
-        Vector3 between = playerSpot.transform.position - find.transform.position;
+        Vector3 between = playerSpot.transform.position - ownerObject.transform.position;
         if (between.sqrMagnitude >= attackMaxDistance * attackMaxDistance)
         {
             isOutOfAttack = true;
-            playerSpot = find;
-            playerSpotEffect = find.GetComponent<PlayerEffect>();
-            aiSpotEffect = find.GetComponent<AIEffect>();
+            playerSpot = ownerObject;
+            playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+            aiSpotEffect = ownerObject.GetComponent<AIEffect>();
         }
     }
 }

@@ -27,7 +27,7 @@ public class WolfGuard : NetworkBehaviour
     private String owner;
     private float defaultSpeed;
     private int expireCount;
-    private bool isNavMeshAgentStoped = false;
+    private bool isNavMeshAgentStopped = false;
     private bool isTargetLocked = false;
     private bool isOutOfAttack = false;
     private GameObject playerSpot = null;
@@ -43,7 +43,7 @@ public class WolfGuard : NetworkBehaviour
         navMeshAgent = GetComponent<NavMeshAgent>();
         defaultSpeed = navMeshAgent.speed;
         expireCount = 1;
-        isNavMeshAgentStoped = false;
+        isNavMeshAgentStopped = false;
         isTargetLocked = false;
         isOutOfAttack = false;
 
@@ -77,12 +77,12 @@ public class WolfGuard : NetworkBehaviour
         {
             if (playerSpot != null && playerSpot.name != owner)
             {
-                GameObject find = GameObject.Find(owner);
-                if (find != null)
+                GameObject ownerObject = GameObject.Find(owner);
+                if (ownerObject != null)
                 {
-                    playerSpot = find;
-                    playerSpotEffect = find.GetComponent<PlayerEffect>();
-                    aiSpotEffect = find.GetComponent<AIEffect>();
+                    playerSpot = ownerObject;
+                    playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+                    aiSpotEffect = ownerObject.GetComponent<AIEffect>();
                 }
             }
         }
@@ -90,12 +90,12 @@ public class WolfGuard : NetworkBehaviour
         {
             if (playerSpot != null && playerSpot.name != owner)
             {
-                GameObject find = GameObject.Find(owner);
-                if (find != null)
+                GameObject ownerObject = GameObject.Find(owner);
+                if (ownerObject != null)
                 {
-                    playerSpot = find;
-                    playerSpotEffect = find.GetComponent<PlayerEffect>();
-                    aiSpotEffect = find.GetComponent<AIEffect>();
+                    playerSpot = ownerObject;
+                    playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+                    aiSpotEffect = ownerObject.GetComponent<AIEffect>();
                 }
             }
         }
@@ -108,7 +108,7 @@ public class WolfGuard : NetworkBehaviour
         }
 
         // Animation
-        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStoped;
+        bool isMove = (navMeshAgent.remainingDistance > navMeshAgent.stoppingDistance) && !isNavMeshAgentStopped;
         Animating(isMove);
     }
 
@@ -323,7 +323,7 @@ public class WolfGuard : NetworkBehaviour
                         {
                             continue;
                         }
-                        PlayerHealth health = list[i].GetComponent<PlayerHealth>();
+                        PlayerHealth playerHealth = list[i].GetComponent<PlayerHealth>();
                         AIHealth aiHealth = list[i].GetComponent<AIHealth>();
 
                         // Pre get damage if any
@@ -342,7 +342,7 @@ public class WolfGuard : NetworkBehaviour
                         }
 
                         // Kill score
-                        if (health != null && health.TakeDamage(damage))
+                        if (playerHealth != null && playerHealth.TakeDamage(damage))
                         {
                             CheckAddKill();
                         }
@@ -369,11 +369,11 @@ public class WolfGuard : NetworkBehaviour
         }
 
         // PlayerHealth
-        PlayerHealth health = target.GetComponent<PlayerHealth>();
+        PlayerHealth playerHealth = target.GetComponent<PlayerHealth>();
         AIHealth aiHealth = target.GetComponent<AIHealth>();
-        if (health != null)
+        if (playerHealth != null)
         {
-            health.PlayHitSound();
+            playerHealth.PlayHitSound();
         }
         else if (aiHealth != null)
         {
@@ -411,11 +411,11 @@ public class WolfGuard : NetworkBehaviour
     {
         if (owner != string.Empty)
         {
-            GameObject kill = GameObject.Find(owner);
-            if (kill != null)
+            GameObject ownerObject = GameObject.Find(owner);
+            if (ownerObject != null)
             {
-                PlayerScore playerScore = kill.GetComponent<PlayerScore>();
-                AIScore aiScore = kill.GetComponent<AIScore>();
+                PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+                AIScore aiScore = ownerObject.GetComponent<AIScore>();
                 if (playerScore != null)
                 {
                     playerScore.AddKill();
@@ -464,19 +464,19 @@ public class WolfGuard : NetworkBehaviour
 
     private void StopNavMeshAgent()
     {
-        if (!isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (!isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Stop();
-            isNavMeshAgentStoped = true;
+            isNavMeshAgentStopped = true;
         }
     }
 
     private void ResumeNavMeshAgent()
     {
-        if (isNavMeshAgentStoped && navMeshAgent.enabled && gameObject.activeSelf)
+        if (isNavMeshAgentStopped && navMeshAgent.enabled && gameObject.activeSelf)
         {
             navMeshAgent.Resume();
-            isNavMeshAgentStoped = false;
+            isNavMeshAgentStopped = false;
         }
     }
 
@@ -511,18 +511,18 @@ public class WolfGuard : NetworkBehaviour
             }
             return;
         }
-        GameObject find = GameObject.Find(owner);
-        if (find == null)
+        GameObject ownerObject = GameObject.Find(owner);
+        if (ownerObject == null)
         {
             return;
         }
-        Vector3 between = playerSpot.transform.position - find.transform.position;
+        Vector3 between = playerSpot.transform.position - ownerObject.transform.position;
         if (between.sqrMagnitude >= attackMaxDistance * attackMaxDistance)
         {
             isOutOfAttack = true;
-            playerSpot = find;
-            playerSpotEffect = find.GetComponent<PlayerEffect>();
-            aiSpotEffect = find.GetComponent<AIEffect>();
+            playerSpot = ownerObject;
+            playerSpotEffect = ownerObject.GetComponent<PlayerEffect>();
+            aiSpotEffect = ownerObject.GetComponent<AIEffect>();
         }
     }
 

@@ -93,17 +93,17 @@ public class IceSpike : NetworkBehaviour
         }
         else if (collision.collider.GetComponent<PlantGuard>() != null)
         {
-            collision.collider.GetComponent<PlantGuard>().SetExpired(1);
+            collision.collider.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else if (collision.collider.GetComponent<WolfGuard>() != null)
         {
-            collision.collider.GetComponent<WolfGuard>().SetExpired(1);
+            collision.collider.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else if (collision.collider.GetComponent<BearGuard>() != null)
         {
-            collision.collider.GetComponent<BearGuard>().SetExpired(1);
+            collision.collider.GetComponent<BearGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
             Destroy(gameObject);
         }
         else
@@ -121,11 +121,11 @@ public class IceSpike : NetworkBehaviour
     {
         if (owner != string.Empty)
         {
-            GameObject t_Spawn = GameObject.Find(owner);
-            if (t_Spawn != null)
+            GameObject ownerObject = GameObject.Find(owner);
+            if (ownerObject != null)
             {
-                PlayerScore playerScore = t_Spawn.GetComponent<PlayerScore>();
-                AIScore aiScore = t_Spawn.GetComponent<AIScore>();
+                PlayerScore playerScore = ownerObject.GetComponent<PlayerScore>();
+                AIScore aiScore = ownerObject.GetComponent<AIScore>();
                 if (playerScore != null)
                     playerScore.AddKill();
                 else if (aiScore != null)

@@ -53,7 +53,7 @@ public class DeathBall : NetworkBehaviour
         if (deathBallParticles.Length == 0)
             return;
 
-        int flag = 0;
+        int killCount = 0;
 
         PlayerHealth playerHealth = other.gameObject.GetComponent<PlayerHealth>();
         AIHealth aiHealth = other.gameObject.GetComponent<AIHealth>();
@@ -69,7 +69,7 @@ public class DeathBall : NetworkBehaviour
                 if (playerHealth.TakeDamage(hitDamage))
                 {
                     if (other.name != owner)
-                        flag = 1;
+                        killCount = 1;
                 }
             }
         }
@@ -80,7 +80,7 @@ public class DeathBall : NetworkBehaviour
                 if (aiHealth.TakeDamage(hitDamage))
                 {
                     if (other.name != owner)
-                        flag = 1;
+                        killCount = 1;
                 }
             }
         }
@@ -102,18 +102,18 @@ public class DeathBall : NetworkBehaviour
         }
         else if (other.GetComponent<PlantGuard>() != null)
         {
-            other.GetComponent<PlantGuard>().SetExpired(1);
+            other.GetComponent<PlantGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (other.GetComponent<WolfGuard>() != null)
         {
-            other.GetComponent<WolfGuard>().SetExpired(1);
+            other.GetComponent<WolfGuard>().SetExpired((int)EnumSet.SummonChange.CHANGE);
         }
         else if (other.GetComponent<BearGuard>() != null)
         {
             other.GetComponent<BearGuard>().SetExpired(2);
         }
 
-        if (flag == 1)
+        if (killCount == 1)
         {
             CheckAddKill();
         }
