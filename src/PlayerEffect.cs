@@ -166,7 +166,7 @@ public class PlayerEffect : NetworkBehaviour
 
             if (GetComponent<MageLightning>() != null)
             {
-                GetComponent<MageLightning>().ClearLighting();
+                GetComponent<MageLightning>().ClearLightning();
             }
 
             if (GetComponent<MageFrost>() != null)

@@ -356,7 +356,7 @@ public class MageLightning : NetworkBehaviour
         return startsize;
     }
 
-    public void ClearLighting()
+    public void ClearLightning()
     {
         isLightning = false;
         CmdLightningTarget(string.Empty, string.Empty);

@@ -44,9 +44,9 @@ public class NecromancerDispatch : NetworkBehaviour
 
         for (int i = 0; i < balls.Length; ++i)
         {
-            ParticleSystem ballEfc = balls[i].GetComponent<ParticleSystem>();
+            ParticleSystem ballEffect = balls[i].GetComponent<ParticleSystem>();
 
-            if (ballEfc.particleCount == 0) // Destroyed ball
+            if (ballEffect.particleCount == 0) // Destroyed ball
             {
                 continue;
             }
@@ -63,9 +63,9 @@ public class NecromancerDispatch : NetworkBehaviour
                 continue;
             }
 
-            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ballEfc.particleCount];
-            ballEfc.GetParticles(particles);
-            Vector3 currentBallPos = ballEfc.transform.TransformPoint(particles[0].position);
+            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ballEffect.particleCount];
+            ballEffect.GetParticles(particles);
+            Vector3 currentBallPos = ballEffect.transform.TransformPoint(particles[0].position);
             Vector3 currentBallLookAt = dispatchPos - currentBallPos;
             currentBallLookAt.y = 0.0f;
 
@@ -100,9 +100,9 @@ public class NecromancerDispatch : NetworkBehaviour
 
         for (int i = 0; i < balls.Length; ++i)
         {
-            ParticleSystem ballEfc = balls[i].GetComponent<ParticleSystem>();
+            ParticleSystem ballEffect = balls[i].GetComponent<ParticleSystem>();
 
-            if (ballEfc.particleCount == 0) // Destroyed ball
+            if (ballEffect.particleCount == 0) // Destroyed ball
             {
                 continue;
             }
@@ -119,9 +119,9 @@ public class NecromancerDispatch : NetworkBehaviour
                 continue;
             }
 
-            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ballEfc.particleCount];
-            ballEfc.GetParticles(particles);
-            Vector3 currentBallPos = ballEfc.transform.TransformPoint(particles[0].position);
+            ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ballEffect.particleCount];
+            ballEffect.GetParticles(particles);
+            Vector3 currentBallPos = ballEffect.transform.TransformPoint(particles[0].position);
             Vector3 currentBallLookAt = dispatchPos - currentBallPos;
             currentBallLookAt.y = 0.0f;
 
@@ -131,7 +131,7 @@ public class NecromancerDispatch : NetworkBehaviour
                 continue;
             }
 
-            if (ballEfc.isPlaying)
+            if (ballEffect.isPlaying)
             {
                 balls[i].SetActive(false);
             }

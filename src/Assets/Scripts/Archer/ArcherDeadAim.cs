@@ -52,15 +52,15 @@ public class ArcherDeadAim : NetworkBehaviour
 		
 		if(Physics.Raycast(ray, out hit, deadAimRange))
 		{
-			GameObject target = hit.collider.gameObject;
+			GameObject hitObject = hit.collider.gameObject;
 
-			if(target == null)
+			if(hitObject == null)
 				return;
 
 			int damage = deadAimDamage;			
 
-			GargoyleEvolve gargoyleEvolve = target.GetComponent<GargoyleEvolve>();
-			AIGargoyleEvolve aiGargoyleEvolve = target.GetComponent<AIGargoyleEvolve>();
+			GargoyleEvolve gargoyleEvolve = hitObject.GetComponent<GargoyleEvolve>();
+			AIGargoyleEvolve aiGargoyleEvolve = hitObject.GetComponent<AIGargoyleEvolve>();
 			
 			if(gargoyleEvolve != null)
 			{
@@ -71,8 +71,8 @@ public class ArcherDeadAim : NetworkBehaviour
 				damage = aiGargoyleEvolve.CheckGetEvolveDamage(false, deadAimDamage);
 			}				
 
-			PlayerHealth playerHealth = target.GetComponent<PlayerHealth>();
-			AIHealth aiHealth = target.GetComponent<AIHealth>();
+			PlayerHealth playerHealth = hitObject.GetComponent<PlayerHealth>();
+			AIHealth aiHealth = hitObject.GetComponent<AIHealth>();
 
 			if(playerHealth != null && playerHealth.TakeDamage(damage))
 			{
@@ -82,53 +82,53 @@ public class ArcherDeadAim : NetworkBehaviour
 			{
 				GetComponent<PlayerScore>().AddKill();
 			}
-			else if(target.GetComponent<Arrow>() != null)
+			else if(hitObject.GetComponent<Arrow>() != null)
 			{
-				target.GetComponent<Arrow>().SetExpired();
+				hitObject.GetComponent<Arrow>().SetExpired();
 			}
-			else if(target.GetComponent<VenomousArrow>() != null)
+			else if(hitObject.GetComponent<VenomousArrow>() != null)
 			{
-				target.GetComponent<VenomousArrow>().SetExpired();
+				hitObject.GetComponent<VenomousArrow>().SetExpired();
 			}
-			else if(target.GetComponent<Dart>() != null)
+			else if(hitObject.GetComponent<Dart>() != null)
 			{
-				target.GetComponent<Dart>().SetExpired();
+				hitObject.GetComponent<Dart>().SetExpired();
 			}
-			else if(target.GetComponent<Sling>() != null)
+			else if(hitObject.GetComponent<Sling>() != null)
 			{
-				target.GetComponent<Sling>().SetExpired();
+				hitObject.GetComponent<Sling>().SetExpired();
 			}
-			else if(target.GetComponent<QuakeTotem>() != null)
+			else if(hitObject.GetComponent<QuakeTotem>() != null)
 			{
-				target.GetComponent<QuakeTotem>().SetExpired();
+				hitObject.GetComponent<QuakeTotem>().SetExpired();
 			}
-			else if(target.GetComponent<FireTotem>() != null)
+			else if(hitObject.GetComponent<FireTotem>() != null)
 			{
-				target.GetComponent<FireTotem>().SetExpired();
+				hitObject.GetComponent<FireTotem>().SetExpired();
 			}
-			else if(target.GetComponent<ShockTotem>() != null)
+			else if(hitObject.GetComponent<ShockTotem>() != null)
 			{
-				target.GetComponent<ShockTotem>().SetExpired();
+				hitObject.GetComponent<ShockTotem>().SetExpired();
 			}
-			else if(target.GetComponent<JokerDuplication>() != null)
+			else if(hitObject.GetComponent<JokerDuplication>() != null)
 			{
-				target.GetComponent<JokerDuplication>().SetExpired();
+				hitObject.GetComponent<JokerDuplication>().SetExpired();
 			}
-			else if(target.GetComponent<PlantGuard>() != null)
+			else if(hitObject.GetComponent<PlantGuard>() != null)
 			{
-				target.GetComponent<PlantGuard>().SetExpired((int)PlantGuard.WeaponType.ARCHER);
+				hitObject.GetComponent<PlantGuard>().SetExpired((int)PlantGuard.WeaponType.ARCHER);
 			}
-			else if(target.GetComponent<WolfGuard>() != null)
+			else if(hitObject.GetComponent<WolfGuard>() != null)
 			{
-				target.GetComponent<WolfGuard>().SetExpired((int)WolfGuard.WeaponType.ARCHER);
+				hitObject.GetComponent<WolfGuard>().SetExpired((int)WolfGuard.WeaponType.ARCHER);
 			}
-			else if(target.GetComponent<BearGuard>() != null)
+			else if(hitObject.GetComponent<BearGuard>() != null)
 			{
-				target.GetComponent<BearGuard>().SetExpired((int)BearGuard.WeaponType.ARCHER);
+				hitObject.GetComponent<BearGuard>().SetExpired((int)BearGuard.WeaponType.ARCHER);
 			}
-			else if(target.GetComponent<IceSpike>() != null)
+			else if(hitObject.GetComponent<IceSpike>() != null)
 			{
-				target.GetComponent<IceSpike>().SetExpired();
+				hitObject.GetComponent<IceSpike>().SetExpired();
 			}
 		}
 	}

@@ -72,11 +72,11 @@ public class GargoyleEvolve : NetworkBehaviour
     }
 
     //연동 처리
-    void OnHookEvolve(int evolveTy)
+    void OnHookEvolve(int newEvolveType)
     {
-        evolveType = evolveTy;          //실제 값 설정
+        evolveType = newEvolveType;          //실제 값 설정
 
-        if (evolveTy == 1 || evolveTy == 2)
+        if (newEvolveType == 1 || newEvolveType == 2)
         {
             if (IsInvoking("ResetEvolveMaterial"))
             {
@@ -99,7 +99,7 @@ public class GargoyleEvolve : NetworkBehaviour
 
         if (isLocalPlayer)
         {
-            if (evolveTy == 1 || evolveTy == 2)    //진화1 or 진화2 의 상태에서는 evolve duration 설정에 따라 변경
+            if (newEvolveType == 1 || newEvolveType == 2)    //진화1 or 진화2 의 상태에서는 evolve duration 설정에 따라 변경
             {
                 if (IsInvoking("LoseEvolve"))
                 {
