@@ -106,14 +106,14 @@ public class DemonFireNova : NetworkBehaviour {
 	}
 	[ClientRpc]
 	void RpcAddExplosionForce(string name) {
-		GameObject gameObject = GameObject.Find(name);
+		GameObject target = GameObject.Find(name);
 
-		if (gameObject == null) {
+		if (target == null) {
 			return;
 		}
-		Rigidbody targetRigidbody = gameObject.GetComponent<Rigidbody>();
+		Rigidbody targetRigidbody = target.GetComponent<Rigidbody>();
 		if (targetRigidbody != null) {
-			targetRigidbody.AddExplosionForce(gameObject.GetComponent<NavMeshAgent>() == null ? fireNovaForce : fireNovaForce / 2, transform.position, fireNovaRadius);
+			targetRigidbody.AddExplosionForce(target.GetComponent<NavMeshAgent>() == null ? fireNovaForce : fireNovaForce / 2, transform.position, fireNovaRadius);
 		}
 	}
 }
