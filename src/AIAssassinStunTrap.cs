@@ -130,20 +130,20 @@ public class AIAssassinStunTrap : NetworkBehaviour
         }
 
         //make sure index 0 is empty
-        GameObject carriedTrap = null;
+        GameObject shiftedTrap = null;
         for (int j = 0; j < stunTraps.Length ; j++)
         {
-            if (j == 0 || carriedTrap != null)
+            if (j == 0 || shiftedTrap != null)
             {
                 GameObject trap = stunTraps[j];
-                stunTraps[j] = carriedTrap;
-                carriedTrap = trap;
+                stunTraps[j] = shiftedTrap;
+                shiftedTrap = trap;
             }
         }
         //no empty spot left: drop the oldest trap
-        if (carriedTrap != null)
+        if (shiftedTrap != null)
         {
-            Destroy(carriedTrap);
+            Destroy(shiftedTrap);
         }
                         
         stunTraps[0] = Instantiate(stunTrapInstance, transform.position, transform.rotation) as GameObject;

@@ -71,10 +71,10 @@ public class AIDemonFirePath : NetworkBehaviour {
 
     void SetFirePath()
     {
-        GameObject firePathGO = Instantiate(firePath, new Vector3(transform.position.x, 0.1f, transform.position.z), transform.rotation) as GameObject;
-        FirePath firePathScript = firePathGO.GetComponent<FirePath>();
+        GameObject firePathInstance = Instantiate(firePath, new Vector3(transform.position.x, 0.1f, transform.position.z), transform.rotation) as GameObject;
+        FirePath firePathScript = firePathInstance.GetComponent<FirePath>();
         firePathScript.SetOwner(transform.name);
-        NetworkServer.Spawn(firePathGO);
+        NetworkServer.Spawn(firePathInstance);
         RpcFirePathSound();
         
     }

@@ -62,10 +62,10 @@ public class AIDemonMeteor : NetworkBehaviour {
 
         
         Vector3 newPosition = new Vector3(meteorHitPosition.x - meteorHitTransform.localPosition.x, meteorHeight, meteorHitPosition.z - meteorHitTransform.localPosition.z);
-        GameObject meteorGO = Instantiate(meteorInstance, newPosition, Quaternion.identity) as GameObject;
-        Meteor meteorScript = meteorGO.GetComponent<Meteor>();
+        GameObject spawnedMeteor = Instantiate(meteorInstance, newPosition, Quaternion.identity) as GameObject;
+        Meteor meteorScript = spawnedMeteor.GetComponent<Meteor>();
         meteorScript.SetOwner(transform.name); 
-        NetworkServer.Spawn(meteorGO);
+        NetworkServer.Spawn(spawnedMeteor);
         aiMotion.SetAIBehavior(AIBehavior.Attack);        
     }
 
