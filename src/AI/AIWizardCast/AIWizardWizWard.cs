@@ -65,10 +65,10 @@ public class AIWizardWizWard : NetworkBehaviour
     void WizWardCast()
     {
         wizWard = Instantiate(wizWardInstance, transform.position, transform.rotation) as GameObject;
-        WizWard wiz = wizWard.GetComponent<WizWard>();
-        wiz.SetOwner(transform.name);
+        WizWard wizWardScript = wizWard.GetComponent<WizWard>();
+        wizWardScript.SetOwner(transform.name);
         NetworkServer.Spawn(wizWard);
-        wiz.SetWizWard(aiWizardBalls.GetAmmo(), transform.name);
+        wizWardScript.SetWizWard(aiWizardBalls.GetAmmo(), transform.name);
         aiWizardBalls.ConsumeAmmo(true);
 
         RpcWizWardCast();
