@@ -44,7 +44,7 @@ public class AIDemonFirePath : NetworkBehaviour {
 
     void CheckFirePath()
     {
-        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != Constants.SKILL_SLOT_ONE)
+        if (aiEffect.CheckDead() || aiSkill.GetSkillSlot() != (int)EnumSet.AISkillState.BURNING_PATH)
         {
             if (IsInvoking("CheckFirePath"))
             {
